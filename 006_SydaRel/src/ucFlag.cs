@@ -1,0 +1,7 @@
+namespace SydaRel {
+    /* Event handler delegate */
+    /// <summary>This delegate is raised when the user manually
+    /// changes the value of a flag by clicking on the indicator </summary>
+    /// <remarks>ucFlagEventHandler : EventHandler</remarks>
+    public delegate void ucFlagEventHandler(object sender, ucFlagEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace JalraRen
+{
+    /// <summary>
+    /// Callback that receives a block of received bytes.
+    /// </summary>
+    public delegate void DelegateData(byte[] rxdata);
+}

@@ -1,0 +1,28 @@
+namespace JalraRen.Services
+{
+    using System.IO;
+    public static class ResourceExtractor
+    {
+        #region METHODS
+        /// <summary>
+        /// Writes the embedded resource only when the file is absent, so an existing file is never
+        /// replaced.
+        /// </summary>
+        public static void ExtractResourceToFile(string resourceName, string filename)
+        {
+            if (!System.IO.File.Exists(filename))
+            {
+                // GetManifestResourceStream returns null for an unknown resource name.
+                using (Stream s = System.Reflection.Assembly.GetExecutingAssembly()
+                    .GetManifestResourceStream(resourceName))
+                using (FileStream fs = new FileStream(filename, FileMode.Create))
+                {
+                    byte[] buffer = new byte[s.Length];
+                    s.Read(buffer, 0, buffer.Length);
+                    fs.Write(buffer, 0, buffer.Length);
+                }
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace JalraRen.TCP3500_24S590
+{
+    /// <summary>
+    /// Interaction logic for ucCalibration_TCP3500_24S590.xaml
+    /// </summary>
+    public partial class ucCalibration_TCP3500_24S590 : UserControl
+    {
+        ucDevice_TCP3500_24S590 ucDevice;
+        public ucCalibration_TCP3500_24S590(ucDevice_TCP3500_24S590 dev)
+        {
+            InitializeComponent();
+            ucDevice = dev;
+            tcCalibration.Background = null;
+        }
+
+        private void btnCalibVoutSetCalculate_Click(object sender, RoutedEventArgs e)
+        {
+            double dGain;
+            double dOffset;
+
+            // Text boxes hold mV and are converted to V. gain = (set2 - set1) / (meas2 - meas1).
+            // Example: set 1000/5000, measured 1020/5060 gives 4 / 4.04 ≈ 0.990.
+            dGain = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000)));
+            // Continuing the example: offset = 5.06 - 5 × 0.990 ≈ 0.110 V.
+            dOffset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * dGain);
+
+            // Gain is scaled by the default gain and truncated, not rounded. A default of 1000
+            // gives 990.
+            tbCalibVoutSetGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+            // The scaled offset is truncated to Int16 and then added to the default offset. A
+            // scale of 100 adds 11.
+            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+
+        }
+
+        private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
+        {
+            lCalibVoutSetNote.Content = "To save data after device restart, click on write to EEPROM button!";
+        }
+
+        private void btnCalibVoutSetVoltage1_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void btnCalibVoutSetVoltage2_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void btnCalibVoutSetSetVoltage1_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void btnCalibVoutSetSetVoltage2_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
+        {
+            // A negative offset is sent as its 16-bit pattern, so -5 becomes 65531.
+            ucDevice.device.WriteCalibrationConst((UInt16)YUREX01012_DeviceParam.eYUREX01012_DeviceParam.eSetVoutCalibrationOffset, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
+            ucDevice.device.WriteCalibrationConst((UInt16)YUREX01012_DeviceParam.eYUREX01012_DeviceParam.eSetVoutCalibrationGain, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            // Mirrors the written constants into the device control's table so it shows what the
+            // unit now holds.
+            ucDevice.saCalibrationVals[(UInt16)YUREX01012_DeviceParam.eYUREX01012_DeviceParam.eSetVoutCalibrationOffset].tbValue.Text = tbCalibVoutSetOffset.Text;
+            ucDevice.saCalibrationVals[(UInt16)YUREX01012_DeviceParam.eYUREX01012_DeviceParam.eSetVoutCalibrationGain].tbValue.Text = tbCalibVoutSetGain.Text;
+            MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+
+        private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
+        {
+            double dGain;
+            double dOffset;
+
+            dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000)));
+            dOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000);
+
+            // Only the gain is shown on this tab.
+            tbCalibVoutGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+
+        }
+
+        private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void btnCalibVoutReadVout2_Click(object sender, RoutedEventArgs e)
+        {
+        }
+    }
+}
