@@ -2,6 +2,23 @@
 
 namespace Shell32
 {
+    [global::System.Runtime.InteropServices.ComImport, global::System.Runtime.InteropServices.Guid("D8F015C0-C278-11CE-A49E-444553540000")]
+    [global::System.Runtime.InteropServices.CoClass(typeof(ShellClass))]
+    public interface Shell
+    {
+        void _VtblGap1_2();
+
+        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
+        [global::System.Runtime.InteropServices.DispId(0x60020002)]
+        Folder NameSpace([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Struct), global::System.Runtime.InteropServices.In] object vDir);
+    }
+
+    [global::System.Runtime.InteropServices.ComImport, global::System.Runtime.InteropServices.Guid("13709620-C279-11CE-A49E-444553540000")]
+    public class ShellClass
+    {
+    }
+
     [global::System.Runtime.InteropServices.ComImport, global::System.Runtime.InteropServices.Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
     [global::System.Runtime.InteropServices.TypeIdentifier]
     [global::System.Reflection.DefaultMember("Title")]
@@ -16,10 +33,14 @@ namespace Shell32
             get;
         }
 
+        void _VtblGap1_3();
+
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
         [global::System.Runtime.InteropServices.DispId(0x60020004)]
         FolderItems Items();
+
+        void _VtblGap2_3();
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [global::System.Runtime.InteropServices.DispId(0x60020008)]
@@ -29,9 +50,11 @@ namespace Shell32
     [global::System.Runtime.InteropServices.ComImport, global::System.Runtime.InteropServices.TypeIdentifier, global::System.Runtime.InteropServices.Guid("744129E0-CBE5-11CE-8350-444553540000")]
     public interface FolderItems : global::System.Collections.IEnumerable
     {
+        void _VtblGap1_4();
+
         #region Methods from System.Collections.IEnumerable
 
-        [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(global::System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler))]
+        // the runtime marshals an IEnumerator from COM as IEnumVARIANT by itself (the named marshaler type is not public on .NET 10)
         [global::System.Runtime.InteropServices.DispId(-4)]
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         new global::System.Collections.IEnumerator GetEnumerator();

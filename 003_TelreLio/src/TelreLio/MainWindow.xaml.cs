@@ -71,7 +71,7 @@ using System.ComponentModel;
             {
                 tickTimerCounter--;
                 string[] sWholeFileName = Settings.Default.InstallAddress.Split('\\');
-                string sAimedAppName = Settings.Default.CallerName;
+                string sAimedAppName = Settings.Default.CallerName.Replace(" ", string.Empty).Replace(".exe", string.Empty);//ProcessName has no ".exe"
                 Process[] processlist = Process.GetProcesses();
                 Process process = new Process();
 

@@ -303,6 +303,7 @@ namespace TelreLio
             {
 
                 ProcessStartInfo sInfo = new ProcessStartInfo();
+                sInfo.UseShellExecute = true;//.NET 10 defaults to false: start the setup through the shell (UAC) as before
                 //we look for info
                 if (bIsLocal==true)
                 {

@@ -6,7 +6,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Runtime.CompilerServices;
 
-namespace DravoVo
+namespace GARDEREX_Library
 {
     /// <summary>
     /// Holds one SerialPort for the whole process. Settings stored here only reach the port on the
@@ -164,6 +164,7 @@ namespace DravoVo
                 // Both timeouts are in milliseconds.
                 comPort.WriteTimeout = 20;
                 comPort.ReadTimeout = 10;
+                comPort.DataReceived -= DataReceivedHandler;
                 comPort.DataReceived += new SerialDataReceivedEventHandler(DataReceivedHandler);
                 comPort.Open();
                 Connected = true;
@@ -187,6 +188,7 @@ namespace DravoVo
                     comPort.Close();
                     Connected = false;
                     comPort.Dispose();
+                    comPort = new SerialPort();
                 }
             }
             catch (Exception e)

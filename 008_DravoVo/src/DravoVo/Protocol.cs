@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 
-namespace DravoVo
+namespace GARDEREX_Library
 {
     /// <summary>
     /// SerialCom calls into this for every byte read and every message queued, so
@@ -16,6 +16,9 @@ namespace DravoVo
 		{
 			Low = 0,
 			High,
+			HIGH = High,
+			Control = High,
+			Normal = Low,
 		}
 
 

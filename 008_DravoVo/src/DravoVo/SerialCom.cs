@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 
 
-namespace DravoVo
+namespace GARDEREX_Library
 {
     public static class LockObject
     {
@@ -247,6 +247,7 @@ namespace DravoVo
 			if (bEnable && !bSerialComEnabled)
 			{
 				bSerialComEnabled = true;
+				tmrMsgReplyTimeOut.Tick -= tmrMsgReplyTimeOut_Tick;
 				tmrMsgReplyTimeOut.Tick += new EventHandler(tmrMsgReplyTimeOut_Tick);
 
 				var PortName = COM.PortName;
@@ -259,14 +260,15 @@ namespace DravoVo
 				tmrMsgReplyTimeOut.IsEnabled = false;
 				return true;
 			}
-			else
+			else if (!bEnable)
 			{
 				bSerialComEnabled = false;
-			    if (WriteThread != null) WriteThread.Abort();
+			    AlowWriteEvent.Set(); // the writer loop ends once serial com is disabled
                 tmrMsgReplyTimeOut.Stop();
 				tmrMsgReplyTimeOut.IsEnabled = false;
 				return true;
 			}
+			return true;
 		}
 
 		private static void tmrMsgReplyTimeOut_Tick(object sender, EventArgs e)
@@ -305,7 +307,7 @@ namespace DravoVo
 		{
             ConcurrentQueue<Protocol.TxMessage> TxMsgBufFinal;
             int holdTimeout = 0;
-			while (true)
+			while (bSerialComEnabled)
 			{
 				#region peek at messages
 				if (txMessageBufHighPriority.Count != 0)
@@ -386,6 +388,7 @@ namespace DravoVo
 						SentMessagesCrashCount++;
 						Console.WriteLine("Not Written");
 					}
+					LastSentMessage = nextMessage;
 					// Only messages that wait for a reply arm the reply timeout count.
 					if (nextMessage.bWaitReply)
 					{
@@ -451,6 +454,7 @@ namespace DravoVo
 				// 1550 / 100 = 15. An interval under 1 ms can round to 0 and divide by zero.
 				uiMsgReplyTimeOut = (ushort)(uiTimeOut1Ms / Convert.ToUInt16(tmrMsgReplyTimeOut.Interval.TotalMilliseconds));
 				uiMsgReplyTimeOutTickCnt = 0;
+				tmrMsgReplyTimeOut.IsEnabled = true;
 			}
 			else if (enable == false)
 			{
