@@ -16,8 +16,8 @@ namespace ZennoTec
         public bool bShowInChart;
         public bool bEnabledLog;
 
-        private object _Value;
-        public object Value
+        private dynamic _Value;
+        public dynamic Value
         {
             get { return _Value; }
             set

@@ -20,6 +20,7 @@ namespace FenriTro
         private byte[] _Signature = new byte[] { };
         private uint _WaitForInitTimeoutMs = 10000; 
         private uint _WaitAfterFinishMs = 1000;
+        private uint _WaitAfterInitMs = 0;
         private uint _WaitAfterWriteMs=0;
         private uint _WaitAfterSendHexLineMs=0;
         /// <summary>
@@ -156,6 +157,16 @@ namespace FenriTro
             set
             {
                 _WaitAfterSendHexLineMs = value;
+                if (configChangedDelegate != null)
+                    configChangedDelegate();
+            }
+        }
+        public uint WaitAfterInitMs
+        {
+            get { return _WaitAfterInitMs; }
+            set
+            {
+                _WaitAfterInitMs = value;
                 if (configChangedDelegate != null)
                     configChangedDelegate();
             }

@@ -36,7 +36,7 @@ namespace FenriTro
         {
             // FilePath is set before reading, so it changes even when the read throws.
             FilePath = hexFilePath;
-            binaryFile.ReadHexFileAsBin(hexFilePath, ref binaryData, ref is32Bit);
+            binaryFile.ReadHexFileAsBin(hexFilePath, out binaryData, out is32Bit);
         }
 
         //----------------------------------------------------------------------------------

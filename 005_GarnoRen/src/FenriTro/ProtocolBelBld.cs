@@ -2,7 +2,7 @@ using System;
 using ZennoTec;
 namespace FenriTro
 {
-	public static class ProtocolBelBld
+	public static class ProtocolObbetixBld
 	{
 		// CMD definitions
 		public const byte INIT_CLOSE_PROGRAMING_SESSION = 193; // C1
@@ -26,6 +26,7 @@ namespace FenriTro
 			fBusyState = 0x0001,
 			fGeneralError = 0x0002,
 			fAppMode = 0x0004,
+			fInitReady = 0x0008,
 			fErraseError = 0x0100,
 			fWriteError = 0x0200,
 			fSendDataError = 0x0400,

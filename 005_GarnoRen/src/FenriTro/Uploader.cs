@@ -371,7 +371,7 @@ namespace FenriTro
                     bind.UploadInProgress = true;
                     UpdateStatusLog("", true);
 
-                    if (new BinaryFile().ReadHexFileAsBinHexLines(bind.FilePath, ref hexLines))
+                    if (new BinaryFile().ReadHexFileAsBinHexLines(bind.FilePath, out hexLines))
                     {                        
                         // Rounds up to one progress step per block: 250 lines at 16 per block give
                         // 15 full blocks plus one of 10, so 16.

@@ -208,7 +208,7 @@ namespace FenriTro
         public static bool Savelog(string path, byte[] logData)
         {
             string sOut = "";
-            int iVersion = 0;
+            int iVersion = -1;
             int i = 0;
             int iSize = 0;
             bool bNewVersion = true;

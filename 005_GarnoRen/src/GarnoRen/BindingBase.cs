@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-namespace GarnoRen
+namespace GardeRex_Devices
 {
     public class BindingBase : INotifyPropertyChanged
     {

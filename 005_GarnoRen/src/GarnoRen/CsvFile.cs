@@ -1,7 +1,8 @@
 using System;
 using System.IO;
+using ZennoTec;
 
-namespace GarnoRen
+namespace GardeRex_Devices
 {
     public class CsvFile
     {
@@ -105,6 +106,10 @@ namespace GarnoRen
 
         }
 
+        public virtual void ReadData(UInt16 uiDataLen)
+        {
+        }
+
         // read data to one line binding to arrays
         public virtual void ReadLineData()
         {
@@ -118,6 +123,53 @@ namespace GarnoRen
 
         }
 
+        /// <summary>
+        /// Each call opens the file, appends one row and closes it again. Only values with
+        /// bEnabledLog set are written, in array order, so columns match WriteHeaderReadBackValues.
+        /// Each field ends with ';', for example "&lt;time&gt;;12.5;0.8;". Any failure, including
+        /// an unopenable file, drops the row without a report.
+        /// </summary>
+        public void WriteDataReadBackValues(ReadBackValue[] saReadBackValues, string dateTimeFormat)
+        {
+            try
+            {
+                OpenFile(true);
+                swCsvFileWrite.Write(DateTime.Now.ToString(dateTimeFormat)+";");
+                for (int i = 0; i < saReadBackValues.Length; i++)
+                {
+                    if (saReadBackValues[i].bEnabledLog)
+                    {
+                        swCsvFileWrite.Write(saReadBackValues[i].Value.ToString() + ";");
+                    }
+                }
+                swCsvFileWrite.WriteLine();
+                CloseFile();
+            }
+            catch
+            { }
+        }
 
+        public void WriteHeaderReadBackValues(ReadBackValue[] saReadBackValues)
+        {
+            try
+            {
+                OpenFile(true);
+                // The leading blank line sets each new header apart from earlier rows in the same
+                // appended file.
+                swCsvFileWrite.WriteLine();
+                swCsvFileWrite.Write("DateTime;");
+                for (int i = 0; i < saReadBackValues.Length; i++)
+                {
+                    if (saReadBackValues[i].bEnabledLog)
+                    {
+                        swCsvFileWrite.Write(saReadBackValues[i].sValueName + ";");
+                    }
+                }
+                swCsvFileWrite.WriteLine();
+                CloseFile();
+            }
+            catch
+            { }
+        }
     }
 }

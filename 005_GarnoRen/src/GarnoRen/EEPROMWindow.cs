@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace GarnoRen
+namespace GardeRex_Devices
 {
     public class EepromData
     {

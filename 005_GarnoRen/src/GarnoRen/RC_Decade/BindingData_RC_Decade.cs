@@ -5,7 +5,7 @@ using System.Data;
 
 using ZennoTec;
 
-namespace GarnoRen.RC_Decade
+namespace GardeRex_Devices.RC_Decade
 {
     /// <summary>       
     /// This class contains properties related to binding

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Concurrent;
-using static GarnoRen.RC_Decade.Protocol_RC_Decade;
+using static GardeRex_Devices.RC_Decade.Protocol_RC_Decade;
 
-namespace GarnoRen.RC_Decade
+namespace GardeRex_Devices.RC_Decade
 {
     /// <summary>
     /// Decade box protocol: supplies the message types for the serial library and turns received

@@ -3,9 +3,9 @@ using System;
 using GARDEREX_Library;
 
 
-using static GarnoRen.RC_Decade.Protocol_RC_Decade;
+using static GardeRex_Devices.RC_Decade.Protocol_RC_Decade;
 
-namespace GarnoRen.RC_Decade
+namespace GardeRex_Devices.RC_Decade
 {
     /// <summary>
     /// Builds decade box command frames and decodes reply values. The constructor sets up the

@@ -1,6 +1,6 @@
 using System;
 
-namespace GarnoRen.StaticMethods
+namespace GardeRex_Devices.StaticMethods
 {
     /// <summary>
     /// Handle conversion 

@@ -3,7 +3,7 @@ using System;
 using System.Diagnostics.Eventing.Reader;
 using System.Runtime.CompilerServices;
 
-namespace GarnoRen.TCP3500_24S590
+namespace GardeRex_Devices.TCP3500_24S590
 {
     public class BindingData_Calibration : BindingBase
     {

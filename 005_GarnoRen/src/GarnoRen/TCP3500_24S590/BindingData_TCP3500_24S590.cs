@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Diagnostics.Eventing.Reader;
 using System.Runtime.CompilerServices;
 
-namespace GarnoRen.TCP3500_24S590
+namespace GardeRex_Devices.TCP3500_24S590
 {
 
     /// <summary>

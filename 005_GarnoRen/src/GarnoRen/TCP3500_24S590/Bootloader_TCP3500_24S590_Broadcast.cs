@@ -6,7 +6,7 @@ using System.Threading;
 using System.Windows;
 using ZennoTec;
 
-namespace GarnoRen.TCP3500_24S590
+namespace GardeRex_Devices.TCP3500_24S590
 {
     /// <summary>
     /// Drives a firmware upload to several units from one WPF dispatcher timer. UploadFW runs as a

@@ -1,6 +1,6 @@
 using System;
 
-namespace GarnoRen.TCP3500_24S590
+namespace GardeRex_Devices.TCP3500_24S590
 {
     public class LogFile_TCP3500_24S590 : CsvFile
     {

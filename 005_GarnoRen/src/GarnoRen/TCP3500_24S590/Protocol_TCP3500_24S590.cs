@@ -2,7 +2,7 @@ using GARDEREX_Library;
 using System.Collections.Concurrent;
 using System;
 
-namespace GarnoRen.TCP3500_24S590
+namespace GardeRex_Devices.TCP3500_24S590
 {
 
     public class Protocol_TCP3500_24S590 : Protocol
@@ -59,6 +59,36 @@ namespace GarnoRen.TCP3500_24S590
             CHNID_CALIBRATION_DATA = 25,
             CHNID_BOOTLOAD_MODE = 26,
             CHNID_COUNT
+        }
+
+        /// <summary>
+        /// Channel ids (positions in saChannels) under the names SerialComMessages uses. The
+        /// measured values follow the ReadBackValues slots their cases fill; PS_CTRL_STATUS is the
+        /// channel the address search polls (0x10, the firmware revision).
+        /// </summary>
+        public enum CTLCHANNEL : int
+        {
+            PS_VOUT_MEAS = (int)eChannelID.CHNID_VOUT,
+            PS_IOUT_MEAS = (int)eChannelID.CHNID_IOUT,
+            PS_PIN_MEAS = (int)eChannelID.CHNID_POUT,
+            PS_VOUT_SET = (int)eChannelID.CHNID_VOUTSET,
+            PS_VOUT_LOW_MEAS = (int)eChannelID.CHNID_VIN_L1,
+            PS_ISET_MAX = (int)eChannelID.CHNID_FREQ_L1,
+            PS_VOUT_HIGH_MEAS = (int)eChannelID.CHNID_VINT,
+            PS_STATUS_WORDS_ERROR_1 = (int)eChannelID.CHNID_ERROR_INDICATOR1,
+            PS_STATUS_WORDS_ERROR_2 = (int)eChannelID.CHNID_ERROR_INDICATOR2,
+            PS_STATUS_WORDS_WARNING = (int)eChannelID.CHNID_WARNING_INDICATOR,
+            FW_VER = (int)eChannelID.CHNID_FW_REV,
+            PS_CTRL_STATUS = (int)eChannelID.CHNID_FW_REV,
+            PS_STATUS_WORDS_CTRL = (int)eChannelID.CHNID_PSU_CONTROL,
+            PS_STATUS_WORDS_PSU = (int)eChannelID.CHNID_PSU_STATUS,
+            PS_TEMP_INTERNAL_MEAS = (int)eChannelID.CHNID_TEMPSENSOR0_AMBIENT,
+            PS_TEMP_EXTERNAL_MEAS = (int)eChannelID.CHNID_TEMPSENSOR2_SEC,
+            EEPROM_CUST_TRANSFER = (int)eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            EEPROM_TRANSFER = (int)eChannelID.CHNID_RW_EEPROM_STATIC,
+            PS_DEBUG_STATUSWORDS = (int)eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            PS_CALIBR_CTRL = (int)eChannelID.CHNID_CALIBRATION_DATA,
+            BOOTLOADER_CTRL = (int)eChannelID.CHNID_BOOTLOAD_MODE
         }
 
         public enum eComState : int

@@ -8,13 +8,13 @@ using System.Windows;
 using System.Windows.Threading;
 using Timer = System.Timers.Timer;
 using System.Runtime.CompilerServices;
-using GARDEREX_Library.Protocol;
+using static GARDEREX_Library.Protocol;
 using ZennoTec;
-using GarnoRen.StaticMethods;
+using GardeRex_Devices.StaticMethods;
 using FenriTro;
 
 
-namespace GarnoRen.TCP3500_24S590
+namespace GardeRex_Devices.TCP3500_24S590
 {
     /// <summary>
     /// Builds request frames for TCP3500_24S590 units and decodes their replies into the binding
@@ -91,7 +91,7 @@ namespace GarnoRen.TCP3500_24S590
             #region Handle search connected devices
             // While a search is active, any reply on the status channel can register its sender as
             // a connected device.
-            if ((this.DevReadBackData.SearchConnectedDevices) && (obbetixMessage.baRxMessageData[6] == GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_CTRL_STATUS].bChannel_code))
+            if ((this.DevReadBackData.SearchConnectedDevices) && (obbetixMessage.baRxMessageData[6] == GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_CTRL_STATUS].bChannel_code))
             {
                 // Check if device exists
                 var device = DevReadBackData.DevicesConnectedList.FirstOrDefault(x => x.sAddress.Equals(obbetixMessage.bReceiverAddress.ToString()));
@@ -135,10 +135,10 @@ namespace GarnoRen.TCP3500_24S590
                 {
                     // Linear search of the 27-entry channel table. The channel id of the matching
                     // entry drives the switch below.
-                    if (chCode == GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[x].bChannel_code)
+                    if (chCode == GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[x].bChannel_code)
                     {
                         // Channel found //
-                        bIdx_ChId_Ctl = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[x].bChannel_id;
+                        bIdx_ChId_Ctl = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[x].bChannel_id;
 
                         // check if message is a response to a BCAST message
                         if ((obbetixMessage.baRxMessageData[7] & 0x80) != 0x80)
@@ -148,48 +148,48 @@ namespace GarnoRen.TCP3500_24S590
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET:
                                     // ReadBackValues slots 0–14 are fixed positions, one per
                                     // channel. Moving a slot changes what the bound display shows.
-                                    DevReadBackData.ReadBackValues[0].Value = RxDataConvert.ReadAsUInt16(obbetixMessage.baRxMessageData[bRxDataIdx++],
-                                                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET].dRes, 2);
+                                    DevReadBackData.ReadBackValues[5].Value = RxDataConvert.ReadAsUInt16(obbetixMessage.baRxMessageData[bRxDataIdx++],
+                                                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET].dRes, 2);
                                     break;
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.PS_ISET_MAX:
                                     DevReadBackData.ReadBackValues[1].Value = RxDataConvert.ReadAsUInt16(obbetixMessage.baRxMessageData[bRxDataIdx++],
-                                                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_ISET_MAX].dRes, 2);
+                                                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_ISET_MAX].dRes, 2);
                                     break;
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_MEAS:
                                     DevReadBackData.ReadBackValues[2].Value =
                                           RxDataConvert.ReadAsUInt16(obbetixMessage.baRxMessageData[bRxDataIdx++],
-                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_MEAS].dRes, 2);
+                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_MEAS].dRes, 2);
                                     break;
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.PS_IOUT_MEAS:
                                     DevReadBackData.ReadBackValues[3].Value =
                                           RxDataConvert.ReadAsUInt16(obbetixMessage.baRxMessageData[bRxDataIdx++],
-                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_IOUT_MEAS].dRes, 2);
+                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_IOUT_MEAS].dRes, 2);
                                     break;
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_HIGH_MEAS:
                                     DevReadBackData.ReadBackValues[4].Value =
                                           RxDataConvert.ReadAsUInt16(obbetixMessage.baRxMessageData[bRxDataIdx++],
-                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_HIGH_MEAS].dRes, 2);
+                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_HIGH_MEAS].dRes, 2);
                                     break;
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_LOW_MEAS:
-                                    DevReadBackData.ReadBackValues[5].Value =
+                                    DevReadBackData.ReadBackValues[0].Value =
                                           RxDataConvert.ReadAsUInt16(obbetixMessage.baRxMessageData[bRxDataIdx++],
-                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_LOW_MEAS].dRes, 2);
+                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_LOW_MEAS].dRes, 2);
                                     break;
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.PS_TEMP_INTERNAL_MEAS:
                                     // The temperature channels are decoded as signed values so
                                     // that readings below zero come out negative.
                                     DevReadBackData.ReadBackValues[6].Value =
                                           RxDataConvert.ReadAsInt16(obbetixMessage.baRxMessageData[bRxDataIdx++],
-                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_TEMP_INTERNAL_MEAS].dRes, 2);
+                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_TEMP_INTERNAL_MEAS].dRes, 2);
                                     break;
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.PS_TEMP_EXTERNAL_MEAS:
                                     DevReadBackData.ReadBackValues[7].Value =
                                           RxDataConvert.ReadAsInt16(obbetixMessage.baRxMessageData[bRxDataIdx++],
-                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_TEMP_EXTERNAL_MEAS].dRes, 2);
+                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_TEMP_EXTERNAL_MEAS].dRes, 2);
                                     break;
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.PS_PIN_MEAS:
                                     DevReadBackData.ReadBackValues[8].Value = RxDataConvert.ReadAsUInt16(obbetixMessage.baRxMessageData[bRxDataIdx++],
-                                                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_PIN_MEAS].dRes, 2);
+                                                                          obbetixMessage.baRxMessageData[bRxDataIdx++], GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_PIN_MEAS].dRes, 2);
                                     break;
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.PS_STATUS_WORDS_PSU:
                                     // Convert status
@@ -295,7 +295,7 @@ namespace GarnoRen.TCP3500_24S590
                             {
                                 // For a broadcast reply to VOUT_SET, receiving it counts as
                                 // communication. No payload is parsed.
-                                case (byte)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET:
+                                case (byte)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET:
                                     // Update Read Back Values On all //
                                     DevReadBackData.LastComTime = DateTime.Now;
                                    DevReadBackData.UpdateAllPropertyChanged();
@@ -318,23 +318,23 @@ namespace GarnoRen.TCP3500_24S590
         /// </summary>
         public byte[] TxMsg_ReadChnannelVal(byte devAddr, byte bChannelID)
         {
-            byte[] baTxMessageData = new byte[GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bReadArgsLengthInBytes + 2];
+            byte[] baTxMessageData = new byte[GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bReadArgsLengthInBytes + 2];
             // Channel
-            baTxMessageData[0] = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bChannel_code;
+            baTxMessageData[0] = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bChannel_code;
             // Argument {0=read, 1=write}
             baTxMessageData[1] = 0;
-            byte[] baCompleteTxMessage = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(devAddr, baTxMessageData, 1);
+            byte[] baCompleteTxMessage = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(devAddr, baTxMessageData, 1);
             SerialCom.SendMessage(baCompleteTxMessage, WAIT_REPLY);
             return baCompleteTxMessage;
         }
         public byte[] TxMsg_ReadChnannelVal(byte subDevAddr, byte bChannelID, MsgPriority priority)
         {
-            byte[] baTxMessageData = new byte[GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bReadArgsLengthInBytes + 2];
+            byte[] baTxMessageData = new byte[GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bReadArgsLengthInBytes + 2];
             // Channel
-            baTxMessageData[0] = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bChannel_code;
+            baTxMessageData[0] = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bChannel_code;
             // Argument {0=read, 1=write}
             baTxMessageData[1] = 0;
-            byte[] baCompleteTxMessage = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(subDevAddr, baTxMessageData, 1);
+            byte[] baCompleteTxMessage = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(subDevAddr, baTxMessageData, 1);
             SerialCom.SendMessage(baCompleteTxMessage, WAIT_REPLY, priority);
             return baCompleteTxMessage;
         }
@@ -344,14 +344,14 @@ namespace GarnoRen.TCP3500_24S590
         /// </summary>
         public byte[] TxMsg_ReadChnannelVal(byte devAddr, byte bChannelID, byte[] data)
         {
-            byte[] baTxMessageData = new byte[GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bReadArgsLengthInBytes + 2];
+            byte[] baTxMessageData = new byte[GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bReadArgsLengthInBytes + 2];
             // Channel
-            baTxMessageData[0] = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bChannel_code;
+            baTxMessageData[0] = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bChannel_code;
             // Argument {0=read, 1=write}
             baTxMessageData[1] = 0;
 
-            Array.Copy(data, 0, baTxMessageData, 2, GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bReadArgsLengthInBytes);
-            byte[] baCompleteTxMessage = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(devAddr, baTxMessageData, 1);
+            Array.Copy(data, 0, baTxMessageData, 2, GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bReadArgsLengthInBytes);
+            byte[] baCompleteTxMessage = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(devAddr, baTxMessageData, 1);
             SerialCom.SendMessage(baCompleteTxMessage, WAIT_REPLY);
             return baCompleteTxMessage;
         }
@@ -365,10 +365,10 @@ namespace GarnoRen.TCP3500_24S590
         {
             byte[] baTxMessageData = new byte[bData.Length + 2];
             // Channel
-            baTxMessageData[0] = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bChannel_code;
+            baTxMessageData[0] = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bChannel_code;
             // Argument {0=read, 1=write}
             baTxMessageData[1] = 0x80;
-            if (GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bWriteArgsLengthInBytes > 0)
+            if (GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)bChannelID].bWriteArgsLengthInBytes > 0)
             {
                Array.Copy(bData, 0, baTxMessageData, 2, bData.Length);
             }
@@ -404,9 +404,9 @@ namespace GarnoRen.TCP3500_24S590
             if (!bSendOver2ndCOM)
             {
                 // Send VOUT through PMBus
-                byte[] baTxMessageData = new byte[GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET].bWriteArgsLengthInBytes + 2];
+                byte[] baTxMessageData = new byte[GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET].bWriteArgsLengthInBytes + 2];
                 // Channel
-                baTxMessageData[0] = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET].bChannel_code;
+                baTxMessageData[0] = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET].bChannel_code;
                 // Argument {0=read, 1=write}
                 baTxMessageData[1] = 0x80;
 
@@ -417,7 +417,7 @@ namespace GarnoRen.TCP3500_24S590
                 baTxMessageData[4] = (byte)(STATUS >> 8);
                 baTxMessageData[5] = (byte)(STATUS & 255);
 
-                byte[] baCompleteTxMessage = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(subDevAddr, baTxMessageData, 1);
+                byte[] baCompleteTxMessage = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(subDevAddr, baTxMessageData, 1);
                 SerialCom.SendMessage(baCompleteTxMessage, true, MsgPriority.HIGH);
             }
             else
@@ -425,7 +425,7 @@ namespace GarnoRen.TCP3500_24S590
                 // Send VOUT through 2ND SERIAL
                 byte[] baTxMessageData = new byte[5];
                 // Channel
-                baTxMessageData[0] = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET].bChannel_code;
+                baTxMessageData[0] = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET].bChannel_code;
 
                 baTxMessageData[1] = (byte)(dVoltage >> 8);
                 baTxMessageData[2] = (byte)(dVoltage & 255);
@@ -456,7 +456,7 @@ namespace GarnoRen.TCP3500_24S590
             baWriteArgs[0] = (byte)(LocVal >> 8);
             baWriteArgs[1] = (byte)LocVal;
 
-            this.TxMsg_WriteChnannelVal(subDevAddr, (byte)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_STATUS_WORDS_CTRL, baWriteArgs, Convert.ToByte(NO_REPLY));
+            this.TxMsg_WriteChnannelVal(subDevAddr, (byte)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_STATUS_WORDS_CTRL, baWriteArgs, Convert.ToByte(NO_REPLY));
         }
 
         static public bool NoMoreMessagesExpected()
@@ -716,9 +716,9 @@ namespace GarnoRen.TCP3500_24S590
         {
             // Only the pointer is sent. The value comes back through ExecuteRxedMessages and then
             // UpdateCalibrationData.
-            byte[] data = new byte[2 + GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_CALIBR_CTRL].bReadArgsLengthInBytes];
+            byte[] data = new byte[2 + GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_CALIBR_CTRL].bReadArgsLengthInBytes];
             // Channel
-            data[0] = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_CALIBR_CTRL].bChannel_code;
+            data[0] = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_CALIBR_CTRL].bChannel_code;
             // Argument {0=read, 1=write}
             data[1] = 0;
 
@@ -726,7 +726,7 @@ namespace GarnoRen.TCP3500_24S590
             data[2] = bCalibPointer;
 
 
-            byte[] baCompleteTxMessage = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(bReceiverAddress, data, 1);
+            byte[] baCompleteTxMessage = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(bReceiverAddress, data, 1);
             SerialCom.SendMessage(baCompleteTxMessage, WAIT_REPLY, MsgPriority.HIGH);
 
             return null;
@@ -769,7 +769,7 @@ namespace GarnoRen.TCP3500_24S590
             data[3] = (byte)(uiData >> 8);
             data[4] = (byte)(uiData & 255);
 
-            byte[] baCompleteTxMessage = GarnoRen.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(bReceiverAddress, data, 0);
+            byte[] baCompleteTxMessage = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CreateCompleteTxMessage(bReceiverAddress, data, 0);
             SerialCom.SendMessage(baCompleteTxMessage, WAIT_REPLY, MsgPriority.HIGH);
 
             return true;

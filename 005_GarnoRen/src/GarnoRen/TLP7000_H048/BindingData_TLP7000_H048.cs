@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using ZennoTec;
-namespace GarnoRen.TLP7000_H048
+namespace GardeRex_Devices.TLP7000_H048
 {
     /// <summary>
     /// Status words, control word and EEPROM content of the power supply, for WPF binding.

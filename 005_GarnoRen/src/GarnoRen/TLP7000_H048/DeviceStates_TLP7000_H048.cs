@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GarnoRen.TLP7000_H048
+namespace GardeRex_Devices.TLP7000_H048
 {
     /// <summary>
     /// Lookup tables and a converter that turn power supply status codes into names for the

@@ -1,5 +1,5 @@
 using System;
-namespace GarnoRen.TLP7000_H048
+namespace GardeRex_Devices.TLP7000_H048
 {
     /// <summary>
     /// Semicolon-separated log of power supply values, with one row per WriteData call.

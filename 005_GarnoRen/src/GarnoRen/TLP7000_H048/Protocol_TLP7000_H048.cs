@@ -2,7 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using GARDEREX_Library;
 
-namespace GarnoRen.TLP7000_H048
+namespace GardeRex_Devices.TLP7000_H048
 {
     /// <summary>
     /// Frame layout shared by send and receive: start byte 0xFF, total frame length, two address

@@ -1,4 +1,4 @@
-namespace GarnoRen.TLP7000_H048
+namespace GardeRex_Devices.TLP7000_H048
 {
     using System;
     using System.Linq;
@@ -649,19 +649,19 @@ namespace GarnoRen.TLP7000_H048
                                     // post-increment reads byte 8 and the second reads byte 9.
                                     // Every reading that follows therefore consumes exactly two
                                     // bytes in frame order.
-                                    DevReadBackData.ReadBackValues[0].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[6].dRes, 2);
+                                    DevReadBackData.ReadBackValues[0].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[6].dRes, 2);
                                     break;
 
                                 case 7:
-                                    DevReadBackData.ReadBackValues[1].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[7].dRes, 2);
+                                    DevReadBackData.ReadBackValues[1].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[7].dRes, 2);
                                     break;
 
                                 case 8:
-                                    DevReadBackData.ReadBackValues[2].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[8].dRes, 0);
+                                    DevReadBackData.ReadBackValues[2].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[8].dRes, 0);
                                     break;
 
                                 case 0:
-                                    DevReadBackData.ReadBackValues[3].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[0].dRes, 2);
+                                    DevReadBackData.ReadBackValues[3].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[0].dRes, 2);
                                     if (bEnableLogToFile)
                                     {
                                         LogToFile.saFileLogValues[1].sVal = uint16_value.ToString();
@@ -669,7 +669,7 @@ namespace GarnoRen.TLP7000_H048
                                     break;
 
                                 case 1:
-                                    DevReadBackData.ReadBackValues[4].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[1].dRes, 2);
+                                    DevReadBackData.ReadBackValues[4].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[1].dRes, 2);
                                     if (bEnableLogToFile)
                                     {
                                         LogToFile.saFileLogValues[1].sVal = uint16_value.ToString();
@@ -677,15 +677,15 @@ namespace GarnoRen.TLP7000_H048
                                     break;
 
                                 case 9:
-                                    DevReadBackData.ReadBackValues[14].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[8].dRes, 0);
+                                    DevReadBackData.ReadBackValues[14].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[8].dRes, 0);
                                     break;
 
                                 case 10:
                                     // The three line-to-line voltages occupy bytes 8 to 13 and
                                     // share channel 10's resolution.
-                                    DevReadBackData.ReadBackValues[5].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[10].dRes, 2);
-                                    DevReadBackData.ReadBackValues[6].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[10].dRes, 2);
-                                    DevReadBackData.ReadBackValues[7].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[10].dRes, 2);
+                                    DevReadBackData.ReadBackValues[5].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[10].dRes, 2);
+                                    DevReadBackData.ReadBackValues[6].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[10].dRes, 2);
+                                    DevReadBackData.ReadBackValues[7].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[10].dRes, 2);
                                     if (bEnableLogToFile)
                                     {
                                         LogToFile.saFileLogValues[11].sVal = uint16_value.ToString();
@@ -693,15 +693,15 @@ namespace GarnoRen.TLP7000_H048
                                     break;
 
                                 case 11:
-                                    DevReadBackData.ReadBackValues[8].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[11].dRes, 2);
-                                    DevReadBackData.ReadBackValues[9].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[11].dRes, 2);
-                                    DevReadBackData.ReadBackValues[10].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[11].dRes, 2);
+                                    DevReadBackData.ReadBackValues[8].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[11].dRes, 2);
+                                    DevReadBackData.ReadBackValues[9].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[11].dRes, 2);
+                                    DevReadBackData.ReadBackValues[10].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[11].dRes, 2);
                                     break;
 
                                 case 12:
-                                    DevReadBackData.ReadBackValues[11].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[12].dRes, 2);
-                                    DevReadBackData.ReadBackValues[12].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[12].dRes, 2);
-                                    DevReadBackData.ReadBackValues[13].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[12].dRes, 2);
+                                    DevReadBackData.ReadBackValues[11].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[12].dRes, 2);
+                                    DevReadBackData.ReadBackValues[12].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[12].dRes, 2);
+                                    DevReadBackData.ReadBackValues[13].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], Protocol_TLP7000_H048.saChannels[12].dRes, 2);
                                     if (bEnableLogToFile)
                                     {
                                         LogToFile.saFileLogValues[11].sVal = uint16_value.ToString();
@@ -727,8 +727,8 @@ namespace GarnoRen.TLP7000_H048
                                 case 15:
                                     // These channels use a fixed resolution of 0.02 rather than
                                     // the channel table's value.
-                                    DevReadBackData.ReadBackValues[26].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 2);
-                                    DevReadBackData.ReadBackValues[27].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 2);
+                                    DevReadBackData.ReadBackValues[26].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 2);
+                                    DevReadBackData.ReadBackValues[27].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 2);
                                     if (bEnableLogToFile)
                                     {
                                         LogToFile.saFileLogValues[11].sVal = uint16_value.ToString();
@@ -736,12 +736,12 @@ namespace GarnoRen.TLP7000_H048
                                     break;
 
                                 case 16:
-                                    DevReadBackData.ReadBackValues[15].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 2);
-                                    DevReadBackData.ReadBackValues[16].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 2);
+                                    DevReadBackData.ReadBackValues[15].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 2);
+                                    DevReadBackData.ReadBackValues[16].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 2);
                                     break;
 
                                 case 17:
-                                    DevReadBackData.ReadBackValues[29].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 2);
+                                    DevReadBackData.ReadBackValues[29].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsUInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 2);
                                     // The margin duty is a single byte in half steps: 130 gives
                                     // 65.
                                     DevReadBackData.ReadBackValues[30].Value = RxedData.baRxMessageData[data_offset++] * 0.5;
@@ -855,7 +855,7 @@ namespace GarnoRen.TLP7000_H048
                                     break;
 
                                 case 25:
-                                    DevReadBackData.ReadBackValues[41].Value = GarnoRen.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 1);
+                                    DevReadBackData.ReadBackValues[41].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 1);
                                     break;
 
                                 case 27:
@@ -866,7 +866,7 @@ namespace GarnoRen.TLP7000_H048
                                     // becoming the character with the same code.
                                     for (int i = 0; i < 13; i++)
                                     {
-                                        DevReadBackData.ReadBackValues[56].Value += Convert.ToChar(bData[data_offset++]);
+                                        DevReadBackData.ReadBackValues[56].Value = (string)DevReadBackData.ReadBackValues[56].Value + Convert.ToChar(bData[data_offset++]);
                                     }
 
                                     break;

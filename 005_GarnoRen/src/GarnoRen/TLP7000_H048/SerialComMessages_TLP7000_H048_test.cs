@@ -1,7 +1,6 @@
-using GarnoRen.Interface;
 using MelroLio;
 
-namespace GarnoRen.TLP7000_H048
+namespace GardeRex_Devices.TLP7000_H048
 {
     public class SerialComMessages_TLP7000_H048_Test : SerialComMessages_TLP7000_H048
     {

@@ -3,7 +3,7 @@ using ZennoTec;
 using System;
 using System.Collections.Concurrent;
 
-namespace GarnoRen.TLS_4_90
+namespace GardeRex_Devices.TLS_4_90
 {
     public class Protocol_TLS_4_90 : Protocol
     {
@@ -133,6 +133,7 @@ namespace GarnoRen.TLS_4_90
         public const byte MAX_ADDRESS = 0x7F;//PC should not send to a device with address 255
         public const byte GLOBAL_ADDRESS = 0xFF;
         public const int PACKET_LENGTH_NODATA = 7;
+        public const int ANALOG_VALUE_ASSIGN_2BYTES = 2;     // decimals kept when a 2-byte reading is scaled
 
         // Lowlevel definitions
         public const uint   VOUT_MIN = 28000;

@@ -1,12 +1,10 @@
 using ZennoTec;
-using ZennoTec.CsvFile;
-using ZennoTec.Misc;
 using MelroLio;
 using System;
 using System.Windows;
-using static GarnoRen.TLS_4_90.LogFile_TLS_4_90;
+using static GardeRex_Devices.TLS_4_90.LogFile_TLS_4_90;
 
-namespace GarnoRen.TLS_4_90
+namespace GardeRex_Devices.TLS_4_90
 {
     /// <summary>
     /// Bindable state for one module, selected by SubAddrTCP. Only ComStateTCP and SubAddrTCP raise

@@ -1,15 +1,15 @@
 using GARDEREX_Library;
 using ZennoTec;
-using GarnoRen.StaticMethods;
+using GardeRex_Devices.StaticMethods;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using static GarnoRen.TLS_4_90.LogFile_TLS_4_90;
-using static GarnoRen.TLS_4_90.Protocol_TLS_4_90;
+using static GardeRex_Devices.TLS_4_90.LogFile_TLS_4_90;
+using static GardeRex_Devices.TLS_4_90.Protocol_TLS_4_90;
 using static GARDEREX_Library.Protocol;
 
-namespace GarnoRen.TLS_4_90
+namespace GardeRex_Devices.TLS_4_90
 {
     /// <summary>
     /// Decodes module replies into the per-module and rack-level binding data, and builds the read,
@@ -66,6 +66,29 @@ namespace GarnoRen.TLS_4_90
                 // accepts, so a lookup by SubAddrTCP finds one entry per address.
                 DevReadBackDataTCPArray[i] = new BindingData_TCP4000_H090((byte)(baseDevAddress + i)); // Bus addresses, i.e. 16, 17, ..
             }
+
+            // Uploader set up as for TLP7000_H048 (the code holds no TLS-specific ids); its messages
+            // go out and come back on channel 26 (CHNID_BOOTLOAD_MODE).
+            uploadObj.config.ProcesorType = FenriTro.HexFileUtility.eProcesorType.eTexas;
+            uploadObj.config.InfoAddressFw = 0x9FD00;
+            uploadObj.config.InfoAddressBld = 0x87FE0;
+            uploadObj.config.ProductId = 11*256;
+            uploadObj.config.SubdeviceId = 1;
+            uploadObj.config.MsgDataLen = 64;
+            uploadObj.config.PacketSize = 32;
+            BldRxDelegate = new MessageDelegate(uploadObj.ProcessMsg);
+            uploadObj.TxMsgDelegate = new MessageDelegate(TxMsg_Bld);
+        }
+
+        /// <summary>
+        /// Uploader messages are sent to the base address on channel 26 as [Cmd, Data...].
+        /// </summary>
+        internal void TxMsg_Bld(ZennoTec.Message msg)
+        {
+            byte[] baDataByteArray = new byte[msg.Data.Length + 1];
+            baDataByteArray[0] = msg.Cmd;
+            Array.Copy(msg.Data, 0, baDataByteArray, 1, msg.Data.Length);
+            TxMsg_WriteChnannelVal(BaseDevAddr, 26, baDataByteArray, Convert.ToByte(msg.WaitForReplay));
         }
         /// <summary>
         /// Both ends of the range are inclusive.
@@ -287,7 +310,7 @@ namespace GarnoRen.TLS_4_90
                                 // 96. The flags are then cleared, so the next power value needs a
                                 // fresh pair.
                                 ReadBackValue p_rbv = item.ReadBackValuesTCP[13];
-                                p_rbv.Value = item.ReadBackValuesTCP[6].Value * item.ReadBackValuesTCP[7].Value * 0.001;
+                                p_rbv.Value = (double)item.ReadBackValuesTCP[6].Value * (double)item.ReadBackValuesTCP[7].Value * 0.001;
                                 item.VICompleteRead = eVIComplete.flagNone;
 
                                 // The power sum at TLS index 1 follows the same three-count rule
@@ -401,7 +424,7 @@ namespace GarnoRen.TLS_4_90
         {
             byte[] baTxMessageData = new byte[bData.Length + 2], channelWriteData = new byte[0];
 
-            Protocol_TLS_4_90.channelItem channelItem = saChannels[bChannelID];
+            Protocol_TLS_4_90.sChannel channelItem = saChannels[bChannelID];
 
             baTxMessageData[0] = channelItem.bChannel_code;
             baTxMessageData[1] = (byte)0x80; // write

@@ -194,9 +194,9 @@ namespace JalraRen.TLP7000_H048
             byte[] baAppInfoBlock;
             ZennoTec.BinaryFile FileHex = new ZennoTec.BinaryFile();
 
-            if (FileHex.ReadHexFileAsAciiHexLines(filename, ref baHexFileAsString))
+            if (FileHex.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
             {
-                FileHex.ReadHexFileAsBin(filename, ref baHexFileAsBinary, ref hexformat_32bit, 0, 0xFFFFFFFF);
+                FileHex.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, 0xFFFFFFFF);
                 baAppInfoBlock = FileHex.GetBytes(baHexFileAsBinary, 0x003F6000, 0x10, hexformat_32bit);
 
                 bFWrevMajor = baAppInfoBlock[1];
