@@ -1,8 +1,8 @@
 using GARDEREX_Library;
 using GardeRex_Devices.TLP7000_H048;
-using GARDEREX_Library.Protocol;
+using static GARDEREX_Library.Protocol;
 
-namespace RensaRia
+namespace GardeRex_API
 {
     /// <summary>
     /// a static class which encapsulates all API methods

@@ -1,10 +1,10 @@
 using GARDEREX_Library;
-using GARDEREX_Library.Protocol;
+using static GARDEREX_Library.Protocol;
 using GardeRex_Devices;
 using GardeRex_Devices.TCP3500_24S590;
 using System.IO.Ports;
 
-namespace RensaRia.Api_TCP3500_24S590
+namespace GardeRex_API.Api_TCP3500_24S590
 {
     /// <summary>
     /// Wraps one TCP3500_24S590 unit. Reads and writes go to devAddr, which _Init sets and
@@ -92,7 +92,7 @@ namespace RensaRia.Api_TCP3500_24S590
             try
             {
                 // Deinit function have to be explicitly called by application to disable serial communication
-                COM.connect();
+                COM.disconnect();
                 //Disable Serial Communication
                 SerialCom.EnableSerialCom(false);
 
@@ -125,7 +125,7 @@ namespace RensaRia.Api_TCP3500_24S590
         /// </summary>
         public void _TxMsg_Read_PSUStatus()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iPSUStatus);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_PSU_STATUS);
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace RensaRia.Api_TCP3500_24S590
 
         public void _TxMsg_Read_ErrorIndicator1()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iErrorIndicator1);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_ERROR_INDICATOR1);
         }
 
         public bool _GetFlag_ErrorIndicator1(Protocol_TCP3500_24S590.eStatusWords_ErrorIndicator1 value)
@@ -149,7 +149,7 @@ namespace RensaRia.Api_TCP3500_24S590
 
         public void _TxMsg_Read_ErrorIndicator2()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iErrorIndicator2);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_ERROR_INDICATOR2);
         }
 
         public bool _GetFlag_ErrorIndicator2(Protocol_TCP3500_24S590.eStatusWords_ErrorIndicator2 value)
@@ -159,7 +159,7 @@ namespace RensaRia.Api_TCP3500_24S590
 
         public void _TxMsg_Read_WarningIndicator()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iWarningIndicator);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_WARNING_INDICATOR);
         }
 
         public bool _GetFlag_WarningIndicator(Protocol_TCP3500_24S590.eStatusWords_WarningIndicator value)
@@ -169,7 +169,7 @@ namespace RensaRia.Api_TCP3500_24S590
 
         public void _TxMsg_Read_PSUControl()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iPSUControl);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_PSU_CONTROL);
         }
 
         public bool _GetFlag_PSUControl(Protocol_TCP3500_24S590.eStatusWords_PSUControl value)
@@ -183,52 +183,52 @@ namespace RensaRia.Api_TCP3500_24S590
         /// </summary>
         public void _TxMsg_Read_VIN_L1()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iVIN);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_VIN_L1);
         }
 
         public void _TxMsg_Read_FREQ_L1()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iFREQ);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_FREQ_L1);
         }
 
         public void _TxMsg_Read_VOUT()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iVOut);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_VOUT);
         }
 
         public void _TxMsg_Read_IOUT()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iIOut);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_IOUT);
         }
 
         public void _TxMsg_Read_VINT()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iVINT);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_VINT);
         }
 
         public void _TxMsg_Read_VREF()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iVREF);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_VOUTSET);
         }
 
         public void _TxMsg_Read_TempAmbient()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iTempAmbient);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_TEMPSENSOR0_AMBIENT);
         }
 
         public void _TxMsg_Read_TempSec()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iTempSec);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_TEMPSENSOR2_SEC);
         }
 
         public void _TxMsg_Read_POUT()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iPOut);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_POUT);
         }
 
         public void _TxMsg_Read_FW_Revision()
         {
-            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eReadbackValue.iFW_Revision);
+            SerialComRef.TxMsg_ReadChnannelVal(this.devAddr, (byte)Protocol_TCP3500_24S590.eChannelID.CHNID_FW_REV);
         }
 
         /// <summary>

@@ -1,10 +1,10 @@
 using System;
 
-using RensaRia;
+using GardeRex_API;
 using GardeRex_Devices.TLP7000_H048;
-using GARDEREX_Library.Protocol;
+using static GARDEREX_Library.Protocol;
 
-namespace RensaRia.Api_TLP7000_H048
+namespace GardeRex_API.Api_TLP7000_H048
 {
     /// <summary>
     /// a class representing TLP7000-H048 device

@@ -1,10 +1,10 @@
 using GARDEREX_Library;
-using GARDEREX_Library.Protocol;
+using static GARDEREX_Library.Protocol;
 using GardeRex_Devices;
 using GardeRex_Devices.TLS_4_90;
 using System.IO.Ports;
 
-namespace RensaRia.Api_TLS_4_90
+namespace GardeRex_API.Api_TLS_4_90
 {
     /// <summary>
     /// Wraps one TLS_4_90 unit; each sub-device is reached through its own SubAddrTCP, chosen by an
@@ -83,7 +83,7 @@ namespace RensaRia.Api_TLS_4_90
             try
             {
                 // Deinit function have to be explicitly called by application to disable serial communication
-                COM.connect();
+                COM.disconnect();
                 //Disable Serial Communication
                 SerialCom.EnableSerialCom(false);
 
@@ -124,7 +124,7 @@ namespace RensaRia.Api_TLS_4_90
         /// </summary>
         public void _TxMsg_Read_PSUStatus(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iPSUStatus);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_PSU_STATUS);
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace RensaRia.Api_TLS_4_90
 
         public void _TxMsg_Read_ErrorIndicator1(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iErrorIndicator1);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_ERROR_INDICATOR1);
         }
 
         public bool _GetFlag_ErrorIndicator1(Protocol_TLS_4_90.eSubDeviceTCP devTCPId, Protocol_TLS_4_90.eStatusWordsTCP_ErrorIndicator1 value)
@@ -148,7 +148,7 @@ namespace RensaRia.Api_TLS_4_90
 
         public void _TxMsg_Read_ErrorIndicator2(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iErrorIndicator2);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_ERROR_INDICATOR2);
         }
 
         public bool _GetFlag_ErrorIndicator2(Protocol_TLS_4_90.eSubDeviceTCP devTCPId, Protocol_TLS_4_90.eStatusWordsTCP_ErrorIndicator2 value)
@@ -158,7 +158,7 @@ namespace RensaRia.Api_TLS_4_90
 
         public void _TxMsg_Read_WarningIndicator(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iWarningIndicator);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_WARNING_INDICATOR);
         }
 
         public bool _GetFlag_WarningIndicator(Protocol_TLS_4_90.eSubDeviceTCP devTCPId, Protocol_TLS_4_90.eStatusWordsTCP_WarningIndicator value)
@@ -168,7 +168,7 @@ namespace RensaRia.Api_TLS_4_90
 
         public void _TxMsg_Read_PSUControl(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iPSUControl);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_PSU_CONTROL);
         }
 
         public bool _GetFlag_PSUControl(Protocol_TLS_4_90.eSubDeviceTCP devTCPId, Protocol_TLS_4_90.eStatusWordsTCP_PSUControl value)
@@ -182,67 +182,67 @@ namespace RensaRia.Api_TLS_4_90
         /// </summary>
         public void _TxMsg_Read_VIN_L1(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iVIN_L1);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_VIN_L1);
         }
 
         public void _TxMsg_Read_VIN_L2(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iVIN_L2);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_VIN_L2);
         }
 
         public void _TxMsg_Read_VIN_L3(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iVIN_L3);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_VIN_L3);
         }
 
         public void _TxMsg_Read_FREQ_L1(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iFREQ_L1);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_FREQ_L1);
         }
 
         public void _TxMsg_Read_FREQ_L2(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iFREQ_L2);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_FREQ_L2);
         }
 
         public void _TxMsg_Read_FREQ_L3(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iFREQ_L3);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_FREQ_L3);
         }
 
         public void _TxMsg_Read_VOUT(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iVOut);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_VOUT);
         }
 
         public void _TxMsg_Read_IOUT(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iIOut);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_IOUT);
         }
 
         public void _TxMsg_Read_VINT(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iVINT);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_VINT);
         }
 
         public void _TxMsg_Read_VREF(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iVREF);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_VOUTSET);
         }
 
         public void _TxMsg_Read_TempAmbient(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iTempAmbient);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_TEMPSENSOR0_AMBIENT);
         }
 
         public void _TxMsg_Read_TempSec(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iTempSec);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_TEMPSENSOR2_SEC);
         }
 
         public void _TxMsg_Read_POUT(Protocol_TLS_4_90.eSubDeviceTCP devTCPId)
         {
-            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eReadbackValueIdxTCP.iPOut);
+            SerialComRef.TxMsg_ReadChnannelVal(DevReadBackDataTCPArray[(byte)devTCPId].SubAddrTCP, (byte)Protocol_TLS_4_90.eChannelID.CHNID_POUT);
         }
 
         /// <summary>
