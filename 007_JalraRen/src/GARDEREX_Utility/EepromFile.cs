@@ -10,7 +10,7 @@ namespace GARDEREX_Utility
     /// Reads and writes EEPROM tables as semicolon-separated rows of seven columns, in the order of
     /// eFileEepromValueIdx.
     /// </summary>
-    public class EepromFile : GardeRex_Utility.CsvFile
+    public class EepromFile : CsvFile
     {
         #region file data storage and names
         public struct FileEepromValue

@@ -22,7 +22,8 @@ namespace JalraRen
         {
             Assembly execAssembly = Assembly.GetExecutingAssembly();
             string resourceName = args.Name.Substring(0, args.Name.IndexOf(',')) + ".dll";
-            string resource = execAssembly.GetManifestResourceNames().First(s => s.EndsWith(resourceName));
+            string resource = execAssembly.GetManifestResourceNames().FirstOrDefault(s => s.EndsWith(resourceName));
+            if (resource == null) return null; // not embedded: the normal load goes on
 
             using (System.IO.Stream stream = execAssembly.GetManifestResourceStream(resource))
             {

@@ -2,7 +2,6 @@ using System.IO.Ports;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Xml.Serialization;
-using SydaRel.Frontoffice;
 
 namespace JalraRen;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Controls;
 
-using GardeRex_Devices._309_CUI;
 
 namespace JalraRen
 {

@@ -4,7 +4,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Windows.Threading;
 using GARDEREX_Library;
-using GARDEREX_Library.Protocol;
+using static GARDEREX_Library.Protocol;
 using GardeRex_Devices;
 using System.Drawing;
 using System.Collections.ObjectModel;
@@ -32,7 +32,6 @@ using JalraRen.TLS_4_90;
 using JalraRen.TCP3500_24S590;
 using System.Reflection;
 using WelviNix;
-using System.Windows.Forms;
 using System.Windows;
 using ZennoTec;
 using System.Windows.Controls;
@@ -365,7 +364,7 @@ namespace JalraRen
                         DevList[bIdx].ucDevice.Uid = "PS" + bIdx;
                         break;
                     case "BPEU2509":
-                        dev = new BPEU2509.Device_BPEU2509(devType.sDevName, bIdx, bDevAddress);
+                        dev = new MELVIVEX.Device_BPEU2509(devType.sDevName, bIdx, bDevAddress);
                         dev.CallChangeAddress = new CallBusDelegate(InvokeUpperLevel);
                         dev.ID = bIdx;
                         DevList.Add(dev);

@@ -7,9 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using System.Windows.Media.TextFormatting;
 using System.Xml.Serialization;
-using GardeRex_Devices.Controllers;
 using GardeRex_API;
-using SydaRel.Frontoffice;
 using WelviNix;
 
 

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace JalraRen
 {
-    public static class License
+    public static partial class License
     {
         public enum eLicenseLevelIdx
         {

@@ -4,25 +4,21 @@ using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Messaging;
 using System.Security;
 using System.Text;
 using System.Windows;
-using SydaRel.Backoffice;
-using SydaRel.Frontoffice.InputClasses;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
-using GardeRex_Devices.Controllers;
 using GardeRex_API;
 using JalraRen.Services;
 using Binding = System.Windows.Data.Binding;
 
 namespace JalraRen;
 
-public static class License
+public static partial class License
 {
     private static readonly Version LICENSE_MIN_VERSION = new Version(1, 0);
     public static string user = "none";
@@ -97,7 +93,7 @@ public static class License
         byte[] plainText = br.ReadBytes((int) br.BaseStream.Length);
         br.Close();
 
-        EncDec(ref plainText);
+        try { EncDec(ref plainText); } catch { return false; } // no EncDec.dll: nothing decrypts, the file is refused
 
         string xmlString = Encoding.UTF8.GetString(plainText);
 

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using GARDEREX_Library;
-using GARDEREX_Library.Protocol;
+using static GARDEREX_Library.Protocol;
 using ZennoTec;
 
 namespace JalraRen

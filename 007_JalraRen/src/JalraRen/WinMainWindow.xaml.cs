@@ -609,7 +609,7 @@ namespace JalraRen
 
         private void cbCOMport_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            COMport.PortName = cbCOMport.Text;            
+            COMport.PortName = (string)cbCOMport.SelectedItem; // Text still holds the previous port here
         }
 
         /// <summary>
@@ -962,7 +962,8 @@ namespace JalraRen
 
         private void btnUpdates_Click(object sender, RoutedEventArgs e)
         {
-
+            // Starts TelreLio with the update found by CheckForUpdates; CloseAndUpdate then exits.
+            updater.StartInstall();
         }
     }
 }

@@ -14,7 +14,6 @@ using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Shapes;
 using System.Windows.Controls.DataVisualization.Charting;
-using GardeRex;
 
 namespace JalraRen
 {
@@ -169,7 +168,7 @@ namespace JalraRen
         {
             Reset.IsEnabled = false;
             bAddNewChart.IsEnabled = false;
-            foreach (Device_Template i in GardeRex_API.DeviceManager.DevList)
+            foreach (Device_Template i in DeviceManager.DevList)
             {
                 // Devices named "utility", in any letter case, are never offered for charting or
                 // for adding.
@@ -281,7 +280,7 @@ namespace JalraRen
             }
             else
             {
-                foreach (Device_Template i in GardeRex_API.DeviceManager.DevList)
+                foreach (Device_Template i in DeviceManager.DevList)
                 {
 
                     String[] n = cbTabMonitorChart1ShownDevices.SelectedItem.ToString().Split(']');

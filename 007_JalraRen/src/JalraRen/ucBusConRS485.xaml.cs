@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using static OBBETIX_Device.OBBETIX_Device;
 
 namespace JalraRen
 {

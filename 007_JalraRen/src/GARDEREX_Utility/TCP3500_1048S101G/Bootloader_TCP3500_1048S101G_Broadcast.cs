@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Controls;
 
-namespace GardeRex_Utility.TCP3500_1048S101G 
+namespace JalraRen.TCP3500_1048S101G 
 {
     /// <summary>
     /// Drives a firmware upload to several bus devices as a state machine stepped by tmrUpload.
@@ -134,7 +134,7 @@ namespace GardeRex_Utility.TCP3500_1048S101G
         /// Destination address for broadcast commands. It goes out as address 0, not as any device
         /// address.
         /// </summary>
-        public const ushort BLD_BROADCAST_GLOBAL_ADDRESS = 0x0000;
+        public const byte BLD_BROADCAST_GLOBAL_ADDRESS = 0x0000;
 
 
         public System.Windows.Threading.DispatcherTimer tmrUpload;

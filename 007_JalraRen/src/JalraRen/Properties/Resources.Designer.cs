@@ -120,6 +120,26 @@ namespace JalraRen.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
+        internal static System.Drawing.Bitmap dev_inv_08_12_24 {
+            get {
+                object obj = ResourceManager.GetObject("dev_inv_08_12_24", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap dev_melvivex {
+            get {
+                object obj = ResourceManager.GetObject("dev_melvivex", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
         internal static System.Drawing.Bitmap dev_PULSE_LOAD {
             get {
                 object obj = ResourceManager.GetObject("dev_PULSE_LOAD", resourceCulture);

@@ -10,9 +10,9 @@ namespace JalraRen.Services
         /// </summary>
         public static void ExtractResourceToFile(string resourceName, string filename)
         {
-            if (!System.IO.File.Exists(filename))
+            // An absent resource extracts nothing (GetManifestResourceStream would return null).
+            if (!System.IO.File.Exists(filename) && System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceInfo(resourceName) != null)
             {
-                // GetManifestResourceStream returns null for an unknown resource name.
                 using (Stream s = System.Reflection.Assembly.GetExecutingAssembly()
                     .GetManifestResourceStream(resourceName))
                 using (FileStream fs = new FileStream(filename, FileMode.Create))

@@ -756,7 +756,7 @@ namespace JalraRen.TCP3500_1024G
                     saDevData[i].eReplyStatus = eBldMsgStatus.eWaitForReply;
                 }
 
-                if (SerialCom_TCP3500_1024G.TxMsg_WriteBootloader(BLD_BROADCAST_GLOBAL_ADDRESS, uiBldCmd, uiPacketNumber, baPacketData, true))
+                if (SerialCom_TCP3500_1024G.TxMsg_WriteBootloader((byte)BLD_BROADCAST_GLOBAL_ADDRESS, uiBldCmd, uiPacketNumber, baPacketData, true))
                 {
                     // Replies to a broadcast get 1500 ms, which is longer than the 1000 ms given
                     // to a single-device command.

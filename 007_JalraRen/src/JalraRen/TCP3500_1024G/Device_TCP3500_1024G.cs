@@ -11,9 +11,6 @@ using System.Linq;
 using MelroLio;
 using GardeRex_API;
 using Microsoft.CSharp;
-using ZennoTec.FileAccess;
-using JalraRen.GardeRex_Devices;
-using GardeRex_API.Converter;
 #endregion
 
 namespace JalraRen.TCP3500_1024G

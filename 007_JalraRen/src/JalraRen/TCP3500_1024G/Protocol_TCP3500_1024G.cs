@@ -484,6 +484,39 @@ namespace JalraRen.TCP3500_1024G
         };
 
         /// <summary>
+        /// Channel names used by Device_TCP3500_1024G; each is the eChannelID of that channel, so
+        /// it is also its row in saChannels.
+        /// </summary>
+        public enum eChannelIdentifiers
+        {
+            en_out_voltage = eChannelID.CHNID_VOUT,
+            en_out_current = eChannelID.CHNID_IOUT,
+            en_pout = eChannelID.CHNID_POUT,
+            en_out_voltage_setpoint = eChannelID.CHNID_VOUTSET,
+            en_vin_l1 = eChannelID.CHNID_VIN_L1,
+            en_vin_l2 = eChannelID.CHNID_VIN_L2,
+            en_vin_l3 = eChannelID.CHNID_VIN_L3,
+            en_freq_l1_l2 = eChannelID.CHNID_FREQ_L1,
+            en_freq_l2_l3 = eChannelID.CHNID_FREQ_L2,
+            en_freq_l3_l1 = eChannelID.CHNID_FREQ_L3,
+            en_vint = eChannelID.CHNID_VINT,
+            en_error_indicator_1 = eChannelID.CHNID_ERROR_INDICATOR1,
+            en_error_indicator_2 = eChannelID.CHNID_ERROR_INDICATOR2,
+            en_warning_indicator = eChannelID.CHNID_WARNING_INDICATOR,
+            en_set_address = eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT,
+            en_firmware_version = eChannelID.CHNID_FW_REV,
+            en_control = eChannelID.CHNID_PSU_CONTROL,
+            en_status = eChannelID.CHNID_PSU_STATUS,
+            en_TAmb = eChannelID.CHNID_TEMPSENSOR0_AMBIENT,
+            en_T_sec = eChannelID.CHNID_TEMPSENSOR2_SEC,
+            en_read_eeprom = eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            en_write_eeprom = eChannelID.CHNID_RW_EEPROM_STATIC,
+            en_debug_status = eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            en_read_calibration_data = eChannelID.CHNID_CALIBRATION_DATA,
+            en_firmware_download = eChannelID.CHNID_BOOTLOAD_MODE
+        }
+
+        /// <summary>
         /// Members give the byte offset of each field within a frame. Data starts at offset 6,
         /// right after the header.
         /// </summary>

@@ -9,7 +9,6 @@ using System.Threading;
 
 using System.Windows.Controls.DataVisualization.Charting;
 using System.Collections.ObjectModel;
-using JalraRen.Core;
 
 namespace JalraRen.TCP3500_1048S101G
 {

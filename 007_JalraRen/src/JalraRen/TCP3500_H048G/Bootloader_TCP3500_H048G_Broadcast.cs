@@ -800,7 +800,7 @@ namespace JalraRen.TCP3500_H048G
 
                 // The command goes to the global address, so all bootloaders act on one frame, and
                 // the reply timeout is 1.5 s.
-                if (SerialCom_TCP3500_H048G.TxMsg_WriteBootloader(BLD_BROADCAST_GLOBAL_ADDRESS, uiBldCmd, uiPacketNumber, baPacketData, true))
+                if (SerialCom_TCP3500_H048G.TxMsg_WriteBootloader((byte)BLD_BROADCAST_GLOBAL_ADDRESS, uiBldCmd, uiPacketNumber, baPacketData, true))
                 {
                     BldTimeout(TMR_BLD_TIMEOUT_EN, 1500);
                     return true;

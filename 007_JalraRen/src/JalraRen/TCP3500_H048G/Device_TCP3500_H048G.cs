@@ -214,6 +214,12 @@ namespace JalraRen.TCP3500_H048G
         public const ushort DEV_EEPROM_PAGE_LENGTH_IN_BYTES = 32;
         #endregion 
 
+        private const byte QST_DATA = (byte)Protocol_TCP3500_H048G.eFrameData.PACKET_DATA_CHANNEL;     // channel code byte of a received frame
+        private const byte BOOTLOADER_CODE_MIN_HEX = Protocol_TCP3500_H048G.CMD_CODE_GET_EEPROM_DATA_CUSTOMER;   // 0xE6: first code of the EEPROM/calibration/debug/bootloader channels
+        private const byte CALIBR_POINTER_MAX = (byte)Protocol_TCP3500_H048G.eCalibConstID.CALIBID_COUNT;
+        private const byte CALIBR_POINTER_WRITE_2_EEPROM = (byte)Protocol_TCP3500_H048G.eCalibConstID.CALIBID_WRITE_TO_EEPROM;
+        private const byte CALIBR_POINTER_CALIBRATION_MODE_ENABL = 0xFE;
+
         public static Protocol_TCP3500_H048G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_H048G.RxMessage[DEV_TX_BUF_SIZE];
 
         public DispatcherTimer tmrRead = new DispatcherTimer();
@@ -381,7 +387,7 @@ namespace JalraRen.TCP3500_H048G
             // UpdateStatusWord.
             bOutputEnAllConnectedPS = !bOutputEnAllConnectedPS;
             SerialCom_TCP3500_H048G.TxMsg_SetOutputVoltage(bDevAddr, 0, bOutputEnAllConnectedPS, bClearErrorsAllConnectedPS, bEnable2ndCOM, NO_SAVE_VOUT_TO_EEPROM);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_19_STATUS_WORD, 0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_STATUS, 0);
         }
 
         /// <summary>
@@ -401,11 +407,11 @@ namespace JalraRen.TCP3500_H048G
             // The word is sent high byte first. Example: 0x8019 becomes {0x80, 0x19}.
             baData[0] = (byte)(uiControlWordFlags >> 8);
             baData[1] = (byte)(uiControlWordFlags & 0xFF);
-            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, baData, 1);
+            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, baData, 1);
             // This blocks the calling thread for 100 ms, so the readback request always follows
             // the write by at least that much.
             System.Threading.Thread.Sleep(100);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, uiControlWordFlags);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, uiControlWordFlags);
             return bStandByEn;
         }
 
@@ -422,9 +428,9 @@ namespace JalraRen.TCP3500_H048G
             uiControlWordFlags = CreateControlWord(NO_SAVE_VOUT_TO_EEPROM);
             baData[0] = (byte)(uiControlWordFlags >> 8);
             baData[1] = (byte)(uiControlWordFlags & 0xFF);
-            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, baData, 1);
+            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, baData, 1);
             System.Threading.Thread.Sleep(100);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, uiControlWordFlags);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, uiControlWordFlags);
             return bInhibitEn;
         }
 
@@ -445,9 +451,9 @@ namespace JalraRen.TCP3500_H048G
             uiControlWordFlags = CreateControlWord(NO_SAVE_VOUT_TO_EEPROM);
             baData[0] = (byte)(uiControlWordFlags >> 8);
             baData[1] = (byte)(uiControlWordFlags & 0xFF);
-            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, baData, 1);
+            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, baData, 1);
             System.Threading.Thread.Sleep(100);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, uiControlWordFlags);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, uiControlWordFlags);
             return this.b2PhaseEn;
         }
 
@@ -465,9 +471,9 @@ namespace JalraRen.TCP3500_H048G
             uiControlWordFlags = CreateControlWord(SAVE_VOUT_TO_EEPROM);
             baData[0] = (byte)(uiControlWordFlags >> 8);
             baData[1] = (byte)(uiControlWordFlags & 0xFF);
-            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, baData, 1);
+            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, baData, 1);
             System.Threading.Thread.Sleep(100);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, uiControlWordFlags);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, uiControlWordFlags);
             return true;
         }
 
@@ -486,9 +492,9 @@ namespace JalraRen.TCP3500_H048G
             uiControlWordFlags = CreateControlWord(false);
             baData[0] = (byte)(uiControlWordFlags >> 8);
             baData[1] = (byte)(uiControlWordFlags & 0xFF);
-            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, baData, 1);
+            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, baData, 1);
             System.Threading.Thread.Sleep(100);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, uiControlWordFlags);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, uiControlWordFlags);
             return bOVPEn;
         }
 
@@ -772,26 +778,26 @@ namespace JalraRen.TCP3500_H048G
             // This queues 19 requests per cycle. The replies arrive later and are applied one per
             // tick by ExecuteRxedMessages, so the receive ring can hold a full cycle only when it
             // is nearly empty.
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_4_VIN_L_14,            0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_5_VIN_L_25,            0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_6_VIN_L_36,            0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_7_FREQ_L14,            0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_8_FREQ_L25,            0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_9_FREQ_L36,            0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_0_VOUT,                0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_1_IOUT,                0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_2_POUT,                0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VIN_L1,            0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VIN_L2,            0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VIN_L3,            0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_FREQ_L1,            0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_FREQ_L2,            0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_FREQ_L3,            0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VOUT,                0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_IOUT,                0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_POUT,                0);
 
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_3_VREF,                0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_10_VINT,               0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_11_ERR_INDICATOR_1,    0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_12_ERR_INDICATOR_2,    0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_20_TAMB,               0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_21_TSEC,               0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_13_WARNING_INDICATOR,  0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD,  0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_19_STATUS_WORD,         0);
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_24_DEBUG_STATUS_WORD, 0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VOUTSET,                0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VINT,               0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_ERROR_INDICATOR1,    0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_ERROR_INDICATOR2,    0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_TEMPSENSOR0_AMBIENT,               0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_TEMPSENSOR2_SEC,               0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_WARNING_INDICATOR,  0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL,  0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_STATUS,         0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_DEBUG_STATUS_WORDS, 0);
         }
 
         public string ReadVout()
@@ -799,7 +805,7 @@ namespace JalraRen.TCP3500_H048G
             // If this runs on the dispatcher thread, the 10 ms drain timer cannot tick during the
             // sleep. The returned value is then the one stored before the call, unless
             // ExecuteRxedMessages is run afterwards, as ClearErrors does.
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_3_VREF, 0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VOUTSET, 0);
             System.Threading.Thread.Sleep(200);
             return DevReadBackData.uiVref;
         }
@@ -863,7 +869,7 @@ namespace JalraRen.TCP3500_H048G
             // The stored revision is emptied so a fresh reply can be told apart from a stale one.
             // The reply fills it only when no search is running.
             DevReadBackData.sFWrev = "";                                // Reset value
-            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_16_FW_REV, 0);
+            SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_FW_REV, 0);
         }
 
         public void SetAddressForGUI(byte bAddress)
@@ -896,7 +902,7 @@ namespace JalraRen.TCP3500_H048G
             byte[] baData = new byte[2];
             baData[0] = 0x33;
             baData[1] = 0x55;
-            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(0xFF, CHANNEL_15_RESET_ADDRESS, baData, 0);
+            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(0xFF, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_ADDRESS_RESET, baData, 0);
         }
 
         public void SetAddress(UInt16 uiPSAddr)
@@ -908,7 +914,7 @@ namespace JalraRen.TCP3500_H048G
             byte[] baData = new byte[2];
             baData[0] = 0x00;
             baData[1] = this.bDevAddr;
-            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(0xFF, CHANNEL_14_SET_ADDRESS, baData, 1);
+            SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(0xFF, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT, baData, 1);
         }
 
         public void ReadEeprom()
@@ -1107,12 +1113,12 @@ namespace JalraRen.TCP3500_H048G
             if (bCalibrationModeEnabled)
             {
                 SerialCom_TCP3500_H048G.TxMsg_WriteCalibrationData(bDevAddr, CALIBR_POINTER_CALIBRATION_MODE_ENABL, 0xAA55);      // Code to unlock calibr (0xAA) and to enable it or not (0x55) - in that mode all calibr DAC constants are set to default values for all channels
-                SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_24_DEBUG_STATUS_WORD, 0);
+                SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_DEBUG_STATUS_WORDS, 0);
             }
             else if (!bCalibrationModeEnabled)
             {
                 SerialCom_TCP3500_H048G.TxMsg_WriteCalibrationData(bDevAddr, CALIBR_POINTER_CALIBRATION_MODE_ENABL, 0);      // Code to lock calibr and to to normal operation
-                SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, CHANNEL_24_DEBUG_STATUS_WORD, 0);
+                SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_DEBUG_STATUS_WORDS, 0);
             }
 
             return bCalibrationModeEnabled;
@@ -1243,7 +1249,7 @@ namespace JalraRen.TCP3500_H048G
                     }
                     switch (bChannelId)
                     {
-                        case Protocol_TCP3500_H048G.CHANNEL_4_VIN_L_14_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VIN_L1:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eVinL12].uiVal = uiData;
@@ -1251,7 +1257,7 @@ namespace JalraRen.TCP3500_H048G
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[1].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_5_VIN_L_25_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VIN_L2:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eVinL23].uiVal = uiData;
@@ -1259,7 +1265,7 @@ namespace JalraRen.TCP3500_H048G
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[2].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_6_VIN_L_36_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VIN_L3:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eVinL31].uiVal = uiData;
@@ -1267,7 +1273,7 @@ namespace JalraRen.TCP3500_H048G
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[3].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_7_FREQ_L14_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_FREQ_L1:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eFreqL12].uiVal = uiData;
@@ -1275,7 +1281,7 @@ namespace JalraRen.TCP3500_H048G
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[4].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_8_FREQ_L25_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_FREQ_L2:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eFreqL23].uiVal = uiData;
@@ -1283,7 +1289,7 @@ namespace JalraRen.TCP3500_H048G
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[5].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_9_FREQ_L36_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_FREQ_L3:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eFreqL31].uiVal = uiData;
@@ -1291,33 +1297,33 @@ namespace JalraRen.TCP3500_H048G
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[6].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_0_VOUT_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VOUT:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);   
-                                dblData = (double)uiData / (double)Protocol_TCP3500_H048G.saChannels[Protocol_TCP3500_H048G.CHANNEL_0_VOUT_ID].uiUnit;  // VOUT in Volt
+                                dblData = (double)uiData / (double)Protocol_TCP3500_H048G.saChannels[(int)Protocol_TCP3500_H048G.eChannelID.CHNID_VOUT].uiUnit;  // VOUT in Volt
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eVout].uiVal = dblData;
                                 DevReadBackData.uiVout = dblData.ToString();
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[8].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_1_IOUT_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_IOUT:
                             {
-                                dblData = (double)SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData) / (double)Protocol_TCP3500_H048G.saChannels[Protocol_TCP3500_H048G.CHANNEL_1_IOUT_ID].uiUnit;  // IOUT in Ampers
+                                dblData = (double)SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData) / (double)Protocol_TCP3500_H048G.saChannels[(int)Protocol_TCP3500_H048G.eChannelID.CHNID_IOUT].uiUnit;  // IOUT in Ampers
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eIout].uiVal = dblData;
                                 DevReadBackData.uiIout = dblData.ToString();
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[9].sVal = dblData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_10_VINT_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VINT:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);   
-                                dblData = (double)uiData / (double)Protocol_TCP3500_H048G.saChannels[Protocol_TCP3500_H048G.CHANNEL_10_VINT_ID].uiUnit;  // VINT in Volt
+                                dblData = (double)uiData / (double)Protocol_TCP3500_H048G.saChannels[(int)Protocol_TCP3500_H048G.eChannelID.CHNID_VINT].uiUnit;  // VINT in Volt
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eVint].uiVal = uiData;
                                 DevReadBackData.uiVint = dblData.ToString();
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[11].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_2_POUT_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_POUT:
                             {
                                 
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    
@@ -1326,7 +1332,7 @@ namespace JalraRen.TCP3500_H048G
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[10].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_20_TAMB_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_TEMPSENSOR0_AMBIENT:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eTamb].uiVal = uiData;
@@ -1334,7 +1340,7 @@ namespace JalraRen.TCP3500_H048G
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[7].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_21_TSEC_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_TEMPSENSOR2_SEC:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    
                                 this.saMonitorReadBackValues[(int)eReadbackValueIdx.eTsec].uiVal = uiData;
@@ -1342,7 +1348,7 @@ namespace JalraRen.TCP3500_H048G
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[13].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_3_VREF_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_VOUTSET:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    
                                 // 0xFFFF replies are skipped, so the last valid Vref and its log
@@ -1355,35 +1361,35 @@ namespace JalraRen.TCP3500_H048G
                                 }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_11_ERR_INDICATOR_1_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_ERROR_INDICATOR1:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    
                                 DevReadBackData.uiErrorIndicator1 = uiData;
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[15].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_12_ERR_INDICATOR_2_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_ERROR_INDICATOR2:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    
                                 DevReadBackData.uiErrorIndicator2 = uiData;
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[16].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_13_WARNING_INDICATOR_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_WARNING_INDICATOR:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    
                                 DevReadBackData.uiWarningIndicator = uiData;
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[17].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_17_CONTROL_WORD_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    
                                 DevReadBackData.uiControlWord = uiData;
                                 if (bEnableLogToFile) { LogToFile.saFileLogValues[18].sVal = uiData.ToString(); }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_19_STATUS_WORD_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_STATUS:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    
                                 DevReadBackData.uiStatusWord = uiData;
@@ -1392,7 +1398,7 @@ namespace JalraRen.TCP3500_H048G
                                 UpdateStatusWord(uiStatusWord);
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_16_FW_REV_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_FW_REV:
                             {
                                 // The revision word is read low byte first, unlike the control
                                 // word, which is sent high byte first. Example: data bytes 0x05,
@@ -1414,7 +1420,7 @@ namespace JalraRen.TCP3500_H048G
                                 }
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_14_SET_ADDRESS_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT:
                             {
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);
                                 // Only a reply that echoes the address set by SetAddress keeps it.
@@ -1450,33 +1456,33 @@ namespace JalraRen.TCP3500_H048G
 
                     switch (bChannelId)
                     {
-                        case Protocol_TCP3500_H048G.CHANNEL_22_READ_EEPROM_DATA_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_RW_EEPROM_CUSTOM:
                             {
                                 ushort uiAddress;
                                 byte[] baDataRxed = SerialCom_TCP3500_H048G.RxMsg_ReadEepromData(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData, out uiAddress);
                                 AddEepromData(baDataRxed, uiAddress);
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_23_WRITE_EEPROM_DATA_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_RW_EEPROM_STATIC:
                             {
                                 ushort uiAddress;
                                 byte[] baDataRxed = SerialCom_TCP3500_H048G.RxMsg_ReadEepromData(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData, out uiAddress);
                                 AddEepromData(baDataRxed, uiAddress);
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_25_READ_AND_FRAM_WRITE_CALIBRATION_DATA_ID:
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_CALIBRATION_DATA:
                             {
                                 byte bCalibrPointer;
                                 uiData = SerialCom_TCP3500_H048G.RxMsg_ReadCalibrationData(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData, out bCalibrPointer);
                                 UpdateCalibrationData(uiData, bCalibrPointer);
                             }
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_24_DEBUG_STATUS_WORD_ID:        // Not received if 0x24 with no data
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_DEBUG_STATUS_WORDS:        // Not received if 0x24 with no data
                             {
                                 DevReadBackData.uiaDebugStatusWords = SerialCom_TCP3500_H048G.RxMsg_ReadDebugStatusWordValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);
                             }   
                             break;
-                        case Protocol_TCP3500_H048G.CHANNEL_26_FW_UPLOAD_ID:        // Fw update messages
+                        case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_BOOTLOAD_MODE:        // Fw update messages
                             {
                                 if ((Bootloader != null) || (BootloaderBroadcast != null))
                                 {
@@ -1600,7 +1606,7 @@ namespace JalraRen.TCP3500_H048G
             {
                 if (this.bAddressToSearch < 128)     // I2C address from 0 to 127 where 127 is broadcast
                 {
-                    SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(this.bAddressToSearch, CHANNEL_16_FW_REV, 0);    // Send message to read device FW rev from the current address. Device address 0 is not used for search as it is used to enable communication with device (power up) too!
+                    SerialCom_TCP3500_H048G.TxMsg_ReadChnannelVal(this.bAddressToSearch, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_FW_REV, 0);    // Send message to read device FW rev from the current address. Device address 0 is not used for search as it is used to enable communication with device (power up) too!
                     ++this.bAddressToSearch;
                     // bAddressToSearch has already been incremented, so the bar shows the next
                     // address. Example: after address 63 is sent, 64 * 100 / 127 = 50 %. After
@@ -1658,13 +1664,13 @@ namespace JalraRen.TCP3500_H048G
                     ucDeviceTCP.UpdateStatusLog("Device Address :" + DevReadBackData.DevicesConnectedList[i].sAddress, 1);
                     // Each list address must be a number from 0 to 255, or Convert.ToByte throws
                     // partway through the list.
-                    SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(Convert.ToByte(DevReadBackData.DevicesConnectedList[i].sAddress), CHANNEL_17_CONTROL_WORD, baData, 1);
+                    SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(Convert.ToByte(DevReadBackData.DevicesConnectedList[i].sAddress), (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, baData, 1);
                 }
             }
             else
             {
                 ucDeviceTCP.UpdateStatusLog("Device Address :" + bDevAddr.ToString(), 1);
-                SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, CHANNEL_17_CONTROL_WORD, baData, 1);
+                SerialCom_TCP3500_H048G.TxMsg_WriteChnannelVal(bDevAddr, (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_PSU_CONTROL, baData, 1);
             }
             ucDeviceTCP.UpdateStatusLog("Setting control word done", 1);
         }

@@ -10,6 +10,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using ZennoTec;
+using GARDEREX_Utility;
 
 namespace JalraRen.TLP7000_H048
 {
@@ -204,7 +205,7 @@ namespace JalraRen.TLP7000_H048
         /// </summary>
         public EepromFile eepromFile = new EepromFile();
 
-        public Api_TLP7000_H048.Api_TLP7000_H048 API_TLP7000_H048 = new Api_TLP7000_H048.Api_TLP7000_H048();
+        public GardeRex_API.Api_TLP7000_H048.Api_TLP7000_H048 API_TLP7000_H048 = new GardeRex_API.Api_TLP7000_H048.Api_TLP7000_H048();
 
         public UInt16 uiExtendedCANMsgEnabled = 0;
         public UInt16 uiCANBusSpeedSelection = 0;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Obbetix_PowerSupplySC;
 using System.Windows;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
@@ -178,6 +177,7 @@ namespace JalraRen.TLP7000_H048
         }
     }
 
+#if false // repeat of GardeRex_Devices.TLP7000_H048.LogFile_TLP7000_H048 (005, same members), which is built
     public class LogFile_TLP7000_H048 : CsvFile
     {
         public enum eFileLogValueIdx
@@ -286,4 +286,5 @@ namespace JalraRen.TLP7000_H048
             CloseFile();
         }
     }
+#endif
 }
