@@ -129,12 +129,12 @@ namespace WelviNix
         public void AddValueProcess(ChartUserControl chartUserControl, ChartData chartData, List<object> devices)
         {
             double value;
-            // One Ref instance is shared by every RefList entry added in this call, so all of them
-            // see the last matching ReadBackValue. Entries are keyed by SelectedValue, not by the
-            // series name.
+            // Series already linked are skipped, so only the series just added (named
+            // SelectedValue, not yet in ValueUsed) gets a RefList entry.
             Ref<ReadBackValue> rValue = new Ref<ReadBackValue>();
             foreach (var series in chartData.OC_ChartSeries)
             {
+                if (IsValueAssignedInThisChart(series.dependentLineName, chartUserControl)) continue;
                 // Line names are split on ':'. Part 1 is the value name and part 3, with "ID"
                 // removed, is compared to the device address, so a name needs at least four parts.
                 string[] names = series.dependentLineName.Split(':');
@@ -163,11 +163,12 @@ namespace WelviNix
         public void AddValueProcess(ChartUserControl chartUserControl, ChartData chartData, List<ReadBackValue> saReadBackBValues)
         {
             double value;
-            // As above, every entry added in this call shares this one Ref. Only the value name in
-            // part 1 decides a match here.
+            // As above, only the series just added is linked. Only the value name in part 1
+            // decides a match here.
             Ref<ReadBackValue> rValue = new Ref<ReadBackValue>();
             foreach (var series in chartData.OC_ChartSeries)
             {
+                if (IsValueAssignedInThisChart(series.dependentLineName, chartUserControl)) continue;
                 string[] names = series.dependentLineName.Split(':');
                 string addr = names[3].Replace("ID", string.Empty);
             
@@ -229,7 +230,7 @@ namespace WelviNix
                         }
                     }
                 }
-                else
+                else if (!IsValueAssignedInThisChart(series.dependentLineName, chartUserControl))
                 {
                     try
                     {
@@ -291,6 +292,7 @@ namespace WelviNix
                 psuUcControl.AdditionalData.OriginalColumn = (int)psuUcControl.GetValue(Grid.ColumnProperty);
 
                 psuUcControl.ChartDataReference.chartName = chartName;
+                psuUcControl.Name = chartName; // ChartManager finds its charts by this Name
 
                 psuUcControl.chartManager = this;
                 managedCharts.Add(psuUcControl);

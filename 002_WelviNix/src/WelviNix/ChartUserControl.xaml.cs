@@ -233,7 +233,6 @@ namespace WelviNix
             // When the window closes, W_Closed puts the control back into OwnerGrid.
             w.Closed += W_Closed;
 
-            w.BeginInit();
             w.Show();
             this.Width = w.Width;
             this.Height = w.Height;
@@ -298,6 +297,16 @@ namespace WelviNix
                     chartDataReference.OC_ChartSeries = new ObservableCollection<LineSeries_Data>();
                 }
 
+                //A value already on the chart is removed (the button reads "Remove")
+                if (this.AdditionalData.ValueUsed.Contains(val))
+                {
+                    this.AdditionalData.ValueUsed.Remove(val);
+                    RefList.RemoveAll(r => r.Key == val);
+                    ChartDataReference.OC_ChartSeries.Remove(ChartDataReference.OC_ChartSeries.First(s => s.dependentLineName == val));
+                    this.ThisChart.Series.Remove(this.ThisChart.Series.OfType<LineSeries>().First(s => (string)s.Title == val));
+                    return;
+                }
+
                 //Lets check if theres any series, and if not, add first one with default name
             if (ChartDataReference.OC_ChartSeries.Count == 0)
                 {
@@ -313,8 +322,8 @@ namespace WelviNix
                     //then, add line/series to the chart IN THIS CLASS...
                     if (this.AdditionalData.ValueUsed != null)
                     {
-                        // A series was just added for val. If val was already marked used, that
-                        // new series is removed again, which makes the button toggle.
+                        // Not reached: a val already marked used is removed at the top of this
+                        // method, before a series is added.
                         if (this.AdditionalData.ValueUsed.Contains((val)))
                         {
                             this.AdditionalData.ValueUsed.Remove(val);
