@@ -4,4 +4,7 @@ namespace SydaRel {
     /// changes the value of a flag by clicking on the indicator </summary>
     /// <remarks>ucFlagEventHandler : EventHandler</remarks>
     public delegate void ucFlagEventHandler(object sender, ucFlagEventArgs e);
+
+    /// <summary>Arguments of ucFlagEventHandler; it carries no data.</summary>
+    public class ucFlagEventArgs : System.EventArgs { }
 }

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using System.ComponentModel;
 using static SydaRel.ValidationText;
-using static SydaRel.Converters;
+using SydaRel.Converters;
 
 namespace SydaRel
 {

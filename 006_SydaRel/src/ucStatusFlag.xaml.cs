@@ -51,7 +51,7 @@ namespace SydaRel
             set { SetValue(BitIndexProperty, value); OnPropertyChanged("BitIndex"); }
         }
         public static readonly DependencyProperty BindingSourceProperty = DependencyProperty.Register(
-        "(BindingSource", typeof(string), typeof(ucStatusFlag), new PropertyMetadata(""));
+        "BindingSource", typeof(string), typeof(ucStatusFlag), new PropertyMetadata(""));
         public string BindingSource
         {
             get { return (string)GetValue(BindingSourceProperty); }
