@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 
-namespace GARDEREX_Utility
+namespace JalraRen
 {
     /// <summary>
     /// Reads and writes EEPROM tables as semicolon-separated rows of seven columns, in the order of

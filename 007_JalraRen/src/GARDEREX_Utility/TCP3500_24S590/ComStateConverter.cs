@@ -22,13 +22,13 @@ namespace GardeRex_Utility.TCP3500_24S590
             {
                 switch ((Protocol_TCP3500_24S590.eComState)value)
                 {
-                    case Protocol_TCP3500_24S590.eComState.NONE:
+                    case Protocol_TCP3500_24S590.eComState.None:
                         sComState = string.Empty;
                         break;
                     case Protocol_TCP3500_24S590.eComState.OK:
                         sComState = "OK";
                         break;
-                    case Protocol_TCP3500_24S590.eComState.KO:
+                    case Protocol_TCP3500_24S590.eComState.Error:
                         sComState = "Error";
                         break;
                 }

@@ -12,11 +12,9 @@ using GardeRex_Devices;
 using GardeRex_Devices.TCP3500_24S590;
 using GARDEREX_Library;
 using System.Globalization;
-using GardeRex_Utility.Properties;
-using GardeRex_Utility.Enums;
 
 
-namespace GardeRex_Utility.TCP3500_24S590
+namespace JalraRen.TCP3500_24S590
 {
     /// <summary>
     /// Interaction logic for ucDevice_TCP3500_24S590.xaml
@@ -43,15 +41,15 @@ namespace GardeRex_Utility.TCP3500_24S590
         /// from ReadBackValues at the same enum value.
         /// </summary>
         public Protocol_TCP3500_24S590.eReadbackValue[] ChartReadValues = {
-            Protocol_TCP3500_24S590.eReadbackValue.Value_Vin_L1    ,
-            Protocol_TCP3500_24S590.eReadbackValue.Value_FreqIn    ,
-            Protocol_TCP3500_24S590.eReadbackValue.Value_Vout      ,
-            Protocol_TCP3500_24S590.eReadbackValue.Value_Iout      ,
-            Protocol_TCP3500_24S590.eReadbackValue.Value_Vint      ,
-            Protocol_TCP3500_24S590.eReadbackValue.Value_Vref      ,
-            Protocol_TCP3500_24S590.eReadbackValue.Wert_Over_Temp  ,
-            Protocol_TCP3500_24S590.eReadbackValue.Wert_Over_Power ,
-            Protocol_TCP3500_24S590.eReadbackValue.Wert_EWW          };
+            Protocol_TCP3500_24S590.eReadbackValue.eVinL12    ,
+            Protocol_TCP3500_24S590.eReadbackValue.eFreqL12    ,
+            Protocol_TCP3500_24S590.eReadbackValue.eVout      ,
+            Protocol_TCP3500_24S590.eReadbackValue.eIout      ,
+            Protocol_TCP3500_24S590.eReadbackValue.eVint      ,
+            Protocol_TCP3500_24S590.eReadbackValue.eVref      ,
+            Protocol_TCP3500_24S590.eReadbackValue.eTamb  ,
+            Protocol_TCP3500_24S590.eReadbackValue.eTsec ,
+            Protocol_TCP3500_24S590.eReadbackValue.ePout          };
 
 
         /// <summary>
@@ -1706,7 +1704,7 @@ namespace GardeRex_Utility.TCP3500_24S590
         /// <summary>
         /// Appends to the upload log and scrolls to the end so the newest line stays visible.
         /// </summary>
-        public void UpdateStatusLog(String text, byte new_line)
+        public void UpdateStatusLog(String text, byte new_line = 1)
         {
             // Only the value 1 appends a line break; any other value leaves the text on the
             // current line.

@@ -1,4 +1,4 @@
-using GARDEREX_Library.Protocol;
+using static GARDEREX_Library.Protocol;
 using GardeRex_Devices.TCP3500_24S590;
 using System;
 using System.Linq;
@@ -122,7 +122,7 @@ namespace JalraRen.TCP3500_24S590
         }
         public Vouts[] saVouts;
         private ucDevice_TCP3500_24S590 ucDeviceTLP;
-        public Eeprom EepromData;
+        public GardeRex_Devices.Eeprom EepromData;
 
         public bool bReadEndless
         {
@@ -215,6 +215,7 @@ namespace JalraRen.TCP3500_24S590
             // true reads the full value set on each tick. false reads only output voltage, output
             // current and status.
             readAllDataRange = true;
+            Bootloader = new Bootloader_TCP3500_24S590();
             BootloaderBroadcast = new Bootloader_TCP3500_24S590_Broadcast();
             LogToFile = new LogFile_TCP3500_24S590();
             eepromFile = new JalraRen.EepromFile();
@@ -251,7 +252,7 @@ namespace JalraRen.TCP3500_24S590
                 new Vouts(240, 7),
             };
 
-            this.EepromData = new Eeprom();
+            this.EepromData = new GardeRex_Devices.Eeprom();
             bDevAddr = bDeviceAddress;
             sDevName = sDeviceName;
             // _Init must run before the binding data is taken from the API below. The control view
@@ -322,7 +323,7 @@ namespace JalraRen.TCP3500_24S590
         {
             // Under TxError each 500 ms tick flips the text between red and black, so it blinks.
             // Any other state, Disconnected included, shows green.
-            if (DevReadBackData.ComState == GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.TxError)
+            if (DevReadBackData.ComState == GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.Error)
             {
                 if (ucDeviceTLP.txbComState.Foreground == System.Windows.Media.Brushes.Black)
                 {
@@ -366,7 +367,7 @@ namespace JalraRen.TCP3500_24S590
             bReadEndless = false;
             tmrRead.Stop();
             tmrCom.Stop();
-            DevReadBackData.ComState = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.Disconnected;
+            DevReadBackData.ComState = GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.None;
             DevReadBackData.LastComTimeString = string.Empty;
             DevReadBackData.UpdateAllPropertyChanged();
 
@@ -389,7 +390,7 @@ namespace JalraRen.TCP3500_24S590
                 await System.Threading.Tasks.Task.Delay(1000);
                 // Connected only if a reply was stamped after the time captured above. No reply
                 // within the one-second wait sets TxError.
-                device.DevReadBackData.ComState = device.DevReadBackData.LastComTime > LastTxComTime ? GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.Connected : GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.TxError;
+                device.DevReadBackData.ComState = device.DevReadBackData.LastComTime > LastTxComTime ? GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.OK : GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.Error;
             });
             tMyTask.Start();
         }
@@ -409,7 +410,7 @@ namespace JalraRen.TCP3500_24S590
             // after every send.
             if ((DateTime.Now - DevReadBackData.LastTxComTime) > TimeSpan.FromMilliseconds(100))
             {
-                DevReadBackData.ComState = (DateTime.Now - DevReadBackData.LastComTime) < TimeOut ? GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.Connected : GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.TxError;
+                DevReadBackData.ComState = (DateTime.Now - DevReadBackData.LastComTime) < TimeOut ? GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.OK : GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.eComState.Error;
             }
         }
         /// <summary>
