@@ -1,4 +1,4 @@
-namespace GardeRex_Utility.TCP3500_1048S368G
+namespace JalraRen.TCP3500_1048S368G
 {
     /// <summary>
     /// Frame layout and receive state machine for the serial link. All state is static, so only one

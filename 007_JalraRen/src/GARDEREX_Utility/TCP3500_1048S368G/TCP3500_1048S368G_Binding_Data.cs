@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 
-namespace GardeRex_Utility.TCP3500_1048S368G
+namespace JalraRen.TCP3500_1048S368G
 {
     /// <summary>
     /// View model for one power supply: live readings as display strings, status words and the list

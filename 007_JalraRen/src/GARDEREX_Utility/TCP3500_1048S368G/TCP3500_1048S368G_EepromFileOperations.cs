@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace GardeRex_Utility.TCP3500_1048S368G
+namespace JalraRen.TCP3500_1048S368G
 {
     /// <summary>
     /// Memory table as a semicolon file: a title line, a header line, then one line per byte

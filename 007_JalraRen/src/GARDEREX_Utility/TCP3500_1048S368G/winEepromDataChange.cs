@@ -9,7 +9,7 @@ using Microsoft.Win32;
 using System.Windows.Interop;
 using System.Windows.Threading;
 
-namespace GardeRex_Utility.TCP3500_1048S368G
+namespace JalraRen.TCP3500_1048S368G
 {
     public partial class winEepromDataChange : Window
     {

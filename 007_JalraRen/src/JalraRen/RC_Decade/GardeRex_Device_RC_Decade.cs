@@ -534,7 +534,7 @@ namespace JalraRen.RC_Decade
                 bRxedCode = buf.baRxMessageData[6];
                 // bRxedChannelCode stays 0 when no entry matches, and also when the matching
                 // entry's id is 0; both cases lead to the ohms decode below.
-                for (int i = 0; i < (int)Protocol_RC_Decade.eReadbackValueIdx.eReadbackValueIdx_Q; i++)
+                for (int i = 0; i < (int)Protocol_RC_Decade.eReadbackValueIdx.Count; i++)
                 {
                     if (bRxedCode == Protocol_RC_Decade.saChannels[i].bChannel_code)
                     {
@@ -553,11 +553,11 @@ namespace JalraRen.RC_Decade
                                         
 
                     // The value is stored whether or not it is charted; it is charted only when
-                    // the temperature_1 entry has been assigned to a chart.
-                    if (DeviceChartManager.IsValueAssignedInChart(Protocol_RC_Decade.eReadbackValueIdx.eReadbackValueIdx__temperature_1.ToString()))
+                    // the eResistance entry has been assigned to a chart.
+                    if (DeviceChartManager.IsValueAssignedInChart(Protocol_RC_Decade.eReadbackValueIdx.eResistance.ToString()))
                     {
-                        DeviceChartManager.AddValue_ToChart_Auto(Protocol_RC_Decade.eReadbackValueIdx.eReadbackValueIdx__temperature_1.ToString(), (double)SerialCOM.DevReadBackData.saReadBackValues[0].Value);
-                        DeviceChartManager.AddValue_ToChart(device_RC_Decade_ChartDataPSU1, new KeyValuePair<double, double>(50, (double)SerialCOM.DevReadBackData.saReadBackValues[0].Value), Protocol_RC_Decade.eReadbackValueIdx.eReadbackValueIdx__temperature_1.ToString());
+                        DeviceChartManager.AddValue_ToChart_Auto(Protocol_RC_Decade.eReadbackValueIdx.eResistance.ToString(), (double)SerialCOM.DevReadBackData.saReadBackValues[0].Value);
+                        DeviceChartManager.AddValue_ToChart(device_RC_Decade_ChartDataPSU1, new KeyValuePair<double, double>(50, (double)SerialCOM.DevReadBackData.saReadBackValues[0].Value), Protocol_RC_Decade.eReadbackValueIdx.eResistance.ToString());
                     }
 
                     if (bEnableLogToFile)

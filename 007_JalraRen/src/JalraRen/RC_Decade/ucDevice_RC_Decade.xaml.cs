@@ -43,11 +43,11 @@ namespace JalraRen.RC_Decade
                 bind = new Binding();
                 if (!_bLogicInverted)
                 {
-                    bind.Converter = new SC_Devices.StatusToColor();
+                    bind.Converter = new StatusToColor();
                 }
                 else
                 {
-                    bind.Converter = new SC_Devices.StatusToColorInverted();
+                    bind.Converter = new StatusToColorInverted();
                 }
                 bind.Path = new PropertyPath(_sBindingSource);
                 bind.ConverterParameter = _bBitIdx.ToString();
@@ -324,7 +324,7 @@ namespace JalraRen.RC_Decade
                 return;              
             }
             // Manual mode
-            device.SelectAndSend(bDown: true);
+            device.SelectAndSend(gonext: true);
         }
 
         /// <summary>
@@ -344,7 +344,7 @@ namespace JalraRen.RC_Decade
             }
             // Steps back in both modes. In auto mode this happens after auto mode has been
             // stopped.
-            device.SelectAndSend(bDown: false);
+            device.SelectAndSend(gonext: false);
         }
         private void button_Click(object sender, RoutedEventArgs e)
         {
