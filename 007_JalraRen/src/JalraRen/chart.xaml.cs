@@ -591,11 +591,14 @@ namespace JalraRen
                         this.chartTabMonitorChart1.Series.Add(addNewLineSeries(SelectedDevices[i], i));
                     }
                     this.bReadEndless = true;
+                    tmrRead.Tick -= new EventHandler(tmrRead_Tick); // one handler however often Read is pressed
                     tmrRead.Tick += new EventHandler(tmrRead_Tick);
                     tmrRead.Interval = new TimeSpan(0, 0, 0, 1);
                     tmrRead.Start();
                     tmrRead.IsEnabled = true;
                     ReadBackEnable();
+                    // The chart samples at the chosen read interval, the step updateData adds to the x value.
+                    if (ulReadInterval > 0) tmrRead.Interval = TimeSpan.FromMilliseconds(ulReadInterval);
                 }
                 else
                 {
@@ -645,7 +648,7 @@ namespace JalraRen
         public void updateData()
         {
             // The x value advances by the configured read interval in seconds (500 ms gives 0.5),
-            // not by the timer period, which Read_Click fixes at 1 s.
+            // which Read_Click also sets as the timer period.
             double uiTimeStep = ulReadInterval / 1000d;
             System.GC.Collect();
             this.theChartSeries.uiChartTimeBase = this.theChartSeries.uiChartTimeBase + uiTimeStep;

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using System.Windows.Controls;
 using System.IO.Ports;
 
-namespace GardeRex_Utility.TCP3500_H060G
+namespace JalraRen.TCP3500_H060G
 {
     /// <summary>
     /// Drives the firmware upload as a state machine stepped by tmrUpload; replies arrive through

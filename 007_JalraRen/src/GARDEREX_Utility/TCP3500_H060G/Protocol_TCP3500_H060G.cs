@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace GardeRex_Utility.TCP3500_H060G
+namespace JalraRen.TCP3500_H060G
 {
     /*
      * Definition of TCP3500-H060G RS232 Messages broken down into fields.

@@ -1,8 +1,7 @@
-using VeltaLinConsole;
 using WelviNix;
-using GardeRex_Devices.TLS3012;
 using GardeRex_Devices.TLS_4_90;
-using GardeRex_Utility.Properties;
+using JalraRen;
+using JalraRen.TLS_4_90;
 using SydaRel;
 using GARDEREX_Library;
 using MelroLio;
@@ -311,7 +310,7 @@ namespace GardeRex_Utility.TLS_4_90
             Initialize();
             //
             // Load device image from resources
-            BitmapImage _bmi = Device_Template.ReturnImage(Properties.Resources.dev_TLS_4_90);
+            BitmapImage _bmi = Device_Template.ReturnImage(JalraRen.Properties.Resources.dev_TLS_4_90);
             imgTabInfoDeviceImage.Source = _bmi;
 
             // device info

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using GardeRex_API.EEPROM;
 
 namespace GardeRex_Utility.TLS_4_90
 {

@@ -67,7 +67,7 @@ namespace JalraRen.TCP3500_1048S368G
         public const ushort BLD_STATUS_WRITE_FAIL = 0x0010;
         public const ushort BLD_STATUS_BROADCAST_UPLOAD = 0x4000;
         public const ushort BLD_STATUS_APP_WORD = 0x8000;
-        public const ushort BLD_BROADCAST_GLOBAL_ADDRESS = 0x0000;
+        public const byte BLD_BROADCAST_GLOBAL_ADDRESS = 0x0000;
 
         #endregion BootloaderCommandDefinitions
         #endregion Public Parameter
@@ -163,11 +163,11 @@ namespace JalraRen.TCP3500_1048S368G
         }
         public bool OpenHexFile(string filename, out string sAppInfo)
         {
-            if (new BinaryFile().ReadHexFileAsAciiHexLines(filename, ref baHexFileAsString))
+            if (new ZennoTec.BinaryFile().ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
             {
-                new BinaryFile().ReadHexFileAsBin(filename, ref baHexFileAsBinary, ref hexformat_32bit, 0u, uint.MaxValue);
+                new ZennoTec.BinaryFile().ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0u, uint.MaxValue);
                 // Reads 16 bytes of application info from a fixed address in the binary image.
-                byte[] bInfo = new BinaryFile().GetBytes(baHexFileAsBinary, 4153326u, 16u, hexformat_32bit);
+                byte[] bInfo = new ZennoTec.BinaryFile().GetBytes(baHexFileAsBinary, 4153326u, 16u, hexformat_32bit);
                 // The revision bytes sit at offsets 1, 3 and 5 of the info block.
                 bFWrevMajor = bInfo[0x01];
                 bFWrevMinor = bInfo[0x03];

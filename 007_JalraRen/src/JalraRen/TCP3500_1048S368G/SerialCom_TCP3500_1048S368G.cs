@@ -443,7 +443,7 @@ namespace JalraRen.TCP3500_1048S368G
                             bRxEnable = true;
                         }
                         COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(bRxed: false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7f), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(bIsRxMsg: false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7f), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
                         bTxMessageBufTail = (byte)(bTxMessageBufTail + 1);
                         if (bTxMessageBufTail == 0x28)
                         {
@@ -562,7 +562,7 @@ namespace JalraRen.TCP3500_1048S368G
                         DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, num, baData);
                     }
                 }
-                ((Utility)DeviceManager.DevList[0]).AddMessage(bRxed: true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baData);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(bIsRxMsg: true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baData);
                 bRxMessageBufTail = (byte)(bRxMessageBufTail + 1);
                 if (bRxMessageBufTail == 0x28)
                 {

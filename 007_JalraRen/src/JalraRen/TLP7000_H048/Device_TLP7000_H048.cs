@@ -739,4 +739,13 @@ namespace JalraRen.TLP7000_H048
             base.UpdateReadInterval();
         }
     }
+
+    /// <summary>
+    /// Channels Device_TLP7000_H048 writes; each value is an index into Protocol_TLP7000_H048.saChannels.
+    /// The settings word goes to the PSU control channel.
+    /// </summary>
+    public enum DeviceCommandsChannelIdx
+    {
+        eGlobSettings = (int)GardeRex_Devices.TLP7000_H048.Protocol_TLP7000_H048.eChannelID.CHNID_RW_PSU_CONTROL
+    }
 }

@@ -34,21 +34,15 @@ namespace JalraRen.TLP7000_H048
         /// list order. Each enum value is also used as an index into
         /// DevReadBackData.ReadBackValues.
         /// </summary>
-        public Protocol_TLP7000_H048.eReadbackValue[] ChartReadValues = new Protocol_TLP7000_H048.eReadbackValue[] {Protocol_TLP7000_H048.eReadbackValue.eVinRmsRead ,
-            Protocol_TLP7000_H048.eReadbackValue.eAcTempCRead ,
-            Protocol_TLP7000_H048.eReadbackValue.eDcTempCRead ,
-            Protocol_TLP7000_H048.eReadbackValue.eAcFanSpeedRPModRead ,
-            Protocol_TLP7000_H048.eReadbackValue.eAcFanDutyRead ,
-            Protocol_TLP7000_H048.eReadbackValue.eAcFanDutyReadSet ,
-            Protocol_TLP7000_H048.eReadbackValue.eVinMinRead ,
-            Protocol_TLP7000_H048.eReadbackValue.eVinMaxRead ,
-            Protocol_TLP7000_H048.eReadbackValue.eVoutRead ,
-            Protocol_TLP7000_H048.eReadbackValue.eVoutSetRead ,
-            Protocol_TLP7000_H048.eReadbackValue.eIoutReadAmp ,
-            Protocol_TLP7000_H048.eReadbackValue.eIoutMaxRead ,
-            Protocol_TLP7000_H048.eReadbackValue.eIoutSetRead  ,
-            Protocol_TLP7000_H048.eReadbackValue.eIoutSetReadAmp ,
-            Protocol_TLP7000_H048.eReadbackValue.ePowerRead  };
+        public Protocol_TLP7000_H048.eReadbackValue[] ChartReadValues = new Protocol_TLP7000_H048.eReadbackValue[] {Protocol_TLP7000_H048.eReadbackValue.eVin12 ,
+            Protocol_TLP7000_H048.eReadbackValue.eAcTamb ,
+            Protocol_TLP7000_H048.eReadbackValue.eDcTamb ,
+            Protocol_TLP7000_H048.eReadbackValue.eFanspeed ,
+            Protocol_TLP7000_H048.eReadbackValue.eVout ,
+            Protocol_TLP7000_H048.eReadbackValue.eVoutset ,
+            Protocol_TLP7000_H048.eReadbackValue.eIout ,
+            Protocol_TLP7000_H048.eReadbackValue.eIoutset  ,
+            Protocol_TLP7000_H048.eReadbackValue.ePout  };
 
         /// <summary>
         /// Window length per chart, 60 times the selected minute entry, e.g. 1800 for "30". It

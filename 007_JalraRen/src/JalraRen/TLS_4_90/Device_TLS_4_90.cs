@@ -3,6 +3,7 @@ using GardeRex_API.Api_TLS_4_90;
 using GardeRex_Devices.TLS_4_90;
 using JalraRen;
 using JalraRen.TLS_4_90;
+using GardeRex_Utility.TLS_4_90;
 using WelviNix;
 using ZennoTec;
 using MelroLio;
@@ -351,7 +352,7 @@ namespace JalraRen.TLS_4_90
         {
             foreach (var module in TCP4000_H090_devices)
             {
-                if (module.DevReadBackData.ComStateTCP == Protocol_TLS_4_90.eComState.eComStateTimeout)
+                if (module.DevReadBackData.ComStateTCP == Protocol_TLS_4_90.eComState.Error)
                 {
                     if (module.viewTCP4000_H090.txbComStateTCP.Foreground == Brushes.Black)
                     {
@@ -369,20 +370,20 @@ namespace JalraRen.TLS_4_90
             }
 
             // Ok only when every module is Ok.
-            if (TCP4000_H090_devices.All(x => x.DevReadBackData.ComStateTCP == Protocol_TLS_4_90.eComState.eComStateOk))
+            if (TCP4000_H090_devices.All(x => x.DevReadBackData.ComStateTCP == Protocol_TLS_4_90.eComState.OK))
             {
-                DevReadBackDataTLS.ComStateTLS = Protocol_TLS_4_90.eComState.eComStateOk;
+                DevReadBackDataTLS.ComStateTLS = Protocol_TLS_4_90.eComState.OK;
             }
 
             // Checked after the Ok test, so a single timed-out module wins. If neither test holds,
             // ComStateTLS keeps its previous value.
-            if (TCP4000_H090_devices.Any(x => x.DevReadBackData.ComStateTCP == Protocol_TLS_4_90.eComState.eComStateTimeout))
+            if (TCP4000_H090_devices.Any(x => x.DevReadBackData.ComStateTCP == Protocol_TLS_4_90.eComState.Error))
             {
-                DevReadBackDataTLS.ComStateTLS = Protocol_TLS_4_90.eComState.eComStateTimeout;
+                DevReadBackDataTLS.ComStateTLS = Protocol_TLS_4_90.eComState.Error;
             }
 
 
-            if (DevReadBackDataTLS.ComStateTLS == Protocol_TLS_4_90.eComState.eComStateTimeout)
+            if (DevReadBackDataTLS.ComStateTLS == Protocol_TLS_4_90.eComState.Error)
             {
                 if (ucDeviceTLP.txbComStateTLS.Foreground == Brushes.Black)
                 {
@@ -429,12 +430,12 @@ namespace JalraRen.TLS_4_90
 
             foreach (var module in TCP4000_H090_devices)
             {
-                module.DevReadBackData.ComStateTCP = Protocol_TLS_4_90.eComState.eComStateNotReceived;
+                module.DevReadBackData.ComStateTCP = Protocol_TLS_4_90.eComState.None;
                 module.DevReadBackData.LastComTimeStringTCP = string.Empty;
                 module.DevReadBackData.UpdateAllPropertyChanged();
             }
 
-            DevReadBackDataTLS.ComStateTLS = Protocol_TLS_4_90.eComState.eComStateNotReceived;
+            DevReadBackDataTLS.ComStateTLS = Protocol_TLS_4_90.eComState.None;
             DevReadBackDataTLS.LastComTimeStringTLS = string.Empty;
             DevReadBackDataTLS.UpdateAllPropertyChanged();
 
@@ -460,7 +461,7 @@ namespace JalraRen.TLS_4_90
                 {
                     await Task.Delay(1000);
                     module.DevReadBackData.ComStateTCP = (module.DevReadBackData.LastComTimeTCP > LastTxComTimeTLS) ?
-                    Protocol_TLS_4_90.eComState.eComStateOk : Protocol_TLS_4_90.eComState.eComStateTimeout;
+                    Protocol_TLS_4_90.eComState.OK : Protocol_TLS_4_90.eComState.Error;
                 });
                 myTask.Start();
             }
@@ -479,11 +480,11 @@ namespace JalraRen.TLS_4_90
                 {
                     if (DateTime.Now - module.DevReadBackData.LastComTimeTCP < msgTimeOut)
                     {
-                        module.DevReadBackData.ComStateTCP = Protocol_TLS_4_90.eComState.eComStateOk;
+                        module.DevReadBackData.ComStateTCP = Protocol_TLS_4_90.eComState.OK;
                     }
                     else
                     {
-                        module.DevReadBackData.ComStateTCP = Protocol_TLS_4_90.eComState.eComStateTimeout;
+                        module.DevReadBackData.ComStateTCP = Protocol_TLS_4_90.eComState.Error;
                     }
                 }
             }
@@ -810,7 +811,7 @@ namespace JalraRen.TLS_4_90
                 API_TLS_4_90.SerialComRef.TxMsg_ReadChnannelVal
                     (
                     deviceTLS.TCP4000_H090_devices[i].DevReadBackData.SubAddrTCP,
-                    (byte)Protocol_TLS_4_90.eReadValueAddresses.eReadValueAddrPSU_Control,
+                    (byte)Protocol_TLS_4_90.eChannelID.CHNID_PSU_CONTROL,
                     GARDEREX_Library.Protocol.MsgPriority.Normal
                     );
             }
@@ -842,9 +843,9 @@ namespace JalraRen.TLS_4_90
                 API_TLS_4_90.SerialComRef.TxMsg_WriteChnannelVal
                     (
                     0xFF,
-                    (byte)Protocol_TLS_4_90.eEepromAddresses.eEepromAddrDeviceAddress,
+                    (byte)Protocol_TLS_4_90.eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT,
                     addresses,
-                    (byte)Protocol_TLS_4_90.eEepromLengths.eEepromLength_1Byte
+                    Protocol_TLS_4_90.NO_RESPONSE_REQUEST
                     );
 
                 // Blocks the calling thread 200 ms per module.
