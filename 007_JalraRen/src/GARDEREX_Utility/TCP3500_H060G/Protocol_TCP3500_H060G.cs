@@ -175,6 +175,47 @@ namespace JalraRen.TCP3500_H060G
             /// </summary>
             CHNID_COUNT //Used to detect if array index is within bounds
         };
+
+        /// <summary>
+        /// The channel names the device class uses; each is its index into saChannels.
+        /// </summary>
+        public enum eChannelNbr
+        {
+            eVout = eChannelID.CHNID_VOUT,
+            eIout = eChannelID.CHNID_IOUT,
+            ePout = eChannelID.CHNID_POUT,
+            eVref = eChannelID.CHNID_VOUTSET,
+            eL1Voltage = eChannelID.CHNID_VIN_L1,
+            eL2Voltage = eChannelID.CHNID_VIN_L2,
+            eL3Voltage = eChannelID.CHNID_VIN_L3,
+            eL1Frequency = eChannelID.CHNID_FREQ_L1,
+            eL2Frequency = eChannelID.CHNID_FREQ_L2,
+            eL3Frequency = eChannelID.CHNID_FREQ_L3,
+            eVint = eChannelID.CHNID_VINT,
+            eAlarmWrd = eChannelID.CHNID_ERROR_INDICATOR1,
+            eAlarmWrd2 = eChannelID.CHNID_ERROR_INDICATOR2,
+            eWarningWrd = eChannelID.CHNID_WARNING_INDICATOR,
+            eAddress = eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT,
+            eFwRev = eChannelID.CHNID_FW_REV,
+            eCtrlWrd = eChannelID.CHNID_PSU_CONTROL,
+            eStateWrd = eChannelID.CHNID_PSU_STATUS,
+            eTprim = eChannelID.CHNID_TEMPSENSOR0_AMBIENT,
+            eTsec = eChannelID.CHNID_TEMPSENSOR2_SEC,
+            eReadEepromData = eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            eWriteEepromData = eChannelID.CHNID_RW_EEPROM_STATIC,
+            eDebugStatuses = eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            eReadCalibrationData = eChannelID.CHNID_CALIBRATION_DATA,
+            eBootloaderLoading = eChannelID.CHNID_BOOTLOAD_MODE
+        };
+
+        /// <summary>
+        /// Sent as the frame's reply-request byte by TxMsg_WriteChnannelVal.
+        /// </summary>
+        public enum eDataFormat
+        {
+            eNoFormat = NO_RESPONSE_REQUEST,
+            eufix_16_0 = RESPONSE_REQUEST
+        };
  
         /// <summary>
         /// List of message ids. Array has to be included that has a list of this enumeration in the same order.

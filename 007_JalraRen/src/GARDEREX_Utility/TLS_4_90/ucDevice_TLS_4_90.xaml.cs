@@ -165,6 +165,7 @@ namespace GardeRex_Utility.TLS_4_90
             tabiDebug.Content = null;
 
             contentUnits = new ContentControl[] { contentDev1, contentDev2, contentDev3, contentDev4 };
+            lvTabEepromEepromData.ItemsSource = device.EepromData.EepromContent;
             this.DataContext = DevReadBackDataTLS;
 
             // Panel N binds to element N-1 of the per-unit read-back array, so units 1 to 4 map to
@@ -761,8 +762,13 @@ namespace GardeRex_Utility.TLS_4_90
                 if (lvTabEepromEepromData.SelectedIndex > -1)        
                 {
                     int selectedIndex = lvTabEepromEepromData.SelectedIndex;
-                    // A double-click on a row clears the selection.
+                    // A double-click on a row clears the selection and opens the cell editor;
+                    // Update replaces the row in the table.
                     lvTabEepromEepromData.SelectedIndex = -1;                
+                    JalraRen.TLS_4_90.EepromData row = device.EepromData.EepromContent[selectedIndex];
+                    winEepromDataChange winDataChange = new winEepromDataChange(row.sAddress, row.sValDec, row.sValHex, row.sValAscii);
+                    if (winDataChange.ShowDialog() == true)
+                        device.EepromData.EepromContent[selectedIndex] = new JalraRen.TLS_4_90.EepromData() { sAddress = row.sAddress, sValDec = winDataChange.tbDec.Text, sValHex = winDataChange.tbHex.Text, sValAscii = winDataChange.tbAscii.Text };
                 }
 
             }
@@ -789,6 +795,10 @@ namespace GardeRex_Utility.TLS_4_90
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
+                else if (!device.ExportEepromTable(dlg.FileName))
+                {
+                    MessageBox.Show("Cannot write eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
             }
         }
 
@@ -813,7 +823,11 @@ namespace GardeRex_Utility.TLS_4_90
                 }
                 else
                 {
-                    MessageBox.Show("Do you want to reload eeprom table ?", "Question", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                    if (MessageBox.Show("Do you want to reload eeprom table ?", "Question", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes
+                        && !device.ImportEepromTable(dlg.FileName))
+                    {
+                        MessageBox.Show("Wrong file format !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    }
                 }
             }
         }

@@ -180,7 +180,8 @@ namespace JalraRen.RC_Decade
             tcDeviceControlTabs.SelectedIndex = 4;
             tcDeviceControlTabs.SelectedIndex = 5;
             tcDeviceControlTabs.SelectedIndex = 0;
-           
+
+            tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
         }
 
         /// <summary>

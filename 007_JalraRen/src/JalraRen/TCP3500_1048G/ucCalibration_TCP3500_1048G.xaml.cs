@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using JalraRen_C.Classes;
 
 namespace JalraRen.TCP3500_1048G
 {

@@ -1,4 +1,3 @@
-using JalraRen.IF101;
 using System.ComponentModel;
 using System.Timers;
 using System;
@@ -13,7 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.IO;
-using Elnofen.Core.Functions;
 using System.Windows.Resources;
 
 namespace JalraRen.TCP3500_1048G

@@ -295,7 +295,7 @@ namespace JalraRen.TCP3500_H060G
                         eReplyStatus = eBldMsgStatus.eWaitForReply;
                         if (!this.JumpToBld((byte)uiDevIdx))
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
                     }
@@ -304,7 +304,7 @@ namespace JalraRen.TCP3500_H060G
                         if (bBldCmdTimeOuted)
                         {
                             BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
                     }
@@ -315,7 +315,7 @@ namespace JalraRen.TCP3500_H060G
                         // extra combination, fails the whole upload.
                         if ((saDevData[uiDevIdx].uiBldStatus == (BLD_STATUS_APP_WORD | BLD_STATUS_READY)) || (saDevData[uiDevIdx].uiBldStatus == (BLD_STATUS_NO_APP | BLD_STATUS_READY)) || (saDevData[uiDevIdx].uiBldStatus == BLD_STATUS_READY))
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusSucces, 1);
+                            UpdateStatusLog(Messages.sStatusSucces, 1);
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             // Blocks the UI thread for three seconds after each device enters its
                             // bootloader. With N addresses, this step alone takes at least 3*N
@@ -339,7 +339,7 @@ namespace JalraRen.TCP3500_H060G
                         }
                         else
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
                     }
@@ -352,17 +352,17 @@ namespace JalraRen.TCP3500_H060G
                         UpdateStatusLog("Reading bootloader info...", 0);
                         if (!GetBldStatusAndInfo())
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
-                        UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusSucces, 1);
+                        UpdateStatusLog(Messages.sStatusSucces, 1);
                     }
                     else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
                     {
                             if (bBldCmdTimeOuted)
                             {
                                 BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
-                                UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                                UpdateStatusLog(Messages.sStatusFail, 1);
                                 return false;
                             }
                             //check if get info reply message has been received
@@ -398,7 +398,7 @@ namespace JalraRen.TCP3500_H060G
                                 UpdateStatusLog("", 1);
                             }
 
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusSucces, 1);
+                            UpdateStatusLog(Messages.sStatusSucces, 1);
 
                             eState = eStateUpload.eStateClearFlash;
                             eReplyStatus = eBldMsgStatus.eNoReply;
@@ -413,7 +413,7 @@ namespace JalraRen.TCP3500_H060G
                         }
                         else
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
                     }
@@ -426,7 +426,7 @@ namespace JalraRen.TCP3500_H060G
                         UpdateStatusLog("Start to clearing application part of flash memory ...", 0);
                         if (ClearFlash())
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusSucces, 1);
+                            UpdateStatusLog(Messages.sStatusSucces, 1);
                             UpdateStatusLog("Clearing (it can takes few seconds)...", 0);
                             eState = eStateUpload.eStateClearingFlash;
                             // Erasing takes far longer than a normal command, so the 1500 ms
@@ -466,7 +466,7 @@ namespace JalraRen.TCP3500_H060G
                             if (bBldCmdTimeOuted)
                             {
                                 BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
-                                UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                                UpdateStatusLog(Messages.sStatusFail, 1);
                                 return false;
                             }
                             //check if flash clear reply has been received
@@ -488,7 +488,7 @@ namespace JalraRen.TCP3500_H060G
                         {
                             if (uiBldStatus == BLD_STATUS_READY)
                             {
-                                UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusSucces, 1);
+                                UpdateStatusLog(Messages.sStatusSucces, 1);
                                 eState = eStateUpload.eStateWriteFlash;
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 //reset all devices reply status
@@ -504,7 +504,7 @@ namespace JalraRen.TCP3500_H060G
                             }
                             else
                             {
-                                UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                                UpdateStatusLog(Messages.sStatusFail, 1);
                                 return false;
                             }
                         }
@@ -519,7 +519,7 @@ namespace JalraRen.TCP3500_H060G
                         UpdateStatusLog("Packet " + uiPacketIdx + "...", 0);
                         if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
                             // A packet may fail to send at most twice. On the third consecutive
                             // failure of the same packet, the upload aborts.
@@ -550,7 +550,7 @@ namespace JalraRen.TCP3500_H060G
                             else
                             {
                                 BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
-                                UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                                UpdateStatusLog(Messages.sStatusFail, 1);
                                 Thread.Sleep(500);
                             }
                         }
@@ -585,7 +585,7 @@ namespace JalraRen.TCP3500_H060G
                         uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusSucces, 1);
+                            UpdateStatusLog(Messages.sStatusSucces, 1);
                    
                         }
                         else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -593,13 +593,13 @@ namespace JalraRen.TCP3500_H060G
                             //decrement packet IDX to get the last packet again
                             uiPacketIdx--;
                             uiRepeatPacketCnt++;
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                             if (uiRepeatPacketCnt > 2)
                                 return false;
                         }
                         else
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                         }
 
                         // Example: if the base is 6 and there are 201 packets, packet index 100
@@ -659,7 +659,7 @@ namespace JalraRen.TCP3500_H060G
                         eReplyStatus = eBldMsgStatus.eWaitForReply;
                         if (!JumpToApp((byte)uiDevIdx))
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
                     }
@@ -668,7 +668,7 @@ namespace JalraRen.TCP3500_H060G
                         if (bBldCmdTimeOuted)
                         {
                             BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
                     }
@@ -676,7 +676,7 @@ namespace JalraRen.TCP3500_H060G
                     {
                         if ((saDevData[uiDevIdx].uiBldStatus == (BLD_STATUS_APP_WORD | BLD_STATUS_READY)) || (saDevData[uiDevIdx].uiBldStatus == (BLD_STATUS_NO_APP | BLD_STATUS_READY)) || (saDevData[uiDevIdx].uiBldStatus == BLD_STATUS_READY))
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusSucces, 1);
+                            UpdateStatusLog(Messages.sStatusSucces, 1);
                             
                             Thread.Sleep(500);
                             uiDevIdx++;
@@ -696,7 +696,7 @@ namespace JalraRen.TCP3500_H060G
                         }
                         else
                         {
-                            UpdateStatusLog(Utilities_TCP3500_H060G.Messages.sStatusFail, 1);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
                     }
@@ -742,7 +742,7 @@ namespace JalraRen.TCP3500_H060G
 
                 // Every device is marked as waiting before the broadcast goes out. A reply that
                 // arrives before this point is therefore ignored by ReceivedBldReply.
-                if (SerialCom_TCP3500_H060G.TxMsg_WriteBootloader(BLD_BROADCAST_GLOBAL_ADDRESS, uiBldCmd, uiPacketNumber, baPacketData, true))
+                if (SerialCom_TCP3500_H060G.TxMsg_WriteBootloader((byte)BLD_BROADCAST_GLOBAL_ADDRESS, uiBldCmd, uiPacketNumber, baPacketData, true))
                 {
                     // Start cmd timeout, no need for broadcast, > 1000mS
                     BldTimeout(TMR_BLD_TIMEOUT_EN, 1500);

@@ -1295,7 +1295,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiVinL1 = uiChannelValTemp.ToString();
                         if(bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElVin1].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eVinL12].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eL2Voltage:
@@ -1304,7 +1304,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiVinL2 = uiChannelValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElVin2].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eVinL23].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eL3Voltage:
@@ -1313,7 +1313,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiVinL3 = uiChannelValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElVin3].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eVinL31].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eL1Frequency:
@@ -1322,7 +1322,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiFreqL1 = uiChannelValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElFreq1].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eFreqL12].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eL2Frequency:
@@ -1331,7 +1331,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiFreqL2 = uiChannelValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElFreq2].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eFreqL23].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eL3Frequency:
@@ -1340,7 +1340,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiFreqL3 = uiChannelValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElFreq3].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eFreqL31].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eVout:
@@ -1352,7 +1352,7 @@ namespace JalraRen.TCP3500_H060G
                         // divided by the channel's uiUnit. Iout logs the divided value instead.
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElVout].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eVout].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eIout:
@@ -1361,7 +1361,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiIout = dVoutValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElIout].sVal = dVoutValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eIout].sVal = dVoutValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eVint:
@@ -1371,7 +1371,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiVint = dVoutValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElVint].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eVint].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.ePout:
@@ -1380,7 +1380,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiPout = uiChannelValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElPout].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.ePout].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eTprim:
@@ -1389,7 +1389,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiTamb = uiChannelValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElTprim].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eTamb].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eTsec:
@@ -1398,7 +1398,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiTsec = uiChannelValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElTsec].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eTsec].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eVref:
@@ -1412,7 +1412,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiVref = uiChannelValTemp.ToString();
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ElVref].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eVref].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eCtrlWrd:
@@ -1420,7 +1420,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiControlWord = uiChannelValTemp;
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ControlWord].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.ePSUControlWord].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eStateWrd:
@@ -1429,7 +1429,7 @@ namespace JalraRen.TCP3500_H060G
                         ushort uiStatusWord = uiChannelValTemp;
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.StatusWord].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eStatus].sVal = uiChannelValTemp.ToString();
                         }
                         UpdateStatusWord(uiStatusWord);
                         break;
@@ -1438,7 +1438,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiErrorIndicator1 = uiChannelValTemp;
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ErrorIndicator1].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eError1].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eAlarmWrd2:
@@ -1446,7 +1446,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiErrorIndicator2 = uiChannelValTemp;
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.ErrorIndicator2].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eError2].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eWarningWrd:
@@ -1454,7 +1454,7 @@ namespace JalraRen.TCP3500_H060G
                         DevReadBackData.uiWarningIndicator = uiChannelValTemp;
                         if (bEnableLogToFile == true)
                         {
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eLogHeader.WarningIndicator].sVal = uiChannelValTemp.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500_H060G.eFileLogValueIdx.eWarning1].sVal = uiChannelValTemp.ToString();
                         }
                         break;
                     case (byte)Protocol_TCP3500_H060G.eChannelNbr.eFwRev:

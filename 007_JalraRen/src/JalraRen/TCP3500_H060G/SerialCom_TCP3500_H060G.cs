@@ -7,6 +7,14 @@ using System.Windows;
 
 namespace JalraRen.TCP3500_H060G
 {
+    /// <summary>
+    /// Source tag handed to AddRxedEvent with each received frame (the only source here is the bus).
+    /// </summary>
+    public enum MODULE_SRC
+    {
+        TCP3500_H060G_DC_SOURCE = 1
+    }
+
     public static class SerialCom_TCP3500_H060G
     {
         public static bool _bReadThreadEnable = false;

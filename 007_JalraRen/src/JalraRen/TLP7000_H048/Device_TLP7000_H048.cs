@@ -10,7 +10,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using ZennoTec;
-using GARDEREX_Utility;
 
 namespace JalraRen.TLP7000_H048
 {

@@ -68,7 +68,7 @@ namespace JalraRen.TLS_4_90
         /// </summary>
         public bool readAllDataRange = true;
         public Bootloader_TLS_4_90 Bootloader = new Bootloader_TLS_4_90();
-        public JalraRen.EepromFile eepromFile = new JalraRen.EepromFile();
+        public EepromFile_TLS_4_90 eepromFile = new EepromFile_TLS_4_90();
         public Api_TLS_4_90 API_TLS_4_90 = new Api_TLS_4_90();
 
         private bool _bLockThread = true;
@@ -583,6 +583,56 @@ namespace JalraRen.TLS_4_90
             {
                 TCP4000_H090_devices[i].SetAddressForGUI((byte)(bDevAddr + i));
             }
+        }
+
+        /// <summary>
+        /// Fills the EEPROM table from a file written by ExportEepromTable. A value that is not
+        /// 0..255 fails the import.
+        /// </summary>
+        public bool ImportEepromTable(string sFileName)
+        {
+            EepromData.EepromContent.Clear();
+            eepromFile.sFilePath = sFileName;
+            if (!eepromFile.OpenFile(false))
+                return false;
+            try
+            {
+                eepromFile.ReadData();
+                for (int i = 0; i < eepromFile.uiDataCount; i++)
+                {
+                    byte bVal = Convert.ToByte(eepromFile.saValue[i]);
+                    EepromData.EepromContent.Add(new JalraRen.TLS_4_90.EepromData() { sAddress = eepromFile.saAddress[i], sValDec = bVal.ToString(), sValHex = bVal.ToString("X"), sValAscii = Convert.ToChar(bVal).ToString() });
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+            finally
+            {
+                eepromFile.CloseFile();
+            }
+        }
+
+        /// <summary>
+        /// Appends the title, the column names and one row per table entry (address, hex, dec).
+        /// </summary>
+        public bool ExportEepromTable(string sFileName)
+        {
+            eepromFile.sFilePath = sFileName;
+            if (!eepromFile.OpenFile(true))
+                return false;
+            eepromFile.WriteHeader();
+            foreach (JalraRen.TLS_4_90.EepromData row in EepromData.EepromContent)
+            {
+                eepromFile.saFileEepromLineValues[(int)EepromFile_TLS_4_90.eFileEepromValueIdx.eByteLoc].sVal = row.sAddress;
+                eepromFile.saFileEepromLineValues[(int)EepromFile_TLS_4_90.eFileEepromValueIdx.eContentHex].sVal = row.sValHex;
+                eepromFile.saFileEepromLineValues[(int)EepromFile_TLS_4_90.eFileEepromValueIdx.eContentDec].sVal = row.sValDec;
+                eepromFile.WriteData();
+            }
+            eepromFile.CloseFile();
+            return true;
         }
 
         public string GetDeviceInfo()
