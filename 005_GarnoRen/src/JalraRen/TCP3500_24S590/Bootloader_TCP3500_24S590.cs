@@ -217,7 +217,7 @@ namespace JalraRen.TCP3500_24S590
         {
 			// Each hex line becomes one packet for the write phase. The binary image is read only
 			// to pull out the firmware info block.
-			var Hex = new BinaryFile();
+			var Hex = new ZennoTec.BinaryFile();
             if (Hex.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString) == true)
             {
                 // Reads the full 32-bit address range and sets hexformat_32bit, which GetBytes
