@@ -1,5 +1,8 @@
 using System.Diagnostics;
 
+// The parts keep protocol and port state in statics: test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace JalraRen.Tests
 {
     /// <summary>Two linked pseudo-terminals (socat) standing in for a serial device on the bus.</summary>
