@@ -13,7 +13,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 
-namespace GardeRex_Utility.TCP3500_1048S545G
+namespace JalraRen.TCP3500_1048S545G
 { 
     /// <summary>
     /// Interaction logic for ucDevice_TCP3500_1048S545G.xaml

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace GardeRex_Utility.TCP3500_1048S545G
+namespace JalraRen.TCP3500_1048S545G
 {
     /// <summary>
     /// Interaction logic for uccalibration_tcp3500-1048s545g.xaml

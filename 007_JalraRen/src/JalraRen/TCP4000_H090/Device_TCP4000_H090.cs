@@ -13,7 +13,7 @@ namespace JalraRen.TCP4000_H090
     /// <summary>
     /// Description of Device_TCP4000_H090.
     /// </summary>
-    public class Device_TCP4000_H090 : Device_Class.Device_Template
+    public class Device_TCP4000_H090 : Device_Template
     {
         #region Constants
         //general configuration GUI.

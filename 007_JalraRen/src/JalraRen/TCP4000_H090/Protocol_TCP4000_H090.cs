@@ -366,6 +366,43 @@ namespace JalraRen.TCP4000_H090
             new sChannel((byte)eChannelID.CHNID_BOOTLOAD_MODE,0xEA,5,5,6,0xFF,0)
         };
         /// <summary>
+        /// Channel ids as indexes into saChannels (eChannel_chN is saChannels[N], the same value as
+        /// eChannelID), as the device class passes them to TxMsg_Read/WriteChnannelVal and matches
+        /// them against saChannels[].bChannel_id.
+        /// </summary>
+        public const byte eChannel_ch0 = 0;
+        public const byte eChannel_ch1 = 1;
+        public const byte eChannel_ch2 = 2;
+        public const byte eChannel_ch3 = 3;
+        public const byte eChannel_ch4 = 4;
+        public const byte eChannel_ch5 = 5;
+        public const byte eChannel_ch6 = 6;
+        public const byte eChannel_ch7 = 7;
+        public const byte eChannel_ch8 = 8;
+        public const byte eChannel_ch9 = 9;
+        public const byte eChannel_ch10 = 10;
+        public const byte eChannel_ch11 = 11;
+        public const byte eChannel_ch12 = 12;
+        public const byte eChannel_ch13 = 13;
+        public const byte eChannel_ch14 = 14;
+        public const byte eChannel_ch15 = 15;
+        public const byte eChannel_ch16 = 16;
+        public const byte eChannel_ch17 = 17;
+        public const byte eChannel_ch19 = 19;
+        public const byte eChannel_ch20 = 20;
+        public const byte eChannel_ch21 = 21;
+        public const byte eChannel_ch22 = 22;
+        public const byte eChannel_ch23 = 23;
+        public const byte eChannel_ch24 = 24;
+        public const byte eChannel_ch25 = 25;
+        public const byte eChannel_ch26 = 26;
+        /// <summary>
+        /// Wire code 230 (0xE6) of channel 22 (CHNID_RW_EEPROM_CUSTOM): reply codes below it are plain
+        /// channel values, codes from it up are EEPROM, calibration, debug-status and bootloader replies.
+        /// </summary>
+        public const byte eChannel_ch230_eeprom_ch22_2phase = CMD_CODE_GET_EEPROM_DATA_CUSTOMER;
+        public const byte BIN_00000000_11111111 = 0xFF;
+        /// <summary>
         /// Rx Message Frame
         /// </summary>
 

@@ -145,7 +145,7 @@ namespace JalraRen.TCP4000_H090
         {
             Initialize();
 
-            var bitmap = JalraRen.MCCUtility.Device_Template.ReturnImage(JalraRen.Properties.Resources.dev_tcp4000_h090);
+            var bitmap = JalraRen.Device_Template.ReturnImage(JalraRen.Properties.Resources.dev_tcp4000_h090);
             imgTabInfoDeviceImage.Source = bitmap;
            
             imgTabInfoDeviceImage.Source = bitmap;
@@ -613,7 +613,7 @@ namespace JalraRen.TCP4000_H090
                 {
                     cbTabMonitor2ndCOM.DataContext = null;
                 }
-                cbTabMonitor2ndCOM.ItemsSource = GardeRex_API.COMport.GetPortNames;
+                cbTabMonitor2ndCOM.ItemsSource = COMport.GetPortNames;
                 if (cbTabMonitor2ndCOM.Items.Count > 0)
                 {
                     cbTabMonitor2ndCOM.SelectedIndex = 0;
