@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace GardeRex_Utility.TXP3500_1048G
+namespace JalraRen.TXP3500_1048G
 {
     /// <summary>
     /// Display model for one unit's live readings; each setter raises PropertyChanged with the

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.ComponentModel;
 
-namespace GardeRex_Utility.TXP3500_1048G
+namespace JalraRen.TXP3500_1048G
 {
     /// <summary>
     /// CSV holding the EEPROM table: a title line, a header line, then up to 256 rows of

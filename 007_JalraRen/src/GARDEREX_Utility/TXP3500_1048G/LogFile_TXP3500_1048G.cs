@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Controls;
 
-namespace GardeRex_Utility.TXP3500_1048G
+namespace JalraRen.TXP3500_1048G
 {
     /// <summary>
     /// Semicolon-separated log of live readings, one row per WriteData call under a header of

@@ -3,7 +3,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace GardeRex_Utility.TXP3500_1048G
+namespace JalraRen.TXP3500_1048G
 {
     /// <summary>
     /// Interaction logic for winEepromDataChange.xaml

@@ -91,6 +91,63 @@ namespace JalraRen.BPEU2510
         public const byte GLOBAL_CONTROL_OUT_ENABLED = 4;
         public const byte GLOBAL_CONTROL_CLEAR_ERRORS = 1;
         public const byte GLOBAL_CONTROL_SAVE_VOUT_TO_EEPROM = 16;
+
+        // Frame built by SerialCom_BPEU2510.CreateCompleteTxMessage:
+        // SYNC, LENGTH, RECEIVER, SENDER, REPLY REQUEST, RESERVED, payload (code, command, args), checksum.
+        public const byte SYNC = GLOBAL_ADDRESS;                    // start byte RxedMessageFrame waits for
+        public const byte MSG_FRAME_SIZE = 6;                       // header bytes before the payload
+        public const byte MSG_BODY_MIN_SIZE = PACKET_LENGTH_NODATA; // LENGTH counts the whole frame: header + payload + checksum
+        public const byte MSG_RESERVED = RESPONSE_REQUEST;          // the token byte; RxedMessageFrame keeps only frames with 1 there
+        public const byte WAIT_REPLY = RESPONSE_REQUEST;
+        public const byte NO_REPLY = NO_RESPONSE_REQUEST;
+        public const byte Read_cmd = READ;                          // payload byte after the channel code
+        public const byte Write_cmd = WRITE;
+
+        // Byte positions in a frame
+        public enum MessageRxChar
+        {
+            RECEIVER_ADDRESS = (int)eFrameData.PACKET_RECEIVER_ADDR,
+            CODE = (int)eFrameData.PACKET_DATA_CHANNEL
+        }
+
+        // Channel indexes into saChannels used by the device (each is the row's eChannelID)
+        public enum eChannelIdx
+        {
+            eChVmod = (int)eChannelID.CHNID_VOUT,
+            eChImod = (int)eChannelID.CHNID_IOUT,
+            eChVin = (int)eChannelID.CHNID_VIN_SENSE,
+            eChFanRpm1 = (int)eChannelID.CHNID_FAN_SPEED1,
+            eChFanRpm2 = (int)eChannelID.CHNID_FAN_SPEED2,
+            eChErrorStatus1 = (int)eChannelID.CHNID_EXTENDED_ERROR_REG,
+            eChromVersion = (int)eChannelID.CHNID_FW_REV,
+            eChControlWord = (int)eChannelID.CHNID_PSU_CONTROL,
+            eChFaultRegister = (int)eChannelID.CHNID_PSU_SHUTDOWN_REG,
+            eChTamb = (int)eChannelID.CHNID_TEMPSENSOR0_AMBIENT,
+            eChVmtr = (int)eChannelID.CHNID_VMTR_SENSE,
+            eChThs = (int)eChannelID.CHNID_TEMP_HS,
+            eChTmtr = (int)eChannelID.CHNID_TEMP_MTR_H,
+            eChVjustControll1 = (int)eChannelID.CHNID_JSTC_1_IN,
+            eChVjustControll2 = (int)eChannelID.CHNID_JSTC_2_IN,
+            eChTint = (int)eChannelID.CHNID_TEMP_INT,
+            eChEepromData1 = (int)eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            eChEepromData2 = (int)eChannelID.CHNID_RW_EEPROM_STATIC,
+            eChDebugSwReading = (int)eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            eChCalibrationData = (int)eChannelID.CHNID_CALIBRATION_DATA,
+            eChWr = (int)eChannelID.CHNID_BOOTLOAD_MODE,
+            eChCount = (int)eChannelID.CHNID_COUNT
+        }
+
+        // Channel indexes into saChannels used by SerialCom_BPEU2510's commands
+        public enum Channels
+        {
+            eControlDebugWord = (int)eChannelID.CHNID_PSU_DEBUG,
+            eSetPWMDuty = (int)eChannelID.CHNID_MOTOR_CONTROL_REG,
+            eEeprom = (int)eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            eFactoryEeprom = (int)eChannelID.CHNID_RW_EEPROM_STATIC,
+            eWriteDebugStsWord = (int)eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            eCalibration = (int)eChannelID.CHNID_CALIBRATION_DATA,
+            eWriteBoot = (int)eChannelID.CHNID_BOOTLOAD_MODE
+        }
         
           
         public enum eBldFrameData

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using GardeRex_API;
-using GardeRex;
 
 namespace JalraRen.BPEU2510
 {
@@ -70,7 +69,7 @@ namespace JalraRen.BPEU2510
 
         static private winMainWindow _winMain;
 
-        public static Utilities.winMainWindow winMain {
+        public static winMainWindow winMain {
             get { return _winMain; }
             set { _winMain = value; }
         }
@@ -640,7 +639,7 @@ namespace JalraRen.BPEU2510
 
                         // The receiver address is logged with bit 7 cleared.
                         COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utilities.Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[(byte)Protocol_BPEU2510.MessageRxChar.RECEIVER_ADDRESS] & (0x7F)), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[(byte)Protocol_BPEU2510.MessageRxChar.RECEIVER_ADDRESS] & (0x7F)), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
 
                         bTxMessageBufTail++;
                         if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
@@ -742,7 +741,7 @@ namespace JalraRen.BPEU2510
                     }
                 }
                 // log message even though the receiver is not at the list
-                ((Utilities.Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxMsgData);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxMsgData);
 
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE)

@@ -1443,7 +1443,7 @@ namespace JalraRen.TCP3500_1048S545G
             {
                 // Every device's communication is stopped, and this one alone is re-enabled after
                 // a 500 ms pause.
-                GardeRex_Devices.DeviceManager.StopCommunicationAllDevices();
+                DeviceManager.StopCommunicationAllDevices();
                 Thread.Sleep(500);
                 this.EnableCommunication();
 

@@ -225,6 +225,35 @@ namespace JalraRen.TCP3500_1048S545G
             CHNID_TEMP_SENSOR2_SECONDARY = 0x22,			//This is the secondary side temp sensor
         }
 
+        /// <summary>
+        /// The channels the device reads and writes, by the name its callers use; each value is
+        /// the eChannelID channel byte sent after the address.
+        /// </summary>
+        public enum eChannel
+        {
+            eChannel_Vout_Value = eChannelID.CHNID_VOUT,
+            eChannel_Iout_Value = eChannelID.CHNID_IOUT,
+            eChannel_Pout_Value = eChannelID.CHNID_POUT,
+            eChannel_Vref_Value = eChannelID.CHNID_VREF,
+            eChannel_Vin_L12_Value = eChannelID.CHNID_VIN_L1,
+            eChannel_Vin_L23_Value = eChannelID.CHNID_VIN_L2,
+            eChannel_Vin_L31_Value = eChannelID.CHNID_VIN_L3,
+            eChannel_Freq_L12_Value = eChannelID.CHNID_FREQ_L1,
+            eChannel_Freq_L23_Value = eChannelID.CHNID_FREQ_L2,
+            eChannel_Freq_L31_Value = eChannelID.CHNID_FREQ_L3,
+            eChannel_Vint_Value = eChannelID.CHNID_VINT,
+            eChannel_ErrorIndicator1 = eChannelID.CHNID_ERROR_INDICATOR1,
+            eChannel_ErrorIndicator2 = eChannelID.CHNID_ERROR_INDICATOR2,
+            eChannel_WarningIndicator = eChannelID.CHNID_WARNING_INDICATOR,
+            eSelectedBusAddress = eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT,
+            eResetBusAddress = eChannelID.CHNID_PSU_ADDRESS_RESET,
+            eFwRev = eChannelID.CHNID_FW_REV,
+            eChannel_ControlWord = eChannelID.CHNID_PSU_CONTROL,
+            eDebugChan = eChannelID.CHNID_RSVD_TEST,
+            eChannel_Tamb_Value = eChannelID.CHNID_TEMP_SENSOR0_AMBIENT,
+            eChannel_Tsec_Value = eChannelID.CHNID_TEMP_SENSOR2_SECONDARY
+        }
+
         public enum ePSControlWord
         {
             PSCTRL_STANDBY =			0,	//0: charger should disable output voltage

@@ -175,11 +175,11 @@ namespace JalraRen.TXP3500_1048G
         public Boolean OpenHexFile(String filename, out String sAppInfo)
         {
             Byte[] baBuff;
-            BinaryFile binfile = new BinaryFile();
+            ZennoTec.BinaryFile binfile = new ZennoTec.BinaryFile();
 
             if (binfile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
             {
-                binfile.ReadHexFileAsBin(filename, out baHexFileAsBinary, ref hexformat_32bit, 0x00000000, (uint)0xFFFFFFFF);
+                binfile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0x00000000, (uint)0xFFFFFFFF);
                 // The revision bytes sit at offsets 5, 7 and 9 of the block read from this fixed
                 // address.
                 baBuff = binfile.GetBytes(baHexFileAsBinary, ((uint)0x3f6410), 16, hexformat_32bit);

@@ -385,6 +385,39 @@ namespace JalraRen.TXP3500_1048G
             CHNID_COUNT                  /* Total number of channels */
         };
         /// <summary>
+        /// Names the device uses for the channel ids of eChannelID (bChannel_id in saChannels).
+        /// </summary>
+        public enum EChannel
+        {
+            eVout = eChannelID.CHNID_VOUT,
+            eIout = eChannelID.CHNID_IOUT,
+            ePout = eChannelID.CHNID_POUT,
+            eVinL12 = eChannelID.CHNID_VIN_L1,
+            eVinL23 = eChannelID.CHNID_VIN_L2,
+            eVinL31 = eChannelID.CHNID_VIN_L3,
+            eFreqL12 = eChannelID.CHNID_FREQ_L1,
+            eFreqL23 = eChannelID.CHNID_FREQ_L2,
+            eFreqL31 = eChannelID.CHNID_FREQ_L3,
+            eVint = eChannelID.CHNID_VINT,
+            eFanSpeed = eChannelID.CHNID_FAN_SPEED_READ,
+            eVmargin = eChannelID.CHNID_VMARGIN,
+            eErrorIndicator1 = eChannelID.CHNID_ERROR_INDICATOR1,
+            eErrorIndicator2 = eChannelID.CHNID_ERROR_INDICATOR2,
+            eWarningIndicator = eChannelID.CHNID_WARNING_INDICATOR,
+            eDevAdr = eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT,
+            eFwRev = eChannelID.CHNID_FW_REV,
+            eControlWord = eChannelID.CHNID_PSU_CONTROL,
+            eStatusWord = eChannelID.CHNID_PSU_STATUS,
+            eTamb = eChannelID.CHNID_TEMPSENSOR0_AMBIENT,
+            eTsec = eChannelID.CHNID_TEMPSENSOR2_SEC,
+            eFanSpeedDuty = eChannelID.CHNID_FAN_SPEED_SET,
+            eEepromData1 = eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            eEepromData2 = eChannelID.CHNID_RW_EEPROM_STATIC,
+            eDebugStatusWord = eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            eCalibrData = eChannelID.CHNID_CALIBRATION_DATA,
+            eBldReply = eChannelID.CHNID_BOOTLOAD_MODE
+        };
+        /// <summary>
         /// eCalibConstID - CalibrationDataID
         /// </summary>
         public enum eCalibConstID

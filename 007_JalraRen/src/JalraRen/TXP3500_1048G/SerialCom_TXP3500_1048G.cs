@@ -218,8 +218,8 @@ namespace JalraRen.TXP3500_1048G
 
         public static UInt16[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, UInt16 uiData)
         {
-            // The array has no +2, so channel 0x1B's write-argument length must be at least 4.
-            byte[] caTxData = new byte[Protocol_TXP3500_1048G.saChannels[0x1B].bWriteArgsLengthInBytes];
+            // Code and write flag come before the channel's write arguments, as in the other builders.
+            byte[] caTxData = new byte[Protocol_TXP3500_1048G.saChannels[0x1B].bWriteArgsLengthInBytes + 2];
             caTxData[0] = Protocol_TXP3500_1048G.saChannels[0x1B].bChannel_code;
             // Writes carry 0x80 in this byte and reads carry 0x00.
             caTxData[1] = 0x80;

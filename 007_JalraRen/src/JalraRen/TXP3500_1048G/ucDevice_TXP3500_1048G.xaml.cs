@@ -13,7 +13,6 @@ using System.Windows.Shapes;
 using System.Windows.Controls.DataVisualization.Charting;
 
 using JalraRen.Properties;
-using MelroLio.Protocols.Siemens.PMBus;
 
 namespace JalraRen.TXP3500_1048G
 {
@@ -1021,7 +1020,7 @@ namespace JalraRen.TXP3500_1048G
 			this.device.bBroadCastEnabled = false;
 			// Unlike the Debug tab's Read button, this one clears broadcast and enables serial
 			// communication before toggling polling.
-			MelroLio.Protocols.Siemens.PMBus.SerialCom_TXP3500_1048G.EnableSerialCom(true);
+			SerialCom_TXP3500_1048G.EnableSerialCom(true);
 			this.ReadBackEnable();
 		}
 

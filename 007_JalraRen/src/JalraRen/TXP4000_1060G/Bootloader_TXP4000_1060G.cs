@@ -3,7 +3,7 @@ using System.Text;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using ZennoTec;
-using GarnoRen;
+using GardeRex_Devices;
 
 namespace JalraRen.TXP4000_1060G
 {
@@ -177,7 +177,7 @@ namespace JalraRen.TXP4000_1060G
     public Boolean OpenHexFile(string filename, out string sAppInfo)
     {
       byte[] ret = new byte[16];
-      BinaryFile bf = new BinaryFile();
+      ZennoTec.BinaryFile bf = new ZennoTec.BinaryFile();
       // The binary image is read only after the hex lines load; otherwise the method returns false
       // and the firmware fields keep their old values.
       if (bf.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))

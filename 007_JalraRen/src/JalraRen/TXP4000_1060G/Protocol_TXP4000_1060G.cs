@@ -351,6 +351,45 @@ namespace JalraRen.TXP4000_1060G
             CHNID_COUNT,
         };
 
+        //channel ids of the readback values handled by Device_TXP4000_1060G (saChannels index)
+        public enum ePaCmd
+        {
+            eVout = eChannelID.CHNID_VOUT,
+            eIout = eChannelID.CHNID_IOUT,
+            ePout = eChannelID.CHNID_POUT,
+            eVreferenceInternal = eChannelID.CHNID_VOUTSET,
+            eVinL1 = eChannelID.CHNID_VIN_L1,
+            eVinL2 = eChannelID.CHNID_VIN_L2,
+            eVinL3 = eChannelID.CHNID_VIN_L3,
+            eFreqL1 = eChannelID.CHNID_FREQ_L1,
+            eFreqL2 = eChannelID.CHNID_FREQ_L2,
+            eFreqL3 = eChannelID.CHNID_FREQ_L3,
+            eVinternal = eChannelID.CHNID_VINT,
+            eFanSpeed = eChannelID.CHNID_FAN_SPEED_READ,
+            eVmargin = eChannelID.CHNID_VMARGIN,
+            eWarningIndication1 = eChannelID.CHNID_ERROR_INDICATOR1,
+            eWarningIndication2 = eChannelID.CHNID_ERROR_INDICATOR2,
+            eWarningIndication3 = eChannelID.CHNID_WARNING_INDICATOR,
+            eDevAddress = eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT,
+            eProductInformation = eChannelID.CHNID_FW_REV,
+            eActiveCtlReg = eChannelID.CHNID_PSU_CONTROL,
+            eStatusWord = eChannelID.CHNID_PSU_STATUS,
+            eTempAmbient = eChannelID.CHNID_TEMPSENSOR0_AMBIENT,
+            eSecondaryTemp = eChannelID.CHNID_TEMPSENSOR2_SEC,
+            eFanDutyCycle = eChannelID.CHNID_FAN_SPEED_SET
+        };
+
+        //channel ids of the memory, calibration, debug and bootloader frames; eSupSaleaeNumber is the table size
+        public enum eListofSupportedChannels
+        {
+            eSupEepr = eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            eSupHwInfo = eChannelID.CHNID_RW_EEPROM_STATIC,
+            eSupDebugStatusWord = eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            eSupRefVolts = eChannelID.CHNID_CALIBRATION_DATA,
+            eSupBld = eChannelID.CHNID_BOOTLOAD_MODE,
+            eSupSaleaeNumber = eChannelID.CHNID_COUNT
+        };
+
 
         // Received Message Frame 
         public static bool RxedMessageFrame(byte rxbyte, out RxMessage sFinalRxMsg)

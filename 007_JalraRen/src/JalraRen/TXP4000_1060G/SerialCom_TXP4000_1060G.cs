@@ -5,8 +5,7 @@ using System.Windows.Threading;
 
 // User specief
 using GardeRex_Devices;
-using static GardeRex_Devices.ObbetixStaticDevices;
-using Utility = GardeRex_Devices.ObbetixStaticDevices.Utility;
+using Utility = JalraRen.Utility;
 
 using MelroLio;
 
