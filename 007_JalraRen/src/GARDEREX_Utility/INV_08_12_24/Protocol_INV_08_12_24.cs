@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.IO.Ports;
 using System.Windows;
 
-namespace GardeRex_Utility.INV_08_12_24
+namespace JalraRen.INV_08_12_24
 
 {
     public class Protocol_INV_08_12_24 : GARDEREX_Library.Protocol

@@ -4,9 +4,9 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Controls;
 using System.Windows;
-using GardeRex_Utility.INV_08_12_24;
+using JalraRen.INV_08_12_24;
 
-namespace GardeRex_Utility.INV_08_12_24
+namespace JalraRen.INV_08_12_24
 {
     public static class SerialCom_INV_08_12_24
     {
@@ -512,7 +512,7 @@ namespace GardeRex_Utility.INV_08_12_24
                     }
                 }
                 //Sending the message to the serial com device
-                ((GardeRex_Utility.Utility)DeviceManager.DevList[0]).AddMessage(true, rxmsg.bReceiverAddress, data);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, rxmsg.bReceiverAddress, data);
             }
 
         }

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace GardeRex_Utility.INV_08_12_24
+namespace JalraRen.INV_08_12_24
 {
     public partial class ucCalibration_INV_08_12_24 : UserControl
     {

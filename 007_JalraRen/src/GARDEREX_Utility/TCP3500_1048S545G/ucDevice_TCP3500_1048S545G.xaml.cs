@@ -1,4 +1,3 @@
-using GardeRex_Devices.Device;
 using Microsoft.Win32;
 using System;
 using System.IO;
@@ -269,7 +268,7 @@ namespace JalraRen.TCP3500_1048S545G
         {
             Initialize();
           
-            BitmapImage myBitmapImage = Device_Template.ReturnImage(GardeRex_Utility.Properties.Resources.dev_tcp3500_1048s101g);
+            BitmapImage myBitmapImage = Device_Template.ReturnImage(Properties.Resources.dev_tcp3500_1048s101g);
 
             imgTabInfoDeviceImage.Source = myBitmapImage;
 

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Windows.Threading;
 
 using GardeRex_API;
-using BPEU2509_GUI_WPF.UserControls;
 
 namespace JalraRen.MELVIVEX
 {
@@ -139,8 +138,8 @@ namespace JalraRen.MELVIVEX
         {
             get { return sChartReadValues; }
         }
-        public LogFile_BPEU2509 LogToFile = new LogFile_BPEU2509();
-        public EepromFile_BPEU2509 EepromFile = new EepromFile_BPEU2509();
+        public LogFile_MELVIVEX LogToFile = new LogFile_MELVIVEX();
+        public EepromFile_MELVIVEX EepromFile = new EepromFile_MELVIVEX();
 
         public string[] sReadIntervals = { "once", "250", "500", "1000", "2000", "5000", }; //unit: ms
         public string[] sChartReadValues = { "Vin L12", "Vin L23", "Vin L31", "Vout", "Iout", "Vint", "Freq L12", "Freq L23" };
@@ -231,7 +230,7 @@ namespace JalraRen.MELVIVEX
         {
             eVout = 0, eIout, eVin, eVmtr, eTamb, eThs, eTmtr, eTint, eVjstc1, eVjstc2, eFanRpm1, eFanRpm2 
         }
-        private ucDevice_BPEU2509 ucDeviceBPEU;
+        private ucDevice_MELVIVEX ucDeviceBPEU;
         public bool bEnable2ndCOM = false;
         public bool bCalibrationModeEnabled = false;
 
@@ -245,11 +244,11 @@ namespace JalraRen.MELVIVEX
 
 
 
-        public Device_BPEU2509(ucDevice_BPEU2509 ucDev, byte bDeviceAddress)
+        public Device_BPEU2509(ucDevice_MELVIVEX ucDev, byte bDeviceAddress)
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_BPEU2509();
+            ucDevice = new ucDevice_MELVIVEX();
         }
 
         public Device_BPEU2509(String sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -257,8 +256,8 @@ namespace JalraRen.MELVIVEX
             bDevAddr = bDeviceAddress;
             sDevName = sDeviceName;
             DeviceInitialize();
-            ucDevice = new ucDevice_BPEU2509(this, sDeviceName, bDevId, bDeviceAddress);
-            ucDeviceBPEU = (ucDevice_BPEU2509)ucDevice;
+            ucDevice = new ucDevice_MELVIVEX(this, sDeviceName, bDevId, bDeviceAddress);
+            ucDeviceBPEU = (ucDevice_MELVIVEX)ucDevice;
         }
 
         public enum eRxMsgEvents : int      // enum for each used rxed message event
@@ -587,7 +586,7 @@ namespace JalraRen.MELVIVEX
         {
             if (bEnable)
             {
-                LogToFile = new LogFile_BPEU2509(path, extension);
+                LogToFile = new LogFile_MELVIVEX(path, extension);
                 // Logging is switched on only when ExistFile reports the path. Otherwise
                 // bEnableLogToFile is left as it was.
                 if (LogToFile.ExistFile(path))

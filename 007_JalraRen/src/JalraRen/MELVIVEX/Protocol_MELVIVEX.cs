@@ -5,8 +5,9 @@ namespace JalraRen.MELVIVEX
     /// <summary>
     /// Framing for the serial link: a start byte, then length, two address bytes, status, token,
     /// data, and a one-byte additive checksum.
+    /// Named Protocol_BPEU2509, the name its callers (SerialCom_BPEU2509, Device_BPEU2509) use.
     /// </summary>
-    public static class Protocol_MELVIVEX
+    public static class Protocol_BPEU2509
     {
         // Const
 
@@ -156,6 +157,22 @@ namespace JalraRen.MELVIVEX
             CHNID_CALIBRATION_DATA,
             CHNID_BOOTLOAD_MODE,
             CHNID_COUNT
+        };
+        /// <summary>
+        /// Argument names used by SerialCom_BPEU2509 as indexes into saChannels; each is the
+        /// index of its eChannelID row.
+        /// </summary>
+        public enum eArgNames
+        {
+            ARG_CONFIG_WORD_WR2 = (int)eChannelID.CHNID_PSU_DEBUG,           // debug word: 0xA5, word (2 write bytes)
+            ARG_CONFIG_WORD_RO = (int)eChannelID.CHNID_PSU_CONFIG,
+            ARG_CONFIG_WORD_RO2 = (int)eChannelID.CHNID_PSU_CONFIG2,
+            ARG_PWM_DUTY = (int)eChannelID.CHNID_MOTOR_CONTROL_REG,          // duty/direction, enable (2 write bytes)
+            ARG_EEPROM_CUST = (int)eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            ARG_EEPROM_N_CUST = (int)eChannelID.CHNID_RW_EEPROM_STATIC,
+            ARG_DEBUG_WORD = (int)eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            ARG_EEPROM_CAL = (int)eChannelID.CHNID_CALIBRATION_DATA,
+            ARG_BOOTLOADER = (int)eChannelID.CHNID_BOOTLOAD_MODE
         };
         /// <summary>
         /// CALIBID_COUNT comes to 17, which sizes uiaCalibrationConstantsValues.

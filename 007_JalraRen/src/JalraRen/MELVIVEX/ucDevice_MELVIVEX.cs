@@ -19,7 +19,7 @@ namespace JalraRen.MELVIVEX
     /// </summary>
     public partial class ucDevice_MELVIVEX : System.Windows.Controls.UserControl
     {
-        public Device_MELVIVEX device = null;
+        public Device_BPEU2509 device = null;
         /// <summary>
         /// Each entry must parse as a whole number of minutes. The range handlers and
         /// UpdateChartNAxis convert it with Convert.ToUInt16 and index it by the range combo's
@@ -169,7 +169,7 @@ namespace JalraRen.MELVIVEX
         /// and Initialize read device without a null check. The sDevName and bDevId arguments are
         /// not used in this constructor.
         /// </summary>
-        public ucDevice_MELVIVEX(Device_MELVIVEX devTCP, string sDevName, byte bDevId, byte bDevAddress)
+        public ucDevice_MELVIVEX(Device_BPEU2509 devTCP, string sDevName, byte bDevId, byte bDevAddress)
         {
             this.InitializeComponent();
             device = devTCP;
@@ -564,7 +564,7 @@ namespace JalraRen.MELVIVEX
                 {
                     // A fresh Bootloader is created for each chosen file. The Upload button reuses
                     // this instance, so Upload depends on a successful Browse.
-                    this.device.Bootloader = new Bootloader_MELVIVEX();
+                    this.device.Bootloader = new Bootloader_BPEU2509();
                     this.tbTabUploadStatusLog.AppendText(Messages.sStatusSucces + System.Environment.NewLine);
                     this.tbTabUploadStatusLog.AppendText("  " + dlg.FileName + System.Environment.NewLine);
                     this.tbTabUploadStatusLog.AppendText(System.Environment.NewLine);
@@ -599,7 +599,7 @@ namespace JalraRen.MELVIVEX
                 for (int i = 0; i < DeviceManager.DevList.Count;i++ )
                 {
                     DeviceManager.DevList[i].StopCommunication();
-                    SerialCom_MELVIVEX.ResetTxBuffer();
+                    SerialCom_BPEU2509.ResetTxBuffer();
                 }
 
                 System.Threading.Thread.Sleep(100);
@@ -645,7 +645,7 @@ namespace JalraRen.MELVIVEX
                 for (int i = 0; i < DeviceManager.DevList.Count; i++)
                 {
                     DeviceManager.DevList[i].StopCommunication();
-                    SerialCom_MELVIVEX.ResetTxBuffer();
+                    SerialCom_BPEU2509.ResetTxBuffer();
                 }
 
                 System.Threading.Thread.Sleep(100);
@@ -653,7 +653,7 @@ namespace JalraRen.MELVIVEX
 
                 // Unlike Upload, Restore, Back-Up and Hold each create a new Bootloader and need
                 // no file to be loaded first.
-                this.device.Bootloader = new Bootloader_MELVIVEX();
+                this.device.Bootloader = new Bootloader_BPEU2509();
                 this.device.bBroadCastEnabled = false;
 
                 this.device.Bootloader.tbLog = this.tbTabUploadStatusLog;
@@ -671,13 +671,13 @@ namespace JalraRen.MELVIVEX
                 for (int i = 0; i < DeviceManager.DevList.Count; i++)
                 {
                     DeviceManager.DevList[i].StopCommunication();
-                    SerialCom_MELVIVEX.ResetTxBuffer();
+                    SerialCom_BPEU2509.ResetTxBuffer();
                 }
 
                 System.Threading.Thread.Sleep(100);
                 device.EnableCommunication();
 
-                this.device.Bootloader = new Bootloader_MELVIVEX();
+                this.device.Bootloader = new Bootloader_BPEU2509();
                 this.device.bBroadCastEnabled = false;
 
                 this.device.Bootloader.tbLog = this.tbTabUploadStatusLog;
@@ -691,13 +691,13 @@ namespace JalraRen.MELVIVEX
             for (int i = 0; i < DeviceManager.DevList.Count; i++)
             {
                 DeviceManager.DevList[i].StopCommunication();
-                SerialCom_MELVIVEX.ResetTxBuffer();
+                SerialCom_BPEU2509.ResetTxBuffer();
             }
 
             System.Threading.Thread.Sleep(100);
             device.EnableCommunication();
 
-            this.device.Bootloader = new Bootloader_MELVIVEX();
+            this.device.Bootloader = new Bootloader_BPEU2509();
             this.device.bBroadCastEnabled = false;
 
             this.device.Bootloader.tbLog = this.tbTabUploadStatusLog;
@@ -923,7 +923,7 @@ namespace JalraRen.MELVIVEX
             // Serial communication is switched back on here before toggling, because an upload or
             // restore may have stopped it.
             this.device.bBroadCastEnabled = false;
-            SerialCom_MELVIVEX.EnableSerialCom(true);
+            SerialCom_BPEU2509.EnableSerialCom(true);
             ReadBackEnable();
         }
 
