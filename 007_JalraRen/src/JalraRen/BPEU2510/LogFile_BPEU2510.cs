@@ -27,10 +27,6 @@ namespace JalraRen.BPEU2510
             ePSUShutDownWord,
             eFanRpm1,
             eFanRpm2,
-            /// <summary>
-            /// eExtendedErrorReg has index 15, but saFileLogValues holds only 15 entries (0 to 14);
-            /// indexing the array with it throws.
-            /// </summary>
             eExtendedErrorReg
         }
 
@@ -52,6 +48,7 @@ namespace JalraRen.BPEU2510
             new FileLogValue(12, "ShutDownWord", "NA", false),
             new FileLogValue(13, "Fan Rpm1", "NA", false),
             new FileLogValue(14, "Fan Rpm2", "NA", false),
+            new FileLogValue(15, "ExtendedErrorReg", "NA", false),
         };
      
 

@@ -221,7 +221,7 @@ namespace JalraRen.BPEU2510
         /// </summary>
         public static ushort[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, ushort uiData)
         {
-            byte[] baTxMessageData = new byte[Protocol_BPEU2510.saChannels[(byte)Protocol_BPEU2510.Channels.eWriteDebugStsWord].bWriteArgsLengthInBytes];
+            byte[] baTxMessageData = new byte[Protocol_BPEU2510.saChannels[(byte)Protocol_BPEU2510.Channels.eWriteDebugStsWord].bWriteArgsLengthInBytes + 2];
 
             byte[] baRxMessageData = new byte[0];
 

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using System.IO;
 using System.Windows.Media.Imaging;
-using JalraRen.Classes;
 using System.Windows.Input;
 
 namespace JalraRen.INV_08_12_24

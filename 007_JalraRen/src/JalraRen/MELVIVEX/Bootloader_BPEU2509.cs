@@ -310,10 +310,10 @@ namespace JalraRen.MELVIVEX
             UInt16 uiYear;
             ZennoTec.BinaryFile BinFile = new ZennoTec.BinaryFile();
 
-            if (BinFile.ReadHexFileAsAciiHexLines(filename, ref baHexFileAsString))
+            if (BinFile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
             {
                 // Read hex file as string for upoad process
-                BinFile.ReadHexFileAsBin(filename, ref baHexFileAsBinary, ref hexformat_32bit, 0, UInt32.MaxValue);
+                BinFile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, UInt32.MaxValue);
                 // Update firmware info
                 baAppInfo = BinFile.GetBytes(baHexFileAsBinary, 4120556, 16, hexformat_32bit);
                 // Application firmware revision
