@@ -220,6 +220,7 @@ namespace JalraRen.INV_08_12_24
 
         public bool OpenHexFile(string filename, out string sAppInfo)
         {
+            ZennoTec.BinaryFile FileManagement = new ZennoTec.BinaryFile();
             // The binary image is read only after the line read succeeds.
             if (FileManagement.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
             {

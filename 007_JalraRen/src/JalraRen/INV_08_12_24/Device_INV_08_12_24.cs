@@ -955,7 +955,7 @@ namespace JalraRen.INV_08_12_24
                 // decrement gives 60.
                 if (DevReadBackData.CLPMLevel + 1 <= 60)
                 {
-                    DevReadBackData.CLPMLevel = DevReadBackData.CLPMLevel + 1;
+                    DevReadBackData.CLPMLevel = (ushort)(DevReadBackData.CLPMLevel + 1);
                 }
                 else if (DevReadBackData.CLPMLevel + 1 > 60)
                 {
@@ -967,7 +967,7 @@ namespace JalraRen.INV_08_12_24
             {
                 if (DevReadBackData.CLPMLevel - 1 >= 30)
                 {
-                    DevReadBackData.CLPMLevel = DevReadBackData.CLPMLevel - 1;
+                    DevReadBackData.CLPMLevel = (ushort)(DevReadBackData.CLPMLevel - 1);
                 }
                 else if (DevReadBackData.CLPMLevel - 1 < 30)
                 {

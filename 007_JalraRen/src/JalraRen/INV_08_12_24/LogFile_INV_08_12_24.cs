@@ -26,6 +26,7 @@ namespace JalraRen.INV_08_12_24
             new FileLogValue(12,"ShutDownWord","NA",false),
             new FileLogValue(13,"Fan Rpm1","NA",false),
             new FileLogValue(14,"Fan Rpm2","NA",false),
+            new FileLogValue(15,"ExtendedErrorReg","NA",false),
         };
         public enum eFileLogValueIdx
         {

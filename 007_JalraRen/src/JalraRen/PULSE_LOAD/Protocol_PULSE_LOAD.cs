@@ -18,6 +18,10 @@ namespace JalraRen.PULSE_LOAD
         public const byte RESPONSE_REQUEST = 1;
         public const UInt16 DEV_ADDRESS_RESET_KEY = 0x3355;
         public const byte GLOBAL_ADDRESS = 0xFF;
+        /// <summary>
+        /// Receiver address every device on the bus takes (SetAddress), as the siblings' 0xFF.
+        /// </summary>
+        public const byte cBroadcastAddr = GLOBAL_ADDRESS;
 
         /// <summary>
         /// This is HEADER_LENGTH plus CRC_LENGTH: 6 + 1 = 7.
@@ -312,6 +316,24 @@ namespace JalraRen.PULSE_LOAD
             CHIND_DUTY,
             OUTP_STATEOFLOAD,
             CHNID_COUNT,
+        };
+
+        /// <summary>
+        /// The channels the device asks and answers by name: each value is the eChannelID index
+        /// into saChannels, which is also the bChannel_id ExecuteRxedMessages finds for a reply.
+        /// </summary>
+        public enum RxMsgChannels
+        {
+            eVout = eChannelID.CHNID_VOUT,
+            eFrequency = eChannelID.CHNID_FREQ_L1,
+            ePsAddress = eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT,
+            eFwRev = eChannelID.CHNID_FW_REV,
+            eControlWord = eChannelID.CHNID_SU_CONTROL,
+            eState = eChannelID.CHNID_SU_STATUS,
+            eTamb = eChannelID.CHNID_TEMPSENSOR1,
+            eTsec = eChannelID.CHNID_TEMPSENSOR2,
+            eDuty = eChannelID.CHIND_DUTY,
+            eOutputWord = eChannelID.OUTP_STATEOFLOAD,
         };
 
         /// <summary>
