@@ -421,7 +421,7 @@ namespace JalraRen
                         SerialCom.LastMessageSentEvt +=
                             new EventHandler<TxMessage>((DevList[bIdx] as Utility).SerialCom_AddToTxed);
                         break;
-                    case "TestDev":
+                    case "TESTDEV":
                         dev = new TestDev.Device_TestDev(devType.sDevName, bIdx, bDevAddress);
                         DevList.Add(dev);
                         DevList[bIdx].ucDevice.Uid = "PS" + bIdx;

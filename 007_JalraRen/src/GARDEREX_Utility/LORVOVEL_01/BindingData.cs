@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.IO.Ports;
 using System.ComponentModel;
 
-namespace GardeRex_Utility.LORVOVEL_01
+namespace JalraRen.LORVOVEL_01
 {
     /// <summary>
     /// Holds the live readings, status words and device list that the UI binds to. Each setter

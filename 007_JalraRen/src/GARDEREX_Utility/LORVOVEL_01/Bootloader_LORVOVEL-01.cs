@@ -1,4 +1,3 @@
-using LPweb;
 using System;
 using System.Text;
 using System.Windows;
@@ -9,7 +8,7 @@ using System.Windows.Threading;
 using System.Timers;
 using System.Diagnostics;
 
-namespace GardeRex_Utility.LORVOVEL_01
+namespace JalraRen.LORVOVEL_01
 {
     #region Control Word Button
     // Button Text converter

@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 
-namespace GardeRex_Utility.LORVOVEL_01
+namespace JalraRen.LORVOVEL_01
 {
     /// <summary>
     /// Wraps the table rows so the whole table can be swapped out and the bound grid notified.

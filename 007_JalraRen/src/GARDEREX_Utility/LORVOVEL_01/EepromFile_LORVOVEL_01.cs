@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace GardeRex_Utility.LORVOVEL_01
+namespace JalraRen.LORVOVEL_01
 {
     /// <summary>
     /// Maps a memory table to a semicolon-separated file. ReadData fills up to 256 address/value

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using GardeRex_Devices;
 using GardeRex_API;
 
-namespace GardeRex_Utility.PULSE_LOAD
+namespace JalraRen.PULSE_LOAD
 {
   /// <summary>
   /// Interaction logic for ucCalibration_PULSE_LOAD.xaml

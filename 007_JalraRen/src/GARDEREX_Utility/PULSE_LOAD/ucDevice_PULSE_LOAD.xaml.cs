@@ -12,7 +12,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-namespace GardeRex_Utility.PULSE_LOAD
+namespace JalraRen.PULSE_LOAD
 {
     /// <summary>
     /// Interaction logic for ucDevice_PULSE_LOAD.xaml

@@ -15,7 +15,6 @@ using System.IO;
 using System.Windows.Markup;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
-using static JalraRen.SPDL_01.DebugWindow;
 using System.Windows.Media.Animation;
 
 namespace JalraRen.LORVOVEL_01

@@ -1168,6 +1168,13 @@ namespace JalraRen.MELVIVEX
                             break;
                         case 23:
                             uiVal = SerialCom_BPEU2509.RxMsg_ReadCalibrationData(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLen, out bCalibAddr);
+                            // Kept at its pointer (0..16); the array is assigned back so the property reports the change.
+                            if (bCalibAddr < DevReadBackData.uiaCalibrationConstantsValues.Length)
+                            {
+                                ushort[] uiaCalib = DevReadBackData.uiaCalibrationConstantsValues;
+                                uiaCalib[bCalibAddr] = uiVal;
+                                DevReadBackData.uiaCalibrationConstantsValues = uiaCalib;
+                            }
                             break;
                         case 22:
                             DevReadBackData.uiaDebugStatusWords = SerialCom_BPEU2509.RxMsg_ReadDebugStatusWordValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLen);

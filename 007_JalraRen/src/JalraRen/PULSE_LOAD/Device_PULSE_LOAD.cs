@@ -1417,7 +1417,7 @@ namespace JalraRen.PULSE_LOAD
                             this.saMonitorReadBackValues[(byte)Device_PULSE_LOAD.eReadbackValueIdx.eVout].uiVal = dValue;
                             this.DevReadBackData.uiVout = dValue.ToString();
                             if (this.bEnableLogToFile == true)
-                                this.LogToFile.saFileLogValues[1].sVal = uiRxedValue.ToString();
+                                this.LogToFile.saFileLogValues[1].sVal = dValue.ToString();
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.eFrequency:

@@ -210,12 +210,12 @@ namespace JalraRen.TXP4000_1110G
         //*************************************************************************************************************************************
         public bool OpenHexFile(string filename, out string sAppInfo)
         {
-            BinaryFile oHexFile = new BinaryFile();
+            ZennoTec.BinaryFile oHexFile = new ZennoTec.BinaryFile();
 
             // The binary image is read only once the line-wise read succeeds.
-            if (oHexFile.ReadHexFileAsAciiHexLines(filename, ref baHexFileAsString))
+            if (oHexFile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
             {
-                oHexFile.ReadHexFileAsBin(filename, ref baHexFileAsBinary, ref hexformat_32bit, 0, uint.MaxValue);
+                oHexFile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, uint.MaxValue);
                 //get application info from the hex file
                 //0x3f97B0 - appl info address
                 byte[] ba_app_info = oHexFile.GetBytes(baHexFileAsBinary, 0x3f97B0, 16, hexformat_32bit);

@@ -223,6 +223,19 @@ namespace JalraRen.TXP4000_1110G
         }
 
         /// <summary>
+        /// Names the serial layer uses for rows of saChannels; each value is that row's index.
+        /// </summary>
+        public enum enChannelIDs
+        {
+            VSENSE_A_VALUE = eChannelID.CHNID_VOUTSET,
+            CUSTOMER_EEPROM_CONTENT = eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            SERVICE_EEPROM_CONTENT = eChannelID.CHNID_RW_EEPROM_STATIC,
+            DEBUG_STATUS_WORD = eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            CALIBRATION_DATA = eChannelID.CHNID_CALIBRATION_DATA,
+            BOOT_LOADER = eChannelID.CHNID_BOOTLOAD_MODE
+        }
+
+        /// <summary>
         /// Internal command indexes; they are not the wire codes, which are the CMD_CODE constants.
         /// </summary>
         public enum eCmdID

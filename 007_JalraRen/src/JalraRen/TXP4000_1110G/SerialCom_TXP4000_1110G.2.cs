@@ -116,7 +116,7 @@ namespace JalraRen.TXP4000_1110G
         public static ushort[] TxMsg_WriteDebugStatusWord( byte bReceiverAddress, ushort uiData )
         {
 		
-            byte[] baPayload = new byte[Protocol_TXP4000_1110G.saChannels	[(int)Protocol_TXP4000_1110G.enChannelIDs.DEBUG_STATUS_WORD].bWriteArgsLengthInBytes];
+            byte[] baPayload = new byte[Protocol_TXP4000_1110G.saChannels	[(int)Protocol_TXP4000_1110G.enChannelIDs.DEBUG_STATUS_WORD].bWriteArgsLengthInBytes + 2];
             byte[] baTxBuffer = new byte[0];
 
             baPayload[0] = Protocol_TXP4000_1110G.saChannels	[(int)Protocol_TXP4000_1110G.enChannelIDs.DEBUG_STATUS_WORD].bChannel_code;

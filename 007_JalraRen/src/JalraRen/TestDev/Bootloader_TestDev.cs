@@ -190,7 +190,7 @@ namespace JalraRen.TestDev
 
         public Boolean OpenHexFile(string filename, out string sAppInfo)
         {
-            BinaryFile bin = new BinaryFile();
+            ZennoTec.BinaryFile bin = new ZennoTec.BinaryFile();
 
             if (bin.ReadHexFileAsAciiHexLines(filename,out  baHexFileAsString))
             {

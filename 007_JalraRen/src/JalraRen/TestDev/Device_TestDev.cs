@@ -1397,7 +1397,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiVinL1 = uiValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogVinL1].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eVinL12].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_VinL2:
@@ -1406,7 +1406,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiVinL2 = uiValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogVinL2].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eVinL23].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_VinL3:
@@ -1415,7 +1415,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiVinL3 = uiValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogVinL3].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eVinL31].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_FreqL1:
@@ -1424,7 +1424,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiFreqL1 = uiValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogFreqL1].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eFreqL12].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_FreqL2:
@@ -1433,7 +1433,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiFreqL2 = uiValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogFreqL2].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eFreqL23].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_FreqL3:
@@ -1442,7 +1442,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiFreqL3 = uiValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogFreqL3].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eFreqL31].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_Vout:
@@ -1454,7 +1454,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiVout = dblValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogVout].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eVout].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_Iout:
@@ -1465,7 +1465,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiIout = dblValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogIout].sVal = dblValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eIout].sVal = dblValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_Vint:
@@ -1475,7 +1475,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiVint = dblValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogVint].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eVint].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_Pout:
@@ -1484,7 +1484,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiPout = uiValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogPout].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.ePout].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_Tamb:
@@ -1497,7 +1497,7 @@ namespace JalraRen.TestDev
                                 this.DevReadBackData.uiTamb = iValue.ToString();
                                 if (bEnableLogToFile)
                                 {
-                                    LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogTamb].sVal = iValue.ToString();
+                                    LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eTamb].sVal = iValue.ToString();
                                 }
                             }
                             break;
@@ -1510,7 +1510,7 @@ namespace JalraRen.TestDev
                                 this.DevReadBackData.uiTsec = iValue.ToString();
                                 if (bEnableLogToFile)
                                 {
-                                    LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogTsec].sVal = iValue.ToString();
+                                    LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eTsec].sVal = iValue.ToString();
                                 }
                             }
                             break;
@@ -1527,7 +1527,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiVref = dblValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogVref].sVal = dblValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eVref].sVal = dblValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_ErrorIndicator1:
@@ -1535,7 +1535,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiErrorIndicator1 = uiValue;
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogErrInd1].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eError1].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_ErrorIndicator2:
@@ -1543,7 +1543,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiErrorIndicator2 = uiValue;
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogErrInd2].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eError2].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_WarningIndicator:
@@ -1551,7 +1551,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiWarningIndicator = uiValue;
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogWarnInd].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eWarning1].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_ControlWord:
@@ -1559,7 +1559,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiControlWord = uiValue;
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogControlWord].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.ePSUControlWord].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_Status:
@@ -1568,7 +1568,7 @@ namespace JalraRen.TestDev
                                 this.DevReadBackData.uiStatusWord = uiStatus;
                                 if (bEnableLogToFile)
                                 {
-                                    LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogStatusWord].sVal = uiStatus.ToString();
+                                    LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eStatus].sVal = uiStatus.ToString();
                                 }
                                 UpdateStatusWord(uiStatus);
                             }
@@ -1596,7 +1596,7 @@ namespace JalraRen.TestDev
                             this.saMonitorReadBackValues[(byte)eReadbackValueIdx.eFanSpeed].uiVal = uiValue;
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogFanSpeedRpm].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eFanRpm].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_FanSpeedDuty:
@@ -1610,7 +1610,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiFanSpeedDuty = uiValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogFanSpeedDuty].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eFanDuty].sVal = uiValue.ToString();
                             }
                             break;
                         case (byte)Protocol_TestDev.ePropIds.ePropId_Vmargin:
@@ -1620,7 +1620,7 @@ namespace JalraRen.TestDev
                             this.DevReadBackData.uiVmargin = dblValue.ToString();
                             if (bEnableLogToFile)
                             {
-                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogVmargin].sVal = uiValue.ToString();
+                                LogToFile.saFileLogValues[(byte)LogFile_TestDev.eFileLogValueIdx.eVmargin].sVal = uiValue.ToString();
                             }
                             break;
                     }

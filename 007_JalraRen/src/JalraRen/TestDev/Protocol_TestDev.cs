@@ -234,6 +234,42 @@ namespace JalraRen.TestDev
         }
 
         /// <summary>
+        /// Readback property of a received frame: the index (bChannel_id) of its channel in
+        /// saChannels, as eChannelID numbers it.
+        /// </summary>
+        public enum ePropIds
+        {
+            ePropId_Vout = eChannelID.CHNID_VOUT,
+            ePropId_Iout = eChannelID.CHNID_IOUT,
+            ePropId_Pout = eChannelID.CHNID_POUT,
+            ePropId_Vref = eChannelID.CHNID_VOUTSET,
+            ePropId_VinL1 = eChannelID.CHNID_VIN_L1,
+            ePropId_VinL2 = eChannelID.CHNID_VIN_L2,
+            ePropId_VinL3 = eChannelID.CHNID_VIN_L3,
+            ePropId_FreqL1 = eChannelID.CHNID_FREQ_L1,
+            ePropId_FreqL2 = eChannelID.CHNID_FREQ_L2,
+            ePropId_FreqL3 = eChannelID.CHNID_FREQ_L3,
+            ePropId_Vint = eChannelID.CHNID_VINT,
+            ePropId_FanSpeedRpm = eChannelID.CHNID_FAN_SPEED_READ,
+            ePropId_Vmargin = eChannelID.CHNID_VMARGIN,
+            ePropId_ErrorIndicator1 = eChannelID.CHNID_ERROR_INDICATOR1,
+            ePropId_ErrorIndicator2 = eChannelID.CHNID_ERROR_INDICATOR2,
+            ePropId_WarningIndicator = eChannelID.CHNID_WARNING_INDICATOR,
+            ePropId_SerialAddr = eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT,
+            ePropId_FWrev = eChannelID.CHNID_FW_REV,
+            ePropId_ControlWord = eChannelID.CHNID_PSU_CONTROL,
+            ePropId_Status = eChannelID.CHNID_PSU_STATUS,
+            ePropId_Tamb = eChannelID.CHNID_TEMPSENSOR0_AMBIENT,
+            ePropId_Tsec = eChannelID.CHNID_TEMPSENSOR2_SEC,
+            ePropId_FanSpeedDuty = eChannelID.CHNID_FAN_SPEED_SET,
+            ePropId_EepromDataCustomer = eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            ePropId_EepromDataDebug = eChannelID.CHNID_RW_EEPROM_STATIC,
+            ePropId_DebugStatusWord = eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            ePropId_CalibrationData = eChannelID.CHNID_CALIBRATION_DATA,
+            ePropId_BldReply = eChannelID.CHNID_BOOTLOAD_MODE
+        }
+
+        /// <summary>
         /// Each value is a bit position in the 16-bit control word. PSCTRL_SAVE is bit 15.
         /// </summary>
         public enum ePSControlWord
