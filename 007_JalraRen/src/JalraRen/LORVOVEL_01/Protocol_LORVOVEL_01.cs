@@ -237,6 +237,107 @@ namespace JalraRen.LORVOVEL_01
             CALIBID_WRITE_TO_EEPROM = 0xFF
         }
 
+        // Calibration pointers with a meaning of their own: 0xFE with 0xAA55 enters calibration
+        // mode (0 leaves it), 0xFF stores the constants to EEPROM; below CALIBID_COUNT are constants.
+        public enum eCalibrationPointersEvents
+        {
+            eEvtCalibrationCount = (int)eCalibConstID.CALIBID_COUNT,
+            eEvtCalibrationModeEnable = 0xFE,
+            eEvtSaveCalibrationData = (int)eCalibConstID.CALIBID_WRITE_TO_EEPROM
+        }
+
+        public enum eCalibModeStatus
+        {
+            eCalibModeDisable = 0x0000,
+            eCalibModeEnable = 0xAA55
+        }
+
+        // Indexes into saChannels (the eChannelID of each channel), by what the device reads.
+        public enum eChannelIdx
+        {
+            eVout_calc = (int)eChannelID.CHNID_VOUT,
+            eIout1 = (int)eChannelID.CHIND_IOUT_B1,
+            ePout = (int)eChannelID.CHNID_POUT,
+            eVref = (int)eChannelID.CHNID_VOUTSET,
+            evinL1 = (int)eChannelID.CHNID_VIN_L1,
+            evinL2 = (int)eChannelID.CHNID_VIN_L2,
+            evinL3 = (int)eChannelID.CHNID_VIN_L3,
+            efreqL1 = (int)eChannelID.CHNID_FREQ_L1,
+            efreqL2 = (int)eChannelID.CHNID_FREQ_L2,
+            efreqL3 = (int)eChannelID.CHNID_FREQ_L3,
+            eVInt = (int)eChannelID.CHNID_VINT,
+            eIout2 = (int)eChannelID.CHIND_IOUT_B2,
+            eErrorIndicator1 = (int)eChannelID.CHNID_ERROR_INDICATOR1,
+            eErrorIndicator2 = (int)eChannelID.CHNID_ERROR_INDICATOR2,
+            ewarningIndicator = (int)eChannelID.CHNID_WARNING_INDICATOR,
+            eAddress = (int)eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT,
+            ewriteAddress = (int)eChannelID.CHNID_PSU_ADDRESS_RESET,
+            enumberOfFirmware = (int)eChannelID.CHNID_FW_REV,
+            econtrolWord = (int)eChannelID.CHNID_PSU_CONTROL,
+            estatusWord = (int)eChannelID.CHNID_PSU_STATUS,
+            ethermistorTamb = (int)eChannelID.CHNID_TEMPSENSOR0_AMBIENT,
+            ethermistorTsec = (int)eChannelID.CHNID_TEMPSENSOR2_SEC,
+            eEepromRead = (int)eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            eEepromReadRaw = (int)eChannelID.CHNID_RW_EEPROM_STATIC,
+            edebugChannelStatuswords = (int)eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            eCalibrationData = (int)eChannelID.CHNID_CALIBRATION_DATA,
+            eFirmwareOperation = (int)eChannelID.CHNID_BOOTLOAD_MODE,
+            eDebugGPIOStatusWord = (int)eChannelID.CHNID_GPIO_STAT_MODE
+        }
+
+        // Indexes into saChannels of the channels the SerialCom messages are built for.
+        public enum Channel_Codes
+        {
+            ps_setting_channel = (int)eChannelID.CHNID_VOUTSET,
+            eeprom_data_channel = (int)eChannelID.CHNID_RW_EEPROM_CUSTOM,
+            eeprom_factory_channel = (int)eChannelID.CHNID_RW_EEPROM_STATIC,
+            debug_status_channel = (int)eChannelID.CHNID_DEBUG_STATUS_WORDS,
+            calibration_data_channel = (int)eChannelID.CHNID_CALIBRATION_DATA,
+            ps_bootloader_channel = (int)eChannelID.CHNID_BOOTLOAD_MODE,
+            gpio_status_channel = (int)eChannelID.CHNID_GPIO_STAT_MODE
+        }
+
+        // Byte 1 of the payload (after the channel code).
+        public enum Messeage_Type
+        {
+            ReadValue = READ,
+            WriteValue = WRITE
+        }
+
+        // Byte 4 of the frame (PACKET_STATUS).
+        public enum Reply_Request_Types
+        {
+            NO = NO_RESPONSE_REQUEST,
+            YES = RESPONSE_REQUEST
+        }
+
+        // Byte 5 of the frame (PACKET_TOKEN); the receiver accepts only 0x01.
+        public enum MessageType
+        {
+            InstrumentCommand = 0x01
+        }
+
+        public enum MsgHeader
+        {
+            BEG_OF_MESSAGE = 0xFF
+        }
+
+        // Bits of the PSU control word sent with the output voltage.
+        public enum Control_Bits
+        {
+            CLR_ERRORS = GLOBAL_CONTROL_CLEAR_ERRORS,
+            PS_OUTPUT_ON = GLOBAL_CONTROL_OUT_ENABLED,
+            SAVE_FACT_EEPROM = GLOBAL_CONTROL_SAVE_VOUT_TO_EEPROM
+        }
+
+        // Frame bytes before the payload (start, length, receiver, sender, status, token).
+        public const byte MSG_CONTROL_LENGHT = HEADER_LENGTH;
+        // The length byte counts the whole frame: these 7 bytes plus the payload.
+        public const byte MSG_HEADER_LENGHT_WITHOUT_CRC = PACKET_LENGTH_NODATA;
+
+        public const ushort PAGE_LENGTH_IN_BYTES = 32;
+        public const ushort EEPROM_LENGHT_IN_BYTES = 256;
+
         #endregion Constant Definitions
 
         // Device Address defines
