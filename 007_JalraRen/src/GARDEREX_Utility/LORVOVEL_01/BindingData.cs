@@ -47,6 +47,10 @@ namespace JalraRen.LORVOVEL_01
         private ushort _uiControlWord;
         private ObservableCollection<ConnectedDevice> devicesConnectedList = new ObservableCollection<ConnectedDevice>();
 
+        // Debug tab: whether debug mode is on, and whether its button caption has been set once.
+        public bool setDebugFlag { get; set; }
+        public bool btnAlowDebugFirstStart { get; set; }
+
         /// <summary>
         /// The binding name "tst" differs from the backing field _uixtst. A XAML binding has to use
         /// "tst".

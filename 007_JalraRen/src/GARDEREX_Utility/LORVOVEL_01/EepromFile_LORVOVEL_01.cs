@@ -194,6 +194,38 @@ namespace JalraRen.LORVOVEL_01
             ePSUControlWord,
         }
 
+        // The names the device gives the log columns of eFileLogValueIdx.
+        public enum eFileLogValueType
+        {
+            eVin1 = (int)eFileLogValueIdx.eVinL12,
+            eVin2 = (int)eFileLogValueIdx.eVinL23,
+            eVin3 = (int)eFileLogValueIdx.eVinL31,
+            eFreq1 = (int)eFileLogValueIdx.eFreqL12,
+            eFreq2 = (int)eFileLogValueIdx.eFreqL23,
+            eFreq3 = (int)eFileLogValueIdx.eFreqL31,
+            eTemp1 = (int)eFileLogValueIdx.eTamb,
+            eVout = (int)eFileLogValueIdx.eVout,
+            eIout1 = (int)eFileLogValueIdx.eIoutB1,
+            eIout2 = (int)eFileLogValueIdx.eIoutB2,
+            ePout = (int)eFileLogValueIdx.ePout,
+            eVint = (int)eFileLogValueIdx.eVint,
+            eVref = (int)eFileLogValueIdx.eVref,
+            eTemp2 = (int)eFileLogValueIdx.eTsec,
+            eStatusWordIndicator = (int)eFileLogValueIdx.eStatus,
+            eErrorIndicator1 = (int)eFileLogValueIdx.eError1,
+            eErrorIndicator2 = (int)eFileLogValueIdx.eError2,
+            eWarningIndicator = (int)eFileLogValueIdx.eWarning1,
+            eControlWordIndicator = (int)eFileLogValueIdx.ePSUControlWord,
+        }
+
+        // Columns of EepromFile_LORVOVEL_01.saFileEepromLineValues the EEPROM export fills.
+        public enum eEepromFileValIdx
+        {
+            eEepromAddress = (int)EepromFile_LORVOVEL_01.eFileEepromValueIdx.eByteLoc,
+            eEepromValHex = (int)EepromFile_LORVOVEL_01.eFileEepromValueIdx.eContentHex,
+            eEepromValDec = (int)EepromFile_LORVOVEL_01.eFileEepromValueIdx.eContentDec,
+        }
+
         public struct FileLogValue
         {
             public String sValName;

@@ -1,5 +1,3 @@
-using Obbetix_Utility.ZennoTec.Data;
-using Obbetix_Utility.LBC;
 using System;
 using System.Configuration;
 using System.Linq;
@@ -12,10 +10,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using JalraRen.ZennoTec.Data;
+using ZennoTec;
 using JalraRen.LBC;
 using Microsoft.Win32;
-using TP_Components;
 
 namespace JalraRen.LBC
 {

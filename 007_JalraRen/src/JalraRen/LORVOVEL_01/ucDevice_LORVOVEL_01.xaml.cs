@@ -19,6 +19,12 @@ using System.Windows.Media.Animation;
 
 namespace JalraRen.LORVOVEL_01
 {
+    // The new_line argument of UpdateStatusLog: eConsole ends the line.
+    public enum upLabelLog
+    {
+        eConsole = 1
+    }
+
     /// <summary>
     /// Interaction logic for ucDevice_LORVOVEL_01.xaml
     /// </summary>
@@ -1854,7 +1860,7 @@ namespace JalraRen.LORVOVEL_01
         /// <summary>
         /// new_line 1 adds a line break; any other value appends the text unchanged.
         /// </summary>
-        public void UpdateStatusLog(string text, byte new_line)
+        public void UpdateStatusLog(string text, ushort new_line)
         {
             if (new_line == 1)
             {
