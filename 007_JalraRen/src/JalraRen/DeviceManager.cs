@@ -423,6 +423,8 @@ namespace JalraRen
                         break;
                     case "TESTDEV":
                         dev = new TestDev.Device_TestDev(devType.sDevName, bIdx, bDevAddress);
+                        dev.CallChangeAddress = new CallBusDelegate(InvokeUpperLevel);
+                        dev.ID = bIdx;
                         DevList.Add(dev);
                         DevList[bIdx].ucDevice.Uid = "PS" + bIdx;
                         break;

@@ -185,9 +185,9 @@ namespace JalraRen.LBC
         /// </summary>
         public bool OpenHexFile(string filename, out string sAppInfo)
         {
-            BinaryFile fileRead = new BinaryFile();
+            ZennoTec.BinaryFile fileRead = new ZennoTec.BinaryFile();
 
-            if (fileRead.ReadHexFileAsAciiHexLines(filename, ref baHexFileAsString))
+            if (fileRead.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
             {
                 sAppInfo = "test";
 

@@ -10,7 +10,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using ZennoTec;
 using JalraRen.LBC;
 using Microsoft.Win32;
 

@@ -703,7 +703,7 @@ namespace JalraRen.LORVOVEL_01
                 {
                     saDevData[i].eReplyStatus = eBldMsgStatus.eWaitForReply;
                 }
-                if (SerialCom_LORVOVEL_01.TxMsg_WriteBootloader(BLD_BROADCAST_GLOBAL_ADDRESS, uiBldCmd, uiPacketNumber, baPacketData, true) == true)
+                if (SerialCom_LORVOVEL_01.TxMsg_WriteBootloader((byte)BLD_BROADCAST_GLOBAL_ADDRESS, uiBldCmd, uiPacketNumber, baPacketData, true) == true)
                 {
                     // A broadcast waits 1500 ms, which is 15 ticks, before it counts as timed out.
                     BldTimeout(TMR_BLD_TIMEOUT_EN, 1500);

@@ -205,9 +205,8 @@ namespace JalraRen.LORVOVEL_01
         public static UInt16[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, UInt16 uiData)
         {
             byte[] baData = new byte[] { };
-            // Sized by the write length alone, with no room added for code and type, so that
-            // length must be at least 4.
-            byte[] baTemp = new byte[Convert.ToInt32(Protocol_LORVOVEL_01.saChannels[Convert.ToUInt16((int)Protocol_LORVOVEL_01.Channel_Codes.debug_status_channel)].bWriteArgsLengthInBytes)];
+            // Code and type, then the write-argument bytes.
+            byte[] baTemp = new byte[Convert.ToInt32(Protocol_LORVOVEL_01.saChannels[Convert.ToUInt16((int)Protocol_LORVOVEL_01.Channel_Codes.debug_status_channel)].bWriteArgsLengthInBytes) + 2];
             baTemp[0] = Protocol_LORVOVEL_01.saChannels[Convert.ToUInt16((int)Protocol_LORVOVEL_01.Channel_Codes.debug_status_channel)].bChannel_code;
             baTemp[1] = Convert.ToByte((int)Protocol_LORVOVEL_01.Messeage_Type.WriteValue);
 
@@ -252,7 +251,7 @@ namespace JalraRen.LORVOVEL_01
             return true;
         }
 
-        public static UInt16[] TxMsg_ReadChnannelVal(byte bReceiverAddress, byte bChannelID, UInt16 uiData)
+        public static UInt16[] TxMsg_ReadChnannelVal(byte bReceiverAddress, UInt16 bChannelID, UInt16 uiData)
         {
             byte[] baData = new byte[] { };
 
@@ -266,7 +265,7 @@ namespace JalraRen.LORVOVEL_01
             return null;
         }
 
-        public static UInt16[] TxMsg_WriteChnannelVal(byte bReceiverAddress, byte bChannelID, byte[] bData, byte bResponseRequest)
+        public static UInt16[] TxMsg_WriteChnannelVal(byte bReceiverAddress, UInt16 bChannelID, byte[] bData, byte bResponseRequest)
         {
             byte[] baData = new byte[] { };
 
@@ -421,7 +420,7 @@ namespace JalraRen.LORVOVEL_01
         }
 
 
-        public static UInt16[] TxMsg_ReadGPIOStatusWordValue(byte bReceiverAddress, byte bChannelID, UInt16 uiData)
+        public static UInt16[] TxMsg_ReadGPIOStatusWordValue(byte bReceiverAddress, UInt16 bChannelID, UInt16 uiData)
         {
             byte[] baData = new byte[] { };
 
