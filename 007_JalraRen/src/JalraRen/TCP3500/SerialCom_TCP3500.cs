@@ -888,32 +888,32 @@ namespace JalraRen.TCP3500
                 {
                     case CMD_CODE_SEND_STATUS_WORD: //0xE1
                         baDataPayload = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
-                        bRxedAction = (byte)ePropertyLocID.Status_Word;                        
+                        bRxedAction = (byte)Device_TCP3500.eRxMsgEvents.eEvtSendStatusWord;                        
                         break;
 
                     case CMD_CODE_SEND_CHANNEL_VAL: //0x84:
                         baDataPayload = (byte[])RxMessageBuf[bRxMessageBufTail].baRxMessageData;
-                        bRxedAction = (byte)ePropertyLocID.Channel_Val;
+                        bRxedAction = (byte)Device_TCP3500.eRxMsgEvents.eEvtSendChannelVal;
                         break;
 
                     case CMD_CODE_BLD_REPLY: //0xF1              
                         baDataPayload = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
-                        bRxedAction = (byte)ePropertyLocID.BLD_Reply;
+                        bRxedAction = (byte)Device_TCP3500.eRxMsgEvents.eEvtBldReply;
                         break;
 
                     case CMD_CODE_SEND_EEPROM_DATA_INTERNAL:
                         baDataPayload = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
-                        bRxedAction = (byte)ePropertyLocID.EEPROM;
+                        bRxedAction = (byte)Device_TCP3500.eRxMsgEvents.eEvtSendEepromData;
                         break;
 
                     case CMD_CODE_SEND_EEPROM_DATA_CUSTOMER:
                         baDataPayload = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
-                        bRxedAction = (byte)ePropertyLocID.EEPROM;
+                        bRxedAction = (byte)Device_TCP3500.eRxMsgEvents.eEvtSendEepromData;
                         break;
 
                     case CMD_CODE_SEND_CALIBRATION_DATA:
                         baDataPayload = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
-                        bRxedAction = (byte)ePropertyLocID.Calibration;
+                        bRxedAction = (byte)Device_TCP3500.eRxMsgEvents.eEvtSendCalibrationData;
                         break;
                 }
 
