@@ -93,7 +93,7 @@ namespace JalraRen.TCP3500
         public const ushort BLD_STATUS_WRITE_FAIL = 0x0010;
         public const ushort BLD_STATUS_BROADCAST_UPLOAD = 0x4000;
         public const ushort BLD_STATUS_APP_WORD = 0x8000;
-        public const ushort BLD_BROADCAST_GLOBAL_ADDRESS = 0x0;
+        public const byte BLD_BROADCAST_GLOBAL_ADDRESS = 0x0;
 
         #endregion
 

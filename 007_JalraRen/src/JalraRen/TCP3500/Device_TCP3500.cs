@@ -89,6 +89,45 @@ namespace JalraRen.TCP3500
             eTsec,
         }
 
+        /// <summary>
+        /// The channels by the names UpdateReadValue and the requests use; each value is the
+        /// SerialCom_TCP3500.eChannelID byte sent on the wire (the numbers ReadAllData sends).
+        /// Nothing requests eOptionsWord and its case does nothing: it takes the one indicator
+        /// channel no other member uses.
+        /// </summary>
+        public enum eChannel
+        {
+            eVout = SerialCom_TCP3500.eChannelID.CHNID_VOUT,
+            eIout = SerialCom_TCP3500.eChannelID.CHNID_IOUT,
+            ePout = SerialCom_TCP3500.eChannelID.CHNID_POUT,
+            eVref = SerialCom_TCP3500.eChannelID.CHNID_VREF,
+            eVinL1 = SerialCom_TCP3500.eChannelID.CHNID_VIN_L1,
+            eVinL2 = SerialCom_TCP3500.eChannelID.CHNID_VIN_L2,
+            eVinL3 = SerialCom_TCP3500.eChannelID.CHNID_VIN_L3,
+            eFreqL1 = SerialCom_TCP3500.eChannelID.CHNID_FREQ_L1,
+            eFreqL2 = SerialCom_TCP3500.eChannelID.CHNID_FREQ_L2,
+            eFreqL3 = SerialCom_TCP3500.eChannelID.CHNID_FREQ_L3,
+            eVint = SerialCom_TCP3500.eChannelID.CHNID_VINT,
+            eStatusWord = SerialCom_TCP3500.eChannelID.CHNID_ERROR_INDICATOR1,
+            eOptionsWord = SerialCom_TCP3500.eChannelID.CHNID_ERROR_INDICATOR2,
+            eWarningIndicator = SerialCom_TCP3500.eChannelID.CHNID_WARNING_INDICATOR,
+            eSetAddress = SerialCom_TCP3500.eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT,
+            eFWrevision = SerialCom_TCP3500.eChannelID.CHNID_FW_REV,
+            eControlWord = SerialCom_TCP3500.eChannelID.CHNID_PSU_CONTROL,
+            eDebug = SerialCom_TCP3500.eChannelID.CHNID_RSVD_TEST,
+            eTamb = SerialCom_TCP3500.eChannelID.CHNID_TEMP_SENSOR0_AMBIENT,
+            eTsec = SerialCom_TCP3500.eChannelID.CHNID_TEMP_SENSOR2_SECONDARY,
+        }
+
+        /// <summary>
+        /// Calibration pointers: eCalibrLast is the count of constants (the 17 slots of
+        /// uiaCalibrationConstantsValues).
+        /// </summary>
+        public enum eCalibr
+        {
+            eCalibrLast = SerialCom_TCP3500.eCalibConstID.CALIBID_COUNT,
+        }
+
         #endregion
         #region Public Messages & Events
 
@@ -595,37 +634,37 @@ namespace JalraRen.TCP3500
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eVinL12].uiVal = uiValue;
                     DevReadBackData.uiVinL1 = uiValue.ToString();
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eVin1].sVal= uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eVinL12].sVal= uiValue.ToString();
                     break;
                 case eChannel.eVinL2:
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eVinL23].uiVal = uiValue;
                     DevReadBackData.uiVinL2 = uiValue.ToString();
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eVin2].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eVinL23].sVal = uiValue.ToString();
                     break;
                 case eChannel.eVinL3:
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eVinL31].uiVal = uiValue;
                     DevReadBackData.uiVinL3 = uiValue.ToString();
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eVin3].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eVinL31].sVal = uiValue.ToString();
                     break;
                 case eChannel.eFreqL1:
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eFreqL12].uiVal = uiValue;
                     DevReadBackData.uiFreqL1 = uiValue.ToString();
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eFrq1].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eFreqL12].sVal = uiValue.ToString();
                     break;
                 case eChannel.eFreqL2:
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eFreqL23].uiVal = uiValue;
                     DevReadBackData.uiFreqL2 = uiValue.ToString();
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eFrq2].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eFreqL23].sVal = uiValue.ToString();
                     break;
                 case eChannel.eFreqL3:
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eFreqL31].uiVal = uiValue;
                     DevReadBackData.uiFreqL3 = uiValue.ToString();
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eFrq3].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eFreqL31].sVal = uiValue.ToString();
                     break;
                 case eChannel.eVout:
                     // Monitor values use integer division, so the chart and LogDataToFile get
@@ -634,54 +673,54 @@ namespace JalraRen.TCP3500
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eVout].uiVal = uiValue/1000;
                     DevReadBackData.uiVout = ((double)uiValue / 1000).ToString(); 
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eVout].sVal = ((double)uiValue / 1000).ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eVout].sVal = ((double)uiValue / 1000).ToString();
                     break;
                 case eChannel.eIout:
                     // Current arrives in hundredths: 7312 gives uiVal 73 and "73.12".
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eIout].uiVal = uiValue/100;
                     DevReadBackData.uiIout = ((double)uiValue / 100).ToString(); 
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eIout].sVal = ((double)uiValue / 100).ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eIout].sVal = ((double)uiValue / 100).ToString();
                     break;
                 case eChannel.eVint:
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eVint].uiVal = uiValue/1000;
                     DevReadBackData.uiVint = ((double)uiValue / 1000).ToString();
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eVint].sVal = ((double)uiValue / 1000).ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eVint].sVal = ((double)uiValue / 1000).ToString();
                     break;
                 case eChannel.ePout:
                     saMonitorReadBackValues[(int)eReadbackValueIdx.ePout].uiVal = uiValue;
                     DevReadBackData.uiPout = ((double)uiValue).ToString();
                     
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.ePout].sVal = ((double)uiValue).ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.ePout].sVal = ((double)uiValue).ToString();
                     break;
                 case eChannel.eTamb:
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eTamb].uiVal = uiValue;
                     DevReadBackData.uiTamb = uiValue.ToString();
                     
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eTamb].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eTamb].sVal = uiValue.ToString();
                     break;
                 case eChannel.eTsec:
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eTsec].uiVal = uiValue;
                     DevReadBackData.uiTsec = uiValue.ToString();
                
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eTsec].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eTsec].sVal = uiValue.ToString();
                     break;
                 case eChannel.eVref:
                     saMonitorReadBackValues[(int)eReadbackValueIdx.eVref].uiVal = uiValue;
                     DevReadBackData.uiVref = uiValue.ToString();
               
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eVref].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eVref].sVal = uiValue.ToString();
                     break;
                 case eChannel.eStatusWord:
                     DevReadBackData.uiErrorIndicator1 = uiValue;
                     
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eError].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eError1].sVal = uiValue.ToString();
 
                     break;
                 case eChannel.eOptionsWord:
@@ -692,13 +731,13 @@ namespace JalraRen.TCP3500
                     DevReadBackData.uiWarningIndicator = uiValue;
                    
                     if (bEnableLogToFile) 
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eWarning].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eWarning1].sVal = uiValue.ToString();
                     break;
 
                 case eChannel.eControlWord:
                     DevReadBackData.uiControlWord = uiValue;
                     if (bEnableLogToFile)
-                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eControlWord].sVal = uiValue.ToString();
+                        LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.ePSUControlWord].sVal = uiValue.ToString();
                     break;
                 // Only the low byte is used, high nibble major and low nibble minor, so 0x23
                 // becomes "2.3".
@@ -841,7 +880,7 @@ namespace JalraRen.TCP3500
         {
             if (bEnableLogToFile)
             {
-                LogToFile.saLogFileData[(int)LogFile_TCP3500.eFileVariables.eTime] = Convert.ToString(DateTime.Now);
+                LogToFile.saLogFileData[(int)LogFile_TCP3500.eFileLogValueIdx.eTime] = Convert.ToString(DateTime.Now);
                 try
                 {
                     for (int i = 0; i < saMonitorReadBackValues.Length; i++)
@@ -1211,7 +1250,7 @@ namespace JalraRen.TCP3500
                 
                         UpdateStatusWord(uiStatusWord);
                         if (bEnableLogToFile)
-                            LogToFile.saFileLogValues[(int)LogFile_TCP3500.eLogVariables.eStatus].sVal = uiStatusWord.ToString();
+                            LogToFile.saFileLogValues[(int)LogFile_TCP3500.eFileLogValueIdx.eStatus].sVal = uiStatusWord.ToString();
                         UpdateReadValue(bCalibrPointer, uiValue);
                         break;
                     case eRxMsgEvents.eEvtBldWrite:
