@@ -8,9 +8,8 @@ using SydaRel;
 using System.Windows.Controls.DataVisualization.Charting;
 using ZennoTec;
 using System.Globalization;
-using SerialCommunicationLibrary;
 
-namespace GardeRex_Utility.LORBEBEX_01
+namespace JalraRen.LORBEBEX_01
 {
     public partial class ucDevice_LORBEBEX_01 : System.Windows.Controls.UserControl
     {
@@ -550,6 +549,17 @@ namespace GardeRex_Utility.LORBEBEX_01
             calibVoltage[2] = cal_volt_three;
 
             return calibVoltage;
+        }
+
+        private void btnTabEEPROMDatrWrite_Click(object sender, RoutedEventArgs e)
+        {
+            // The flag tells WriteVouts whether the counters are reset along with the voltages.
+            if (cbAlowDebugResetCounters.IsChecked == true)
+                device.WriteVouts(calibDataPreparation(),true);
+            else
+            {
+                device.WriteVouts(calibDataPreparation(), false);
+            }
         }
 
         private void btnTabEEPROMtoggleCountersRead_Click(object sender, RoutedEventArgs e)

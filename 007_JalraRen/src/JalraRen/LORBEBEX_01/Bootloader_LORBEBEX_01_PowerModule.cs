@@ -169,7 +169,7 @@ namespace JalraRen.LORBEBEX_01
         public bool OpenHexFile(string filename, out string sAppInfo)
         {
             ZennoTec.BinaryFile bf = new ZennoTec.BinaryFile();
-            if (bf.ReadHexFileAsBin(filename, ref baHexFileAsBinary, ref hexformat_32bit, 0, 0xFFFFFFFF))
+            if (bf.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, 0xFFFFFFFF))
             {
                 ulStartAddr = bf.StartAddress;
                 sAppInfo = "";

@@ -777,9 +777,9 @@ namespace JalraRen.LORBEBEX_01
                     // Writing data from buffer to file
                     for (int uiDataIdx = 0; uiDataIdx < (EepromData.EepromContent.Count); uiDataIdx++)
                     {
-                        EepromFile.saFileEepromLineValues[(int)EepromFile.eCollumns.eAddress].sVal = EepromData.EepromContent[uiDataIdx].sAddress;
-                        EepromFile.saFileEepromLineValues[(int)EepromFile.eCollumns.eHexVal].sVal = EepromData.EepromContent[uiDataIdx].sValHex;
-                        EepromFile.saFileEepromLineValues[(int)EepromFile.eCollumns.eDecVal].sVal = EepromData.EepromContent[uiDataIdx].sValDec;
+                        EepromFile.saFileEepromLineValues[(int)EepromFile_LORBEBEX_01.eFileEepromValueIdx.eByteLoc].sVal = EepromData.EepromContent[uiDataIdx].sAddress;
+                        EepromFile.saFileEepromLineValues[(int)EepromFile_LORBEBEX_01.eFileEepromValueIdx.eContentHex].sVal = EepromData.EepromContent[uiDataIdx].sValHex;
+                        EepromFile.saFileEepromLineValues[(int)EepromFile_LORBEBEX_01.eFileEepromValueIdx.eContentDec].sVal = EepromData.EepromContent[uiDataIdx].sValDec;
                         EepromFile.WriteData();
                     }
                     EepromFile.CloseFile();

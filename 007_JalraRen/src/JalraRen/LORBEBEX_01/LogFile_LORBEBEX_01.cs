@@ -128,6 +128,25 @@ namespace JalraRen.LORBEBEX_01
         }
 
         /// <summary>
+        /// Column names Device_LORBEBEX_01 writes through; each is the position of its column in
+        /// saFileLogValues (stateN is the status word, mainStateN the state).
+        /// </summary>
+        public enum eLogHeader
+        {
+            Vin12_1 = eFileLogValueIdx.eVin12_1, Vin23_1 = eFileLogValueIdx.eVin23_1, Vin31_1 = eFileLogValueIdx.eVin31_1,
+            Vout_1 = eFileLogValueIdx.eVout_1, Iout_1 = eFileLogValueIdx.eIout_1, Tsec_1 = eFileLogValueIdx.eTsec_1,
+            mainState1 = eFileLogValueIdx.eState1, shutdownState1 = eFileLogValueIdx.eShutDownState1, state1 = eFileLogValueIdx.eStatusWord1,
+            Vin12_2 = eFileLogValueIdx.eVin12_2, Vin23_2 = eFileLogValueIdx.eVin23_2, Vin31_2 = eFileLogValueIdx.eVin31_2,
+            Vout_2 = eFileLogValueIdx.eVout_2, Iout_2 = eFileLogValueIdx.eIout_2, Tsec_2 = eFileLogValueIdx.eTsec_2,
+            mainState2 = eFileLogValueIdx.eState2, shutdownState2 = eFileLogValueIdx.eShutDownState2, state2 = eFileLogValueIdx.eStatusWord2,
+            Vin12_3 = eFileLogValueIdx.eVin12_3, Vin23_3 = eFileLogValueIdx.eVin23_3, Vin31_3 = eFileLogValueIdx.eVin31_3,
+            Vout_3 = eFileLogValueIdx.eVout_3, Iout_3 = eFileLogValueIdx.eIout_3, Tsec_3 = eFileLogValueIdx.eTsec_3,
+            mainState3 = eFileLogValueIdx.eState3, shutdownState3 = eFileLogValueIdx.eShutDownState3, state3 = eFileLogValueIdx.eStatusWord3,
+            Trtd_1 = eFileLogValueIdx.eTrtd_1, Tcontroller_1 = eFileLogValueIdx.eTcontrol_1,
+            Rchim1 = eFileLogValueIdx.eRchim1, Rchim2 = eFileLogValueIdx.eRchim2, Rchim3 = eFileLogValueIdx.eRchim3
+        }
+
+        /// <summary>
         /// Entries must stay in eFileLogValueIdx order, with uiID equal to the position. Every
         /// value reads "NA" until it is set.
         /// </summary>

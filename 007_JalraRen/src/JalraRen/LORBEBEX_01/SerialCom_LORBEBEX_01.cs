@@ -2,11 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Windows;
 using System.Windows.Threading;
-using GardeRex_Devices.Devices.SC_LORBEBEX_01;
-using ZennoTec.Base;
-using MelroLio.Port;
 using System.Threading;
-using JalraRen.Protocol;
 using GardeRex_Devices;
 namespace JalraRen.LORBEBEX_01
 {

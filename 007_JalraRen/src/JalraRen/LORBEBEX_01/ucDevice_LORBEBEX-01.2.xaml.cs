@@ -1,15 +1,11 @@
 using System.IO.Ports;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Lifetime;
 using System.Security.RightsManagement;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.DataVisualization;
 using System.Windows.Controls.DataVisualization.Charting;
 
-using GlobalDefs;
 
-using CyriRen.EQUIPMENT;
 
 
 namespace JalraRen.LORBEBEX_01
@@ -63,6 +59,9 @@ namespace JalraRen.LORBEBEX_01
 
         StatusBit[] saTestStatusBitsModule1;
 
+        public Device_LORBEBEX_01 device;
+
+        UnitStateValue[] saStateReadBackValues;
         ReadBackValue[] saReadBackValues;
         ReadBackValue[] saTestReadBackValues;
 

@@ -6,7 +6,7 @@ using System.Windows.Data;
 using System.Windows.Shapes;
 
 using WPFDL;
-using SC_API;
+using GardeRex_API;
 
 namespace JalraRen.LORBEBEX_01
 {

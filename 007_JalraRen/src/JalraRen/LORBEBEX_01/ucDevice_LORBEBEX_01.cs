@@ -8,12 +8,8 @@ using System.Windows.Media;
 using System.Threading;
 using System.Timers;	
 using System.Windows.Threading;
-using GardeRex_Devices.LORBEBEX_01;
 using GardeRex_API;
-using GardeRex_API.PMBus;
-using GardeRex_API.Serial;
 using ZennoTec;
-using ZennoTec.ExcelWriter;
 using Microsoft.Win32;
 
 namespace JalraRen.LORBEBEX_01
