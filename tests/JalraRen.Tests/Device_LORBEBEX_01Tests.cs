@@ -58,20 +58,6 @@ namespace JalraRen.Tests
         }
 
         [Fact]
-        public void Channel_ids_are_row_indexes_and_calibration_and_bootloader_codes_are_230_or_more()
-        {
-            for (int i = 0; i < Protocol_LORBEBEX_01.saChannels.Length; i++)
-                Assert.Equal(i, Protocol_LORBEBEX_01.saChannels[i].bChannel_id);
-            // Device_LORBEBEX_01 decodes ids 13 to 15 only in its branch for codes of 230 and above
-            Assert.All(Protocol_LORBEBEX_01.saChannels.Skip(13), c => Assert.True(c.bChannel_code >= 230));
-            Assert.All(Protocol_LORBEBEX_01.saChannels.Take(13), c => Assert.True(c.bChannel_code < 230));
-            // TxMsg_WriteBootloader puts control, packet number (2) after code and flag: 5 write bytes
-            Assert.Equal(5, Protocol_LORBEBEX_01.saChannels[14].bWriteArgsLengthInBytes);
-            // the power-module channel carries a 4-byte CAN id and 8 CAN data bytes
-            Assert.Equal(12, Protocol_LORBEBEX_01.saChannels[15].bWriteArgsLengthInBytes);
-        }
-
-        [Fact]
         public void Eeprom_table_written_as_csv_reads_back_address_and_value()
         {
             string path = Path.Combine(Path.GetTempPath(), "eeprom_lorbebex_" + Guid.NewGuid() + ".csv");

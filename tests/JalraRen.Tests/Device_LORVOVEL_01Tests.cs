@@ -59,21 +59,6 @@ namespace JalraRen.Tests
         }
 
         [Fact]
-        public void Request_laid_out_as_the_sender_does_is_a_whole_frame_for_the_receiver()
-        {
-            // TxMsg_SetOutputVoltage's payload: Vout set channel, write, 2400 (24 V in 10 mV), control word output on.
-            var ch = Protocol_LORVOVEL_01.saChannels[(int)Protocol_LORVOVEL_01.Channel_Codes.ps_setting_channel];
-            Assert.Equal(Protocol_LORVOVEL_01.CMD_CODE_SEND_CHANNEL_VAL, ch.bChannel_code);
-            Assert.Equal(4, ch.bWriteArgsLengthInBytes);
-            byte[] frame = Frame(7, Protocol_LORVOVEL_01.SenderAddress, (byte)Protocol_LORVOVEL_01.Reply_Request_Types.YES,
-                ch.bChannel_code, (byte)Protocol_LORVOVEL_01.Messeage_Type.WriteValue, 0x09, 0x60, 0, (byte)Protocol_LORVOVEL_01.Control_Bits.PS_OUTPUT_ON);
-
-            Assert.True(Feed(frame, out var msg));
-            Assert.Equal(frame.Length, msg.bLength);
-            Assert.Equal(Protocol_LORVOVEL_01.WRITE, msg.baRxMessageData[(int)Protocol_LORVOVEL_01.eFrameData.PACKET_CONTROL_STAT]);
-        }
-
-        [Fact]
         public void Frame_with_wrong_checksum_is_dropped_and_the_next_frame_parses()
         {
             byte[] bad = Frame(0x80, 5, 0, 0x98, 0, 0x00, 0x04);

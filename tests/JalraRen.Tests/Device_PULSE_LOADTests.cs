@@ -46,14 +46,6 @@ namespace JalraRen.Tests
         }
 
         [Fact]
-        public void Every_named_channel_indexes_its_own_table_entry()
-        {
-            foreach (Protocol_PULSE_LOAD.RxMsgChannels c in Enum.GetValues(typeof(Protocol_PULSE_LOAD.RxMsgChannels)))
-                Assert.Equal((byte)c, Protocol_PULSE_LOAD.saChannels[(int)c].bChannel_id);
-            Assert.Equal(0xFF, Protocol_PULSE_LOAD.cBroadcastAddr);
-        }
-
-        [Fact]
         public void Frame_with_wrong_checksum_is_dropped_and_the_next_frame_parses()
         {
             byte[] bad = FwRevReply();

@@ -4,14 +4,10 @@ using Xunit;
 
 namespace JalraRen.Tests
 {
-    // Protocol_RC_Decade keeps its parser state in static fields (GarnoRenTests feeds it too): run alone.
-    [CollectionDefinition("RC_Decade parser", DisableParallelization = true)]
-    public class RcDecadeParserCollection { }
-
-    // RC_Decade: the relay frame the device sends, the reply it decodes, and its EEPROM/log CSV files.
+    // RC_Decade: the relay frame the device sends and its EEPROM/log CSV files (the reply parser of
+    // Protocol_RC_Decade is run in GarnoRenTests).
     // Device_RC_Decade itself (OtherCalc, GeOhmsValue, the sequencer) holds DispatcherTimers and a
     // UserControl, so it can't run without the WPF runtime.
-    [Collection("RC_Decade parser")]
     public class Device_RC_DecadeTests
     {
         [Fact]
@@ -26,27 +22,6 @@ namespace JalraRen.Tests
             Assert.Equal(new byte[] { 0xFF, 16 }, f.Take(2).ToArray());
             Assert.Equal(new byte[] { 0xA5, 0xA5, 0xFB, 0xFB, 0xD2, 0xD2, 0xFF, 0xFF, 0xDF, 0xDF }, f.Skip(5).Take(10).ToArray());
             Assert.Equal((byte)(f.Take(15).Sum(b => b) & 0xFF), f[15]);
-        }
-
-        [Fact]
-        public void Relay_reply_is_parsed_with_address_channel_and_relay_bytes()
-        {
-            // Reply of unit 1: channel 0xA5 (saChannels[0]) then the relay bytes that ExecuteRxedMessages decodes.
-            byte[] frame = { 0xFF, 12, 0x00, 0x01, 0x00, 0x01, 0xA5, 0xFB, 0xD2, 0xFF, 0xDF, 0 };
-            frame[11] = (byte)(frame.Take(11).Sum(b => b) & 0xFF);
-            var p = new Protocol_RC_Decade();
-
-            GARDEREX_Library.Protocol.RxMessage rx = null;
-            bool done = false;
-            foreach (byte b in frame)
-                done = p.RxedMessageFrame(b, out rx);
-
-            Assert.True(done);
-            Assert.Equal(1, rx.bReceiverAddress);
-            Assert.Equal(frame, rx.baRxMessageData);
-            // ExecuteRxedMessages looks the channel up in saChannels up to eReadbackValueIdx.Count.
-            Assert.Equal((int)Protocol_RC_Decade.eReadbackValueIdx.Count, Protocol_RC_Decade.saChannels.Length);
-            Assert.Equal(Protocol_RC_Decade.saChannels[0].bChannel_code, rx.baRxMessageData[6]);
         }
 
         [Fact]

@@ -35,6 +35,12 @@ namespace JalraRen.Tests
             Assert.Equal(25.0, RxDataConvert.ReadAsUInt16(msg.baRxMessageData[8], msg.baRxMessageData[9], Protocol_TCP3500_24S590.saChannels[(int)Protocol_TCP3500_24S590.eChannelID.CHNID_VOUT].dRes, 2));
             // The screen's Vout field reads the slot SerialComMessages fills for this channel.
             Assert.Equal("Vout", new BindingData_TCP3500_24S590().ReadBackValues[(int)BinString_TCP3500_24S590_ReadBack.Index_Value_Vout].sValueName);
+
+            // A reply whose sum byte is off is not handed on.
+            byte[] bad = (byte[])rx.Clone();
+            bad[^1] ^= 0x01;
+            foreach (byte b in bad) done = p.RxedMessageFrame(b, out _);
+            Assert.False(done);
         }
 
         [Fact]

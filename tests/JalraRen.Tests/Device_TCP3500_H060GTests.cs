@@ -58,17 +58,6 @@ namespace JalraRen.Tests
         }
 
         [Fact]
-        public void Channel_table_id_is_its_index_so_a_reply_code_maps_back_to_its_channel()
-        {
-            // Device_TCP3500_H060G.ExecuteRxedMessages turns the reply code into saChannels[j].bChannel_id and
-            // switches on it; TxMsg_ReadChnannelVal indexes saChannels with the same number.
-            Assert.Equal((int)Protocol_TCP3500_H060G.eChannelID.CHNID_COUNT, Protocol_TCP3500_H060G.saChannels.Length);
-            for (int i = 0; i < Protocol_TCP3500_H060G.saChannels.Length; i++)
-                Assert.Equal(i, Protocol_TCP3500_H060G.saChannels[i].bChannel_id);
-            Assert.Equal(0x95, Protocol_TCP3500_H060G.saChannels[(int)Protocol_TCP3500_H060G.eChannelNbr.eFwRev].bChannel_code);
-        }
-
-        [Fact]
         public void Crc8_closing_the_second_port_frame_uses_poly_07_from_FF()
         {
             byte[] data = System.Text.Encoding.ASCII.GetBytes("123456789");

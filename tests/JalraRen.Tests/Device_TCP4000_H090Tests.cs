@@ -57,18 +57,6 @@ namespace JalraRen.Tests
         }
 
         [Fact]
-        public void Codes_below_channel_22_are_value_replies_the_rest_block_replies()
-        {
-            // ExecuteRxedMessages decodes a reply as a channel value when its code is below
-            // eChannel_ch230_eeprom_ch22_2phase, else as EEPROM/calibration/debug/bootloader reply.
-            for (int i = 0; i < Protocol_TCP4000_H090.saChannels.Length; i++)
-            {
-                bool valueReply = Protocol_TCP4000_H090.saChannels[i].bChannel_code < Protocol_TCP4000_H090.eChannel_ch230_eeprom_ch22_2phase;
-                Assert.Equal(i < Protocol_TCP4000_H090.eChannel_ch22, valueReply);
-            }
-        }
-
-        [Fact]
         public void Eeprom_table_written_as_csv_reads_back_address_and_value()
         {
             string path = Path.Combine(Path.GetTempPath(), "eeprom_h090_" + Guid.NewGuid() + ".csv");

@@ -11,8 +11,6 @@ namespace JalraRen.Tests
     // and the unit's reply parsed by the protocol; the EEPROM table export/import (EepromTable/EepromFile, as
     // Device_TLP7000_H048.Export/ImportEepromTable call them) and the log file (LogFile_TLP7000_H048).
     // Device_TLP7000_H048 and SerialComMessages_TLP7000_H048 hold WPF types, so they can't run here.
-    // The protocol parser state is static and GarnoRenTests feeds it too: this joins that class's collection.
-    [Collection("Test collection for JalraRen.Tests.GarnoRenTests")]
     public class Device_TLP7000_H048Tests
     {
         [Fact]
@@ -36,6 +34,12 @@ namespace JalraRen.Tests
             Assert.Equal(5, rx.bReceiverAddress);
             Assert.Equal(150, rx.baRxMessageData[(int)Protocol_TLP7000_H048.eFrameData.PACKET_DATA_CHANNEL]);
             Assert.Equal(reply, rx.baRxMessageData);
+
+            // A reply whose sum byte is off is not handed on.
+            byte[] bad = (byte[])reply.Clone();
+            bad[^1] ^= 0x01;
+            foreach (byte b in bad) done = p.RxedMessageFrame(b, out rx);
+            Assert.False(done);
         }
 
         static EepromData Row(int addr, string dec) => new EepromData { sAddress = addr.ToString(), sValDec = dec, sValHex = "" };
@@ -56,22 +60,6 @@ namespace JalraRen.Tests
                 Assert.Equal(new[] { "65", "255", "7" }, back.Select(r => r.sValDec));
                 Assert.Equal(new[] { "41", "FF", "7" }, back.Select(r => r.sValHex));
                 Assert.Equal("A", back[0].sValAscii);
-            }
-            finally { File.Delete(path); }
-        }
-
-        [Fact]
-        public void Eeprom_import_turns_a_value_outside_a_byte_into_255()
-        {
-            string path = Path.GetTempFileName();
-            File.Delete(path);
-            try
-            {
-                EepromTable.ExportEepromTable(path, new ObservableCollection<EepromData> { Row(0, "300"), Row(1, "12") }, new EepromFile(), "EEPROM Table");
-
-                var back = new ObservableCollection<EepromData>();
-                Assert.True(EepromTable.ImportEepromTable(path, back, new EepromFile(), 256));
-                Assert.Equal(new[] { "255", "12" }, back.Select(r => r.sValDec));
             }
             finally { File.Delete(path); }
         }

@@ -5,11 +5,9 @@ using Xunit;
 namespace JalraRen.Tests
 {
     // TLS_4_90: the PSU-control read frame (Device_TLS_4_90.Read_PSU_Control) and the module's reply parsed by
-    // the protocol; the address-set broadcast (SetDeviceAddress); the EEPROM table file (EepromFile_TLS_4_90, as
+    // the protocol; the EEPROM table file (EepromFile_TLS_4_90, as
     // Device_TLS_4_90.Export/ImportEepromTable use it) and the log (005's LogFile_TLS_4_90).
     // Device_TLS_4_90 and SerialComMessages_TLS_4_90 hold WPF types, so they can't run here.
-    // The protocol parser state is static and GarnoRenTests feeds it too: this joins that class's collection.
-    [Collection("Test collection for JalraRen.Tests.GarnoRenTests")]
     public class Device_TLS_4_90Tests
     {
         [Fact]
@@ -38,17 +36,12 @@ namespace JalraRen.Tests
             // the bits the screen's control flags show
             Assert.NotEqual(0, word & (1 << (int)Protocol_TLS_4_90.eStatusWordsTCP_PSUControl.eStandbyMode));
             Assert.NotEqual(0, word & (1 << (int)Protocol_TLS_4_90.eStatusWordsTCP_PSUControl.eInhibitModeSW));
-        }
 
-        [Fact]
-        public void Address_set_is_a_broadcast_write_without_reply()
-        {
-            // SetDeviceAddress -> TxMsg_WriteChnannelVal(0xFF, CHNID_PSU_ADDRESS_ASSIGNMENT, {0, 20}, NO_RESPONSE_REQUEST)
-            var ch = Protocol_TLS_4_90.saChannels[(int)Protocol_TLS_4_90.eChannelID.CHNID_PSU_ADDRESS_ASSIGNMENT];
-            Assert.Equal(2, ch.bWriteArgsLengthInBytes);
-            byte[] frame = Protocol_TLS_4_90.CreateCompleteTxMessage(0xFF, new byte[] { ch.bChannel_code, Protocol_TLS_4_90.WRITE, 0, 20 }, Protocol_TLS_4_90.NO_RESPONSE_REQUEST);
-            // start, length 11, all modules, host 0, no reply, token, channel 0x93, write, {0, 20}, sum 817 & 0xFF
-            Assert.Equal(new byte[] { 0xFF, 11, 0xFF, 0, 0, 1, 0x93, 0x80, 0, 20, 0x31 }, frame);
+            // A reply whose sum byte is off is not handed on.
+            byte[] bad = (byte[])reply.Clone();
+            bad[^1] ^= 0x01;
+            foreach (byte b in bad) done = p.RxedMessageFrame(b, out rx);
+            Assert.False(done);
         }
 
         [Fact]

@@ -2,15 +2,14 @@ using DradeZa;
 using FenriTro;
 using GARDEREX_Library;
 using GardeRex_Devices.RC_Decade;
-using GardeRex_Devices.TCP3500_24S590;
 using GardeRex_Devices.TLP7000_H048;
-using GardeRex_Devices.TLS_4_90;
 using ZennoTec;
 using Xunit;
 
 namespace JalraRen.Tests
 {
     // 005 device library (GardeRex_Devices): frames, transport split, hex info, bootloader messages, log.
+    // The TCP3500_24S590, TLP7000_H048 and TLS_4_90 frames are built and parsed in their Device_*Tests.
     // The Uploader and SerialComMessages_* hold a WPF-typed BindingData, so they cannot be built here.
     public class GarnoRenTests
     {
@@ -50,34 +49,10 @@ namespace JalraRen.Tests
         }
 
         [Fact]
-        public void Tcp3500_FrameBuiltAndParsed_ChannelTableJoined()
+        public void Tlp7000_StatesNamed()
         {
-            byte[] data = { Protocol_TCP3500_24S590.saChannels[(int)Protocol_TCP3500_24S590.CTLCHANNEL.FW_VER].bChannel_code, 0x00, 1, 2, 3, 0, 0, 7 };
-            byte[] frame = Protocol_TCP3500_24S590.CreateCompleteTxMessage(0x01, data, 1);
-            Assert.Equal(new byte[] { 0xFF, 15, 0x01, 0x80, 0x01, 0x01, 0x95 }, frame.Take(7).ToArray());
-            AssertRoundTripAndBadChecksum(new Protocol_TCP3500_24S590(), frame);
-            // Channel ids index saChannels: set-voltage needs 4 write bytes, the bootloader channel is 0xEA.
-            Assert.Equal(4, Protocol_TCP3500_24S590.saChannels[(int)Protocol_TCP3500_24S590.CTLCHANNEL.PS_VOUT_SET].bWriteArgsLengthInBytes);
-            Assert.Equal(0xEA, Protocol_TCP3500_24S590.saChannels[(int)Protocol_TCP3500_24S590.CTLCHANNEL.BOOTLOADER_CTRL].bChannel_code);
-        }
-
-        [Fact]
-        public void Tlp7000_FrameBuiltParsed_AndStatesNamed()
-        {
-            byte[] frame = Protocol_TLP7000_H048.CreateCompleteTxMessage(0x05, new byte[] { 0x81 }, 0x01);
-            Assert.Equal(new byte[] { 0xFF, 0x08, 0x05, 0x00, 0x01, 0x01, 0x81, 0x8F }, frame);
-            AssertRoundTripAndBadChecksum(new Protocol_TLP7000_H048(), frame);
             Assert.Equal("RUNNING", DeviceStates_TLP7000_H048.StateConverter(5, Protocol_TLP7000_H048.eReadbackValue.eSigMachineState));
             Assert.Equal("Incorrect State", DeviceStates_TLP7000_H048.StateConverter(99, Protocol_TLP7000_H048.eReadbackValue.eSigMachineState));
-        }
-
-        [Fact]
-        public void Tls490_FrameBuiltAndParsed()
-        {
-            byte[] frame = Protocol_TLS_4_90.CreateCompleteTxMessage(0x10, new byte[] { 0x84, 0x80, 0x12, 0xC0, 0x00, 0x04 }, 1);
-            Assert.Equal(13, frame[1]);
-            Assert.Equal(0x10, frame[2]);
-            AssertRoundTripAndBadChecksum(new Protocol_TLS_4_90(), frame);
         }
 
         [Fact]

@@ -8,17 +8,14 @@ namespace JalraRen.Tests
     public class SydaRelTests
     {
         [Fact]
-        public void ValidationText_AcceptsPartialEntries()
+        public void ValidationText_AcceptsPartialEntriesAndRejectsWrongText()
         {
             Assert.True(IsValidText("-", TextInputType.Double));
             Assert.True(IsValidText("12,5", TextInputType.Double));
             Assert.True(IsValidText("0x", TextInputType.Hex));
             Assert.True(IsValidText("", TextInputType.Uint));
-        }
+            Assert.True(IsValidText("any ~ text", TextInputType.Text));
 
-        [Fact]
-        public void ValidationText_RejectsWrongText()
-        {
             Assert.False(IsValidText("-1", TextInputType.PositiveDouble));
             Assert.False(IsValidText("1.5", TextInputType.Int));
             Assert.False(IsValidText("0x1G", TextInputType.Hex));
@@ -31,12 +28,6 @@ namespace JalraRen.Tests
             Assert.False(IsValidText("256", TextInputType.Byte));
             Assert.False(IsValidText("007", TextInputType.Byte));
             Assert.False(IsValidText("", TextInputType.Byte));
-        }
-
-        [Fact]
-        public void ValidationText_TextTakesAnything()
-        {
-            Assert.True(IsValidText("any ~ text", TextInputType.Text));
         }
     }
 }
