@@ -262,7 +262,7 @@ namespace ZennoTec
                             // For example, a 16-byte first record at offset 0 followed by a record
                             // at 0x10 is contiguous, so false. A following record at 0x08 gives
                             // true.
-                            if ((addr - addrprev) == line.ByteCount)
+                            if (addr == addrprev)
                             {
                                 r.Close();
                                 return false;
@@ -273,7 +273,7 @@ namespace ZennoTec
                                 return true;
                             }
                         }
-                        else addrprev = addr;
+                        else addrprev = addr + line.ByteCount;
                         break;
                     case RecordTypes.ExtendedLinearAddress:
                         seg = ((uint)line.Data[0] << 8) + line.Data[1];

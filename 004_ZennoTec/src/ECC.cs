@@ -113,17 +113,10 @@ namespace ZennoTec
 
             byte[] signature = sig.GenerateSignature();
 
-            // The offsets assume a one-byte sequence length. An INTEGER length equal to curveSize
-            // means no sign byte, and otherwise one 0x00 is skipped. For example, with 30 45 02 21
-            // 00 on a 32-byte curve, R starts at 5.
-            int sigOff1 = (signature[3] == curveSize) ? 4 : 5;
-            int sigLen1 = curveSize;
-            int sigOff2 = (signature[sigOff1 + curveSize + 1] == curveSize) ? (sigOff1 + curveSize + 2) : (sigOff1 + curveSize + 3);
-            int sigLen2 = curveSize;
-
-
-            byte[] r = Arrays.CopyOfRange(signature, sigOff1, sigOff1 + sigLen1);
-            byte[] s = Arrays.CopyOfRange(signature, sigOff2, sigOff2 + sigLen2);
+            // R and S are the two DER integers of the sequence, each left-padded to curveSize.
+            Asn1Sequence seq = Asn1Sequence.GetInstance(signature);
+            byte[] r = BigIntegers.AsUnsignedByteArray(curveSize, DerInteger.GetInstance(seq[0]).Value);
+            byte[] s = BigIntegers.AsUnsignedByteArray(curveSize, DerInteger.GetInstance(seq[1]).Value);
             
 
             if (isASN1format)

@@ -47,6 +47,11 @@ namespace System.Windows.Controls.DataVisualization.Charting
             {
                 AddLogicalChild(part);
                 if (s != null) s.Changed += OnPartChanged;
+                // A series' own axes join the chart's, so series without one share them.
+                LineSeries ls = part as LineSeries;
+                if (ls != null)
+                    foreach (NumericAxis own in new[] { ls.IndependentAxis, ls.DependentRangeAxis })
+                        if (own != null && !axes.Contains(own)) axes.Add(own);
                 if (a != null) a.Changed += OnPartChanged;
             }
             else

@@ -1,9 +1,10 @@
+using System.Runtime.CompilerServices;
 using JalraRen.TCP3500_1048S368G;
 using Xunit;
 
 namespace JalraRen.Tests
 {
-    // Device TCP3500_1048S368G: reply frame and CRC, EEPROM table file, log file.
+    // Device TCP3500_1048S368G: reply frame and CRC, hex file read of the upload, EEPROM table file, log file.
     // Frames are built by SerialCom_TCP3500_1048S368G, whose static DispatcherTimers need WPF: not runnable here.
     public class Device_TCP3500_1048S368GTests
     {
@@ -71,6 +72,27 @@ namespace JalraRen.Tests
             Assert.Equal(3, r.uiDataCount);
             Assert.Equal(new[] { "0", "1", "2" }, r.saAddress.Take(3));
             Assert.Equal(new[] { "65", "200", "7" }, r.saValue.Take(3));
+        }
+
+        [Fact]
+        public void Browse_OpenHexFile_GivesImageAndAppInfo()
+        {
+            // Browse calls OpenHexFile on a new broadcast bootloader; its constructor starts WPF
+            // DispatcherTimers that OpenHexFile does not use, so the object is made without it.
+            string path = TempFile("app.hex");
+            File.WriteAllLines(path, new[] {
+                ":02000004003FBB",                              // upper address 0x003F
+                ":105FEE00000200070001202415030000000000003D",  // info block at 0x3F5FEE: rev 2.7.1, date bytes 20 24 15 03
+                ":105FF600AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAFB",  // 8 addresses on: word-addressed image
+                ":00000001FF" });
+            var bld = (Bootloader_TCP3500_1048S368G_Broadcast)RuntimeHelpers.GetUninitializedObject(typeof(Bootloader_TCP3500_1048S368G_Broadcast));
+
+            Assert.True(bld.OpenHexFile(path, out string info));
+            Assert.Equal(new byte[] { 0, 2, 0, 7, 0, 1, 0x20, 0x24, 0x15, 3, 0, 0, 0, 0, 0, 0 }.Concat(Enumerable.Repeat((byte)0xAA, 16)), bld.baHexFileAsBinary);
+            Assert.Equal(new byte[] { 2, 7, 1 }, new[] { bld.bFWrevMajor, bld.bFWrevMinor, bld.bFWrevBuild });
+            Assert.Contains("Firmware Revision : 2.7", info);
+            Assert.Contains("Firmware Date      : 3.15.2024", info);
+            Assert.Equal(4, bld.baHexFileAsString.Length);  // one upload packet per line
         }
 
         [Fact]

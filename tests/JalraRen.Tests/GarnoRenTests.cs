@@ -1,8 +1,11 @@
+using System.Collections.Concurrent;
 using DradeZa;
 using FenriTro;
 using GARDEREX_Library;
 using GardeRex_Devices.RC_Decade;
+using GardeRex_Devices.TCP3500_24S590;
 using GardeRex_Devices.TLP7000_H048;
+using GardeRex_Devices.TLS_4_90;
 using ZennoTec;
 using Xunit;
 
@@ -10,7 +13,8 @@ namespace JalraRen.Tests
 {
     // 005 device library (GardeRex_Devices): frames, transport split, hex info, bootloader messages, log.
     // The TCP3500_24S590, TLP7000_H048 and TLS_4_90 frames are built and parsed in their Device_*Tests.
-    // The Uploader and SerialComMessages_* hold a WPF-typed BindingData, so they cannot be built here.
+    // The Uploader holds a WPF-typed BindingData and SerialComMessages_* reach WPF while parsing replies,
+    // so they cannot run here.
     public class GarnoRenTests
     {
         // Feeds a frame byte by byte; returns the parsed message when the last byte completes it.
@@ -46,6 +50,33 @@ namespace JalraRen.Tests
             Assert.Equal((byte)(frame.Take(10).Sum(b => b) & 0xFF), frame[10]);
             AssertRoundTripAndBadChecksum(new Protocol_RC_Decade(), frame);
             Assert.Equal(300, SerialComMessages_RC_Decade.RxMsg_SendChannelValue(frame, out byte ctrl));
+            // The relay frame goes to the address the device passes.
+            Assert.Equal(7, SerialComMessages_RC_Decade.RS485_F165_RelaySetReset(7, 0, 0x0103, 0, true).baTxMessage[2]);
+        }
+
+        [Fact]
+        public void TimeOut_QueuesPlaceholderSizedToTheChannelsReply()
+        {
+            // One request a protocol (channel code at byte 6, read/write byte 7) and the data bytes its reply holds.
+            (Protocol p, byte[] frame, int data)[] cases =
+            {
+                (new Protocol_TLP7000_H048(), Protocol_TLP7000_H048.CreateCompleteTxMessage(5, new byte[] { 141, 0x00 }, 1), 3),
+                (new Protocol_TCP3500_24S590(), Protocol_TCP3500_24S590.CreateCompleteTxMessage(5, new byte[] { 0x95, 0x00 }, 1), 6),
+                (new Protocol_TLS_4_90(), Protocol_TLS_4_90.CreateCompleteTxMessage(5, new byte[] { 0x95, 0x00 }, 1), 6),
+                (new Protocol_RC_Decade(), SerialComMessages_RC_Decade.RS485_F165_RelaySetReset(5, 0, 0x0103, 0, true).baTxMessage, 2),
+            };
+            foreach (var (p, frame, data) in cases)
+            {
+                // As SerialCom queues a request and hands its last one over when no reply came.
+                Protocol.TxMessage tx = p.ReturnNewTxMessage();
+                tx.baTxMessage = frame;
+                var rxBuf = new ConcurrentQueue<Protocol.RxMessage>();
+                Assert.True(p.createTimeOutedEmptyMessage(tx, rxBuf));
+                Assert.True(rxBuf.TryDequeue(out Protocol.RxMessage rx));
+                Assert.True(rx.NoDataRecieved_InTimeout);
+                Assert.Equal(data, rx.bRxMessageDataByteCount);
+                Assert.Equal(Enumerable.Repeat((byte)0xFF, data), rx.baRxMessageData.Skip(9).Take(data));
+            }
         }
 
         [Fact]

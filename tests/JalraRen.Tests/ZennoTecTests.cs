@@ -45,6 +45,18 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void HexFile_ShorterSecondRecordIsNot32Bit()
+        {
+            // A 16-byte record at 0 followed by an 8-byte one at 0x10 is contiguous 8-bit data.
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { ":10000000000102030405060708090A0B0C0D0E0F78", ":0800100010111213141516174C", ":00000001FF" });
+            Assert.True(new BinaryFile().ReadHexFileAsBin(file, out byte[] back, out bool hex32, 0, 0xFFFFFFFF));
+            File.Delete(file);
+            Assert.False(hex32);
+            Assert.Equal(Enumerable.Range(0, 24).Select(i => (byte)i).ToArray(), back);
+        }
+
+        [Fact]
         public void Aes_EncryptDecryptChains()
         {
             byte[] key = Enumerable.Range(1, 32).Select(i => (byte)i).ToArray();
@@ -74,6 +86,34 @@ namespace JalraRen.Tests
             Assert.True(a.VerifySignature(a.PublicKey, text, sig));
             Assert.False(a.VerifySignature(b.PublicKey, text, sig));
             Assert.Equal(a.GetSharedSecret(a.PrivateKey, b.PublicKey), b.GetSharedSecret(b.PrivateKey, a.PublicKey));
+        }
+
+        [Fact]
+        public void Ecc_SignatureWithShortDerInteger_Verifies()
+        {
+            // About 1 signature in 256 has an R or S under 31 bytes in DER; it comes back padded
+            // with a 0x00 and must verify.
+            var a = new ECC("secp256r1", false, "SHA-256withECDSA");
+            a.GenerateKeys();
+            byte[] text = Encoding.ASCII.GetBytes("firmware image");
+            for (int i = 0; i < 5000; i++)
+            {
+                byte[] sig = a.GenerateSignature(a.PrivateKey, text);
+                if ((sig[0] == 0 && sig[1] < 0x80) || (sig[32] == 0 && sig[33] < 0x80))
+                {
+                    Assert.True(a.VerifySignature(a.PublicKey, text, sig));
+                    return;
+                }
+            }
+            Assert.Fail("no signature with a short integer");
+        }
+
+        [Fact]
+        public void Updater_ProductVersionParses()
+        {
+            // The update check compares new Version(ProductVersion) of the program with the setup's.
+            string program = Path.Combine(AppContext.BaseDirectory, "JalraRen.dll");
+            Assert.Equal(new Version(1, 0, 0), new Version(System.Diagnostics.FileVersionInfo.GetVersionInfo(program).ProductVersion));
         }
     }
 }

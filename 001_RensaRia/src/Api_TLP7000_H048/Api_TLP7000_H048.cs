@@ -741,14 +741,9 @@ namespace GardeRex_API.Api_TLP7000_H048
         public void _EepromFillData(byte[] data)
         {
             // Existing entries are cleared first, so the content holds only what comes from data.
-            // An empty array leaves it empty, and a null array throws after the clear.
+            // An empty or null array leaves it empty.
             SerialComRef.DevReadBackData.EepromContent.Clear();
-            for (ushort i = 0; i < data.Length; i++)
-            {
-                // AddEepromData receives the whole array plus one index per byte, in ascending
-                // order.
-                SerialComRef.AddEepromData(data, i);
-            }
+            SerialComRef.AddEepromData(data, 0);
         }
 
         /// <summary>
@@ -757,7 +752,7 @@ namespace GardeRex_API.Api_TLP7000_H048
         /// <param name="customOnly">only custom fields</param>
         public void _EepromWrite(bool customOnly)
         {
-            SerialComRef.WriteEeprom();
+            SerialComRef.WriteEeprom(customOnly);
         }
 
         /// <summary>

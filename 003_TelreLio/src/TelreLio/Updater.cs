@@ -121,7 +121,7 @@ namespace TelreLio
                     {
                         Settings.Default.CallerName = Settings.Default.CallerName.Replace(" ", string.Empty);
                         string sCallerChoppedName = Settings.Default.CallerName.Replace(".exe", string.Empty);
-                        Settings.Default.InstallAddress = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Norvia\" + sCallerChoppedName + @"\Bin";
+                        Settings.Default.InstallAddress = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Obbetix\" + sCallerChoppedName + @"\Bin";
                         sCopyDestination = Settings.Default.InstallAddress+@"\"+ cuttedFile[cuttedFile.Length - 1];
                     }
                     else
@@ -176,7 +176,7 @@ namespace TelreLio
 
                     string sSourceFileName = Settings.Default.DownloadAddress.Remove(0, lastSlashInSource + 1);
 
-                    string sLocalAddress = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Norvia\" + Settings.Default.CallerName.Remove(Settings.Default.CallerName.Length - 5, 5) + @"\Bin";
+                    string sLocalAddress = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Obbetix\" + Settings.Default.CallerName.Remove(Settings.Default.CallerName.Length - 5, 5) + @"\Bin";
                     Settings.Default.InstallAddress = sLocalAddress + @"\" + sSourceFileName;
                     //Preparing address for unZip operation
                     sLocalAddress = sLocalAddress + @"\" + sSourceFileName;

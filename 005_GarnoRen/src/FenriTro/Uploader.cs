@@ -513,11 +513,13 @@ namespace FenriTro
                             {
                                 SetNextState(eUploadState.eWrite);
                                 retryWrite = 0;
+                                break;
                             }
                             else if ((bldStatus & ~ProtocolObbetixBld.fBldStatus.fInitReady) != 0)
                             {
                                 ShowBldErrorStatus();
                                 SetNextState(eUploadState.eDone);
+                                break;
                             }
                         }
 

@@ -77,7 +77,7 @@ namespace JalraRen
             //zweite zeile unwichtig
             sLine = swCsvFileRead.ReadLine();
 
-            for (int i = 0; i < uiDataLen; i++) //read all lines
+            for (int i = 0; i < uiDataLen && !swCsvFileRead.EndOfStream; i++) //read all lines
             {
                 UInt16 semicolonCounter = 0;
                 sLine = null;

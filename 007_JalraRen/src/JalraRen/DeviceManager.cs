@@ -513,6 +513,11 @@ namespace JalraRen
             {
                 DevList[bIdx].Close();
                 DevList.RemoveAt(bIdx);
+                for (int i = bIdx; i < DevList.Count; i++)
+                {
+                    DevList[i].ID = i;
+                    DevList[i].ucDevice.Uid = "PS" + i;
+                }
                 return true;
             }
             else

@@ -20,7 +20,7 @@ namespace JalraRen
     public partial class chart 
     {  
         /// <summary>
-        /// Static, so the selection is shared by every chart window and outlives any one window.
+        /// Static, and emptied by each new chart window, whose series are built anew.
         /// Each entry's position matches its index in theChartSeries.series and SelectedColors.
         /// </summary>
         public static List<DeviceInformationObject> SelectedDevices = new List<DeviceInformationObject>();
@@ -128,6 +128,7 @@ namespace JalraRen
             theChartSeries.iSeriesSourceValIdx = 0;
             theChartSeries.uiChartTimeBase = 0;
             theChartSeries.bSeriesEnabled = false;
+            SelectedDevices.Clear();
 
             foreach (string s in sReadIntervals)
             {

@@ -205,14 +205,13 @@ namespace JalraRen
         }
 
         /// <summary>
-        /// Without a valid licence, closing this window shuts the tool down. Environment.Exit does
-        /// not raise the main window's Closing event, so OnClosing is called by hand first.
+        /// Without a valid licence, closing this window shuts the tool down before any device or
+        /// setting is loaded, so nothing is saved.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (isValidLicence == false)
             {
-                window.OnClosing();
                 Environment.Exit(Environment.ExitCode);
             }
         }

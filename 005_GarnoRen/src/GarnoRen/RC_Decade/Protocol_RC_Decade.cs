@@ -438,9 +438,8 @@ namespace GardeRex_Devices.RC_Decade
                 TxMessage tx = lastSentMessage; //prevent if tx is overritten between next 10 lines
            
                 emptyPSR = new RxMessage_RC_Decade();
-                // Two bytes for each step from sent byte 6 to sent byte 7 inclusive. For example,
-                // 3 and 5 give (5 - 3 + 1) * 2 = 6.
-                packetLength = (tx.baTxMessage[(int)eFrameData.PACKET_CONTROL_STAT] - tx.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL] + 1) * 2;
+                // As many data bytes as a reply for the sent channel holds.
+                packetLength = Array.Find(saChannels, c => c.bChannel_code == tx.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL]).bResponseLengthInBytes;
 
 
                 // Nine header bytes, packetLength data bytes and one checksum byte.

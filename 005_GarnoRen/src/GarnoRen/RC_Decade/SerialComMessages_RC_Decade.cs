@@ -86,7 +86,7 @@ namespace GardeRex_Devices.RC_Decade
             txdata[8] = (byte)(relay_msb >> 8);
             txdata[9] = (byte)(relay_msb >> 8);
 
-            txmsg.baTxMessage = CreateCompleteTxMessage(1,txdata,(byte)RESPONSE_REQUEST);
+            txmsg.baTxMessage = CreateCompleteTxMessage(ReceiverAddr,txdata,(byte)RESPONSE_REQUEST);
 
             return txmsg;
         }

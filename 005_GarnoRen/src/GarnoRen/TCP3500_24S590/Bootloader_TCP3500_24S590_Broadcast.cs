@@ -212,9 +212,9 @@ namespace GardeRex_Devices.TCP3500_24S590
             byte[] baHexFileAsBinaryHeader;
             BinaryFile hexFile = new BinaryFile();
 
-            if (hexFile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
+            if (hexFile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString)
+                && hexFile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, UInt32.MaxValue))
             {
-                hexFile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, UInt32.MaxValue);
                 // Reads 16 header bytes at the fixed image address 0x3F670E. Bytes 1 and 3 are
                 // taken as the major and minor revision, and the date fields are printed in hex in
                 // the order 9, 8, 6, 7.

@@ -721,9 +721,8 @@ namespace GardeRex_Devices.TCP3500_24S590
         {
             if (lastSentMessage == null) { return false; }
 
-            // The request must be at least 8 bytes. Bytes 6 and 7 are taken as an inclusive range
-            // of two bytes per step. Example: 2 and 5 give (5 - 2 + 1) * 2 = 8.
-            int dataLength = (lastSentMessage.baTxMessage[7] - lastSentMessage.baTxMessage[6] + 1) * 2;
+            // As many data bytes as a reply for the sent channel (byte 6) holds.
+            int dataLength = Array.Find(saChannels, c => c.bChannel_code == lastSentMessage.baTxMessage[6]).bResponseLengthInBytes;
             RxMessage emptyPacket = new RxMessage_TCP3500_24S590();
 
             // Nine leading bytes, dataLength filler bytes and one checksum slot.

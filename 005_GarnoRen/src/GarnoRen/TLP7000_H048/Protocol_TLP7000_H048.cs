@@ -965,8 +965,8 @@ namespace GardeRex_Devices.TLP7000_H048
                 RxMessage NoDataRxMsg;
                 TxMessage LastTx = lastSentMessage;
 
-                //Count How Much Commands for Channel IDs
-                TxDataLength = (LastTx.baTxMessage[7] - LastTx.baTxMessage[6] + 1) * 2;
+                //Bytes a reply for the sent channel holds
+                TxDataLength = Array.Find(saChannels, c => c.bChannel_code == LastTx.baTxMessage[6]).bResponseLengthInBytes;
                 //Create Empty USB Message
 
                 //Retype app saved tx msg as Rx msg
@@ -985,10 +985,9 @@ namespace GardeRex_Devices.TLP7000_H048
                 NoDataRxMsg.baRxMessageData[index++] = lastSentMessage.baTxMessage[6];       //Payload Min_CH_ID
                 NoDataRxMsg.baRxMessageData[index++] = lastSentMessage.baTxMessage[7];       //Payload Max_CH_ID
 
-                // Writes 0xFF into every payload byte, two per channel.
-                for (int i = 0; i < TxDataLength; i+= 2)
+                // Writes 0xFF into every payload byte.
+                for (int i = 0; i < TxDataLength; i++)
                 {
-                    NoDataRxMsg.baRxMessageData[index++] = START_BYTE;       //Payload
                     NoDataRxMsg.baRxMessageData[index++] = START_BYTE;       //Payload
                 }
 

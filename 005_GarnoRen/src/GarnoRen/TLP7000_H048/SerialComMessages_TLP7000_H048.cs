@@ -51,6 +51,7 @@ namespace GardeRex_Devices.TLP7000_H048
         Byte bReadEepromPacketIdx;
 
         Boolean bWriteEeprom = false;
+        Boolean bWriteEepromCustomerOnly = false;
         Byte bWriteEepromTotalPackets;
         Byte bWriteEepromPacketIdx;
 
@@ -855,7 +856,7 @@ namespace GardeRex_Devices.TLP7000_H048
                                     break;
 
                                 case 25:
-                                    DevReadBackData.ReadBackValues[41].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 0.02, 1);
+                                    DevReadBackData.ReadBackValues[41].Value = GardeRex_Devices.StaticMethods.RxDataConvert.ReadAsInt16(RxedData.baRxMessageData[data_offset++], RxedData.baRxMessageData[data_offset++], 1, 1);
                                     break;
 
                                 case 27:
@@ -1024,8 +1025,9 @@ namespace GardeRex_Devices.TLP7000_H048
         /// packet supplies the byte for each address, so the table must hold 256 rows in address
         /// order. Each sValDec must parse as 0..255.
         /// </summary>
-        public void WriteEeprom()
+        public void WriteEeprom(Boolean bCustomerOnly)
         {
+            bWriteEepromCustomerOnly = bCustomerOnly;
             bWriteEepromTotalPackets = 8;
             bWriteEepromPacketIdx = 0;
             tmrSend.Interval = 100;
@@ -1044,7 +1046,7 @@ namespace GardeRex_Devices.TLP7000_H048
                     // attempted again on the next tick.
                     baContent[i] = Convert.ToByte(this.DevReadBackData.EepromContent[i+(32*bWriteEepromPacketIdx)].sValDec);
                 }
-                TxMsg_WriteEepromData(bDevAddr, (UInt16)(bWriteEepromPacketIdx * 32), (UInt16)32, baContent, false);
+                TxMsg_WriteEepromData(bDevAddr, (UInt16)(bWriteEepromPacketIdx * 32), (UInt16)32, baContent, bWriteEepromCustomerOnly);
                 bWriteEepromPacketIdx++;
             }
             else

@@ -653,8 +653,8 @@ namespace GardeRex_Devices.TLS_4_90
                 int crc = 0;
                 int length = 0;
                 RxMessage RxOut = new RxMessage_TLS_4_90();
-                // Length = Number of read data, number of bytes
-                length = (((lastSentMessage.baTxMessage[(int)eFrameData.PACKET_CONTROL_STAT] - lastSentMessage.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL]) + 1) * WORD_LENGTH);
+                // Length = number of bytes a reply for the sent channel holds
+                length = Array.Find(saChannels, c => c.bChannel_code == lastSentMessage.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL]).bResponseLengthInBytes;
                 //Construct header + CRC bytes
                 RxOut.baRxMessageData = new byte[length + HEADER_LENGTH + CRC_LENGTH + CHANNEL_CTRL_LENGTH + 1];
 

@@ -218,11 +218,11 @@ namespace JalraRen.TCP3500_24S590
 			// Each hex line becomes one packet for the write phase. The binary image is read only
 			// to pull out the firmware info block.
 			var Hex = new ZennoTec.BinaryFile();
-            if (Hex.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString) == true)
+            // Reads the full 32-bit address range and sets hexformat_32bit, which GetBytes
+            // needs to resolve the info address.
+            if (Hex.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString) == true
+                && Hex.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, 0xFFFFFFFF))
             {
-                // Reads the full 32-bit address range and sets hexformat_32bit, which GetBytes
-                // needs to resolve the info address.
-                Hex.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, 0xFFFFFFFF);
                 byte[] ba_fwinfo;
                 // 16-byte info block at a fixed address: byte 1 is the major revision and byte 3
                 // the minor.

@@ -57,13 +57,12 @@ namespace JalraRen.TCP3500_1048S368G
             sCsvFileReadLine = this.swCsvFileRead.ReadLine();
             sCsvFileReadLine = this.swCsvFileRead.ReadLine();
 
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < 256 && !swCsvFileRead.EndOfStream; i++)
             {
                 UInt16 uiSemicolonCount = 0;
                 sCsvFileReadLine = null;
                 // A description field can hold line breaks, so physical lines are joined until the
-                // six separators of a seven-field record are seen. Reading past the end returns
-                // null, which the Count call then throws on.
+                // six separators of a seven-field record are seen.
                 do
                 {
                     sCsvFileReadLine += swCsvFileRead.ReadLine();

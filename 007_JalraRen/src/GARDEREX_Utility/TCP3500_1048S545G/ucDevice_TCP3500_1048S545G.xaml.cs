@@ -536,8 +536,8 @@ namespace JalraRen.TCP3500_1048S545G
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
 
                 //add address to list
-                lbTabUploadAddresses.Items.Clear();
-                lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                device.ClearDeviceToUploadList();
+                device.AddDeviceToUploadList(Convert.ToByte(tbtabInfoAddr.Text));
             }
             catch
             {

@@ -211,6 +211,7 @@ namespace JalraRen.TCP3500_24S590
             tbTabMonitorPout.SetMyBinding((int)BinString_TCP3500_24S590_ReadBack.Index_Wert_EWW, "ReadBackValues", true, "N0");
 
             tbFwVersion.SetMyBinding((int)BinString_TCP3500_24S590_ReadBack.incomingSerialNumber, "ReadBackValues", true, String.Empty);
+            txbComState.SetBinding(TextBlock.TextProperty, new Binding("ComState") { Converter = new GardeRex_Utility.TCP3500_24S590.ComStateConverter() });
 
 
             /* Status word 0 */
@@ -284,6 +285,11 @@ namespace JalraRen.TCP3500_24S590
 
             /* Calibration mode status */
             recTabCalibModeEnabled.SetMyBindingAndToolTip((int)eCalibrationStatusWords.CalibModeEnabled, "uiaCalDebugStatusWords", "Calibration mode enabled");
+
+            calib = new ucCalibration_TCP3500_24S590(this);
+            Grid.SetColumn(calib, 4);
+            Grid.SetRowSpan(calib, 18);
+            gTabCalibration.Children.Add(calib);
         }
 
         public void Initialize()

@@ -356,11 +356,38 @@ namespace GardeRex_Utility.TLS_4_90
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
+                else
+                {
+                    tbTabInfoLogFile.Text = dlg.FileName;
+                }
             }
         }
 
         private void btnTabInfoEnableLog_Click(object sender, RoutedEventArgs e)
         {
+            if ((String)btnTabInfoEnableLog.Content == "Enable Log")
+            {
+                if (File.Exists(tbTabInfoLogFile.Text))
+                {
+                    device.EnableLog(true, tbTabInfoLogFile.Text, "CSV");
+                    btnTabInfoEnableLog.Content = "Disable Log";
+                    tbTabInfoLogFile.IsEnabled = false;
+                    btnTabInfoEnableLog.ToolTip = "Disable Log To File";
+                    btnTabInfoLogFileBrowse.IsEnabled = false;
+                }
+                else
+                {
+                    MessageBox.Show("Log File does not exist !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+            }
+            else
+            {
+                device.EnableLog(false, tbTabInfoLogFile.Text, "CSV");
+                btnTabInfoEnableLog.Content = "Enable Log";
+                tbTabInfoLogFile.IsEnabled = true;
+                btnTabInfoEnableLog.ToolTip = "Enable Log To File";
+                btnTabInfoLogFileBrowse.IsEnabled = true;
+            }
         }
 
         private void btnTabInfoWriteSettings_Click(object sender, RoutedEventArgs e)

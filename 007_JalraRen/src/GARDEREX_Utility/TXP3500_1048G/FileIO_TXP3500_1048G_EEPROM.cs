@@ -27,7 +27,7 @@ namespace JalraRen.TXP3500_1048G
             sLine = swCsvFileRead.ReadLine();
 
             // At most 256 rows are read; uiDataCount ends as the number of rows actually taken.
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < 256 && !swCsvFileRead.EndOfStream; i++)
             {
                 UInt16 uiSemicolonCount = 0;
                 sLine = null;

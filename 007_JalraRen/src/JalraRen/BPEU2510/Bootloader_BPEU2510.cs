@@ -227,10 +227,9 @@ namespace JalraRen.BPEU2510
 
             // Each ASCII hex line becomes one upload packet. The binary image is read here only to
             // extract the app info block.
-            if (LoadBinaryFile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString) == true)
+            if (LoadBinaryFile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString) == true
+                && LoadBinaryFile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, 0xFFFFFFFF) == true)
             {
-
-                LoadBinaryFile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, 0xFFFFFFFF);
                 // get FW revision bytes
 
                 byte[] baBldInfo = LoadBinaryFile.GetBytes(baHexFileAsBinary, 0x3EE04C, 16, hexformat_32bit);  // 0x3EE04C = APP_INFO_ADDR in bpeu2510 flash map

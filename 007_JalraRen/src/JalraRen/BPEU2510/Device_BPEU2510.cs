@@ -91,12 +91,8 @@ namespace JalraRen.BPEU2510
                                                                                                                               new MonitorReadBackValue("Tmtr", 0, 0, false),        new MonitorReadBackValue("Tint", 0, 0, false),
                                                                                                                               new MonitorReadBackValue("Vjstc1", 0, 0, false),      new MonitorReadBackValue("Vjstc2", 0, 0, false),
                                                                                                                               new MonitorReadBackValue("FanSpeed1", 0, 0, false),   new MonitorReadBackValue("FanSpeed2", 0, 0, false)};
-        public static Protocol_BPEU2510.RxMessage[] saTxMessageBuf = new Protocol_BPEU2510.RxMessage[DEV_TX_BUF_SIZE];
-        /// <summary>
-        /// Static, so every Device_BPEU2510 instance shares it, while the head and tail indexes
-        /// belong to each instance.
-        /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public Protocol_BPEU2510.RxMessage[] saTxMessageBuf = new Protocol_BPEU2510.RxMessage[DEV_TX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         /// <summary>
         /// These values index saMonitorReadBackValues, so keep both in the same order.

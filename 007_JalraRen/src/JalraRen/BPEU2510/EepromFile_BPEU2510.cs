@@ -65,7 +65,7 @@ namespace JalraRen.BPEU2510
             sRaw[0] = swCsvFileRead.ReadLine();
             sRaw[0] = swCsvFileRead.ReadLine();
 
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < 256 && !swCsvFileRead.EndOfStream; i++)
             {
                 ushort sc = 0;
                 sRaw[i] = null;

@@ -419,8 +419,7 @@ namespace JalraRen.BPEU2510
 
             // The chart selection lists show these entries in this order after "Off". The chart
             // handlers pass the list position minus one to SetChartSeriesSource and use it to pick
-            // the Y axis title. Positions 8 to 11 take their names from device entries 10, 11, 8
-            // and 9, so a chart position is not always the device index.
+            // the Y axis title, so each position is the index of its device value.
             saReadBackValues = new ReadBackValue[]
             {
                 // Monitor controls              Chart     Binding source
@@ -432,10 +431,10 @@ namespace JalraRen.BPEU2510
                 new ReadBackValue(tbTabMonitorVal6,lTabMonitorVal6,  "Ths [degC]"    ,"uiThs",device.saMonitorReadBackValues[5].sValName),
                 new ReadBackValue(tbTabMonitorVal7,lTabMonitorVal7,  "Tmtr [degC]"   ,"uiTmtr",device.saMonitorReadBackValues[6].sValName),
                 new ReadBackValue(tbTabMonitorVal8,lTabMonitorVal8,  "Tint [degC]"   ,"uiTint",device.saMonitorReadBackValues[7].sValName),
-                new ReadBackValue(tbTabMonitorVal9,lTabMonitorVal9,  "Fan1 [rps]"    ,"uiFanSpeedRpm1",device.saMonitorReadBackValues[10].sValName),
-                new ReadBackValue(tbTabMonitorVal10,lTabMonitorVal10,"Fan2 [rps]"    ,"uiFanSpeedRpm2",device.saMonitorReadBackValues[11].sValName),
                 new ReadBackValue(tbTabMonitorVal11,lTabMonitorVal11,"Jstc1[bit]"    ,"uiVjstc1",device.saMonitorReadBackValues[8].sValName),
-                new ReadBackValue(tbTabMonitorVal12,lTabMonitorVal12,"Jstc2[bit]"    ,"uiVjstc2",device.saMonitorReadBackValues[9].sValName)
+                new ReadBackValue(tbTabMonitorVal12,lTabMonitorVal12,"Jstc2[bit]"    ,"uiVjstc2",device.saMonitorReadBackValues[9].sValName),
+                new ReadBackValue(tbTabMonitorVal9,lTabMonitorVal9,  "Fan1 [rps]"    ,"uiFanSpeedRpm1",device.saMonitorReadBackValues[10].sValName),
+                new ReadBackValue(tbTabMonitorVal10,lTabMonitorVal10,"Fan2 [rps]"    ,"uiFanSpeedRpm2",device.saMonitorReadBackValues[11].sValName)
             };
 
 

@@ -222,9 +222,9 @@ namespace JalraRen.INV_08_12_24
         {
             ZennoTec.BinaryFile FileManagement = new ZennoTec.BinaryFile();
             // The binary image is read only after the line read succeeds.
-            if (FileManagement.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
+            if (FileManagement.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString)
+                && FileManagement.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0x00, 0xFFFFFFFF))
             {
-                FileManagement.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0x00, 0xFFFFFFFF);
                 byte[] baAppVersionInfo;
                 // The version block is taken from a fixed address in the binary image, and the
                 // fields below are picked from it by fixed offsets.

@@ -37,7 +37,7 @@ namespace JalraRen.INV_08_12_24
         /// <summary>
         /// List of Rx buffers which has been used
         /// </summary>
-        public static Protocol.RxMessage[] saTxMessageBuf = new Protocol.RxMessage[DEV_RX_BUF_SIZE];
+        public Protocol.RxMessage[] saTxMessageBuf = new Protocol.RxMessage[DEV_RX_BUF_SIZE];
 
         /// <summary>
         ///  Rx buffers count
@@ -148,7 +148,7 @@ namespace JalraRen.INV_08_12_24
         /// </summary>
         public byte bDeviceRxMsgEventsBufTail;
         public byte bDeviceRxMsgEventsBufHead;
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[Device_INV_08_12_24.DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[Device_INV_08_12_24.DEV_RX_BUF_SIZE];
 
         /// <summary>
         /// Thread for execute Eeprom Data
@@ -1449,8 +1449,7 @@ namespace JalraRen.INV_08_12_24
         /// <param name="bEvent">The b event.</param>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // This is a ring buffer of DEV_RX_BUF_SIZE slots. The array is static and shared by
-            // all instances, while the head index belongs to each instance. There is no full
+            // This is a ring buffer of DEV_RX_BUF_SIZE slots of this instance. There is no full
             // check, so the 21st event without a consumer overwrites the oldest slot.
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;

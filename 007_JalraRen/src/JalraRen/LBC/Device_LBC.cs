@@ -185,8 +185,8 @@ namespace JalraRen.LBC
         }
 
         public static byte recievedMessagesCountInReply = 0;
-        public static Protocol_LBC.RxMessage[] saTxMessageBuf = new Protocol_LBC.RxMessage[DEV_RX_BUF_SIZE];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public Protocol_LBC.RxMessage[] saTxMessageBuf = new Protocol_LBC.RxMessage[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
         
         public byte bDeviceRxMsgEventsBufTail;
         public byte bDeviceRxMsgEventsBufHead;
@@ -955,8 +955,7 @@ namespace JalraRen.LBC
 
         /// <summary>
         /// Head equal to tail means empty, so at most 19 unread events can be told apart; a 20th
-        /// wraps head onto tail and the queue reads as empty. The event array is static and shared
-        /// by every Device_LBC, while head and tail belong to each instance.
+        /// wraps head onto tail and the queue reads as empty.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {

@@ -150,7 +150,7 @@ namespace JalraRen.LBC
             line = swCsvFileRead.ReadLine();    // Read 1st line header
             line = swCsvFileRead.ReadLine();    // Read 2nd line header
 
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < 256 && !swCsvFileRead.EndOfStream; i++)
             {
                 UInt16 count = 0;
                 line = null;

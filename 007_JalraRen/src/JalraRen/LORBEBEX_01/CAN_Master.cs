@@ -1,3 +1,7 @@
+// Stand-in for the outside CAN adapter library, which can't be had here, written for this project:
+// a plain one that only carries the power modules' CAN frames through the unit's serial link.
+// The channel codes in Protocol_LORBEBEX_01.cs (channel 15 below included) are not given anywhere
+// in the sources.
 namespace JalraRen.LORBEBEX_01
 {
     /// <summary>

@@ -22,8 +22,8 @@ namespace JalraRen.LORBEBEX_01
         public const ushort DEV_EEPROM_LENGTH_IN_BYTES = 256;
         public const ushort DEV_EEPROM_LENGTH_IN_BYTES_RENVILIN_PART = 128;
         public const ushort DEV_EEPROM_PAGE_LENGTH_IN_BYTES = 32;
-        static public Protocol_LORBEBEX_01.RxMessage[] saTxMessageBuf = new Protocol_LORBEBEX_01.RxMessage[Device_LORBEBEX_01.DEV_TX_BUF_SIZE];
-        static public Device_LORBEBEX_01.sRxMsgEvent[] saDeviceRxMsgEventsBuf = new Device_LORBEBEX_01.sRxMsgEvent[Device_LORBEBEX_01.DEV_RX_BUF_SIZE];
+        public Protocol_LORBEBEX_01.RxMessage[] saTxMessageBuf = new Protocol_LORBEBEX_01.RxMessage[Device_LORBEBEX_01.DEV_TX_BUF_SIZE];
+        public Device_LORBEBEX_01.sRxMsgEvent[] saDeviceRxMsgEventsBuf = new Device_LORBEBEX_01.sRxMsgEvent[Device_LORBEBEX_01.DEV_RX_BUF_SIZE];
 
         private bool bOutputEnabled;
         private bool bReverseDirection;
@@ -141,25 +141,6 @@ namespace JalraRen.LORBEBEX_01
             }
         };
 
-        /// <summary>
-        /// There is one entry per readback value. Its position in the array is its
-        /// eReadbackValueIdx value, because chart sources index by it.
-        /// </summary>
-        public struct MonitorReadBackValue
-        {
-            public String sValName;
-            public Double dVal;
-            public ushort uiChartIdx;
-            public Boolean bShowInChart;
-            public MonitorReadBackValue(String _sValName, Double _dVal, ushort _uiChartIdx, Boolean _bShowInChart)
-            {
-                sValName = _sValName;
-                dVal = _dVal;
-                uiChartIdx = _uiChartIdx;
-                bShowInChart = _bShowInChart;
-            }
-        };
-
         public ChartSeries[] saChartSeries = new ChartSeries[]{new ChartSeries( new ObservableCollection<KeyValuePair<double, double>>(),
                                                                    0, 0, false ),
                                                                new ChartSeries( new ObservableCollection<KeyValuePair<double, double>>(),
@@ -169,52 +150,6 @@ namespace JalraRen.LORBEBEX_01
 
         public BindingData DevReadBackData = new BindingData();
         public Eeprom EepromData = new Eeprom();
-        /// <summary>
-        /// The order mirrors eReadbackValueIdx (39 entries). LogDataToFile writes the entries to
-        /// log columns 1 onward in this order.
-        /// </summary>
-        public MonitorReadBackValue[] saMonitorReadBackValues = new MonitorReadBackValue[]{
-            new MonitorReadBackValue("eVin12_1", 0.0, 0, false),
-            new MonitorReadBackValue("eVin23_1", 0.0, 0, false),
-            new MonitorReadBackValue("eVin31_1", 0.0, 0, false),
-            new MonitorReadBackValue("eVout_1",  0.0, 0, false),
-            new MonitorReadBackValue("eIout_1",  0.0, 0, false),
-            new MonitorReadBackValue("eTsec_1",  0.0, 0, false),
-            new MonitorReadBackValue("eVin12_2", 0.0, 0, false),
-            new MonitorReadBackValue("eVin23_2", 0.0, 0, false),
-            new MonitorReadBackValue("eVin31_2", 0.0, 0, false),
-            new MonitorReadBackValue("eVout_2",  0.0, 0, false),
-            new MonitorReadBackValue("eIout_2",  0.0, 0, false),
-            new MonitorReadBackValue("eTsec_2",  0.0, 0, false),
-            new MonitorReadBackValue("eVin12_3", 0.0, 0, false),
-            new MonitorReadBackValue("eVin23_3", 0.0, 0, false),
-            new MonitorReadBackValue("eVin31_3", 0.0, 0, false),
-            new MonitorReadBackValue("eVout_3",  0.0, 0, false),
-            new MonitorReadBackValue("eIout_3",  0.0, 0, false),
-            new MonitorReadBackValue("eTsec_3",  0.0, 0, false),
-            new MonitorReadBackValue("eTrtd_1",  0.0, 0, false),
-            new MonitorReadBackValue("eTcontrol_1",  0.0, 0, false),
-            new MonitorReadBackValue("eTrtd_2",  0.0, 0, false),
-            new MonitorReadBackValue("eTcontrol_2",  0.0, 0, false),
-            new MonitorReadBackValue("eRchim1",  0.0, 0, false),
-            new MonitorReadBackValue("eRchim2",  0.0, 0, false),
-            new MonitorReadBackValue("eRchim3",  0.0, 0, false),
-            new MonitorReadBackValue("eVchim1",  0.0, 0, false),
-            new MonitorReadBackValue("eVchim2",  0.0, 0, false),
-            new MonitorReadBackValue("eVchim3",  0.0, 0, false),
-            new MonitorReadBackValue("eVcal1",  0.0, 0, false),
-            new MonitorReadBackValue("eVcal2",  0.0, 0, false),
-            new MonitorReadBackValue("eVcal3",  0.0, 0, false),
-            new MonitorReadBackValue("eRelCounInput1",  0.0, 0, false),
-            new MonitorReadBackValue("eRelCounInput2",  0.0, 0, false),
-            new MonitorReadBackValue("eRelCounInput3",  0.0, 0, false),
-            new MonitorReadBackValue("eRelCounOutput1",  0.0, 0, false),
-            new MonitorReadBackValue("eRelCounOutput2",  0.0, 0, false),
-            new MonitorReadBackValue("eRelCounOutput3",  0.0, 0, false),
-            new MonitorReadBackValue("eCalWeek",  0.0, 0, false),
-            new MonitorReadBackValue("eCalYear",  0.0, 0, false)
-        };
-
         /// <summary>
         /// The order is the same as eMainState without LENGTH, so a state value indexes its name
         /// directly.
@@ -428,6 +363,50 @@ namespace JalraRen.LORBEBEX_01
         {
             bMultiViewSupported = true;
             bRxMsgExecuteThreadEnable = true;
+
+            // The order mirrors eReadbackValueIdx (39 entries). LogDataToFile writes the entries to
+            // log columns 1 onward in this order.
+            saMonitorReadBackValues = new MonitorReadBackValue[]{
+                new MonitorReadBackValue("eVin12_1", 0.0, 0, false),
+                new MonitorReadBackValue("eVin23_1", 0.0, 0, false),
+                new MonitorReadBackValue("eVin31_1", 0.0, 0, false),
+                new MonitorReadBackValue("eVout_1",  0.0, 0, false),
+                new MonitorReadBackValue("eIout_1",  0.0, 0, false),
+                new MonitorReadBackValue("eTsec_1",  0.0, 0, false),
+                new MonitorReadBackValue("eVin12_2", 0.0, 0, false),
+                new MonitorReadBackValue("eVin23_2", 0.0, 0, false),
+                new MonitorReadBackValue("eVin31_2", 0.0, 0, false),
+                new MonitorReadBackValue("eVout_2",  0.0, 0, false),
+                new MonitorReadBackValue("eIout_2",  0.0, 0, false),
+                new MonitorReadBackValue("eTsec_2",  0.0, 0, false),
+                new MonitorReadBackValue("eVin12_3", 0.0, 0, false),
+                new MonitorReadBackValue("eVin23_3", 0.0, 0, false),
+                new MonitorReadBackValue("eVin31_3", 0.0, 0, false),
+                new MonitorReadBackValue("eVout_3",  0.0, 0, false),
+                new MonitorReadBackValue("eIout_3",  0.0, 0, false),
+                new MonitorReadBackValue("eTsec_3",  0.0, 0, false),
+                new MonitorReadBackValue("eTrtd_1",  0.0, 0, false),
+                new MonitorReadBackValue("eTcontrol_1",  0.0, 0, false),
+                new MonitorReadBackValue("eTrtd_2",  0.0, 0, false),
+                new MonitorReadBackValue("eTcontrol_2",  0.0, 0, false),
+                new MonitorReadBackValue("eRchim1",  0.0, 0, false),
+                new MonitorReadBackValue("eRchim2",  0.0, 0, false),
+                new MonitorReadBackValue("eRchim3",  0.0, 0, false),
+                new MonitorReadBackValue("eVchim1",  0.0, 0, false),
+                new MonitorReadBackValue("eVchim2",  0.0, 0, false),
+                new MonitorReadBackValue("eVchim3",  0.0, 0, false),
+                new MonitorReadBackValue("eVcal1",  0.0, 0, false),
+                new MonitorReadBackValue("eVcal2",  0.0, 0, false),
+                new MonitorReadBackValue("eVcal3",  0.0, 0, false),
+                new MonitorReadBackValue("eRelCounInput1",  0.0, 0, false),
+                new MonitorReadBackValue("eRelCounInput2",  0.0, 0, false),
+                new MonitorReadBackValue("eRelCounInput3",  0.0, 0, false),
+                new MonitorReadBackValue("eRelCounOutput1",  0.0, 0, false),
+                new MonitorReadBackValue("eRelCounOutput2",  0.0, 0, false),
+                new MonitorReadBackValue("eRelCounOutput3",  0.0, 0, false),
+                new MonitorReadBackValue("eCalWeek",  0.0, 0, false),
+                new MonitorReadBackValue("eCalYear",  0.0, 0, false)
+            };
 
             // The read timer is started and then disabled at once, so it does nothing until
             // ReadDeviceData enables it.
@@ -892,7 +871,7 @@ namespace JalraRen.LORBEBEX_01
                 {
                     for (int i = 0; i < saMonitorReadBackValues.Length; i++)
                     {
-                        LogToFile.saLogFileData[i + 1] = saMonitorReadBackValues[i].dVal.ToString();
+                        LogToFile.saLogFileData[i + 1] = saMonitorReadBackValues[i].uiVal.ToString();
                     }
                 }
                 catch
@@ -1059,7 +1038,7 @@ namespace JalraRen.LORBEBEX_01
             {
                 saChartSeries[0].uiChartTimeBase += dTimeBase;
                 saChartSeries[0].series.Add(new KeyValuePair<double, double>(saChartSeries[0].uiChartTimeBase,
-                                            saMonitorReadBackValues[saChartSeries[0].iSeriesSourceValIdx].dVal));
+                                            saMonitorReadBackValues[saChartSeries[0].iSeriesSourceValIdx].uiVal));
 
                 // When the series reaches uiSeriesLength, the oldest point is dropped, which keeps
                 // a sliding window.
@@ -1069,39 +1048,39 @@ namespace JalraRen.LORBEBEX_01
                 }
                 // uiMaxValue only grows. It is the highest value seen plus one, cut to a whole
                 // number, so 47.3 gives 48. SetChartSeriesSource resets it.
-                if (saChartSeries[0].uiMaxValue < saMonitorReadBackValues[saChartSeries[0].iSeriesSourceValIdx].dVal)
+                if (saChartSeries[0].uiMaxValue < saMonitorReadBackValues[saChartSeries[0].iSeriesSourceValIdx].uiVal)
                 {
-                    saChartSeries[0].uiMaxValue = (ushort)(saMonitorReadBackValues[saChartSeries[0].iSeriesSourceValIdx].dVal + 1);
+                    saChartSeries[0].uiMaxValue = (ushort)(saMonitorReadBackValues[saChartSeries[0].iSeriesSourceValIdx].uiVal + 1);
                 }
             }
             if (saChartSeries[1].bSeriesEnabled && saChartSeries[1].iSeriesSourceValIdx >= 0)
             {
                 saChartSeries[1].uiChartTimeBase += dTimeBase;
                 saChartSeries[1].series.Add(new KeyValuePair<double, double>(saChartSeries[1].uiChartTimeBase,
-                                            saMonitorReadBackValues[saChartSeries[1].iSeriesSourceValIdx].dVal));
+                                            saMonitorReadBackValues[saChartSeries[1].iSeriesSourceValIdx].uiVal));
 
                 if (saChartSeries[1].series.Count > saChartSeries[1].uiSeriesLength)
                 {
                     saChartSeries[1].series.RemoveAt(0);
                 }
-                if (saChartSeries[1].uiMaxValue < saMonitorReadBackValues[saChartSeries[1].iSeriesSourceValIdx].dVal)
+                if (saChartSeries[1].uiMaxValue < saMonitorReadBackValues[saChartSeries[1].iSeriesSourceValIdx].uiVal)
                 {
-                    saChartSeries[1].uiMaxValue = (ushort)(saMonitorReadBackValues[saChartSeries[1].iSeriesSourceValIdx].dVal + 1);
+                    saChartSeries[1].uiMaxValue = (ushort)(saMonitorReadBackValues[saChartSeries[1].iSeriesSourceValIdx].uiVal + 1);
                 }
             }
             if (saChartSeries[2].bSeriesEnabled && saChartSeries[2].iSeriesSourceValIdx >= 0)
             {
                 saChartSeries[2].uiChartTimeBase += dTimeBase;
                 saChartSeries[2].series.Add(new KeyValuePair<double, double>(saChartSeries[2].uiChartTimeBase,
-                                            saMonitorReadBackValues[saChartSeries[2].iSeriesSourceValIdx].dVal));
+                                            saMonitorReadBackValues[saChartSeries[2].iSeriesSourceValIdx].uiVal));
 
                 if (saChartSeries[2].series.Count > saChartSeries[2].uiSeriesLength)
                 {
                     saChartSeries[2].series.RemoveAt(0);
                 }
-                if (saChartSeries[2].uiMaxValue < saMonitorReadBackValues[saChartSeries[2].iSeriesSourceValIdx].dVal)
+                if (saChartSeries[2].uiMaxValue < saMonitorReadBackValues[saChartSeries[2].iSeriesSourceValIdx].uiVal)
                 {
-                    saChartSeries[2].uiMaxValue = (ushort)(saMonitorReadBackValues[saChartSeries[2].iSeriesSourceValIdx].dVal + 1);
+                    saChartSeries[2].uiMaxValue = (ushort)(saMonitorReadBackValues[saChartSeries[2].iSeriesSourceValIdx].uiVal + 1);
                 }
             }
         }

@@ -67,7 +67,7 @@ namespace JalraRen.LORBEBEX_01
             sLineBuffer = swCsvFileRead.ReadLine();
             sLineBuffer = swCsvFileRead.ReadLine();
 
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < 256 && !swCsvFileRead.EndOfStream; i++)
             {
                 ushort li = 0;
                 sLineBuffer = null;

@@ -69,22 +69,6 @@ namespace JalraRen.LORVOVEL_01
             }
         }
 
-        public struct MonitorReadBackValue
-        {
-            public string sValName;
-            public double uiVal;
-            public ushort uiChartIdx;
-            public bool bShowInChart;
-
-            public MonitorReadBackValue(string _sValName, double _uiVal, ushort _uiChartIdx, bool _bShowInChart)
-            {
-                sValName = _sValName;
-                uiVal = _uiVal;
-                uiChartIdx = _uiChartIdx;
-                bShowInChart = _bShowInChart;
-            }
-        }
-
         /// Thread logic variables
         private bool _bReadEndless = false;
         /// <summary>
@@ -107,7 +91,7 @@ namespace JalraRen.LORVOVEL_01
 
 
         /// TxMessage Buffer that holds Tx Msg should be filled with Length, To add, from etc
-        public static Protocol_LORVOVEL_01.RxMessage[] saTxMessageBuf = new Protocol_LORVOVEL_01.RxMessage[20];
+        public Protocol_LORVOVEL_01.RxMessage[] saTxMessageBuf = new Protocol_LORVOVEL_01.RxMessage[20];
 
         /// tx/rx buffers
         public byte bDeviceRxMsgEventsBufTail = 0;
@@ -139,11 +123,7 @@ namespace JalraRen.LORVOVEL_01
             eEvtRxMsgEventCount,
         }
 
-        /// <summary>
-        /// Static, so every instance shares these twenty slots while each keeps its own head and
-        /// tail.
-        /// </summary>
-        public static Device_LORVOVEL_01.sRxMsgEvent[] saDeviceRxMsgEventsBuf = new Device_LORVOVEL_01.sRxMsgEvent[20];
+        public Device_LORVOVEL_01.sRxMsgEvent[] saDeviceRxMsgEventsBuf = new Device_LORVOVEL_01.sRxMsgEvent[20];
 
         /// <summary>
         /// Values index saMonitorReadBackValues, so their order must match that array's entries.
@@ -385,29 +365,6 @@ namespace JalraRen.LORVOVEL_01
         public BindingData DevReadBackData = new BindingData();
         public Eeprom EepromData = new Eeprom();
 
-        /// <summary>
-        /// Order must match eReadbackValueIdx. LogDataToFile writes these in this order after the
-        /// timestamp column.
-        /// </summary>
-        public MonitorReadBackValue[] saMonitorReadBackValues = {
-            new MonitorReadBackValue("Vin L12",     (double)0.0,    0,false),       
-            new MonitorReadBackValue("Vin L23",     (double)0.0,    0,false),       
-            new MonitorReadBackValue("Vin L31",     (double)0.0,    0,false),       
-
-            new MonitorReadBackValue("Freq L12",    (double)0.0,    0,false),       
-            new MonitorReadBackValue("Freq L23",    (double)0.0,    0,false),       
-            new MonitorReadBackValue("Freq L31",    (double)0.0,    0,false),       
-
-            new MonitorReadBackValue("Tamb",        (double)0.0,    0,false),       
-            new MonitorReadBackValue("Vout",        (double)0.0,    0,false),       
-            new MonitorReadBackValue("IoutB1",      (double)0.0,    0,false),  
-            new MonitorReadBackValue("IoutB2",      (double)0.0,    0,false),       
-            new MonitorReadBackValue("Pout",        (double)0.0,    0,false),       
-            new MonitorReadBackValue("Vint",        (double)0.0,    0,false),       
-            new MonitorReadBackValue("Vref",        (double)0.0,    0,false),       
-            new MonitorReadBackValue("Tsec",        (double)0.0,    0,false),       
-        };
-
         /// Vref of device, used to calculate a vout from adc counts
         private UInt32 ulVref = 0;
 
@@ -447,6 +404,27 @@ namespace JalraRen.LORVOVEL_01
             bMultiViewSupported = true;
             /// must be set to true if the class constructor has threads that use this var and you want them to execute; if false will not execute
             bRxMsgExecuteThreadEnable = true;
+
+            // Order must match eReadbackValueIdx. LogDataToFile writes these in this order after the
+            // timestamp column.
+            saMonitorReadBackValues = new MonitorReadBackValue[] {
+                new MonitorReadBackValue("Vin L12",     (double)0.0,    0,false),       
+                new MonitorReadBackValue("Vin L23",     (double)0.0,    0,false),       
+                new MonitorReadBackValue("Vin L31",     (double)0.0,    0,false),       
+
+                new MonitorReadBackValue("Freq L12",    (double)0.0,    0,false),       
+                new MonitorReadBackValue("Freq L23",    (double)0.0,    0,false),       
+                new MonitorReadBackValue("Freq L31",    (double)0.0,    0,false),       
+
+                new MonitorReadBackValue("Tamb",        (double)0.0,    0,false),       
+                new MonitorReadBackValue("Vout",        (double)0.0,    0,false),       
+                new MonitorReadBackValue("IoutB1",      (double)0.0,    0,false),  
+                new MonitorReadBackValue("IoutB2",      (double)0.0,    0,false),       
+                new MonitorReadBackValue("Pout",        (double)0.0,    0,false),       
+                new MonitorReadBackValue("Vint",        (double)0.0,    0,false),       
+                new MonitorReadBackValue("Vref",        (double)0.0,    0,false),       
+                new MonitorReadBackValue("Tsec",        (double)0.0,    0,false),       
+            };
 
             /// Read timer, reading all data
             tmrRead.Tick += new EventHandler(tmrRead_Tick);
@@ -1337,9 +1315,9 @@ namespace JalraRen.LORVOVEL_01
         /// threading of RxMsgExecuteThread
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // Stores the caller's array reference, not a copy, in a buffer shared by all instances
-            // but indexed by this instance's own head. Nothing checks for a full buffer: when the
-            // head wraps onto the tail, head equals tail and the pending events read as none.
+            // Stores the caller's array reference, not a copy, at this instance's head. Nothing
+            // checks for a full buffer: when the head wraps onto the tail, head equals tail and
+            // the pending events read as none.
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;

@@ -1946,7 +1946,7 @@ namespace JalraRen.LORVOVEL_01
                 System.Windows.Shapes.Rectangle rect = newDesigner.SetRectanglePosition(newDesigner.NewRectangle(15, 15, "rectGPIO" + i.ToString()), 10, 15, 1, 1.5 * i);
                 Label label = newDesigner.SetLabelPosition(newDesigner.NewLabel(80, 25, "labGPIO" + i.ToString()), rect.Width + 1, 1.25, 1, rect.Height * (i));
                 Array.Resize(ref saDynGpioStatusBits, saDynGpioStatusBits.Length + 1);
-                saDynGpioStatusBits[i] = new StatusBit(rect, label, label.Name, false, "uiaDebugStatusWord", (byte)i);
+                saDynGpioStatusBits[i] = new StatusBit(rect, label, label.Name, false, "uiaDebugGpioStatus", (byte)i);
                 testGrid.Children.Add(rect);
                 testGrid.Children.Add(label);
 

@@ -304,16 +304,14 @@ namespace JalraRen.MELVIVEX
         public bool OpenHexFile(string filename, out string sAppInfo)
         {
             // The ASCII lines become the upload packets; the binary image is used only to read the
-            // application info block. Returns false when the line read fails. The binary read's
-            // result is not checked.
+            // application info block. Returns false when either read fails.
             byte[] baAppInfo;
             UInt16 uiYear;
             ZennoTec.BinaryFile BinFile = new ZennoTec.BinaryFile();
 
-            if (BinFile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
+            if (BinFile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString)
+                && BinFile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, UInt32.MaxValue))
             {
-                // Read hex file as string for upoad process
-                BinFile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, UInt32.MaxValue);
                 // Update firmware info
                 baAppInfo = BinFile.GetBytes(baHexFileAsBinary, 4120556, 16, hexformat_32bit);
                 // Application firmware revision

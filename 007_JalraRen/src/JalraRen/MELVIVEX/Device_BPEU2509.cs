@@ -44,15 +44,11 @@ namespace JalraRen.MELVIVEX
         private byte _bPwmDuty = 0;
         public bool _bEnableLogToFile = false;
         private bool _bBroadCastEnabled = false;
-        /// <summary>
-        /// Static, so every instance of this class shares these 20 slots, while head and tail are
-        /// kept per instance.
-        /// </summary>
-        static public Protocol_BPEU2509.RxMessage[] saTxMessageBuf = new Protocol_BPEU2509.RxMessage[DEV_RX_BUF_SIZE];
+        public Protocol_BPEU2509.RxMessage[] saTxMessageBuf = new Protocol_BPEU2509.RxMessage[DEV_RX_BUF_SIZE];
 
         public byte bDeviceRxMsgEventsBufTail = 0;
         public byte bDeviceRxMsgEventsBufHead = 0;
-        static public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];        // Event Buffer for Channel Messages
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];        // Event Buffer for Channel Messages
         public System.Threading.Thread RxMsgExecuteThread = null;
 
         public bool bReadEndless

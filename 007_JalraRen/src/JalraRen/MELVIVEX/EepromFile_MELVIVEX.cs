@@ -67,7 +67,7 @@ namespace JalraRen.MELVIVEX
             // Skips the title line and the column header line that WriteHeader writes.
             sLine = swCsvFileRead.ReadLine();
 
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < 256 && !swCsvFileRead.EndOfStream; i++)
             {
                 UInt16 uiSemicolonCount = 0;
                 sLine = null;

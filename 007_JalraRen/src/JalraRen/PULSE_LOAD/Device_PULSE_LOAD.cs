@@ -35,17 +35,6 @@ namespace JalraRen.PULSE_LOAD
             }
         }
 
-        /// <summary>
-        /// Order must match eReadbackValueIdx, since entries are indexed by its values and
-        /// LogDataToFile writes them in this order to log columns 1 to 6.
-        /// </summary>
-        public MonitorReadBackValue[] saMonitorReadBackValues = new MonitorReadBackValue[] { new MonitorReadBackValue("Vout", 0, 0, false),
-                                                                                             new MonitorReadBackValue("tempOne", 0, 0, false),
-                                                                                             new MonitorReadBackValue("tempTwo", 0, 0, false),
-                                                                                             new MonitorReadBackValue("Freq", 0, 0, false),
-                                                                                             new MonitorReadBackValue("Duty", 0, 0, false),
-                                                                                             new MonitorReadBackValue("OutputInNumber", 0, 0, false), };
-
         public ChartSeries[] saChartSeries = new ChartSeries[] { new ChartSeries(new ObservableCollection<KeyValuePair<double, double>>(), 0, 0, false),
                                                                  new ChartSeries(new ObservableCollection<KeyValuePair<double, double>>(), 0, 0, false),
                                                                  new ChartSeries(new ObservableCollection<KeyValuePair<double, double>>(), 0, 0, false) };
@@ -79,7 +68,7 @@ namespace JalraRen.PULSE_LOAD
         public Bootloader_PULSE_LOAD Bootloader;
         public Bootloader_PULSE_LOAD_Broadcast BootloaderBroadcast;
 
-        public static Protocol_PULSE_LOAD.RxMessage[] saTxMessageBuf = new Protocol_PULSE_LOAD.RxMessage[DEV_TX_BUF_SIZE];
+        public Protocol_PULSE_LOAD.RxMessage[] saTxMessageBuf = new Protocol_PULSE_LOAD.RxMessage[DEV_TX_BUF_SIZE];
 
         private bool _bReadEndless;
 
@@ -121,11 +110,7 @@ namespace JalraRen.PULSE_LOAD
             public byte[] baData;
         }
 
-        /// <summary>
-        /// Static, so every instance writes into the same slots, while head and tail are per
-        /// instance.
-        /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public enum eRxMsgEvents
         {
@@ -579,6 +564,15 @@ namespace JalraRen.PULSE_LOAD
             this.bMultiViewSupported = true;
 
             this.bRxMsgExecuteThreadEnable = true;
+
+            // Order must match eReadbackValueIdx, since entries are indexed by its values and
+            // LogDataToFile writes them in this order to log columns 1 to 6.
+            this.saMonitorReadBackValues = new MonitorReadBackValue[] { new MonitorReadBackValue("Vout", 0, 0, false),
+                                                                        new MonitorReadBackValue("tempOne", 0, 0, false),
+                                                                        new MonitorReadBackValue("tempTwo", 0, 0, false),
+                                                                        new MonitorReadBackValue("Freq", 0, 0, false),
+                                                                        new MonitorReadBackValue("Duty", 0, 0, false),
+                                                                        new MonitorReadBackValue("OutputInNumber", 0, 0, false), };
 
             this.tmrRead.Tick += new System.EventHandler(tmrRead_Tick);
             this.tmrRead.Interval = new System.TimeSpan(0, 0, 0, 1);
@@ -1349,9 +1343,9 @@ namespace JalraRen.PULSE_LOAD
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
-            Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bEventID = bEvent;
-            Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].baData = baData;
+            this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
+            this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bEventID = bEvent;
+            this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].baData = baData;
             this.bDeviceRxMsgEventsBufHead++;
             if (this.bDeviceRxMsgEventsBufHead == Device_PULSE_LOAD.DEV_RX_BUF_SIZE)
             {
@@ -1392,9 +1386,9 @@ namespace JalraRen.PULSE_LOAD
             double dValue = 0;
             if (this.bDeviceRxMsgEventsBufHead != this.bDeviceRxMsgEventsBufTail)
             {
-                if (Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[6] < 230)
+                if (this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[6] < 230)
                 {
-                    bRxedAddr = Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[6];
+                    bRxedAddr = this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[6];
                     //the registered channels on PS FW
                     for (int i = 0; i < 10; i++)
                     {
@@ -1412,7 +1406,7 @@ namespace JalraRen.PULSE_LOAD
                             // The reply value is divided by 10 in integer arithmetic before the
                             // conversion to double, so 1234 becomes 123 and the tenths are
                             // dropped.
-                            dValue = Convert.ToDouble(SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived) / 10);
+                            dValue = Convert.ToDouble(SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived) / 10);
 
                             this.saMonitorReadBackValues[(byte)Device_PULSE_LOAD.eReadbackValueIdx.eVout].uiVal = dValue;
                             this.DevReadBackData.uiVout = dValue.ToString();
@@ -1421,7 +1415,7 @@ namespace JalraRen.PULSE_LOAD
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.eFrequency:
-                            byte[] baFreqData = Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData;
+                            byte[] baFreqData = this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData;
                             uint period = baFreqData[11] + ((uint)baFreqData[10] << 8) + ((uint)baFreqData[9] << 16) + baFreqData[8];
                             this.DevReadBackData.Freq = period.ToString();
                             this.saMonitorReadBackValues[(byte)Device_PULSE_LOAD.eReadbackValueIdx.Freq].uiVal = period;
@@ -1431,7 +1425,7 @@ namespace JalraRen.PULSE_LOAD
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.eTamb:
-                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
+                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
                             this.saMonitorReadBackValues[(byte)Device_PULSE_LOAD.eReadbackValueIdx.tempOne].uiVal = uiRxedValue;
                             this.DevReadBackData.uiTamb = uiRxedValue.ToString();
                             if (this.bEnableLogToFile == true)
@@ -1439,7 +1433,7 @@ namespace JalraRen.PULSE_LOAD
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.eTsec:
-                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
+                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
                             this.saMonitorReadBackValues[(byte)Device_PULSE_LOAD.eReadbackValueIdx.tempTwo].uiVal = uiRxedValue;
 
                             this.DevReadBackData.uiTsec = uiRxedValue.ToString();
@@ -1448,7 +1442,7 @@ namespace JalraRen.PULSE_LOAD
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.eDuty:
-                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
+                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
                             this.saMonitorReadBackValues[(byte)Device_PULSE_LOAD.eReadbackValueIdx.Duty].uiVal = uiRxedValue;
                             this.DevReadBackData.sDuty = uiRxedValue.ToString();
                             this.DevReadBackData.uiFreqL2 = uiRxedValue.ToString();
@@ -1457,7 +1451,7 @@ namespace JalraRen.PULSE_LOAD
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.eOutputWord:
-                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
+                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
                             this.DevReadBackData.uiOutputWord = uiRxedValue;
 
                             if (this.bEnableLogToFile == true)
@@ -1477,12 +1471,12 @@ namespace JalraRen.PULSE_LOAD
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.eControlWord:
-                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
+                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
                             this.DevReadBackData.uiControlWord = uiRxedValue;
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.eState:
-                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
+                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
                             this.DevReadBackData.StateOfLoadWord = uiRxedValue;
                             UInt16 _uiStatusWord = uiRxedValue;
                             // Keeps the local standby and inhibit flags in step with the device,
@@ -1493,23 +1487,23 @@ namespace JalraRen.PULSE_LOAD
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.eFwRev:
-                            uiRxedValue = (UInt16)((Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[6] & 0xFF) + ((Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[7]) << 8));
+                            uiRxedValue = (UInt16)((this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[6] & 0xFF) + ((this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[7]) << 8));
                             // During a search every FW revision reply adds a row with the sender's
                             // address, so duplicate replies give duplicate rows. Outside a search
                             // it only updates the shown revision.
                             if (this.bSearchEnabled == false)
                             {
-                                this.DevReadBackData.sFWrev = SerialCom_PULSE_LOAD.RxMsg_SendFwValue(Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
+                                this.DevReadBackData.sFWrev = SerialCom_PULSE_LOAD.RxMsg_SendFwValue(this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
                             }
                             else
                             {
-                                this.DevReadBackData.DevicesConnectedList.Add(new ConnectedDevice { sAddress = Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].bDevAddress.ToString(), uiFwRevision = uiRxedValue, bSelected = false });
+                                this.DevReadBackData.DevicesConnectedList.Add(new ConnectedDevice { sAddress = this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].bDevAddress.ToString(), uiFwRevision = uiRxedValue, bSelected = false });
                                 this.bAddressToSearchWithReplyReceived = this.bDevAddr;
                             }
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.ePsAddress:
-                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(Device_PULSE_LOAD.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
+                            uiRxedValue = SerialCom_PULSE_LOAD.RxMsg_SendChannelValue(this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bNumberOfBytesReceived);
                             // bDevAddr is kept only when the reply matches it; any other value
                             // resets it to 0.
                             if (this.bDevAddr == (byte)uiRxedValue)
@@ -1714,25 +1708,6 @@ namespace JalraRen.PULSE_LOAD
                 saNames[i] = this.saMonitorReadBackValues[i].sValName;
             }
             return saNames;
-        }
-
-        /// <summary>
-        /// Stored in an array, so it is updated in place through the index.
-        /// </summary>
-        public struct MonitorReadBackValue
-        {
-            public string sValName;
-            public double uiVal;
-            public ushort uiChartIdx;
-            public bool bShowInChart;
-
-            public MonitorReadBackValue(string _sValName, double _uiVal, ushort _uiChartIdx, bool _bShowInChart)
-            {
-                this.sValName = _sValName;
-                this.uiVal = _uiVal;
-                this.uiChartIdx = _uiChartIdx;
-                this.bShowInChart = _bShowInChart;
-            }
         }
     }
 }

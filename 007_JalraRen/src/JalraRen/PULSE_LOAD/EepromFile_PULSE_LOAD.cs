@@ -72,7 +72,7 @@ namespace JalraRen.PULSE_LOAD
             sCsvFileLine = swCsvFileRead.ReadLine(); // Dummy read for file title
             sCsvFileLine = swCsvFileRead.ReadLine(); // Dummy read for file header
 
-            for (int idx = 0; idx < 256; idx++) // loop for reading 256 eeprom data
+            for (int idx = 0; idx < 256 && !swCsvFileRead.EndOfStream; idx++) // loop for reading 256 eeprom data
             {
                 ushort usSemicloncnt = 0;   // counter for the semicolons read
 

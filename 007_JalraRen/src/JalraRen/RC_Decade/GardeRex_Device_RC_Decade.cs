@@ -20,11 +20,8 @@ namespace JalraRen.RC_Decade
 {
     public class Device_RC_Decade : Device_Template
     {
-        /// <summary>
-        /// Static, so every Device_RC_Decade instance shares these buffers.
-        /// </summary>
-        public static GARDEREX_Library.Protocol.RxMessage[] saTxMessageBuf = new GARDEREX_Library.Protocol.RxMessage[20];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[20];
+        public GARDEREX_Library.Protocol.RxMessage[] saTxMessageBuf = new GARDEREX_Library.Protocol.RxMessage[20];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[20];
 
         public const  bool GUI_FOR_CUSTOMER = true;
         public const bool GUI_FOR_RENVILIN_INTERNAL = false;

@@ -188,9 +188,8 @@ namespace JalraRen.TCP3500
         {
             BinaryFile binFile = new BinaryFile();
 
-            if (binFile.ReadBinaryFileAsText(filename, out baHexFileAsString))
+            if (binFile.ReadBinaryFileAsText(filename, out baHexFileAsString) && binFile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit))
             {
-                binFile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit);
                 // Reads 16 bytes at a fixed address of the hex image. Bytes 1 and 3 hold the
                 // firmware revision. The date bytes are printed in hex, so each byte shows as two
                 // hex digits.

@@ -18,7 +18,7 @@ namespace JalraRen.TCP3500
         public const byte DEV_RX_BUF_SIZE = 20;
         public const byte DEV_TX_BUF_SIZE = 20;
 
-        public static TCP3500.Protocol_TCP3500.RxMessage[] saTxMessageBuf = new TCP3500.Protocol_TCP3500.RxMessage[DEV_TX_BUF_SIZE];
+        public TCP3500.Protocol_TCP3500.RxMessage[] saTxMessageBuf = new TCP3500.Protocol_TCP3500.RxMessage[DEV_TX_BUF_SIZE];
 
         // address 'm' key to reset the device to default address - SAME AS IN PROGRAMMER UTILITY !!!!
         public const UInt16 DEV_ADDRESS_RESET_KEY = 13141;
@@ -155,11 +155,7 @@ namespace JalraRen.TCP3500
         /// zero TimeSpan.
         /// </summary>
         public UInt16 uiReadInterval { get { return _uiReadInterval; } set { _uiReadInterval = value; tmrRead.Interval = new TimeSpan(0, 0, 0, _uiReadInterval / 1000, _uiReadInterval % 1000);} }
-        /// <summary>
-        /// The event ring is static, so every Device_TCP3500 instance writes into the same 20
-        /// slots, while the head and tail indexes are kept per instance.
-        /// </summary>
-        public static Device_TCP3500.sRxMsgEvent[] saDeviceRxMsgEventsBuf = new Device_TCP3500.sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public Device_TCP3500.sRxMsgEvent[] saDeviceRxMsgEventsBuf = new Device_TCP3500.sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public System.Windows.Threading.DispatcherTimer tmrRead = new System.Windows.Threading.DispatcherTimer();
         public System.Windows.Threading.DispatcherTimer tmrExecuteRxedData = new System.Windows.Threading.DispatcherTimer();

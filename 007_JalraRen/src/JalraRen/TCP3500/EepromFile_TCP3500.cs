@@ -63,7 +63,7 @@ namespace JalraRen.TCP3500
 
             // The loop may stop early, so uiDataCount, not the array length, tells how many rows
             // hold data.
-            for (int i = 0; i < 0x100; i++)             //0x100 = 256
+            for (int i = 0; i < 0x100 && !swCsvFileRead.EndOfStream; i++)             //0x100 = 256
             {      
                 UInt16 uiCSVLineCount = 0;
 

@@ -184,10 +184,8 @@ namespace JalraRen.TCP3500_1024G
 
             BinaryFile fReadHexfile = new BinaryFile();
 
-            if (fReadHexfile.ReadBinaryFileAsText(filename, out baHexFileAsString))
+            if (fReadHexfile.ReadBinaryFileAsText(filename, out baHexFileAsString) && fReadHexfile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit))
             {
-                fReadHexfile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit);
-
                 // Reads a 16-byte block at a fixed image address. The version comes from bytes 1
                 // and 3, and the date is printed as the hex digits of bytes 9, 8, 6 and 7.
                 Temp = fReadHexfile.GetBytes(baHexFileAsBinary, 0x3F5FEE, 16, hexformat_32bit);

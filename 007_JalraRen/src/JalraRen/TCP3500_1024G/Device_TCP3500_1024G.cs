@@ -155,7 +155,7 @@ namespace JalraRen.TCP3500_1024G
         public DispatcherTimer tmrRead = new DispatcherTimer();
         public DispatcherTimer tmrExecuteRxedData = new DispatcherTimer();
         public DispatcherTimer tmrSearch = new DispatcherTimer();
-        public static Protocol_TCP3500_1024G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_1024G.RxMessage[DEV_TX_BUF_SIZE];
+        public Protocol_TCP3500_1024G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_1024G.RxMessage[DEV_TX_BUF_SIZE];
         /// <summary>
         /// baData is the raw received frame, with the channel code at byte 6.
         /// </summary>
@@ -167,11 +167,10 @@ namespace JalraRen.TCP3500_1024G
         }
 
         /// <summary>
-        /// This array is static, so every device instance shares these slots, while head and tail
-        /// are per instance. It is sized by DEV_TX_BUF_SIZE but wraps at DEV_RX_BUF_SIZE. Both are
-        /// 20, and the array must never be smaller than the wrap size.
+        /// It is sized by DEV_TX_BUF_SIZE but wraps at DEV_RX_BUF_SIZE. Both are 20, and the array
+        /// must never be smaller than the wrap size.
         /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_TX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_TX_BUF_SIZE];
 
         public byte bDeviceRxMsgEventsBufTail = 0;
         public byte bDeviceRxMsgEventsBufHead = 0;
@@ -205,43 +204,8 @@ namespace JalraRen.TCP3500_1024G
             new ChartSeries(new ObservableCollection<KeyValuePair<double, double>>(),0,0,false),
             new ChartSeries (new ObservableCollection<KeyValuePair<double, double>>(),0,0,false)
         };
-        /// <summary>
-        /// uiVal is a double. Vout, Iout and Vint are stored scaled by uiUnit, and the others as
-        /// raw counts.
-        /// </summary>
-        public struct MonitorReadBackValue
-        {
-            public string sValName;
-            public double uiVal;
-            public ushort uiChartIdx;
-            public bool bShowInChart;
-
-            public MonitorReadBackValue(string _sValName, double _uiVal, ushort _uiChartIdx, bool _bShowInChart)
-            {
-                sValName = _sValName;
-                uiVal = _uiVal;
-                uiChartIdx = _uiChartIdx;
-                bShowInChart = _bShowInChart;
-            }
-        }
         public BindingData DevReadBackData = new BindingData();
         public Eeprom EepromData = new Eeprom();
-        public MonitorReadBackValue[] saMonitorReadBackValues = new MonitorReadBackValue[]
-        {
-            new MonitorReadBackValue("Vin L12",0,0,false),
-            new MonitorReadBackValue("Vin L23",0,0,false),
-            new MonitorReadBackValue("Vin L31",0,0,false),
-            new MonitorReadBackValue("Freq L12",0,0,false),
-            new MonitorReadBackValue("Freq L23",0,0,false),
-            new MonitorReadBackValue("Freq L31",0,0,false),
-            new MonitorReadBackValue("Tamb",0,0,false),
-            new MonitorReadBackValue("Vout",0,0,false),
-            new MonitorReadBackValue("Iout",0,0,false),
-            new MonitorReadBackValue("Pout",0,0,false),
-            new MonitorReadBackValue("Vint",0,0,false),
-            new MonitorReadBackValue("Vref",0,0,false),
-            new MonitorReadBackValue("Tsec",0,0,false),
-        };
         #endregion
 
         #region private constants
@@ -274,6 +238,22 @@ namespace JalraRen.TCP3500_1024G
         {
             bMultiViewSupported = true;
             bRxMsgExecuteThreadEnable = true;
+            saMonitorReadBackValues = new MonitorReadBackValue[]
+            {
+                new MonitorReadBackValue("Vin L12",0,0,false),
+                new MonitorReadBackValue("Vin L23",0,0,false),
+                new MonitorReadBackValue("Vin L31",0,0,false),
+                new MonitorReadBackValue("Freq L12",0,0,false),
+                new MonitorReadBackValue("Freq L23",0,0,false),
+                new MonitorReadBackValue("Freq L31",0,0,false),
+                new MonitorReadBackValue("Tamb",0,0,false),
+                new MonitorReadBackValue("Vout",0,0,false),
+                new MonitorReadBackValue("Iout",0,0,false),
+                new MonitorReadBackValue("Pout",0,0,false),
+                new MonitorReadBackValue("Vint",0,0,false),
+                new MonitorReadBackValue("Vref",0,0,false),
+                new MonitorReadBackValue("Tsec",0,0,false),
+            };
             //read timer
             tmrRead.Tick += new EventHandler(tmrRead_Tick);
             // Starting and then disabling leaves the read timer idle until ReadDeviceData enables

@@ -477,7 +477,7 @@ namespace JalraRen.TCP3500_1024G
 			sLineData = this.swCsvFileRead.ReadLine();
             // Read header line
             sLineData = this.swCsvFileRead.ReadLine();
-            for (int i = 0; i<256; i++)
+            for (int i = 0; i<256 && !this.swCsvFileRead.EndOfStream; i++)
             {
                 UInt16 uiSemicolon = 0;
                 sLineData = null;

@@ -51,9 +51,9 @@ namespace JalraRen.TCP3500_1024G
             tbtabInfoAddr.Text = device.bDevAddr.ToString();
             tcDeviceControlTabs.SelectedIndex = 0;
 
-            // Only license level 9 sees the EEPROM write, import and export controls and the
-            // write-area choice; other levels can read and clear only.
-            if (License.uiCurrentUserLicenseLevel != 9)
+            // Only a master licence sees the EEPROM write, import and export controls and the
+            // write-area choice; others can read and clear only.
+            if (!License.isMasterLicense)
             {
                 btnTabEepromWrite.Visibility = System.Windows.Visibility.Hidden;
                 btnTabEepromImportEepromTable.Visibility = System.Windows.Visibility.Hidden;

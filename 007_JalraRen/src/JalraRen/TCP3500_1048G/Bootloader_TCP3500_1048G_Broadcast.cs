@@ -189,8 +189,7 @@ namespace JalraRen.TCP3500_1048G {
       var bf = new BinaryFile();
       // The text form supplies the packets to send, one entry per packet; the binary form is used
       // only to read the information block.
-      if (bf.ReadBinaryFileAsText(filename, out baHexFileAsString)) {
-        bf.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit);
+      if (bf.ReadBinaryFileAsText(filename, out baHexFileAsString) && bf.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit)) {
         // Reads 16 bytes at a fixed address in the image. Bytes 1 and 3 give the revision. Bytes
         // 9, 8, 6 and 7 give the date, each printed as hex digits.
         baReservedAreaBinary = bf.GetBytes(baHexFileAsBinary, 4153326u, 16, hexformat_32bit);

@@ -67,7 +67,7 @@ namespace JalraRen.TCP3500_1048G
             sRead = swCsvFileRead.ReadLine();
 
             //Only read until max Values possible on EEPROM, use sAddress for double check
-            for (int ui = 0; ui < 256; ui++) 
+            for (int ui = 0; ui < 256 && !swCsvFileRead.EndOfStream; ui++) 
             {
                 UInt16 uiMaxValues = 0;
                 sRead = null;

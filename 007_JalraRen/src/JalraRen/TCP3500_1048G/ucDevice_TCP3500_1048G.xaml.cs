@@ -206,8 +206,8 @@ namespace JalraRen.TCP3500_1048G
             tcDeviceControlTabs.SelectedIndex = 0;
 
             // EEPROM write, import and export, and the write-target options, are shown only for
-            // licence level 9.
-            if (License.uiCurrentUserLicenseLevel != 9)
+            // a master licence.
+            if (!License.isMasterLicense)
             {
                 btnTabEepromWrite.Visibility = Visibility.Hidden;                 
                 btnTabEepromImportEepromTable.Visibility = Visibility.Hidden;

@@ -287,12 +287,8 @@ namespace JalraRen.TCP3500_1048S101G
         private bool _bSearchEnabled = false;
         private byte bAddressToSearch = 0;
         private byte bAddressToSearchWithReplyReceived = 0;
-        /// <summary>
-        /// These buffers are static, so every instance of this device shares the same ring storage
-        /// while each instance has its own head and tail.
-        /// </summary>
-        public static Protocol_TCP3500_1048S101G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_1048S101G.RxMessage[DEV_TX_BUF_SIZE];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public Protocol_TCP3500_1048S101G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_1048S101G.RxMessage[DEV_TX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
         public byte bDeviceRxMsgEventsBufTail = 0;
         public byte bDeviceRxMsgEventsBufHead = 0;
 

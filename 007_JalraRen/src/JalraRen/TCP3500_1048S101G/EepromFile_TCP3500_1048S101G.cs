@@ -66,7 +66,7 @@ namespace JalraRen.TCP3500_1048S101G
                     
             // Reads at most 256 rows. uiDataCount ends up as the number of rows taken in,
             // including the row that stopped the loop.
-            for (int x = 0; x < 256; x++)
+            for (int x = 0; x < 256 && !swCsvFileRead.EndOfStream; x++)
             {
                 ushort uiDelimiterCount=0;
                 sLine = null;

@@ -165,8 +165,8 @@ namespace JalraRen.TCP3500_1048S101G
             tbtabInfoAddr.Text = device.bDevAddr.ToString();
             tcDeviceControlTabs.SelectedIndex = 0;
 
-            // Only license level 9 sees the EEPROM write, import and export controls.
-            if (License.uiCurrentUserLicenseLevel != 9)
+            // Only a master licence sees the EEPROM write, import and export controls.
+            if (!License.isMasterLicense)
             {
                 btnTabEepromWrite.Visibility = Visibility.Hidden;
                 btnTabEepromImportEepromTable.Visibility = Visibility.Hidden;
@@ -459,8 +459,8 @@ namespace JalraRen.TCP3500_1048S101G
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
 
                 // Also Change Address In Upload List
-                lbTabUploadAddresses.Items.Clear();
-                lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                device.ClearDeviceToUploadList();
+                device.AddDeviceToUploadList(Convert.ToByte(tbtabInfoAddr.Text));
             }
             catch
             {

@@ -163,11 +163,12 @@ namespace JalraRen.TCP3500_1048S368G
         }
         public bool OpenHexFile(string filename, out string sAppInfo)
         {
-            if (new ZennoTec.BinaryFile().ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
+            ZennoTec.BinaryFile bf = new ZennoTec.BinaryFile();
+            if (bf.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString)
+                && bf.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0u, uint.MaxValue))
             {
-                new ZennoTec.BinaryFile().ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0u, uint.MaxValue);
                 // Reads 16 bytes of application info from a fixed address in the binary image.
-                byte[] bInfo = new ZennoTec.BinaryFile().GetBytes(baHexFileAsBinary, 4153326u, 16u, hexformat_32bit);
+                byte[] bInfo = bf.GetBytes(baHexFileAsBinary, 4153326u, 16u, hexformat_32bit);
                 // The revision bytes sit at offsets 1, 3 and 5 of the info block.
                 bFWrevMajor = bInfo[0x01];
                 bFWrevMinor = bInfo[0x03];
@@ -501,6 +502,7 @@ namespace JalraRen.TCP3500_1048S368G
                             Thread.Sleep(500);
                         }
                         eBldMsgStatus eDevMsgStatus = eBldMsgStatus.eReplyRxed;
+                        uiBldStatus = 0;
                         for (int iDevIdx = 0; iDevIdx < saDevData.Length; iDevIdx++)
                         {
                             eDevMsgStatus &= saDevData[iDevIdx].eReplyStatus;
@@ -523,7 +525,7 @@ namespace JalraRen.TCP3500_1048S368G
                         {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
-                        else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
+                        else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
                         {
                             uiPacketIdx--;
                             uiRepeatPacketCnt++;

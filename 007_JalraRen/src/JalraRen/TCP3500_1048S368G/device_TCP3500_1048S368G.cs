@@ -107,11 +107,11 @@ namespace JalraRen.TCP3500_1048S368G
 
 
 
-        static public Protocol_TCP3500_1048S368G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_1048S368G.RxMessage[DEV_TX_BUF_SIZE];
+        public Protocol_TCP3500_1048S368G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_1048S368G.RxMessage[DEV_TX_BUF_SIZE];
         public byte bDeviceRxMsgEventsBufTail;
         public byte bDeviceRxMsgEventsBufHead;
         public Thread RxMsgExecuteThread;
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public LogFile_TCP3500_1048S368G LogToFile = new LogFile_TCP3500_1048S368G();
 

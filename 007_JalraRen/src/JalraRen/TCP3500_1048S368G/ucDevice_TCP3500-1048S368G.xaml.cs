@@ -478,8 +478,8 @@ namespace JalraRen.TCP3500_1048S368G
                 // Copying the new value into tbtabInfoAddr also runs its TextChanged handler,
                 // which updates device.SetAddressForGUI.
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
-                lbTabUploadAddresses.Items.Clear();
-                lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                device.ClearDeviceToUploadList();
+                device.AddDeviceToUploadList(System.Convert.ToByte(tbtabInfoAddr.Text));
             }
             catch
             {

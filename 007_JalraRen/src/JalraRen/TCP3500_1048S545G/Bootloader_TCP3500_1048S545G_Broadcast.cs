@@ -209,15 +209,13 @@ namespace JalraRen.TCP3500_1048S545G
 
         /// <summary>
         /// Loads the hex file in both packet-text and binary form. It fills sAppInfo with the
-        /// version and build date. Returns false only when the text read fails.
+        /// version and build date. Returns false when either read fails.
         /// </summary>
         public bool OpenHexFile(string filename, out string sAppInfo)
         {
             BinaryFile hexfile = new BinaryFile();
-            if (hexfile.ReadBinaryFileAsText(filename, out baHexFileAsString))
+            if (hexfile.ReadBinaryFileAsText(filename, out baHexFileAsString) && hexfile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit))
             {
-                hexfile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit);
-
                 // Reads 16 bytes at this fixed address in the image. The odd offsets 1, 3 and 5
                 // hold major, minor and build revision. Bytes 6 to 9 hold the date and are printed
                 // in hex.
@@ -597,14 +595,12 @@ namespace JalraRen.TCP3500_1048S545G
                         }
 
                         eBldMsgStatus LastReplyStatus = eBldMsgStatus.eReplyRxed;
+                        uiBldStatus = 0;
 
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            if (saDevData[i].eReplyStatus == eBldMsgStatus.eWaitForReply)
-                            {
-                                LastReplyStatus &= saDevData[i].eReplyStatus;
-                                uiBldStatus |= saDevData[i].uiBldStatus;
-                            }
+                            LastReplyStatus &= saDevData[i].eReplyStatus;
+                            uiBldStatus |= saDevData[i].uiBldStatus;
                         }
                         if (LastReplyStatus == eBldMsgStatus.eReplyRxed)
                         {
@@ -613,8 +609,8 @@ namespace JalraRen.TCP3500_1048S545G
                     }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
-                        // The index is advanced first and then rolled back on a CRC fail. So
-                        // CRC_FAIL resends the packet, while any other non-READY status is logged
+                        // The index is advanced first and then rolled back on a CRC fail. So a
+                        // CRC_FAIL from any unit resends the packet, while any other non-READY status is logged
                         // and the upload goes on.
                         uiPacketIdx++;
                         uiRepeatedPacketSum += uiRepeatPacketCnt;
@@ -624,7 +620,7 @@ namespace JalraRen.TCP3500_1048S545G
                         {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
-                        else if (uiBldStatus == Bootloader_TCP3500_1048S545G_Broadcast.BLD_STATUS_CRC_FAIL)
+                        else if ((uiBldStatus & Bootloader_TCP3500_1048S545G_Broadcast.BLD_STATUS_CRC_FAIL) != 0)
                         {
                             uiPacketIdx--;
                             uiRepeatPacketCnt++;

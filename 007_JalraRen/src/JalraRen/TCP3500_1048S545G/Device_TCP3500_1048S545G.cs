@@ -108,15 +108,8 @@ namespace JalraRen.TCP3500_1048S545G
 
         public Bootloader_TCP3500_1048S545G Bootloader;
         public Bootloader_TCP3500_1048S545G_Broadcast BootloaderBroadcast;
-        /// <summary>
-        /// Static, so one array serves all instances of this class.
-        /// </summary>
-        public static Protocol_TCP3500_1048S545G.RxMessage [] saTxMessageBuf = new Protocol_TCP3500_1048S545G.RxMessage[DEV_TX_BUF_SIZE];
-        /// <summary>
-        /// Static, so one array serves all instances, while the head and tail indices are instance
-        /// fields.
-        /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public Protocol_TCP3500_1048S545G.RxMessage [] saTxMessageBuf = new Protocol_TCP3500_1048S545G.RxMessage[DEV_TX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
         private bool _bReadEndless;
         private bool _bLockThread = true;
         private UInt32 _ulReadInterval;

@@ -55,7 +55,7 @@ namespace JalraRen.TCP3500_1048S545G
                     
             // Reads at most 256 rows. uiDataCount ends up as the number of rows taken in,
             // including the row that stopped the loop.
-            for (int x = 0; x < 256; x++)
+            for (int x = 0; x < 256 && !swCsvFileRead.EndOfStream; x++)
             {
                 ushort uiDelimiterCount=0;
                 sLine = null;

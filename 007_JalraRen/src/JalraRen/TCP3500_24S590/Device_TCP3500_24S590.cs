@@ -192,7 +192,7 @@ namespace JalraRen.TCP3500_24S590
         {
             get { return sReadFastIntervals; }
         }
-        public static RxMessage[] saTxMessageBuf = new RxMessage[DEV_TX_BUF_SIZE];
+        public RxMessage[] saTxMessageBuf = new RxMessage[DEV_TX_BUF_SIZE];
         public struct sRxMsgEvent
         {
             public byte bDevAddress;
@@ -203,7 +203,7 @@ namespace JalraRen.TCP3500_24S590
         /// <summary>
         /// Receiver message queue for device.
         /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
         /// <summary>
         ///  Device instance of TCP3500 24S590.
         /// </summary>

@@ -194,12 +194,10 @@ namespace JalraRen.TCP3500_H048G
 
             byte[] buffInfo;
             BinaryFile binfile = new BinaryFile();
-            if (binfile.ReadBinaryFileAsText(filename, out baHexFileAsString))
+            // The hex file is read twice: once as text lines, which become the packets sent to
+            // the device, and once as a binary image, from which the version block is read.
+            if (binfile.ReadBinaryFileAsText(filename, out baHexFileAsString) && binfile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit))
             {
-                // The hex file is read twice: once as text lines, which become the packets sent to
-                // the device, and once as a binary image, from which the version block is read.
-                binfile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit);
-
                 // The 16 bytes at this address of the image hold the firmware revision (bytes 1
                 // and 3) and the date digits (bytes 6 to 9), which are shown as hex.
                 buffInfo = binfile.GetBytes(baHexFileAsBinary, 0x3F5FEE, 16, hexformat_32bit);
@@ -590,16 +588,11 @@ namespace JalraRen.TCP3500_H048G
                         }
 
                         eBldMsgStatus eStatus = eBldMsgStatus.eReplyRxed;
+                        uiBldStatus = 0;
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            // Only devices still marked as waiting take part in the combination.
-                            // Once every device has replied the loop changes nothing and eStatus
-                            // stays eReplyRxed.
-                            if (saDevData[i].eReplyStatus == eBldMsgStatus.eWaitForReply)
-                            {
-                                eStatus = eStatus & saDevData[i].eReplyStatus;
-                                uiBldStatus |= saDevData[i].uiBldStatus;
-                            }
+                            eStatus = eStatus & saDevData[i].eReplyStatus;
+                            uiBldStatus |= saDevData[i].uiBldStatus;
                         }
 
                         if (eStatus == eBldMsgStatus.eReplyRxed)
@@ -619,7 +612,7 @@ namespace JalraRen.TCP3500_H048G
                         {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
-                        else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
+                        else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
                         {
                             // After three CRC failures in a row on the same packet, the upload is
                             // stopped.

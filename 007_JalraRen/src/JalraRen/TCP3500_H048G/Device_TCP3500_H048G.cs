@@ -220,7 +220,7 @@ namespace JalraRen.TCP3500_H048G
         private const byte CALIBR_POINTER_WRITE_2_EEPROM = (byte)Protocol_TCP3500_H048G.eCalibConstID.CALIBID_WRITE_TO_EEPROM;
         private const byte CALIBR_POINTER_CALIBRATION_MODE_ENABL = 0xFE;
 
-        public static Protocol_TCP3500_H048G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_H048G.RxMessage[DEV_TX_BUF_SIZE];
+        public Protocol_TCP3500_H048G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_H048G.RxMessage[DEV_TX_BUF_SIZE];
 
         public DispatcherTimer tmrRead = new DispatcherTimer();
         public DispatcherTimer tmrExecuteRxedData = new DispatcherTimer();
@@ -253,11 +253,7 @@ namespace JalraRen.TCP3500_H048G
             eEvtRxMsgEventCount
         }
 
-        /// <summary>
-        /// The event buffer is static and shared by every instance. The head and tail indexes that
-        /// walk it are per-instance fields.
-        /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public BindingData DevReadBackData = new BindingData();
 
@@ -1400,11 +1396,11 @@ namespace JalraRen.TCP3500_H048G
                             break;
                         case (byte)Protocol_TCP3500_H048G.eChannelID.CHNID_FW_REV:
                             {
-                                // The revision word is read low byte first, unlike the control
-                                // word, which is sent high byte first. Example: data bytes 0x05,
-                                // 0x01 give 0x0105.
-                                uiData = (UInt16)(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[QST_DATA] & 0xFF);
-                                uiData += (UInt16)(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[QST_DATA + 1] << 8);
+                                // The revision word is read from the data bytes after channel code
+                                // and control byte, low byte first, unlike the control word, which
+                                // is sent high byte first. Example: data bytes 0x05, 0x01 give 0x0105.
+                                uiData = (UInt16)(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[QST_DATA + 2] & 0xFF);
+                                uiData += (UInt16)(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[QST_DATA + 3] << 8);
                                 if (bSearchEnabled == false)
                                 {
                                     DevReadBackData.sFWrev = SerialCom_TCP3500_H048G.RxMsg_SendFwValue(saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData, out bData);    // FW revision

@@ -38,7 +38,7 @@ namespace JalraRen.TCP3500_H048G
 			sLocalData = swCsvFileRead.ReadLine();
 
 			//Take address and data until you reach empty cell
-			for (int i = 0; i < 256; i++)
+			for (int i = 0; i < 256 && !swCsvFileRead.EndOfStream; i++)
 			{
 				ushort uiCommaCount_d = 0;
 				sLocalData = null;

@@ -201,7 +201,7 @@ namespace JalraRen.TCP3500_H048G
 		}
 		public static ushort[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, ushort uiData)
 		{
-			byte[] baTxData = new byte[(int)Protocol_TCP3500_H048G.saChannels[24].bWriteArgsLengthInBytes];
+			byte[] baTxData = new byte[(int)Protocol_TCP3500_H048G.saChannels[24].bWriteArgsLengthInBytes + 2];
 			baTxData[0] = Protocol_TCP3500_H048G.saChannels[24].bChannel_code;
 			baTxData[1] = 128;
 			// 65535 is sent as zero.

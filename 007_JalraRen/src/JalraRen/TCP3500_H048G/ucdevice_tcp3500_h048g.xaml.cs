@@ -171,10 +171,10 @@ namespace JalraRen.TCP3500_H048G
 
             tcDeviceControlTabs.SelectedIndex = 0;
 
-            // Only license level 9 may write the EEPROM, import or export the table, or choose the
-            // write area. For other levels those controls are hidden, and the EEPROM write uses
+            // Only a master licence may write the EEPROM, import or export the table, or choose the
+            // write area. Otherwise those controls are hidden, and the EEPROM write uses
             // whatever radio button is checked by default.
-            if (License.uiCurrentUserLicenseLevel != 9) //configure user access
+            if (License.isMasterLicense == false) //configure user access
             {
                 btnTabEepromWrite.Visibility       = System.Windows.Visibility.Hidden;
                 btnTabEepromImportEepromTable.Visibility = System.Windows.Visibility.Hidden;
@@ -699,8 +699,8 @@ namespace JalraRen.TCP3500_H048G
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
 
                 // After a successful change, the upload list holds only the new address.
-                this.lbTabUploadAddresses.Items.Clear();
-                this.lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                device.ClearDeviceToUploadList();
+                device.AddDeviceToUploadList(Convert.ToByte(tbtabInfoAddr.Text));
 
               
                 

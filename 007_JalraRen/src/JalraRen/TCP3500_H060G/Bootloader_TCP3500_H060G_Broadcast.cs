@@ -177,10 +177,9 @@ namespace JalraRen.TCP3500_H060G
         {
             byte[] baAppInfo;
             BinaryFile bf = new BinaryFile();
-            if (bf.ReadBinaryFileAsText(filename, out this.baHexFileAsString))
+            //read hex as binary into byte array and get app info from there
+            if (bf.ReadBinaryFileAsText(filename, out this.baHexFileAsString) && bf.ReadBinaryFile(filename, out this.baHexFileAsBinary, out hexformat_32bit))
             {
-                //read hex as binary into byte array and get app info from there
-                bf.ReadBinaryFile(filename, out this.baHexFileAsBinary, out hexformat_32bit);
                 // The 16 bytes of application info are read at a fixed address in the image. The
                 // version is taken from bytes 1 and 3, and the date from bytes 6 to 9, printed as
                 // hex.
@@ -556,17 +555,13 @@ namespace JalraRen.TCP3500_H060G
                         }
                         //check if write to flash message rxed from all devices
                         eBldMsgStatus eReplyStatusAll = eBldMsgStatus.eReplyRxed;
+                        uiBldStatus = 0;
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            // Only devices still waiting are folded in. When no device is waiting,
-                            // the accumulator stays eReplyRxed and the round counts as complete.
-                            if (saDevData[i].eReplyStatus == eBldMsgStatus.eWaitForReply)
-                            {
-                                eReplyStatusAll &= saDevData[i].eReplyStatus;
+                            eReplyStatusAll &= saDevData[i].eReplyStatus;
 
-                                //combine the status replays
-                                uiBldStatus |= saDevData[i].uiBldStatus;
-                             }
+                            //combine the status replays
+                            uiBldStatus |= saDevData[i].uiBldStatus;
                         }
 
                         if (eReplyStatusAll == eBldMsgStatus.eReplyRxed)
@@ -588,7 +583,7 @@ namespace JalraRen.TCP3500_H060G
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                    
                         }
-                        else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
+                        else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
                         {
                             //decrement packet IDX to get the last packet again
                             uiPacketIdx--;

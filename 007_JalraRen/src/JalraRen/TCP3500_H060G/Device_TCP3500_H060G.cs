@@ -51,10 +51,7 @@ namespace JalraRen.TCP3500_H060G
         private bool _bOVPEn;
         private bool _bLockThread = true;
         private bool _bOutputEnAllConnectedPS = true;
-        /// <summary>
-        /// Static, so it is shared by all instances.
-        /// </summary>
-        public static Protocol_TCP3500_H060G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_H060G.RxMessage[DEV_TX_BUF_SIZE];
+        public Protocol_TCP3500_H060G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_H060G.RxMessage[DEV_TX_BUF_SIZE];
         public bool _bEnableLogToFile;
 
         private bool _bBroadCastEnabled;
@@ -65,10 +62,7 @@ namespace JalraRen.TCP3500_H060G
 
         public byte bDeviceRxMsgEventsBufTail;  //remove tail when message executed
         public byte bDeviceRxMsgEventsBufHead;  //add head when message was received
-        /// <summary>
-        /// Static and shared by every instance, while head and tail belong to each instance.
-        /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
         public Thread RxMsgExecuteThread;
 
         public bool bEnable2ndCOM = false;

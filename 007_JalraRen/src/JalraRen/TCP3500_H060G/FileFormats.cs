@@ -72,7 +72,7 @@ namespace JalraRen.TCP3500_H060G
             s = swCsvFileRead.ReadLine();
 
             /* read EEPROM content */
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < 256 && !swCsvFileRead.EndOfStream; i++)
             {
                 uMultiLineCounter = 0;
                 s = null;

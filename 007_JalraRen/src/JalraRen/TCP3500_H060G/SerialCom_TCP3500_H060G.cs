@@ -235,8 +235,8 @@ namespace JalraRen.TCP3500_H060G
 
         public static ushort[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, ushort uiData)
         {
-            // No +2 here, so channel 24 must declare at least 4 write argument bytes.
-            byte[] baDataBytes = new byte[Protocol_TCP3500_H060G.saChannels[24].bWriteArgsLengthInBytes];
+            // Code and write flag come before the channel's write arguments.
+            byte[] baDataBytes = new byte[Protocol_TCP3500_H060G.saChannels[24].bWriteArgsLengthInBytes + 2];
             byte[] baData2 = new byte[0];
 
             baDataBytes[0] = Protocol_TCP3500_H060G.saChannels[24].bChannel_code;

@@ -509,8 +509,8 @@ namespace JalraRen.TCP3500_H060G
                 // Setting this box raises its TextChanged handler, which passes the new address
                 // through SetAddressForGUI.
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
-                lbTabUploadAddresses.Items.Clear();
-                lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                device.ClearDeviceToUploadList();
+                device.AddDeviceToUploadList(Convert.ToByte(tbtabInfoAddr.Text));
             }
             catch
             {

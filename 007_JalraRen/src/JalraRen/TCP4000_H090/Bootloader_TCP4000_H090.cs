@@ -160,9 +160,8 @@ namespace JalraRen.TCP4000_H090
 
             // Each row of baHexFileAsString is sent as one packet, so the row count sets the
             // packet count.
-            if (binFile.ReadBinaryFileAsText(filename, out baHexFileAsString))
+            if (binFile.ReadBinaryFileAsText(filename, out baHexFileAsString) && binFile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit))
             {
-                binFile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit);
                 // Sixteen bytes are read at 0x3F5FEE; the revision is taken from bytes 1 and 3 and
                 // the date from bytes 9, 8, 6 and 7, shown in hex.
                 byte[] AppInfo = binFile.GetBytes(baHexFileAsBinary, 0x3F5FEEu, 16, hexformat_32bit); //App Information Area

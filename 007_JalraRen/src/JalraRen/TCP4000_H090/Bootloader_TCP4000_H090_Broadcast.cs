@@ -156,9 +156,8 @@ namespace JalraRen.TCP4000_H090
 
             // Each row of baHexFileAsString is one packet; the revision block is read from the
             // binary image, as Bootloader_TCP4000_H090 does.
-            if (binFile.ReadBinaryFileAsText(filename, out baHexFileAsString))
+            if (binFile.ReadBinaryFileAsText(filename, out baHexFileAsString) && binFile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit))
             {
-                binFile.ReadBinaryFile(filename, out baHexFileAsBinary, out hexformat_32bit);
                 byte[] AppInfo = binFile.GetBytes(baHexFileAsBinary, 0x3F5FEEu, 16, hexformat_32bit); //App Information Area
                 bFWrevMajor = AppInfo[1];
                 bFWrevMinor = AppInfo[3];

@@ -285,9 +285,9 @@ namespace JalraRen.TCP4000_H090
             public Byte bEventID;
             public Byte[] baData;
         }
-        public static Protocol_TCP4000_H090.RxMessage[] saTxMessageBuf =
+        public Protocol_TCP4000_H090.RxMessage[] saTxMessageBuf =
             new Protocol_TCP4000_H090.RxMessage[DEV_TX_BUF_SIZE];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         #endregion Variables
 
@@ -1496,11 +1496,11 @@ namespace JalraRen.TCP4000_H090
                             UpdateStatusWord(status);
                             break;
                         case (byte)Protocol_TCP4000_H090.eChannel_ch16:
-                            // Combines byte 6 as the low byte and byte 7 as the high byte. This
+                            // Combines data byte 8 as the low byte and byte 9 as the high byte. This
                             // numeric revision is stored only for search results; outside a search
                             // the text from RxMsg_SendFwValue is shown instead.
-                            ValueUint = (UInt16)((saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[6] & Protocol_TCP4000_H090.BIN_00000000_11111111)
-                                + (saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[7] << 8));
+                            ValueUint = (UInt16)((saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[8] & Protocol_TCP4000_H090.BIN_00000000_11111111)
+                                + (saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[9] << 8));
                             // During a bus search, every firmware reply adds a list entry keyed by
                             // the sender's address. Outside a search, it only updates the
                             // displayed revision.

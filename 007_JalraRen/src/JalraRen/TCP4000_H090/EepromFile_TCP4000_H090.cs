@@ -89,7 +89,7 @@ namespace JalraRen.TCP4000_H090
             uiLineData = this.swCsvFileRead.ReadLine(); //Header 2 - variables
 
 
-            for (UInt16 uiLoopLimit = 0; uiLoopLimit < 256; uiLoopLimit++)
+            for (UInt16 uiLoopLimit = 0; uiLoopLimit < 256 && !this.swCsvFileRead.EndOfStream; uiLoopLimit++)
             {
                 //csv semicolon delimited
                 UInt16 uiSemiColonCount = 0;

@@ -156,7 +156,7 @@ namespace JalraRen.TCP4000_H090
 
         public static ushort[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, ushort uiData)
         {
-            byte[] baChVal = new byte[Protocol_TCP4000_H090.saChannels[24].bWriteArgsLengthInBytes];
+            byte[] baChVal = new byte[Protocol_TCP4000_H090.saChannels[24].bWriteArgsLengthInBytes + 2];
             byte[] baTx = new byte[0];
             baChVal[0] = Protocol_TCP4000_H090.saChannels[24].bChannel_code;
             baChVal[1] = 0x80;//write

@@ -435,8 +435,8 @@ namespace JalraRen.TCP4000_H090
                 device.SetAddress(Convert.ToUInt16(tbtabInfoNewAddr.Text));
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
 
-                lbTabUploadAddresses.Items.Clear();
-                lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                device.ClearDeviceToUploadList();
+                device.AddDeviceToUploadList(Convert.ToByte(tbtabInfoAddr.Text));
             }
             catch
             {

@@ -70,7 +70,7 @@ namespace JalraRen.TLP7000_H048
         public const ushort DEV_EEPROM_LENGTH_IN_BYTES_RENVILIN_PART = 128;
         public const ushort DEV_EEPROM_PAGE_LENGTH_IN_BYTES = 32;
 
-        public static GARDEREX_Library.Protocol.RxMessage[] saTxMessageBuf = new GARDEREX_Library.Protocol.RxMessage[DEV_TX_BUF_SIZE];
+        public GARDEREX_Library.Protocol.RxMessage[] saTxMessageBuf = new GARDEREX_Library.Protocol.RxMessage[DEV_TX_BUF_SIZE];
 
         bool _bReadEndless = false;
         UInt16 _uiReadInterval = 0;
@@ -97,7 +97,7 @@ namespace JalraRen.TLP7000_H048
         /// </summary>
         public byte bDeviceRxMsgEventsBufTail = 0;
         public byte bDeviceRxMsgEventsBufHead = 0;
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public enum eRxMsgEvents
         {
@@ -415,6 +415,10 @@ namespace JalraRen.TLP7000_H048
             // ReadBackValues hold from earlier replies, and the axes above use the maxima from the
             // previous update.
             UpdateChart();
+            if (bEnableLogToFile)
+            {
+                API_TLP7000_H048.SerialComRef.LogToFile.WriteDataReadBackValues(ReadBackValues, "G");
+            }
             
             API_TLP7000_H048._TxMsg_Read_OutpVoltage();
             API_TLP7000_H048._TxMsg_Read_OutpCurrent();
@@ -496,6 +500,16 @@ namespace JalraRen.TLP7000_H048
 
         public void ReadSettings_new()
         {
+        }
+
+        public void EnableLog(bool bEnable, string path, string extension)
+        {
+            if (bEnable)
+            {
+                API_TLP7000_H048.SerialComRef.LogToFile = new GardeRex_Devices.TLP7000_H048.LogFile_TLP7000_H048(path, extension);
+                API_TLP7000_H048.SerialComRef.LogToFile.WriteHeaderReadBackValues(ReadBackValues);
+            }
+            bEnableLogToFile = bEnable;
         }
 
         public void ChartLogInit()
@@ -718,7 +732,7 @@ namespace JalraRen.TLP7000_H048
 
                 for (int i = uiIdx; i < sReadIntervals.Length; i++)
                 {
-                    if (Convert.ToUInt16(sReadIntervals[i]) >= 250)
+                    if (Convert.ToUInt16(sReadIntervals[i]) * 1000 >= 250)
                         ucDeviceTLP.cbTabMonitorReadInterval.Items.Add(sReadIntervals[i]);
                 }
             }
@@ -727,7 +741,7 @@ namespace JalraRen.TLP7000_H048
 
                 for (int i = uiIdx; i < sReadIntervals.Length; i++)
                 {
-                    if (Convert.ToUInt16(sReadIntervals[i]) >= 2000)
+                    if (Convert.ToUInt16(sReadIntervals[i]) * 1000 >= 2000)
                         ucDeviceTLP.cbTabMonitorReadInterval.Items.Add(sReadIntervals[i]);
                 }
             }

@@ -198,6 +198,17 @@ namespace JalraRen.TLP7000_H048
             ucFlagStatusWordsDetailedStatusSigExtCanSilent.SetMyBindingAndToolTip(0, "StatusWordsDetailedStatusSig", "1: External CAN is silent");
             ucFlagStatusWordsDetailedStatusSigIntCanSilent.SetMyBindingAndToolTip(1, "StatusWordsDetailedStatusSig", "1: Internal CAN is silent");
             ucFlagStatusWordsDetailedStatusSigIntCanOut.SetMyBindingAndToolTip(2, "StatusWordsDetailedStatusSig", "1: Internal CAN is connected to external connector");
+
+            tbTabInfoSerialNumber.SetMyBinding((int)Protocol_TLP7000_H048.eReadbackValue.eSerialNumber, "ReadBackValues", true, String.Empty);
+            tbTabInfoSigAppRev.SetMyBinding((int)Protocol_TLP7000_H048.eReadbackValue.eSigAppRev, "ReadBackValues", true, String.Empty);
+            tbTabInfoSigBootRev.SetMyBinding((int)Protocol_TLP7000_H048.eReadbackValue.eSigBootRev, "ReadBackValues", true, String.Empty);
+            tbTabInfoSigHardwareRev.SetMyBinding((int)Protocol_TLP7000_H048.eReadbackValue.eSigHardwareRev, "ReadBackValues", true, String.Empty);
+            tbTabInfoAcAppRev.SetMyBinding((int)Protocol_TLP7000_H048.eReadbackValue.eAcAppRev, "ReadBackValues", true, String.Empty);
+            tbTabInfoAcBootRev.SetMyBinding((int)Protocol_TLP7000_H048.eReadbackValue.eAcBootRev, "ReadBackValues", true, String.Empty);
+            tbTabInfoAcHardwareRev.SetMyBinding((int)Protocol_TLP7000_H048.eReadbackValue.eAcHardwareRev, "ReadBackValues", true, String.Empty);
+            tbTabInfoDcAppRev.SetMyBinding((int)Protocol_TLP7000_H048.eReadbackValue.eDcAppRev, "ReadBackValues", true, String.Empty);
+            tbTabInfoDcBootRev.SetMyBinding((int)Protocol_TLP7000_H048.eReadbackValue.eDcBootRev, "ReadBackValues", true, String.Empty);
+            tbTabInfoDcHardwareRev.SetMyBinding((int)Protocol_TLP7000_H048.eReadbackValue.eDcHardwareRev, "ReadBackValues", true, String.Empty);
         }
 
         public void Initialize()
@@ -372,6 +383,7 @@ namespace JalraRen.TLP7000_H048
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;
                 }
+                tbTabInfoLogFile.Text = openFileDialog.FileName;
             }
 
 
@@ -379,7 +391,29 @@ namespace JalraRen.TLP7000_H048
 
         private void btnTabInfoEnableLog_Click(object sender, RoutedEventArgs e)
         {
-
+            if ((String)btnTabInfoEnableLog.Content == "Enable Log")
+            {
+                if (File.Exists(tbTabInfoLogFile.Text))
+                {
+                    device.EnableLog(true, tbTabInfoLogFile.Text, "CSV");
+                    btnTabInfoEnableLog.Content = "Disable Log";
+                    tbTabInfoLogFile.IsEnabled = false;
+                    btnTabInfoEnableLog.ToolTip = "Disable Log To File";
+                    btnTabInfoLogFileBrowse.IsEnabled = false;
+                }
+                else
+                {
+                    MessageBox.Show("Log File does not exist !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+            }
+            else
+            {
+                device.EnableLog(false, tbTabInfoLogFile.Text, "CSV");
+                btnTabInfoEnableLog.Content = "Enable Log";
+                tbTabInfoLogFile.IsEnabled = true;
+                btnTabInfoEnableLog.ToolTip = "Enable Log To File";
+                btnTabInfoLogFileBrowse.IsEnabled = true;
+            }
         }
 
         private void btnTabInfoWriteSettings_Click(object sender, RoutedEventArgs e)

@@ -52,15 +52,11 @@ namespace JalraRen.TLS_4_90
         public BindingData_TLS_4_90 DevReadBackDataTLS;
         public ReadBackValue[] ReadBackValues;
 
+        public GARDEREX_Library.Protocol.RxMessage[] saTxMessageBuf = new GARDEREX_Library.Protocol.RxMessage[20];
         /// <summary>
-        /// Static, so every Device_TLS_4_90 instance shares this buffer.
+        /// Its length must equal DEV_RX_BUF_SIZE, because AddRxedEvent wraps its index at that value.
         /// </summary>
-        public static GARDEREX_Library.Protocol.RxMessage[] saTxMessageBuf = new GARDEREX_Library.Protocol.RxMessage[20];
-        /// <summary>
-        /// Static and shared like saTxMessageBuf. Its length must equal DEV_RX_BUF_SIZE, because
-        /// AddRxedEvent wraps its index at that value.
-        /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[20];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[20];
 
         /// <summary>
         /// Chooses what tmrReadTickFnc sends: true sends the full ReadAllData set, false sends only
@@ -343,6 +339,7 @@ namespace JalraRen.TLS_4_90
                 // contentUnits needs at least SUB_DEVICE_TCP_COUNT slots.
                 ucDeviceTLP.contentUnits[i].Content = TCP4000_H090_device.viewTCP4000_H090;
             }
+            ReadBackValues = TCP4000_H090_devices.SelectMany(x => x.DevReadBackData.ReadBackValuesTCP).ToArray();
         }
         /// <summary>
         /// Runs every 500 ms. A timed-out label toggles red/black on reference equality with
@@ -516,6 +513,10 @@ namespace JalraRen.TLS_4_90
 
         public void ReadAllData()
         {
+            if (bEnableLogToFile)
+            {
+                API_TLS_4_90.SerialComRef.LogToFile.WriteDataReadBackValues(ReadBackValues, "G");
+            }
             // The power sums restart for every poll round.
             DevReadBackDataTLS.IsumCnt = 0;
             DevReadBackDataTLS.PsumCnt = 0;
@@ -652,6 +653,16 @@ namespace JalraRen.TLS_4_90
 
         #region Charting
         #region Log Function
+        public void EnableLog(bool bEnable, string path, string extension)
+        {
+            if (bEnable)
+            {
+                API_TLS_4_90.SerialComRef.LogToFile = new LogFile_TLS_4_90(path, extension);
+                API_TLS_4_90.SerialComRef.LogToFile.WriteHeaderReadBackValues(ReadBackValues);
+            }
+            bEnableLogToFile = bEnable;
+        }
+
         public void ChartLogInit()
         {
         }

@@ -79,7 +79,7 @@ namespace JalraRen.TLS_4_90
             csvData = swCsvFileRead.ReadLine();
 
             // EEPROM Data
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < 256 && !swCsvFileRead.EndOfStream; i++)
             {
                 // A record may span several text lines. Lines are joined, without their line
                 // breaks, until six separators (columns minus one) are seen.

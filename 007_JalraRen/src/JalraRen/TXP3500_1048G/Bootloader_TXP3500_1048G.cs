@@ -170,16 +170,15 @@ namespace JalraRen.TXP3500_1048G
         /// <summary>
         /// Loads the hex file twice: as rows, one per flash packet, and as a binary image from
         /// which the firmware revision and date are read. Returns false, with a fixed message, only
-        /// when the rows cannot be read.
+        /// when the rows or the image cannot be read.
         /// </summary>
         public Boolean OpenHexFile(String filename, out String sAppInfo)
         {
             Byte[] baBuff;
             ZennoTec.BinaryFile binfile = new ZennoTec.BinaryFile();
 
-            if (binfile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
+            if (binfile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString) && binfile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0x00000000, (uint)0xFFFFFFFF))
             {
-                binfile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0x00000000, (uint)0xFFFFFFFF);
                 // The revision bytes sit at offsets 5, 7 and 9 of the block read from this fixed
                 // address.
                 baBuff = binfile.GetBytes(baHexFileAsBinary, ((uint)0x3f6410), 16, hexformat_32bit);

@@ -116,8 +116,8 @@ namespace JalraRen.TXP3500_1048G
         public const UInt16 DEV_EEPROM_LENGTH_IN_BYTES_RENVILIN_PART = 128;
         public const UInt16 DEV_EEPROM_PAGE_LENGTH_IN_BYTES = 32;
 
-        public static Protocol_TXP3500_1048G.RxMessage[] saTxMessageBuf = new Protocol_TXP3500_1048G.RxMessage[DEV_TX_BUF_SIZE];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public Protocol_TXP3500_1048G.RxMessage[] saTxMessageBuf = new Protocol_TXP3500_1048G.RxMessage[DEV_TX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         /// <summary>
         /// Objects for assignment in ucMonitor.xaml

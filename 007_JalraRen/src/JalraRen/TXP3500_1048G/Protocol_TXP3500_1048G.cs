@@ -652,10 +652,9 @@ namespace JalraRen.TXP3500_1048G
                         {
                        
                             eEvtMng = (byte)RxMessageEvt.eEvtLength;
-                            // uiCRC is cleared only on a token mismatch, a checksum result or the
-                            // end of a frame. It is not cleared here or by ResetRxedMessageFrame,
-                            // so the sum starts from whatever value is left over. The start byte
-                            // always adds 0xFF.
+                            // uiCRC is cleared on a token mismatch, a checksum result, the end of a
+                            // frame, the catch block and ResetRxedMessageFrame, so the sum starts
+                            // from 0 here. The start byte always adds 0xFF.
                             sRxedMessage.uiCRC += rxbyte;
                         }
                         break;
@@ -792,9 +791,9 @@ namespace JalraRen.TXP3500_1048G
             catch
             {
                 // An exception here most often comes from indexing past the array that the length
-                // byte sized. uiCRC is not cleared in this path, so the next frame's sum starts
-                // from a stale value.
+                // byte sized.
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }
@@ -806,8 +805,9 @@ namespace JalraRen.TXP3500_1048G
         /// </summary>
 		public static void ResetRxedMessageFrame()
 		{
-			// Only the state is reset. uiCRC and the partial buffer stay as they are.
+			// The state and uiCRC are reset; the partial buffer stays as it is.
 			eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+			sRxedMessage.uiCRC = 0;
 		}
     }
 }

@@ -180,9 +180,8 @@ namespace JalraRen.TXP4000_1060G
       ZennoTec.BinaryFile bf = new ZennoTec.BinaryFile();
       // The binary image is read only after the hex lines load; otherwise the method returns false
       // and the firmware fields keep their old values.
-      if (bf.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
+      if (bf.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString) && bf.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0x0, 0xffffffff))
       {
-        bf.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0x0, 0xffffffff);
         // Revision and date come from fixed offsets of this 16-byte block. The date bytes are
         // printed in hex, so a byte 0x19 shows as "19".
         ret = bf.GetBytes(baHexFileAsBinary, 0x3F5FEC, 16, hexformat_32bit);

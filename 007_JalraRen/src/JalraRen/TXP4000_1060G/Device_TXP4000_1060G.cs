@@ -49,12 +49,8 @@ namespace JalraRen.TXP4000_1060G
             eEvtRxMsgEventCount,
         }
 
-        /// <summary>
-        /// Static, so every instance of this class shares these slots, while the head and tail
-        /// indices are kept per instance.
-        /// </summary>
-        public static Protocol_TXP4000_1060G.RxMessage[] saTxMessageBuf = new Protocol_TXP4000_1060G.RxMessage[DEV_RX_BUF_SIZE];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public Protocol_TXP4000_1060G.RxMessage[] saTxMessageBuf = new Protocol_TXP4000_1060G.RxMessage[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public const ushort DEV_EEPROM_LENGTH_IN_BYTES = 256;
         public const ushort DEV_EEPROM_LENGTH_IN_BYTES_RENVILIN_PART = 128;
@@ -1607,12 +1603,11 @@ namespace JalraRen.TXP4000_1060G
             ucDeviceTCP.cbTabMonitorReadInterval.Items.Clear();
             ucDeviceTCP.cbTabDebugReadInterval.Items.Clear();
 
-            // The loops below start after the first two entries, so Convert.ToUInt16 only sees
-            // numeric strings.
-            ucDeviceTCP.cbTabMonitorReadInterval.Items.Add(this.sReadIntervals[uiEntryOffset++]);
+            // The loops below start after "once", so Convert.ToUInt16 only sees numeric strings.
+            ucDeviceTCP.cbTabMonitorReadInterval.Items.Add(this.sReadIntervals[uiEntryOffset]);
             ucDeviceTCP.cbTabDebugReadInterval.Items.Add(this.sReadIntervals[uiEntryOffset++]);
 
-            // From index 2 on: above 200000 baud all entries are added, above 100000 those of 500
+            // From index 1 on: above 200000 baud all entries are added, above 100000 those of 500
             // ms or more, and above 1000 those of 2000 ms or more. At 1000 baud or less none are
             // added.
             if (COMport.BaudRate > 200000)

@@ -64,13 +64,12 @@ namespace JalraRen.TXP4000_1060G
 
             sCsvFileString = swCsvFileRead.ReadLine(); // Skip first line
             sCsvFileString = swCsvFileRead.ReadLine(); // Skip first 2 lines
-            for (int iFileLineIdx = 0; iFileLineIdx < 256; iFileLineIdx++)
+            for (int iFileLineIdx = 0; iFileLineIdx < 256 && !swCsvFileRead.EndOfStream; iFileLineIdx++)
             {
                 ushort uiLineValueCount = 0;
                 sCsvFileString = null;
                 // A row may span several physical lines; lines are joined until six separators are
-                // found. Reading past the end makes ReadLine return null, the concatenation stays
-                // unchanged, and the loop does not end.
+                // found. A row cut off by the end of the file never ends this loop.
                 do
                 {
                     sCsvFileString = sCsvFileString + swCsvFileRead.ReadLine();

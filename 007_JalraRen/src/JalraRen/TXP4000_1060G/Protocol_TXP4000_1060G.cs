@@ -519,6 +519,7 @@ namespace JalraRen.TXP4000_1060G
             catch
             {
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }
@@ -527,6 +528,7 @@ namespace JalraRen.TXP4000_1060G
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0;
         }
 
 

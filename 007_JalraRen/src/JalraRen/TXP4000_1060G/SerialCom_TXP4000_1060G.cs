@@ -176,9 +176,8 @@ namespace JalraRen.TXP4000_1060G
         // Write debug status word: Lock In amplifier - index 27
         public static UInt16[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, UInt16 uiData)
         {
-            // No +2 is added here, so channel 27 needs at least 4 write-arg bytes. 0xFFFF is sent
-            // as 0x0000.
-            byte[] baTxArgs = new byte[Protocol_TXP4000_1060G.saChannels[27].bWriteArgsLengthInBytes];
+            // Code and write flag come before the channel's write arguments. 0xFFFF is sent as 0x0000.
+            byte[] baTxArgs = new byte[Protocol_TXP4000_1060G.saChannels[27].bWriteArgsLengthInBytes + 2];
 
             baTxArgs[0] = Protocol_TXP4000_1060G.saChannels[27].bChannel_code;
             baTxArgs[1] = 0x80; // b7: Write command

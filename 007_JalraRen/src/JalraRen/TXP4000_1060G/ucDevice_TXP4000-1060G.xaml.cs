@@ -145,9 +145,9 @@ namespace JalraRen.TXP4000_1060G
 
             tcDeviceControlTabs.SelectedIndex = 0;
 
-            // Only license level 9 sees EEPROM write, import, export and the write-target choice.
+            // Only a master license sees EEPROM write, import, export and the write-target choice.
             // Other users can still read and clear.
-            if (License.uiCurrentUserLicenseLevel != 9)
+            if (License.isMasterLicense == false)
             { 
                 btnTabEepromWrite.Visibility = System.Windows.Visibility.Hidden;
                 btnTabEepromImportEepromTable.Visibility = System.Windows.Visibility.Hidden;

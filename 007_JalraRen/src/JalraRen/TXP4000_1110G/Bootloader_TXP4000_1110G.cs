@@ -213,9 +213,8 @@ namespace JalraRen.TXP4000_1110G
             ZennoTec.BinaryFile oHexFile = new ZennoTec.BinaryFile();
 
             // The binary image is read only once the line-wise read succeeds.
-            if (oHexFile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString))
+            if (oHexFile.ReadHexFileAsAciiHexLines(filename, out baHexFileAsString) && oHexFile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, uint.MaxValue))
             {
-                oHexFile.ReadHexFileAsBin(filename, out baHexFileAsBinary, out hexformat_32bit, 0, uint.MaxValue);
                 //get application info from the hex file
                 //0x3f97B0 - appl info address
                 byte[] ba_app_info = oHexFile.GetBytes(baHexFileAsBinary, 0x3f97B0, 16, hexformat_32bit);
@@ -237,8 +236,7 @@ namespace JalraRen.TXP4000_1110G
             }
             else
             {
-                // The out parameter must be set on every path. baHexFileAsBinary keeps whatever it
-                // held before.
+                // The out parameter must be set on every path.
                 sAppInfo = "No Application Info in hex file";
                 return false;
             }

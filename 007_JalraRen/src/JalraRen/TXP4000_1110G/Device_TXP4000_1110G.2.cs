@@ -16,11 +16,7 @@ namespace JalraRen.TXP4000_1110G
 {
     public class Device_TXP4000_1110G : Device_Template
     {
-        /// <summary>
-        /// This is a static ring shared by every instance. The same is true of
-        /// saDeviceRxMsgEventsBuf.
-        /// </summary>
-        static public Protocol_TXP4000_1110G.RxMessage[] saTxMessageBuf = new Protocol_TXP4000_1110G.RxMessage[Device_TXP4000_1110G.DEV_RX_BUF_SIZE];
+        public Protocol_TXP4000_1110G.RxMessage[] saTxMessageBuf = new Protocol_TXP4000_1110G.RxMessage[Device_TXP4000_1110G.DEV_RX_BUF_SIZE];
 
         public const bool GUI_FOR_CUSTOMER = true;
         public const bool GUI_FOR_RENVILIN_INTERNAL = false;
@@ -40,7 +36,7 @@ namespace JalraRen.TXP4000_1110G
 
         private bool _bCustomerOnly = false;
 
-        static public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
 
 
@@ -1492,7 +1488,7 @@ namespace JalraRen.TXP4000_1110G
             ucDeviceTCP.cbTabMonitorReadInterval.Items.Clear();
             ucDeviceTCP.cbTabDebugReadInterval.Items.Clear();
             //read once 
-            ucDeviceTCP.cbTabMonitorReadInterval.Items.Add(sReadIntervals[uiIdx++]);
+            ucDeviceTCP.cbTabMonitorReadInterval.Items.Add(sReadIntervals[uiIdx]);
             ucDeviceTCP.cbTabDebugReadInterval.Items.Add(sReadIntervals[uiIdx++]);
             // Faster read intervals are offered only at higher baud rates. Above 200000 all are
             // offered, above 100000 only 500 ms and up, and above 1000 only 2000 ms and up. At

@@ -63,7 +63,7 @@ namespace JalraRen.TXP4000_1110G
             line = swCsvFileRead.ReadLine();         //Skip this line.  Table name.
             line = swCsvFileRead.ReadLine();         //Skip this line.  Table header.
 
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < 256 && !swCsvFileRead.EndOfStream; i++)
             {
                 ushort uiSeperatorCount = 0;
 
@@ -73,8 +73,7 @@ namespace JalraRen.TXP4000_1110G
                     // Joins lines with no separator between them, so a newline inside a field is
                     // dropped rather than kept.
                     line += swCsvFileRead.ReadLine();
-                    // A null from ReadLine at end of file becomes an empty line here with no
-                    // separator, so the loop would keep reading past the end.
+                    // A row cut off by the end of the file never ends this loop.
                     uiSeperatorCount += (ushort)line.Count(x => x == ';');
                 } while (uiSeperatorCount < saFileEepromLineValues.Length - 1);       //Read data from csv file till the last seperator.
                 

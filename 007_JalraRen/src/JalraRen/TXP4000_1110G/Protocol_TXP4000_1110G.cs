@@ -517,11 +517,12 @@ namespace JalraRen.TXP4000_1110G
         }
 
         /// <summary>
-        /// Only the state is reset here; the running sum is left as it is.
+        /// The state and the running sum are reset here.
         /// </summary>
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = 0;
+            sRxedMessage.uiCRC = 0;
         }
 
         /// <summary>

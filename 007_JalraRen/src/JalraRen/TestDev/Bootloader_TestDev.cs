@@ -192,10 +192,9 @@ namespace JalraRen.TestDev
         {
             ZennoTec.BinaryFile bin = new ZennoTec.BinaryFile();
 
-            if (bin.ReadHexFileAsAciiHexLines(filename,out  baHexFileAsString))
+            if (bin.ReadHexFileAsAciiHexLines(filename,out  baHexFileAsString)
+                && bin.ReadHexFileAsBin(filename,out  baHexFileAsBinary, out hexformat_32bit, 0x00000000, 0xFFFFFFFF))
             {
-
-                bin.ReadHexFileAsBin(filename,out  baHexFileAsBinary, out hexformat_32bit, 0x00000000, 0xFFFFFFFF);
 	        
              
 

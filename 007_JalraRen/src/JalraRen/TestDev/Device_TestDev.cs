@@ -128,8 +128,8 @@ namespace JalraRen.TestDev
 
         #region fields for variables
 
-        public static Protocol_TestDev.RxMessage[] saTxMessageBuf = new Protocol_TestDev.RxMessage[DEV_TX_BUF_SIZE];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public Protocol_TestDev.RxMessage[] saTxMessageBuf = new Protocol_TestDev.RxMessage[DEV_TX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public BindingData DevReadBackData = new BindingData();
                 
@@ -1312,8 +1312,7 @@ namespace JalraRen.TestDev
 
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // saDeviceRxMsgEventsBuf is static and shared by all instances, while head and tail
-            // belong to this instance. The head moves without looking at the tail: after 20 events
+            // The head moves without looking at the tail: after 20 events
             // that were not executed, head equals tail again and the queue reads as empty until
             // more arrive.
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
@@ -1728,9 +1727,9 @@ namespace JalraRen.TestDev
             ucDeviceTCP.cbTabMonitorReadInterval.Items.Clear();
             ucDeviceTCP.cbTabDebugReadInterval.Items.Clear();
 
-            // Entry 0 goes to the monitor list and entry 1 to the debug list. The loops below
-            // start at index 2, so the non-numeric "once" is never passed to Convert.ToUInt16.
-            ucDeviceTCP.cbTabMonitorReadInterval.Items.Add(sReadIntervals[uiIdx++]);
+            // Both lists start with "once". The loops below start at index 1, so the non-numeric
+            // "once" is never passed to Convert.ToUInt16.
+            ucDeviceTCP.cbTabMonitorReadInterval.Items.Add(sReadIntervals[uiIdx]);
             ucDeviceTCP.cbTabDebugReadInterval.Items.Add(sReadIntervals[uiIdx++]);
 
             // Above 200000 baud every remaining interval is offered. Above 100000 only 500 ms and

@@ -63,7 +63,7 @@ namespace JalraRen.TestDev
             sLines = swCsvFileRead.ReadLine(); //Table name line
             sLines = swCsvFileRead.ReadLine(); //Header line
 
-            for (int iLoopCount = 0; iLoopCount < 256; iLoopCount++)
+            for (int iLoopCount = 0; iLoopCount < 256 && !swCsvFileRead.EndOfStream; iLoopCount++)
             {
                 ushort uValuesIdx = 0;
                 sLines = null;

@@ -639,6 +639,7 @@ namespace JalraRen.TestDev
             catch
             {
                 eEvtMng = 0;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }
@@ -646,11 +647,12 @@ namespace JalraRen.TestDev
 
         /// <summary>
         /// Forces the next byte to be treated as a start-byte search, for example after a timeout
-        /// leaves a partial frame behind. It leaves the running sum as it is.
+        /// leaves a partial frame behind.
         /// </summary>
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = 0;
+            sRxedMessage.uiCRC = 0;
         }
 
         /// <summary>

@@ -176,9 +176,8 @@ namespace JalraRen.TestDev
 
         public static ushort[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, ushort uiData)
         {
-            // There is no +2 here, so channel 27 must declare at least 4 write argument bytes to
-            // hold indexes 0 to 3.
-            byte[] TxData = new byte[Protocol_TestDev.saChannels[27].bWriteArgsLengthInBytes];
+            // Code and write flag come before the channel's write arguments.
+            byte[] TxData = new byte[Protocol_TestDev.saChannels[27].bWriteArgsLengthInBytes + 2];
             byte[] Messages = new byte[0];
             TxData[0] = Protocol_TestDev.saChannels[27].bChannel_code;
             TxData[1] = 0x80;   // Write command;

@@ -183,9 +183,9 @@ namespace JalraRen.TestDev
 
             tcDeviceControlTabs.SelectedIndex = 0;
 
-            // Only license level 9 sees EEPROM write, import and export and the write-target
+            // Only a master licence sees EEPROM write, import and export and the write-target
             // choice; everyone else can only read and clear.
-            if (License.uiCurrentUserLicenseLevel != 9)
+            if (!License.isMasterLicense)
             {
                 btnTabEepromWrite.Visibility = Visibility.Hidden;
                 btnTabEepromImportEepromTable.Visibility = Visibility.Hidden;
