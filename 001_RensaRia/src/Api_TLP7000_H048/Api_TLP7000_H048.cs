@@ -20,9 +20,14 @@ namespace GardeRex_API.Api_TLP7000_H048
         /// <returns>operation result</returns>
         public bool _EnableSerialCom(bool state)
         {
-            // COM.disconnect runs for both true and false, before the enable flag is changed.
-            GARDEREX_Library.COM.disconnect();
-            return GARDEREX_Library.SerialCom.EnableSerialCom(state);
+            // COM.disconnect runs only for false, before the enable flag is changed.
+            if (!state)
+            {
+                GARDEREX_Library.COM.disconnect();
+            }
+            bool bRes = GARDEREX_Library.SerialCom.EnableSerialCom(state);
+            isCommunicationEnabled = GARDEREX_Library.SerialCom.bSerialComEnabled;
+            return bRes;
         }
         #endregion
 
