@@ -40,6 +40,10 @@ namespace WelviNix.ChartPrinter.ViewModels
                     {
                         IsHeader2 = false;
                     }
+                    if (IsNormal)
+                    {
+                        IsNormal = false;
+                    }
                 }
                 this.isHeader1 = value;
                 OnPropertyChanged("IsHeader1");
@@ -51,6 +55,10 @@ namespace WelviNix.ChartPrinter.ViewModels
                     if (IsHeader1)
                     {
                         IsHeader1 = false;
+                    }
+                    if (IsNormal)
+                    {
+                        IsNormal = false;
                     }
                 }
                 this.isHeader2 = value;
