@@ -124,6 +124,17 @@ namespace WelviNix
 
             AssignListOfValuesToUCControl(valueNames);
 
+            this.chartTimer = new DispatcherTimer();
+            this.ChartTimer.Interval = this.AdditionalData.ChartInterval;
+            this.ChartTimer.Tick += ChartTimer_Tick;
+
+            this.AdditionalData.OwnerGrid = DestinationDataGrid;
+            this.AdditionalData.OriginalColumn = Column;
+            this.AdditionalData.OriginalRow = Row;
+            this.AdditionalData.OriginalWidth = Width;
+            this.AdditionalData.OriginalHeight = Height;
+            AssignOneChartToGrid(Column, Row, Height, Width);
+
         }
 
         /// <summary>
