@@ -21,7 +21,7 @@ namespace ZennoTec
                     hexString.AppendFormat("{0:X2}", b);
                     hexString.Append(", 0x");
                 }
-                hexString.Remove(hexString.Length - 4, 4);
+                hexString.Remove(Math.Max(hexString.Length - 4, 0), Math.Min(4, hexString.Length));
             }
             else
             {
