@@ -501,7 +501,7 @@ namespace FenriTro
                     break;
 
                 case eUploadState.eWaitForInit:
-                    if (Processing(1000))
+                    if (swProcessing.ElapsedMilliseconds >= 1000)
                     {
                         // retryWaitInitCnt is 0 on the first pass, before any status poll, so
                         // bldStatus is judged only after a poll.
@@ -805,6 +805,7 @@ namespace FenriTro
                         if (numOfLogs == 0)
                         {
                             UpdateStatusLog("Done", true);
+                            logData = new byte[0];
                             bind.LogIsReaded = true;
                             SetNextState(eReadLogState.eDone);
                         }
