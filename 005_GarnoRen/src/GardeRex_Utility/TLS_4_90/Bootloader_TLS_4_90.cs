@@ -468,18 +468,17 @@ namespace GardeRex_Utility.TLS_4_90
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index advances before the status is checked. Only the CRC branch
-                        // steps it back to resend. Any other non-READY status is logged and the
-                        // packet is still counted as sent.
+                        // steps it back to resend. Any other non-READY status ends the upload.
                         uiPacketIdx++;
-                        // Retries of this packet are added to the running total before the
-                        // per-packet count is cleared.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            // Retries of this packet are added to the running total before the
+                            // per-packet count is cleared.
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
-                        else if (uiBldStatus == (BLD_STATUS_CRC_FAIL | BLD_STATUS_CRC_FAIL))
+                        else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
                         {
                             uiPacketIdx--; //repeat the packet
                             uiRepeatPacketCnt++;
@@ -490,6 +489,7 @@ namespace GardeRex_Utility.TLS_4_90
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         eReplyStatus = eBldMsgStatus.eNoReply;
                     }
@@ -523,6 +523,15 @@ namespace GardeRex_Utility.TLS_4_90
                             return false;
                         }
                     }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted == true)
+                        {
+                            BldTimeout(false, 0);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         if (uiBldStatus == BLD_STATUS_READY)
@@ -531,6 +540,11 @@ namespace GardeRex_Utility.TLS_4_90
                             eState = eStateUpload.eStateUploadFinished;
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;
@@ -630,7 +644,7 @@ namespace GardeRex_Utility.TLS_4_90
 
         public Boolean WriteDataToFlash(ushort uiPacketNumber, byte[] baPacketData)
         {
-            return BldCommand(BLD_READ_BOOT_STATUS, uiPacketNumber, baPacketData);
+            return BldCommand(BLD_WRITE_PAGE, uiPacketNumber, baPacketData);
         }
         #endregion
 
