@@ -307,8 +307,8 @@ namespace GardeRex_Devices.TCP3500_24S590
                         eReplyStatus = eBldMsgStatus.eNoReply;
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -352,8 +352,8 @@ namespace GardeRex_Devices.TCP3500_24S590
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                    saDevData[uiDevIdx].uiBldStatus = 0;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].uiBldStatus = 0;
                                 }
                             }
                             
@@ -423,8 +423,8 @@ namespace GardeRex_Devices.TCP3500_24S590
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                             // Progress is advanced in 0.5 steps during info and erase. The value
                             // reached there becomes the base for the write phase.
@@ -507,7 +507,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 for (int i = 0; i < saDevData.Length; i++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
                                }
                                 btnBreakUpload.IsEnabled = true;
                                 // Records, truncated to a whole number, where the bar stands at
@@ -536,6 +536,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // More than two failed attempts on one packet, so the third, ends the
                             // upload.
                             if (uiRepeatPacketCnt > 2)
@@ -567,6 +568,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                             Thread.Sleep(500);
                         }
                         eBldMsgStatus eStatusJoin;
+                        uiBldStatus = 0;
                         eStatusJoin = eBldMsgStatus.eReplyRxed;
                         for (int i = 0; i < saDevData.Length; i++)
                         {
@@ -581,15 +583,15 @@ namespace GardeRex_Devices.TCP3500_24S590
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         uiPacketIdx++;
-                        // Adds the attempts used on the previous packet to the total logged at the
-                        // end, then starts a fresh count for the next packet.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            // Adds the attempts used on the previous packet to the total logged at the
+                            // end, then starts a fresh count for the next packet.
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
-                        else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
+                        else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
                         {
                             uiPacketIdx--;
                             uiRepeatPacketCnt++;
@@ -602,6 +604,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // Scales the packets sent onto the range left after the erase phase.
                         // Example: base 8 and 101 lines, so after packet 50 the bar reads 8 + 50 ×
@@ -631,8 +634,8 @@ namespace GardeRex_Devices.TCP3500_24S590
                         eState = eStateUpload.eStateJumpToApp;
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                     }
                     break;
