@@ -98,7 +98,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                 if (device == null)
                 {
                     // Device not existing, add to list
-                    System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                    Action addDevice = () =>
                     {
                         // The list is added to through the dispatcher because this method can run
                         // off the UI thread, and the list is bound to the UI.
@@ -108,7 +108,15 @@ namespace GardeRex_Devices.TCP3500_24S590
                             uiFwRevision = GetFwRevision(obbetixMessage.baRxMessageData),
                             bSelected = false,
                         });
-                    }), null);
+                    };
+                    if (System.Windows.Application.Current != null)
+                    {
+                        System.Windows.Application.Current.Dispatcher.BeginInvoke(addDevice, null);
+                    }
+                    else
+                    {
+                        addDevice();
+                    }
                 }
             }
             #endregion
@@ -569,7 +577,7 @@ namespace GardeRex_Devices.TCP3500_24S590
         }
         public bool IsWriteEepromInProgress()
         {
-            return !bWriteEeprom;
+            return bWriteEeprom;
         }
 
         /// <summary>
