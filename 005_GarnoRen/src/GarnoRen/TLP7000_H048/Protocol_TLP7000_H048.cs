@@ -896,11 +896,14 @@ namespace GardeRex_Devices.TLP7000_H048
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = (byte)rxbyte;
 
                         sRxedMessage.uiCRC += rxbyte;
-                        // Every data byte overwrites these three fields, so after a full frame
-                        // they hold the last data byte before the checksum.
-                        eEvtChanelMng = (byte)rxbyte; //This register holds channel ID required for writing corresponding data.
-                        sRxedMessage.bChannel_id = (byte)rxbyte;
-                        sRxedMessage.bChannel_code = (byte)rxbyte;
+                        // Only the first data byte, the channel byte at the start of the payload,
+                        // sets these three fields.
+                        if (sRxedMessage.bRxMessageDataByteCount == (byte)eFrameData.PACKET_DATA_CHANNEL + 1)
+                        {
+                            eEvtChanelMng = (byte)rxbyte; //This register holds channel ID required for writing corresponding data.
+                            sRxedMessage.bChannel_id = (byte)rxbyte;
+                            sRxedMessage.bChannel_code = (byte)rxbyte;
+                        }
                         // Once Length-1 bytes are stored, only the checksum slot is left. Example:
                         // with Length 10, the six header bytes sit at indexes 0 to 5, data at 6 to
                         // 8, and the checksum lands at index 9.
@@ -997,8 +1000,8 @@ namespace GardeRex_Devices.TLP7000_H048
 
                 NoDataRxMsg.baRxMessageData[index++] = (byte)(uiCrc2 >> 8);//Higher Byte of CRC
 
-                NoDataRxMsg.bChannel_code = lastSentMessage.baTxMessage[5];
-                NoDataRxMsg.bChannel_id = lastSentMessage.baTxMessage[5];
+                NoDataRxMsg.bChannel_code = lastSentMessage.baTxMessage[6];
+                NoDataRxMsg.bChannel_id = lastSentMessage.baTxMessage[6];
                 NoDataRxMsg.bLength = (byte)TxDataLength;
                 NoDataRxMsg.bRxMessageDataByteCount = (byte)TxDataLength;
                 NoDataRxMsg.bReceiverAddress = lastSentMessage.baTxMessage[2];
