@@ -585,11 +585,14 @@ namespace GardeRex_Devices.TLS_4_90
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte; //Data Bytes
                         sRxedMessage.uiCRC += rxbyte;
 
-                        // These are overwritten by every data byte, so after a full frame they
-                        // hold the last byte before the checksum.
-                        eEvtChanelMng = rxbyte;
-                        sRxedMessage.bChannel_id = rxbyte;
-                        sRxedMessage.bChannel_code = rxbyte;
+                        // Only the first data byte, the channel byte at the start of the payload,
+                        // sets these.
+                        if (sRxedMessage.bRxMessageDataByteCount == (byte)eFrameData.PACKET_DATA_CHANNEL + 1)
+                        {
+                            eEvtChanelMng = rxbyte;
+                            sRxedMessage.bChannel_id = rxbyte;
+                            sRxedMessage.bChannel_code = rxbyte;
+                        }
                         // Example: with bLength 10, data bytes fill indexes 6 to 8, and the count
                         // reaches 9 after the last one, so the next byte is treated as the
                         // checksum.
@@ -697,8 +700,8 @@ namespace GardeRex_Devices.TLS_4_90
 
                 RxOut.baRxMessageData[9 + length] = (byte)(crc >> 8);
 
-                RxOut.bChannel_code = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_TOKEN];
-                RxOut.bChannel_id = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_TOKEN];
+                RxOut.bChannel_code = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL];
+                RxOut.bChannel_id = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL];
                 // Unlike parsed replies, bLength and the byte count here hold the read-data
                 // length, not the frame length.
                 RxOut.bLength = (byte)length;
