@@ -558,6 +558,7 @@ namespace JalraRen.TCP3500_24S590
                             // uiRepeatPacketCnt counts send failures and timeouts for the current
                             // packet. The upload aborts once it passes 2.
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             if (uiRepeatPacketCnt > 2)
                                 return false;  // device control failure
                         }
@@ -578,11 +579,11 @@ namespace JalraRen.TCP3500_24S590
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)      // we have received some info from the device
                     {
                         // The index advances before the status check. CRC_FAIL undoes this so the
-                        // same packet is resent, while any other non-READY status moves on.
+                        // same packet is resent, while any other non-READY status ends the upload.
                         uiPacketIdx++;              // increase packet number regardless of reply content
                         // Adds this packet's retries to the total logged at the end, then resets
                         // the counter for the next packet.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt; uiRepeatPacketCnt = 0;
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL) { uiRepeatedPacketSum += uiRepeatPacketCnt; uiRepeatPacketCnt = 0; }
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -598,6 +599,7 @@ namespace JalraRen.TCP3500_24S590
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;  // device did not answer correctly
                         }
                         // use uiProgressVal = pbarLog.Value; to renew pbar every eState = eStateClearingFlash; 
                         pbarLog.Value = uiProgressVal + (double)uiPacketIdx * (double)(100 - uiProgressVal) / (uiTotalPacketCount - 1);
@@ -633,6 +635,15 @@ namespace JalraRen.TCP3500_24S590
                             return false;  // device control failure
                         }
                     }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)   // wait for timeout...
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;       // if no answer... cancel upload with error
+                        }
+                    }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)      // we have received message and bootloader jumped to app
                     {
                         if (uiBldStatus == BLD_STATUS_READY) // uses the rx buffer as only main message is checked/CRC = buffer overwrite at higher rx rates!!
@@ -642,6 +653,11 @@ namespace JalraRen.TCP3500_24S590
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;  // device did not answer correctly
                         }
                     }
                     break;
