@@ -541,16 +541,15 @@ namespace JalraRen.TLP7000_H048
                         }
                         else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                         {
-                            // The index is advanced and the retry count folded into
-                            // uiRepeatedPacketSum before the status is checked. The CRC branch
-                            // below undoes the advance.
+                            // The index is advanced before the status is checked. The CRC
+                            // branch below undoes the advance.
                             uiPacketIdx++;
-                            uiRepeatedPacketSum += uiRepeatPacketCnt;
-                            uiRepeatPacketCnt = 0;
 
                             // Check status
                             if (uiBldStatus == BLD_STATUS_READY)
                             {
+                                uiRepeatedPacketSum += uiRepeatPacketCnt;
+                                uiRepeatPacketCnt = 0;
                                 UpdateStatusLog(ZennoTec.Messages.sStatusSucces, 1);
                             }
                             else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -566,9 +565,9 @@ namespace JalraRen.TLP7000_H048
                             }
                             else
                             {
-                                // Any other status is logged as a failure, but the index stays
-                                // advanced and the next packet is sent.
+                                // Any other status is logged as a failure and aborts the upload.
                                 UpdateStatusLog(ZennoTec.Messages.sStatusFail, 1);
+                                return false;
                             }
 
                             eReplyStatus = eBldMsgStatus.eNoReply;
@@ -612,6 +611,16 @@ namespace JalraRen.TLP7000_H048
                             }
                             
                         }
+                        else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                        {
+                            // Echo not received -> break
+                            if (bBldCmdTimeOuted == true)
+                            {
+                                BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                                UpdateStatusLog(ZennoTec.Messages.sStatusFail, 1);
+                                return false;
+                            }
+                        }
                         else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                         {
                             if (uiBldStatus == BLD_STATUS_READY)
@@ -620,6 +629,11 @@ namespace JalraRen.TLP7000_H048
                                 eState = eStateUpload.eStateUploadFinished;
                                 UpdateStatusLog("Uploading has been done succesfully!", 1);
                                 eReplyStatus = eBldMsgStatus.eNoReply;
+                            }
+                            else
+                            {
+                                UpdateStatusLog(ZennoTec.Messages.sStatusFail, 1);
+                                return false;
                             }
                         }
                     }
@@ -783,7 +797,7 @@ namespace JalraRen.TLP7000_H048
         /// <param name="baPacketData"> Packet data.</param>
         public bool WriteDataToFlash(ushort uiPacketNumber, byte[] baPacketData)
         {
-            return BldCommand(Bootloader_TLP7000_H048.BLD_READ_BOOT_STATUS, uiPacketNumber, baPacketData);
+            return BldCommand(Bootloader_TLP7000_H048.BLD_WRITE_PAGE, uiPacketNumber, baPacketData);
         }
 
         /// <summary> CRC8 calculation in 'C' langueage i.e. compatible with 8-bit microcontroller</summary>
