@@ -25,7 +25,7 @@ namespace SydaRel.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Arrays of any other type get UndefValue.
-            if (value.GetType() == typeof(SByte[]))
+            if (value != null && value.GetType() == typeof(SByte[]))
             {
                 byte registerIndex;
                 SByte[] flags = (SByte[])value;
