@@ -13,6 +13,10 @@ namespace SydaRel.Converters
             // shown.
             byte.TryParse((string)parameter, out registerIndex);
             // Only these four exact array types match. Others, such as Byte[], fall through to 0.
+            if (value == null)
+            {
+                return 0;
+            }
             if (value.GetType() == typeof(Int32[]))
             {
                 // An index past the array end throws.
