@@ -71,6 +71,7 @@ namespace JalraRen
             sLine = null;
             saAddress = new string[uiDataLen]; //Initialize String arrays
             saValue = new string[uiDataLen];
+            uiDataCount = 0;
 
             //erste zeile unwichtig
             sLine = swCsvFileRead.ReadLine();
@@ -87,10 +88,20 @@ namespace JalraRen
                 // breaks.
                 do //read current line until all semicolons are read
                 {
-                    sLine += swCsvFileRead.ReadLine();
-                    semicolonCounter += (ushort)sLine.Count(x => x == ';');
+                    string sNextLine = swCsvFileRead.ReadLine();
+                    if (sNextLine == null)
+                    {
+                        break;
+                    }
+                    sLine += sNextLine;
+                    semicolonCounter += (ushort)sNextLine.Count(x => x == ';');
                 }
                 while (semicolonCounter < (saFileEepromLineValues.Length - 1));
+
+                if (semicolonCounter < (saFileEepromLineValues.Length - 1))
+                {
+                    break;
+                }
 
 
                 int findsemicolon = 0;
