@@ -585,11 +585,12 @@ namespace GardeRex_Utility.INV_08_12_24
                             UpdateStatusLog("Packet " + uiPacketIdx + "...", 0);
 
                             // Sends the packet at the current index. A transmit failure is retried
-                            // on the next tick because the state stays eNoReply, and the third
+                            // on the next tick because the state is reset to eNoReply, and the third
                             // retry ends the upload.
                             if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                             {
                                 UpdateStatusLog(Messages.sStatusFail, 1);
+                                eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiRepeatPacketCnt++;
                                 if (uiRepeatPacketCnt > 2)
                                 {
@@ -617,17 +618,17 @@ namespace GardeRex_Utility.INV_08_12_24
                         else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                         {
                             // The index is advanced first and rolled back only on a CRC failure.
-                            // Any other non-ready status is logged as a failure but the upload
-                            // still moves on to the next packet.
+                            // Any other non-ready status is logged as a failure and ends the
+                            // upload.
                             uiPacketIdx++;
-                            // The retries used for this packet are added to the session total and
-                            // the counter is cleared. On a CRC failure the counter is then raised
-                            // again.
-                            uiRepeatedPacketSum += uiRepeatPacketCnt;
-                            uiRepeatPacketCnt = 0;
 
                             if (uiBldStatus == BLD_STATUS_READY)
                             {
+                                // The retries used for this packet are added to the session total
+                                // and the counter is cleared only on a ready reply, so CRC failures
+                                // of the same packet add up to the limit.
+                                uiRepeatedPacketSum += uiRepeatPacketCnt;
+                                uiRepeatPacketCnt = 0;
                                 UpdateStatusLog(Messages.sStatusSucces, 1);
                             }
                             else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -643,6 +644,7 @@ namespace GardeRex_Utility.INV_08_12_24
                             else
                             {
                                 UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
                             }
 
                             // Scales the remaining progress over the packets. For example, with
@@ -675,8 +677,8 @@ namespace GardeRex_Utility.INV_08_12_24
                 //Try jump to application
                 case eStateUpload.eStateJumpToApp:
                     {
-                        // A short pause between polls of the jump-to-application reply. This state
-                        // has no timeout branch, so it waits until a ready reply arrives.
+                        // A short pause between polls of the jump-to-application reply. A timeout
+                        // or a non-ready reply ends the upload.
                         Thread.Sleep(100);
                         if (eReplyStatus == eBldMsgStatus.eNoReply)
                         {
@@ -684,6 +686,15 @@ namespace GardeRex_Utility.INV_08_12_24
 
                             if (!JumpToApp())
                             {
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
+                            }
+                        }
+                        else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                        {
+                            if (bBldCmdTimeOuted == true)
+                            {
+                                BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                                 UpdateStatusLog(Messages.sStatusFail, 1);
                                 return false;
                             }
@@ -697,6 +708,11 @@ namespace GardeRex_Utility.INV_08_12_24
                                 UpdateStatusLog("Uploading has been done succesfully!", 1);
                                 btnBreakUpload.IsEnabled = true;
                                 eReplyStatus = eBldMsgStatus.eNoReply;
+                            }
+                            else
+                            {
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
                             }
                         }
                         break;
