@@ -27,20 +27,27 @@ namespace GardeRex_Utility.INV_08_12_24
             double gain;
             double offset;
 
-            // Gain is (set2 - set1) / (measured2 - measured1), with mV inputs converted to V. For
-            // example, set 1000 and 5000 mV with measured 1100 and 5100 mV gives 4 / 4 = 1. Equal
-            // measured values make the divisor zero.
-            gain = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000)) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
-            // Offset is measured2 - set2 * gain, in V. With the numbers above, 5.1 - 5.0 * 1 = 0.1
-            // V.
-            offset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * gain;
+            try
+            {
+                // Gain is (set2 - set1) / (measured2 - measured1), with mV inputs converted to V. For
+                // example, set 1000 and 5000 mV with measured 1100 and 5100 mV gives 4 / 4 = 1. Equal
+                // measured values make the divisor zero.
+                gain = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000)) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
+                // Offset is set2 - measured2 * gain, in V. With the numbers above, 5.0 - 5.1 * 1 = -0.1
+                // V.
+                offset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) * gain;
 
-            // The ratio is scaled by the default gain shown on the panel, and the cast truncates
-            // toward zero. A gain of 1 keeps the default unchanged.
-            tbCalibVoutSetGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // The offset in V is multiplied by the scale label and truncated to Int16, then added
-            // to the default offset.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                // The ratio is scaled by the default gain shown on the panel, and the cast truncates
+                // toward zero. A gain of 1 keeps the default unchanged.
+                tbCalibVoutSetGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // The offset in V is multiplied by the scale label and truncated to Int16, then added
+                // to the default offset.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -101,10 +108,22 @@ namespace GardeRex_Utility.INV_08_12_24
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
             // The offset is signed, so the cast keeps a negative value as its two's-complement bit
-            // pattern. The offset goes to index 9 and the gain to index 8. Nothing here catches a
-            // parse failure, so if the gain text is invalid the offset has already been written.
-            ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            // pattern. The offset goes to index 9 and the gain to index 8. Both values are parsed
+            // before anything is written, and an invalid entry shows the error message instead.
+            UInt16 offsetVal;
+            UInt16 gainVal;
+            try
+            {
+                offsetVal = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                gainVal = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst(9, offsetVal);
+            ucDevice.device.WriteCalibrationConst(8, gainVal);
 
             // The device view's constant list is kept in step with what was just written.
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
@@ -119,10 +138,17 @@ namespace GardeRex_Utility.INV_08_12_24
             double gain;
             double offset;
 
-            gain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000)) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
-            offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * gain;
+            try
+            {
+                gain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000)) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
+                offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * gain;
 
-            tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
