@@ -18,17 +18,24 @@ namespace JalraRen.INV_08_12_24
         private void btnCalibVoutSetCalculate_Click(object sender, RoutedEventArgs e)
         {
             double k5;
-            // Gain ratio of set span to measured span. Both measured values must differ. Example:
-            // set 1000/5000, measured 1100/5300 gives p = 4.0 / 4.2 ≈ 0.952.
-            double p = (Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetSetVout1.Text) / 1000.0) / (Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetMeasVout1.Text) / 1000.0);
-            // Offset left after applying the gain at the second point. With the example above: 5.3
-            // − 5.0 × 0.952 ≈ 0.538.
-            k5 = Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000.0 * p;
-            // Scales the ratio by the default gain, truncating. With a default of 1000, 0.952
-            // becomes 952.
-            this.tbCalibVoutSetGain.Text = ((UInt16)(p * Convert.ToUInt16(this.lCalibVoutSetGainDefault.Content))).ToString();
-            // The (Int16) cast truncates toward zero before the default offset is added.
-            this.tbCalibVoutSetOffset.Text = (Convert.ToInt16(this.lCalibVoutSetOffsetDefault.Content) + (Int16)(k5 * Convert.ToDouble(this.lCalibVoutSetVoutSetScale.Content))).ToString();
+            try
+            {
+                // Gain ratio of set span to measured span. Both measured values must differ. Example:
+                // set 1000/5000, measured 1100/5300 gives p = 4.0 / 4.2 ≈ 0.952.
+                double p = (Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetSetVout1.Text) / 1000.0) / (Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetMeasVout1.Text) / 1000.0);
+                // Offset left after applying the gain at the second point. With the example above: 5.0
+                // − 5.3 × 0.952 ≈ −0.048.
+                k5 = Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000.0 * p;
+                // Scales the ratio by the default gain, truncating. With a default of 1000, 0.952
+                // becomes 952.
+                this.tbCalibVoutSetGain.Text = ((UInt16)(p * Convert.ToUInt16(this.lCalibVoutSetGainDefault.Content))).ToString();
+                // The (Int16) cast truncates toward zero before the default offset is added.
+                this.tbCalibVoutSetOffset.Text = (Convert.ToInt16(this.lCalibVoutSetOffsetDefault.Content) + (Int16)(k5 * Convert.ToDouble(this.lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -93,11 +100,20 @@ namespace JalraRen.INV_08_12_24
             // Offset is parsed as signed, then passed bit-for-bit as UInt16, so −5 goes out as
             // 65531. Constant 9 is the offset and 8 is the gain. The same indices are mirrored
             // into saCalibrationVals.
-            this.ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(this.tbCalibVoutSetOffset.Text));
-            this.ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(this.tbCalibVoutSetGain.Text));
-            this.ucDevice.saCalibrationVals[9].tbValue.Text = this.tbCalibVoutSetOffset.Text;
-            this.ucDevice.saCalibrationVals[8].tbValue.Text = this.tbCalibVoutSetGain.Text;
-            MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            try
+            {
+                UInt16 offset = (UInt16)Convert.ToInt16(this.tbCalibVoutSetOffset.Text);
+                UInt16 gain = Convert.ToUInt16(this.tbCalibVoutSetGain.Text);
+                this.ucDevice.device.WriteCalibrationConst(9, offset);
+                this.ucDevice.device.WriteCalibrationConst(8, gain);
+                this.ucDevice.saCalibrationVals[9].tbValue.Text = this.tbCalibVoutSetOffset.Text;
+                this.ucDevice.saCalibrationVals[8].tbValue.Text = this.tbCalibVoutSetGain.Text;
+                MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         /// <summary>
@@ -105,9 +121,16 @@ namespace JalraRen.INV_08_12_24
         /// </summary>
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double p = (Convert.ToDouble(this.tbCalibVoutReadVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutReadVout1.Text) / 1000.0) / (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutMeasVout1.Text) / 1000.0);
-            Convert.ToDouble(this.tbCalibVoutMeasVout2.Text); Convert.ToDouble(this.tbCalibVoutSetVout2.Text);
-            this.tbCalibVoutGain.Text = ((UInt16)(p * Convert.ToUInt16(this.lCalibVoutGainDefault.Content))).ToString();
+            try
+            {
+                double p = (Convert.ToDouble(this.tbCalibVoutReadVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutReadVout1.Text) / 1000.0) / (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutMeasVout1.Text) / 1000.0);
+                Convert.ToDouble(this.tbCalibVoutMeasVout2.Text); Convert.ToDouble(this.tbCalibVoutSetVout2.Text);
+                this.tbCalibVoutGain.Text = ((UInt16)(p * Convert.ToUInt16(this.lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
