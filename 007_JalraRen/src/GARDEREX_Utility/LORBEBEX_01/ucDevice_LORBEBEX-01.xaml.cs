@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -467,14 +468,14 @@ namespace GardeRex_Utility.LORBEBEX_01
                 v2 = tbTabEEPROMDMod3CalVoltage.Text;
             }
 
-            if (v == null) v = "0";
-            if (v1 == null) v1 = "0";
-            if (v2 == null) v2 = "0";
+            if (string.IsNullOrWhiteSpace(v)) v = "0";
+            if (string.IsNullOrWhiteSpace(v1)) v1 = "0";
+            if (string.IsNullOrWhiteSpace(v2)) v2 = "0";
 
 
-            calibVouts[0] = Convert.ToDouble(v.ToString());
-            calibVouts[1] = Convert.ToDouble(v1.ToString());
-            calibVouts[2] = Convert.ToDouble(v2.ToString());
+            calibVouts[0] = Convert.ToDouble(v.ToString(), CultureInfo.InvariantCulture);
+            calibVouts[1] = Convert.ToDouble(v1.ToString(), CultureInfo.InvariantCulture);
+            calibVouts[2] = Convert.ToDouble(v2.ToString(), CultureInfo.InvariantCulture);
 
            
 
