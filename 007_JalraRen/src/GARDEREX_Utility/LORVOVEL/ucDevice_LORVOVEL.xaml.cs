@@ -21,11 +21,22 @@ namespace GardeRex_Utility.LORVOVEL
             {
                 // The file is created and closed at once, so an empty file exists before the
                 // export writes to it. This also overwrites any file the user picked.
-                var fs = System.IO.File.Create(@dialog.FileName);
-                fs.Close();
+                try
+                {
+                    var fs = System.IO.File.Create(@dialog.FileName);
+                    fs.Close();
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show(
+                    "Cannot create eeprom file !",
+                    "Error",
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 // This check only confirms that the creation above left a file on disk. If
-                // File.Create failed, it has already thrown.
+                // File.Create failed, the handler has already returned.
                 if (!System.IO.File.Exists(@dialog.FileName))
                 {
                     MessageBox.Show(
@@ -107,10 +118,24 @@ namespace GardeRex_Utility.LORVOVEL
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // Calibration index i matches array position i. The first value that cannot be parsed
-            // throws out of the loop, and constants before it have already been written.
+            // Calibration index i matches array position i. All values are parsed before any is
+            // written, so one that cannot be parsed stops the whole write.
+            ushort[] uiValues = new ushort[saCalibrationVals.Length];
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                    uiValues[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+            }
+            catch
+            {
+                MessageBox.Show(
+                "Incorrect calibration value! ",
+                "Error",
+                MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                device.WriteCalibrationConst((ushort)i, uiValues[i]);
         }
         private void btnTabCalibrationWriteToEeprom_Click(object sender, RoutedEventArgs e)
         {
@@ -547,11 +572,15 @@ namespace GardeRex_Utility.LORVOVEL
         {
             try
             {
-                // This handler parses the Monitor tab text as a whole number and copies it to the
-                // other tabs even if SetOutputVoltage returns false.
-                device.SetOutputVoltage(Convert.ToUInt16(tbTabMonitorSetVoltage.Text), (bool)cbTabMonitorSaveVoutToEeprom.IsChecked);
-                tbTabUploadSetVoutVoltage.Text = tbTabMonitorSetVoltage.Text;
-                tbTabDebugSetVoltage.Text = tbTabMonitorSetVoltage.Text;
+                // This handler parses the Debug tab text as a double and copies it to the other
+                // tabs only after the device accepts it.
+                if (device.SetOutputVoltage(Convert.ToDouble(tbTabDebugSetVoltage.Text), (bool)cbTabMonitorSaveVoutToEeprom.IsChecked))
+                {
+                    tbTabUploadSetVoutVoltage.Text = tbTabDebugSetVoltage.Text;
+                    tbTabMonitorSetVoltage.Text = tbTabDebugSetVoltage.Text;
+                }
+                else
+                    MessageBox.Show("Incorrect voltage setpoint! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch
             {
