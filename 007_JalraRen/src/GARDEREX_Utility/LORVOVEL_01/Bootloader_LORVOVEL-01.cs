@@ -599,6 +599,7 @@ namespace JalraRen.LORVOVEL_01
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // A third failed send in a row ends the upload.
                             if (uiRepeatPacketCnt > 2)
                                 return false;
@@ -624,8 +625,11 @@ namespace JalraRen.LORVOVEL_01
                         // resend the same packet.
                         uiPacketIdx++;
                         // The retry count is added to the sum before it is reset.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
+                        }
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -640,8 +644,10 @@ namespace JalraRen.LORVOVEL_01
                         }
                         else
                         {
-                            // Any other status counts the packet as written.
+                            // A write or erase failure ends the upload; any other status counts the packet as written.
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            if ((uiBldStatus & (BLD_STATUS_WRITE_FAIL | BLD_STATUS_ERASE_FAIL)) != 0)
+                                return false;
                         }
                         // Spreads the remaining progress over the packets; with 10 packets, base 1
                         // and index 9 it gives 1 + 9*99/9 = 100. A single-packet file divides by
@@ -673,12 +679,21 @@ namespace JalraRen.LORVOVEL_01
                     // Short pause before each jump-to-app step.
                     System.Threading.Thread.Sleep(100);
 
-                    // There is no timeout branch here; a missing reply waits forever.
+                    // A missing reply ends the upload once the command timeout passes.
                     if (eReplyStatus == eBldMsgStatus.eNoReply)
                     {
                         UpdateStatusLog("Jumping to application...", 0);
                         if (!JumpToApp())
                         {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
@@ -692,6 +707,11 @@ namespace JalraRen.LORVOVEL_01
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;
