@@ -81,7 +81,7 @@ namespace JalraRen.LORVOVEL_01
                 while ((uiCharCounter < saFileEepromLineValues.Length - 1) && (swCsvFileRead.EndOfStream == false))
                 {
                     sLine += swCsvFileRead.ReadLine();
-                    uiCharCounter += (UInt16)sLine.Count(x => x == ';');
+                    uiCharCounter = (UInt16)sLine.Count(x => x == ';');
                 }
 
                 // An empty read at the end of the stream, or a line with no separator, ends the
