@@ -411,14 +411,15 @@ namespace GardeRex_Utility.LORVOVEL_01
             // Calibration
             //
 
+            if (this.calib != null) return;
             calib = new ucCalibration_LORVOVEL_01(this);
             // Placing the calibration control at column 1, row 1 assumes gTabCalibration defines
             // at least two rows and two columns. The control is created with this panel as its
             // owner before it is added to the grid.
             Grid.SetColumn(this.calib, 1);
             Grid.SetRow(this.calib, 1);
-            // Adding the control here runs on every Loaded event, unlike the guarded combo box
-            // fills above. A control that is already a child elsewhere cannot be added twice.
+            // The control is created and added only on the first Loaded event, like the guarded
+            // combo box fills above. A control that is already a child elsewhere cannot be added twice.
             gTabCalibration.Children.Add(this.calib);
         }
 
@@ -438,7 +439,7 @@ namespace GardeRex_Utility.LORVOVEL_01
         {
             // This sets only bit 0 of the debug status panel to red, whatever the elapsed event
             // carries.
-            this.recTabDebugStatusBit0.Fill = Brushes.Red;
+            this.Dispatcher.BeginInvoke(new System.Action(() => this.recTabDebugStatusBit0.Fill = Brushes.Red));
         }
     }
 }
