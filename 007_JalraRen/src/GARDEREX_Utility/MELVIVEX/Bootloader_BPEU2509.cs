@@ -590,6 +590,7 @@ namespace GardeRex_Utility.MELVIVEX
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // The counter is checked after it is incremented, so the third failed
                             // attempt at the same packet aborts the upload. That means two
                             // retries.
@@ -676,8 +677,8 @@ namespace GardeRex_Utility.MELVIVEX
 		
 		// ******************** Jump -> Application ********************
                 case eStateUpload.eStateJumpToApp:
-			        // Runs on every tick in this state. The jump-to-application step has no
-			        // timeout branch, so it waits until a reply arrives.
+			        // Runs on every tick in this state. The jump-to-application step fails on a
+			        // reply timeout or on a reply status other than READY.
 			        Thread.Sleep(100);
 			        if (eReplyStatus == eBldMsgStatus.eNoReply)
 			        {
@@ -688,8 +689,22 @@ namespace GardeRex_Utility.MELVIVEX
 					        return false;
 				        }
 			        }
+			        else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+			        {
+				        if (bBldCmdTimeOuted == true)
+				        {
+					        BldTimeout (TMR_BLD_TIMEOUT_DIS, 0);
+					        UpdateStatusLog(Messages.sStatusFail, 1);
+					        return false;
+				        }
+			        }
 			        else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
 			        {
+				        if (uiBldStatus != BLD_STATUS_READY)
+				        {
+					        UpdateStatusLog(Messages.sStatusFail, 1);
+					        return false;
+				        }
 				        if (uiBldStatus == BLD_STATUS_READY) 
 				        {
 
@@ -1181,8 +1196,7 @@ namespace GardeRex_Utility.MELVIVEX
                 }
                 else
                 {
-                    // If the send fails, the status becomes eTxError. None of the state machines
-                    // handle that value, so their next steps do not react to it.
+                    // If the send fails, the status becomes eTxError, for the caller to clear.
                     eReplyStatus = eBldMsgStatus.eTxError;
                     return false; 
                 }
