@@ -258,10 +258,10 @@ namespace GardeRex_Utility.MELVIVEX
 				new ReadBackValue( tbTabMonitorVal7,  lTabMonitorVal7   ,  "Tmtr [degC]"  	     ,  "uiTmtr"	, device.saMonitorReadBackValues[6].sValName  ), 	
 				new ReadBackValue( tbTabMonitorVal8,  lTabMonitorVal8   ,  "Tint [degC]"  	     ,  "uiTint"	, device.saMonitorReadBackValues[7].sValName  ),
 
-				new ReadBackValue( tbTabMonitorVal9,  lTabMonitorVal9   ,  "Fan1 [rps]"  	     ,  "uiFanSpeedRpm1"	, device.saMonitorReadBackValues[10].sValName  ),
-				new ReadBackValue( tbTabMonitorVal10, lTabMonitorVal10  ,  "Fan2 [rps]"  	     ,  "uiFanSpeedRpm2"	, device.saMonitorReadBackValues[11].sValName  ), 
 				new ReadBackValue( tbTabMonitorVal11, lTabMonitorVal11  ,  "Jstc1[bit]"  	     ,  "uiVjstc1"	, device.saMonitorReadBackValues[8].sValName  ),  
-				new ReadBackValue( tbTabMonitorVal12, lTabMonitorVal12  ,  "Jstc2[bit]"  	     ,  "uiVjstc2"	, device.saMonitorReadBackValues[9].sValName  ) 
+				new ReadBackValue( tbTabMonitorVal12, lTabMonitorVal12  ,  "Jstc2[bit]"  	     ,  "uiVjstc2"	, device.saMonitorReadBackValues[9].sValName  ),
+				new ReadBackValue( tbTabMonitorVal9,  lTabMonitorVal9   ,  "Fan1 [rps]"  	     ,  "uiFanSpeedRpm1"	, device.saMonitorReadBackValues[10].sValName  ),
+				new ReadBackValue( tbTabMonitorVal10, lTabMonitorVal10  ,  "Fan2 [rps]"  	     ,  "uiFanSpeedRpm2"	, device.saMonitorReadBackValues[11].sValName  ) 
 				
 		   };
 			
@@ -717,12 +717,22 @@ namespace GardeRex_Utility.MELVIVEX
 		{
 //just write corresponding textbox value
 			{
+				// Convert.ToUInt16 throws on empty text, non-numeric text or values above
+				// 65535. All values are converted first, so a bad entry writes nothing.
+				UInt16[] uiaVals = new UInt16[saCalibrationVals.Length];
+				try
+				{
+					for (int i = 0; i < saCalibrationVals.Length; i++ )
+						uiaVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+				}
+				catch
+				{
+					MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+					return;
+				}
 				for (int i = 0; i < saCalibrationVals.Length; i++ )
 				{
-					// Convert.ToUInt16 throws on empty text, non-numeric text or values above
-					// 65535. The exception is not caught here, and constants written before the
-					// bad entry stay written.
-					device.WriteCalibrationConst((UInt16)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+					device.WriteCalibrationConst((UInt16)i, uiaVals[i]);
 				}
 			} 
 		}
@@ -1049,17 +1059,17 @@ namespace GardeRex_Utility.MELVIVEX
 			{
 				bool bEnable;
 
-				if (!device.EnableOutput(Convert.ToUInt16(tbTabMonitorPwmDuty.Text), (bool)cbTabmonitorReversePolarity.IsChecked, out bEnable))
+				if (!device.EnableOutput(Convert.ToUInt16(tbTabDebugPwmDuty.Text), (bool)cbTabDebugReversePolarity.IsChecked, out bEnable))
 					MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
 				else
 				{
 					if (bEnable)
 					{
-						btnTabMonitorEnable.Content = "Disable Out";
+						btnTabDebugEnable.Content = "Disable Out";
 					}
 					else
 					{
-						btnTabMonitorEnable.Content = "Enable Out";
+						btnTabDebugEnable.Content = "Enable Out";
 					}
 				}
 			}
