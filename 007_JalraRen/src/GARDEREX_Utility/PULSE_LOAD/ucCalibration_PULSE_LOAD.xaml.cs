@@ -31,10 +31,12 @@ namespace JalraRen.PULSE_LOAD
       // Gain is the set span over the measured span; the /1000 cancels in the ratio. Set 1000 and
       // 2000 with measured 990 and 1985 gives 1000/995 ≈ 1.005. Equal measured values give an
       // infinite or NaN gain, not an exception.
+      try
+      {
       gain = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
 
-      // Offset is taken at point 2, in the /1000 units: 1.985 - 2.0 * 1.005 = -0.025.
-      offset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * gain;
+      // Offset is taken at point 2, in the /1000 units: 2.0 - 1.985 * 1.005 ≈ 0.005.
+      offset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) * gain;
 
 
       // Scaled by the default gain and truncated, so a default of 1000 gives 1005.
@@ -42,6 +44,11 @@ namespace JalraRen.PULSE_LOAD
 
       // The offset is scaled, truncated toward zero and added to the default offset.
       tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+      }
+      catch
+      {
+        Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+      }
     }
 
     private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -109,18 +116,28 @@ namespace JalraRen.PULSE_LOAD
 
     private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
     {
+      try
+      {
 
       // The signed offset goes out as its 16-bit pattern, so -25 is sent as 65511. Constant 9 is
       // the offset, 8 the gain.
-      ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
+      // Both values are converted before either is written.
+      UInt16 uiOffset = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+      UInt16 uiGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+      ucDevice.device.WriteCalibrationConst(9, uiOffset);
 
-      ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+      ucDevice.device.WriteCalibrationConst(8, uiGain);
 
       // Mirror the sent values so the calibration table matches the device.
       ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
       ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
 
       MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Information);
+      }
+      catch
+      {
+        Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+      }
 
 
     }
@@ -130,6 +147,8 @@ namespace JalraRen.PULSE_LOAD
       double gain;
       double tmp1, tmp2;
 
+      try
+      {
       gain = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
 
       tmp1 = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000;
@@ -137,6 +156,11 @@ namespace JalraRen.PULSE_LOAD
       tmp2 = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
 
       tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+      }
+      catch
+      {
+        Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+      }
 
     }
 
