@@ -308,7 +308,15 @@ namespace JalraRen.PULSE_LOAD
                 // File.Create makes the file or empties an existing one, so choosing a log that
                 // already holds data discards that data. Close releases the handle so the logger
                 // can open the file later.
-                File.Create(openFileDialog.FileName).Close();
+                try
+                {
+                    File.Create(openFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (File.Exists(openFileDialog.FileName) == false)
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -589,7 +597,15 @@ namespace JalraRen.PULSE_LOAD
             {
                 // Creating the file first empties any existing file of that name before
                 // ExportEepromTable writes to it.
-                File.Create(openFileDialog.FileName).Close();
+                try
+                {
+                    File.Create(openFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (File.Exists(openFileDialog.FileName) == false)
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -643,11 +659,24 @@ namespace JalraRen.PULSE_LOAD
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // Constants are sent one by one in index order. A box that fails to convert throws out
-            // of the loop after the lower indices were already written.
+            // Constants are sent one by one in index order. All boxes are converted first; if one
+            // fails to convert, the error is shown and nothing is sent.
+            ushort[] uiaVals = new ushort[saCalibrationVals.Length];
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    uiaVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                device.WriteCalibrationConst((ushort)i, uiaVals[i]);
             }
         }
 
