@@ -30,7 +30,7 @@ namespace GardeRex_Utility.TCP3500
         // The Events from the Receiving Routine are queued in this Eventbuffer
         // The execution of the Events is done wit an DispatcherTimer
         public static Protocol_TCP3500.RxMessage[] saTxMessageBuf = new Protocol_TCP3500.RxMessage[DEV_TX_BUF_SIZE];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public LogFile_TCP3500 LogToFile = new LogFile_TCP3500();
         public EepromFile_TCP3500 EepromFile = new EepromFile_TCP3500();
@@ -253,7 +253,8 @@ namespace GardeRex_Utility.TCP3500
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_TCP3500();
+            ucDevice = ucDev;
+            ucDeviceTCP = ucDev;
         }
 
         public Device_TCP3500(String sDeviceName, Byte bDevId, Byte bDeviceAddress)
