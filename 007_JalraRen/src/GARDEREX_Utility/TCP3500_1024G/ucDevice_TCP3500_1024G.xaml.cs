@@ -464,8 +464,15 @@ namespace GardeRex_Utility.TCP3500_1024G
 
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
 
-                lbTabUploadAddresses.Items.Clear();
-                lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                if (lbTabUploadAddresses.ItemsSource == null)
+                {
+                    lbTabUploadAddresses.Items.Clear();
+                    lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                }
+                else
+                {
+                    lbTabUploadAddresses.Items.Refresh();
+                }
             }
             catch
             {
@@ -1132,8 +1139,15 @@ namespace GardeRex_Utility.TCP3500_1024G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            for (int i = 0; i < saCalibrationVals.Length; ++i)
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; ++i)
+                    device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
         }
 
         private void btnTabCalibrationWriteToEeprom_Click(object sender, RoutedEventArgs e)
