@@ -378,8 +378,15 @@ namespace GardeRex_Utility.TCP3500_1048G
                 // address box updates, which raises its TextChanged handler.
                 device.SetAddress(Convert.ToUInt16(tbtabInfoNewAddr.Text));
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
-                lbTabUploadAddresses.Items.Clear();
-                lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                if (lbTabUploadAddresses.ItemsSource == null)
+                {
+                    lbTabUploadAddresses.Items.Clear();
+                    lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                }
+                else
+                {
+                    lbTabUploadAddresses.Items.Refresh();
+                }
 
             }
             catch
@@ -1112,10 +1119,23 @@ namespace GardeRex_Utility.TCP3500_1048G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            ushort[] uiaCalibVals = new ushort[saCalibrationVals.Length];
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    uiaCalibVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
                 // Constants are written in index order from the text in each value box.
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                device.WriteCalibrationConst((ushort)i, uiaCalibVals[i]);
             }
         }
 
