@@ -197,7 +197,7 @@ namespace GardeRex_Utility.TCP3500_1048S101G
         public static bool EnableSerialCom(bool bEnable)
         {
             // Threads are only created when switching from disabled to enabled. Disabling stops
-            // the reply timer but leaves the thread loop flags set.
+            // the reply timer and clears the thread loop flags so both threads end.
             if (bEnable && !bSerialComEnabled)
             {
                 readThread = new Thread(ReadRxData);
@@ -220,6 +220,8 @@ namespace GardeRex_Utility.TCP3500_1048S101G
             else if (!bEnable && bSerialComEnabled)
             {
                 bSerialComEnabled = false;
+                bReadThreadEnable = false;
+                bWriteThreadEnable = false;
                 tmrMsgReplyTimeOut.IsEnabled = false;
                 tmrMsgReplyTimeOut.Stop();
                 return true;
