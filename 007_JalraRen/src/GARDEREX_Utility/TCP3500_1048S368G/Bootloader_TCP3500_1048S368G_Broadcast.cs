@@ -223,6 +223,7 @@ namespace GardeRex_Utility.TCP3500_1048S368G
             uiRepeatPacketCnt = 0;
 
             uiPacketIdx = 0;
+            uiDevIdx = 0;
 
             // Clears any frame left from an earlier exchange, so a stale reply is not matched to
             // the first command.
@@ -526,6 +527,7 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                             /// Retry this packet 2 times                      
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // The counter is reset only after a reply, so the third failure of the
                             // same packet ends the upload.
                             if (uiRepeatPacketCnt > 2)
@@ -544,8 +546,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int idx = 0; idx < saDevData.Length; idx++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = BLD_READ_BOOT_STATUS;
+                                saDevData[idx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[idx].uiBldStatus = BLD_READ_BOOT_STATUS;
                             }
                             if (uiRepeatPacketCnt > 2)
                             {
@@ -556,15 +558,16 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                             Thread.Sleep(500);
                         }
 
-                        // Only devices still at eWaitForReply are folded in, and any of them
-                        // drives the result to 0. Once none is waiting, eMsgStatus stays
+                        // Every device is folded in, and any device still waiting or reset
+                        // drives the result to 0. Once all have replied, eMsgStatus stays
                         // eReplyRxed and the packet counts as answered.
                         eBldMsgStatus eMsgStatus = eBldMsgStatus.eReplyRxed;
+                        uiBldStatus = BLD_READ_BOOT_STATUS;
                         for (int idx = 0; idx < saDevData.Length; idx++)
                         {
-                            if (saDevData[idx].eReplyStatus == eBldMsgStatus.eWaitForReply)
+                            eMsgStatus &= saDevData[idx].eReplyStatus;
+                            if (saDevData[idx].eReplyStatus == eBldMsgStatus.eReplyRxed)
                             {
-                                eMsgStatus &= saDevData[idx].eReplyStatus;
                                 uiBldStatus |= saDevData[idx].uiBldStatus;
                             }
                         }
