@@ -377,7 +377,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
             bDevAddr = bDeviceAddress;
 
             DeviceInitialize();
-            ucDevice = new ucDevice_TCP3500_1048S368G();
+            ucDeviceTCP = ucDev;
+            ucDevice = ucDeviceTCP;
 
         }
         
