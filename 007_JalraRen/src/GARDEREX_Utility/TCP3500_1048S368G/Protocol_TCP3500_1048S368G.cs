@@ -120,6 +120,11 @@ namespace JalraRen.TCP3500_1048S368G
 
                     case (byte)RxMessageEvt.eEvtLength:     //Received Length is always half of actual length without CRC
                         // A length of 3 allocates 6 bytes: two status, one address, three data.
+                        if (rxbyte * WORD_LENGTH > byte.MaxValue)
+                        {
+                            eEvtMng = (byte)RxMessageEvt.eEvtCommandByte;
+                            break;
+                        }
                         sRxedMessage.baRxMessageData = new byte[rxbyte * 2];
                         sRxedMessage.bLength = rxbyte;
                         // Goes to the status step; eEvtChannelNumber is never used.
