@@ -354,7 +354,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
 
         /// <summary>
         /// Enabling while already enabled, or disabling while already disabled, does nothing and
-        /// still returns true. Disabling clears only the flag and the timeout timer.
+        /// still returns true. Disabling clears the flags, which ends the read and write loops, and
+        /// stops the timeout timer.
         /// </summary>
         public static bool EnableSerialCom(bool bEnable)
         {
@@ -387,6 +388,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
             else if (!bEnable && bSerialComEnabled)
             {
                 bSerialComEnabled = false;
+                bReadThreadEnable = false;
+                bWriteThreadEnable = false;
 
                 tmrMsgReplyTimeOut.IsEnabled = false;
                 tmrMsgReplyTimeOut.Stop();
