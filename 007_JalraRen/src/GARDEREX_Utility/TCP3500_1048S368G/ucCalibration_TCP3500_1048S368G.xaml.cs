@@ -22,18 +22,30 @@ namespace GardeRex_Utility.TCP3500_1048S368G
         {
             double dGain, dOffset;
 
-            //a = (xn+1 - xn) / (yn+1 - yn); xn is setpoint, yn is measured
-            dGain = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
-                (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
-            //OFF = yn - xn. a
-            dOffset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * dGain);
+            try
+            {
+                //a = (xn+1 - xn) / (yn+1 - yn); xn is setpoint, yn is measured
+                dGain = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
+                    (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
+                if (double.IsNaN(dGain) || double.IsInfinity(dGain))
+                {
+                    Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                    return;
+                }
+                //OFF = yn - xn. a
+                dOffset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * dGain);
 
-            // The ratio scales the default gain constant and the cast truncates; for example, a
-            // ratio of 1.0249 with a default of 1000 gives 1024.9, stored as 1024.
-            tbCalibVoutSetGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // The offset is added to the default in device units: 0.05 × a scale of 100 gives 5,
-            // so a default of 0 becomes 5.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + ((Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content)))).ToString();
+                // The ratio scales the default gain constant and the cast truncates; for example, a
+                // ratio of 1.0249 with a default of 1000 gives 1024.9, stored as 1024.
+                tbCalibVoutSetGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // The offset is added to the default in device units: 0.05 × a scale of 100 gives 5,
+                // so a default of 0 becomes 5.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + ((Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content)))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, System.Windows.RoutedEventArgs e)
@@ -98,8 +110,19 @@ namespace GardeRex_Utility.TCP3500_1048S368G
         {
             // A negative offset keeps its 16-bit pattern when cast to ushort, so -5 is sent as
             // 65531.
-            ucDevice.device.WriteCalibrationConst((byte)DEVICE_COMMAND.VOUT_SET_DIVIDER_OFFSET, (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst((byte)DEVICE_COMMAND.VOUT_SET_MAIN_GAIN, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            ushort uOffset, uGain;
+            try
+            {
+                uOffset = (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                uGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst((byte)DEVICE_COMMAND.VOUT_SET_DIVIDER_OFFSET, uOffset);
+            ucDevice.device.WriteCalibrationConst((byte)DEVICE_COMMAND.VOUT_SET_MAIN_GAIN, uGain);
             //write new settings to calibration values list (temporary to RAM)
             ucDevice.saCalibrationVals[(int)DEVICE_COMMAND.VOUT_SET_DIVIDER_OFFSET].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[(int)DEVICE_COMMAND.VOUT_SET_MAIN_GAIN].tbValue.Text = tbCalibVoutSetGain.Text;
@@ -111,12 +134,19 @@ namespace GardeRex_Utility.TCP3500_1048S368G
         {
             double dGain, dOffset;
 
-            //a = (xn+1 - xn) / (yn+1 - yn); xn is read, yn is measured
-            dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
-                (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
-            dOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * dGain);
+            try
+            {
+                //a = (xn+1 - xn) / (yn+1 - yn); xn is read, yn is measured
+                dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
+                    (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
+                dOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * dGain);
 
-            tbCalibVoutGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                tbCalibVoutGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, System.Windows.RoutedEventArgs e)
