@@ -24,15 +24,22 @@ namespace JalraRen.TCP3500_1048S545G
             // Gain is the set span over the measured span, in volts. The two measured values must
             // differ, or the divisor is zero. Example: set 1000 and 5000 mV, measured 1010 and
             // 5050 mV gives G = 4 / 4.04 ≈ 0.990099.
+            try
+            {
             G = (((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) /1000) - (Convert.ToDouble(tbCalibVoutSetSetVout1.Text) /1000)) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text)/1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) /1000)));
-            B = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) /1000)  * G;
+            B = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) /1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000)  * G;
 
             // Scales G by the default gain, so G = 1 gives the default 32768. The cast truncates:
             // 0.990099 × 32768 gives 32443.
             tbCalibVoutSetGain.Text = ((ushort)(G * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
             // B is in volts, and the scale label turns it into offset counts added to the default.
-            // With the example, B ≈ 0.0995, which gives 0 + 99 = 99.
+            // With the example, B ≈ 0, which gives 0 + 0 = 0.
             tbCalibVoutSetOffset.Text = ((Convert.ToInt16(lCalibVoutSetOffsetDefault.Content)) + ((short)(B * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content)))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }        
         
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -91,8 +98,19 @@ namespace JalraRen.TCP3500_1048S545G
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
             // A negative offset keeps its bit pattern as ushort; -5 is sent as 65531.
-            ucDevice.device.WriteCalibrationConst(9, (ushort)(Convert.ToInt16(tbCalibVoutSetOffset.Text)));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            ushort uOffset, uGain;
+            try
+            {
+                uOffset = (ushort)(Convert.ToInt16(tbCalibVoutSetOffset.Text));
+                uGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst(9, uOffset);
+            ucDevice.device.WriteCalibrationConst(8, uGain);
             // Table entries 9 and 8 mirror device constants 9 (offset) and 8 (gain).
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
@@ -101,8 +119,15 @@ namespace JalraRen.TCP3500_1048S545G
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double G;
-            G = (((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000)) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000)));
-            tbCalibVoutGain.Text = ((ushort)(G * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            try
+            {
+                G = (((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000)) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000)));
+                tbCalibVoutGain.Text = ((ushort)(G * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }       
                
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
