@@ -635,12 +635,24 @@ namespace JalraRen.TCP3500_24S590
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // Rows go out in order 0..15. Text that Convert.ToUInt16 rejects (empty, non-numeric,
-            // negative or above 65535) throws here with no message, after the earlier rows were
-            // already written.
-            for (int i = 0; i < saCalibrationVals.Length; i++)
+            // Rows go out in order 0..15. All texts are converted first, so text that
+            // Convert.ToUInt16 rejects (empty, non-numeric, negative or above 65535) shows the
+            // error box before any row is written.
+            try
             {
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                ushort[] uiaValues = new ushort[saCalibrationVals.Length];
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    uiaValues[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    device.WriteCalibrationConst((ushort)i, uiaValues[i]);
+                }
+            }
+            catch
+            {
+                this.ShowCalibrationWriteValueErrorMessage();
             }
         }
 
