@@ -461,6 +461,7 @@ namespace JalraRen.TCP3500_H060G
                             if (WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]) == false)
                             {
                                 UpdateStatusLog(Messages.sStatusFail, 1);
+                                this.eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiRepeatPacketCnt++;
                                 if (uiRepeatPacketCnt > 2)
                                 {
@@ -492,12 +493,12 @@ namespace JalraRen.TCP3500_H060G
                             // The index advances before the status is checked, so a CRC failure
                             // must step it back to resend the same packet.
                             uiPacketIdx++;
-                            // Retries are added to the total before the counter resets, so the
-                            // final log shows every resend.
-                            uiRepeatedPacketSum += uiRepeatPacketCnt;
-                            uiRepeatPacketCnt = 0;
                             if (uiBldStatus == Bootloader_TCP3500_H060G.BLD_STATUS_READY)
                             {
+                                // Retries are added to the total before the counter resets, so the
+                                // final log shows every resend.
+                                uiRepeatedPacketSum += uiRepeatPacketCnt;
+                                uiRepeatPacketCnt = 0;
                                 UpdateStatusLog(Messages.sStatusSucces, 1);
                             }
                             else if (uiBldStatus == Bootloader_TCP3500_H060G.BLD_STATUS_CRC_FAIL)
@@ -513,6 +514,7 @@ namespace JalraRen.TCP3500_H060G
                             else
                             {
                                 UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
                             }
                             // Progress is scaled over the packets, for example base 10, 40
                             // packets, index 20: 10 + 20*90/39 ≈ 56.2. A file with one packet
@@ -555,6 +557,15 @@ namespace JalraRen.TCP3500_H060G
                                 return false;
                             }
                         }
+                        else if (this.eReplyStatus == eBldMsgStatus.eWaitForReply)
+                        {
+                            if (bBldCmdTimeOuted == true)
+                            {
+                                BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
+                            }
+                        }
                         else if (this.eReplyStatus == eBldMsgStatus.eReplyRxed)
                         {
                             if (uiBldStatus == Bootloader_TCP3500_H060G.BLD_STATUS_READY)
@@ -564,6 +575,11 @@ namespace JalraRen.TCP3500_H060G
                                 UpdateStatusLog("Uploading has been done succesfully!", 1);
                                 btnBreakUpload.IsEnabled = true;
                                 this.eReplyStatus = eBldMsgStatus.eNoReply;
+                            }
+                            else
+                            {
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
                             }
                         }
                     }
