@@ -400,9 +400,15 @@ namespace GardeRex_Utility.TLS_4_90
 
         private void btnTabUploadBrowse_Click(object sender, RoutedEventArgs e)
         {
-            // The address box must hold a number from 0 to 255. Otherwise Convert.ToByte throws
+            // The address box must hold a number from 0 to 255. Otherwise a warning is shown
             // here, before the file dialog opens.
-            device.SetAddressForGUI(Convert.ToByte(tbtabInfoAddr.Text));
+            byte bGuiAddr;
+            if (!byte.TryParse(tbtabInfoAddr.Text, out bGuiAddr))
+            {
+                MessageBox.Show("Invalid Address. Insert new address, please!", "Address", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            device.SetAddressForGUI(bGuiAddr);
 
             device.ClearAllPsuData();
 
@@ -619,12 +625,21 @@ namespace GardeRex_Utility.TLS_4_90
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // Entry i is written as calibration constant i. A text that is empty, non-numeric,
-            // negative or above 65535 throws in Convert.ToUInt16 and ends the loop, so the
-            // constants before it are already written.
+            // Entry i is written as calibration constant i. All texts are checked first, and if
+            // one is empty, non-numeric, negative or above 65535, a message is shown and nothing
+            // is written.
+            ushort[] uiaCalibValues = new ushort[saCalibrationVals.Length];
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                if (!ushort.TryParse(saCalibrationVals[i].tbValue.Text, out uiaCalibValues[i]))
+                {
+                    MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+            }
+            for (int i = 0; i < saCalibrationVals.Length; i++)
+            {
+                device.WriteCalibrationConst((ushort)i, uiaCalibValues[i]);
             }
         }
 
@@ -653,6 +668,17 @@ namespace GardeRex_Utility.TLS_4_90
         #endregion
 
         #region UI Event Handlers
+        private void WriteCalibVal(ushort uiIdx, string sText)
+        {
+            ushort uiVal;
+            if (!ushort.TryParse(sText, out uiVal))
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            device.WriteCalibrationConst(uiIdx, uiVal);
+        }
+
         private void tbTabCalibrationCalibVal0_TextChanged(object sender, TextChangedEventArgs e)
         {
 
@@ -660,87 +686,87 @@ namespace GardeRex_Utility.TLS_4_90
 
         /// <summary>
         /// Each Write button sends its own text box as the constant with the same index.
-        /// Convert.ToUInt16 throws on empty, non-numeric, negative or above-65535 text, and these
-        /// handlers do not catch it.
+        /// Empty, non-numeric, negative or above-65535 text shows a message and nothing is
+        /// written.
         /// </summary>
         private void btnTabCalibrationWriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationCalibVal0.Text));
+            WriteCalibVal(0, tbTabCalibrationCalibVal0.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationCalibVal1.Text));
+            WriteCalibVal(1, tbTabCalibrationCalibVal1.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationCalibVal2.Text));
+            WriteCalibVal(2, tbTabCalibrationCalibVal2.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationCalibVal3.Text));
+            WriteCalibVal(3, tbTabCalibrationCalibVal3.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationCalibVal4.Text));
+            WriteCalibVal(4, tbTabCalibrationCalibVal4.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationCalibVal5.Text));
+            WriteCalibVal(5, tbTabCalibrationCalibVal5.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationCalibVal6.Text));
+            WriteCalibVal(6, tbTabCalibrationCalibVal6.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationCalibVal7.Text));
+            WriteCalibVal(7, tbTabCalibrationCalibVal7.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationCalibVal8.Text));
+            WriteCalibVal(8, tbTabCalibrationCalibVal8.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationCalibVal9.Text));
+            WriteCalibVal(9, tbTabCalibrationCalibVal9.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationCalibVal10.Text));
+            WriteCalibVal(10, tbTabCalibrationCalibVal10.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationCalibVal11.Text));
+            WriteCalibVal(11, tbTabCalibrationCalibVal11.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationCalibVal12.Text));
+            WriteCalibVal(12, tbTabCalibrationCalibVal12.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationCalibVal13.Text));
+            WriteCalibVal(13, tbTabCalibrationCalibVal13.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationCalibVal14.Text));
+            WriteCalibVal(14, tbTabCalibrationCalibVal14.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationCalibVal15.Text));
+            WriteCalibVal(15, tbTabCalibrationCalibVal15.Text);
         }
 
         #endregion. 
