@@ -81,7 +81,7 @@ namespace GardeRex_Utility.TLS_4_90
                     // Clearing the box to retype also shows this error.
                     if (tbAscii.Text.Length == 1)
                     {
-                        byte v = (byte)tbAscii.Text[0];
+                        byte v = Convert.ToByte(tbAscii.Text[0]);
                         tbDec.Text = v.ToString();
                         tbHex.Text = v.ToString("X");
                     }
