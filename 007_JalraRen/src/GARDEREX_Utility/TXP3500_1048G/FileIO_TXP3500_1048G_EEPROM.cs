@@ -34,10 +34,13 @@ namespace JalraRen.TXP3500_1048G
                 // A row may span several physical lines when a field holds a line break, so lines
                 // are joined until the row has Length-1 semicolons, six for the seven columns.
                 do {
-                    sLine += swCsvFileRead.ReadLine();
-                    uiSemicolonCount += (UInt16)sLine.Count(x => x == ';');
+                    string sPart = swCsvFileRead.ReadLine();
+                    if (sPart == null) break;
+                    sLine += sPart;
+                    uiSemicolonCount += (UInt16)sPart.Count(x => x == ';');
                 }
                 while (uiSemicolonCount < saFileEepromLineValues.Length-1);
+                if (uiSemicolonCount < saFileEepromLineValues.Length-1) break;
 
                 // Address is the first field and the value the last, e.g. "12;...;200" gives "12"
                 // and "200".
