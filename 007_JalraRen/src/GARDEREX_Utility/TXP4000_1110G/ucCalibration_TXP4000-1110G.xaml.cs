@@ -27,14 +27,21 @@ namespace GardeRex_Utility.TXP4000_1110G
             // Gain is the ratio of the set-point span to the measured span. The /1000 scaling
             // cancels out. Example: set 1000 and 5000, measured 1010 and 5030, giving 4.000/4.020
             // ≈ 0.995. Equal measured readings give a zero divisor.
-            VoutSetGainError = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
-            // Offset in volts at the second point: 5.030 − 5.000 × 0.995 ≈ 0.055.
-            VoutSetOffsetError = ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * VoutSetGainError);
-            // The gain ratio scales the default gain constant. The cast drops the fraction.
-            tbCalibVoutSetGain.Text = ((UInt16)(VoutSetGainError * (Convert.ToUInt16(lCalibVoutSetGainDefault.Content)))).ToString();
-            // The offset error is converted by the scale label and added to the default offset, so
-            // the result can be negative.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(VoutSetOffsetError * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            try
+            {
+                VoutSetGainError = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
+                // Offset in volts at the second point: 5.030 − 5.000 × 0.995 ≈ 0.055.
+                VoutSetOffsetError = ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * VoutSetGainError);
+                // The gain ratio scales the default gain constant. The cast drops the fraction.
+                tbCalibVoutSetGain.Text = ((UInt16)(VoutSetGainError * (Convert.ToUInt16(lCalibVoutSetGainDefault.Content)))).ToString();
+                // The offset error is converted by the scale label and added to the default offset, so
+                // the result can be negative.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(VoutSetOffsetError * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -100,8 +107,20 @@ namespace GardeRex_Utility.TXP4000_1110G
         {
             // The offset is signed but is sent as a UInt16 bit pattern, so −5 becomes 65531.
             // Constant indices 8 and 9 match the saCalibrationVals indices.
-            ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            UInt16 offsetConst;
+            UInt16 gainConst;
+            try
+            {
+                offsetConst = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                gainConst = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst(9, offsetConst);
+            ucDevice.device.WriteCalibrationConst(8, gainConst);
             // The device view then shows the values now held in RAM.
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
