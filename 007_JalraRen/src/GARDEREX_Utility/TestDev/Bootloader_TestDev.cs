@@ -462,6 +462,7 @@ namespace GardeRex_Utility.TestDev
                         {                            
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             if (uiRepeatPacketCnt > 2)
                                 return false;
                         }
@@ -486,8 +487,11 @@ namespace GardeRex_Utility.TestDev
                         // re-sends the same packet.
                         uiPacketIdx++;
                         // Adds up retries across all packets for the summary line.
-                        uiRepeatedPacketSum = (UInt16)(uiRepeatedPacketSum + uiRepeatPacketCnt);
-                        uiRepeatPacketCnt = 0;
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
+                        {
+                            uiRepeatedPacketSum = (UInt16)(uiRepeatedPacketSum + uiRepeatPacketCnt);
+                            uiRepeatPacketCnt = 0;
+                        }
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -502,9 +506,11 @@ namespace GardeRex_Utility.TestDev
                         }                            
                         else
                         {
-                            // Any status other than READY or CRC_FAIL still moves on to the next
-                            // packet.
+                            // A write or erase failure aborts; any other status still moves on to
+                            // the next packet.
                             UpdateStatusLog(Messages.sStatusFail,1);
+                            if ((uiBldStatus & (BLD_STATUS_WRITE_FAIL | BLD_STATUS_ERASE_FAIL)) != 0)
+                                return false;
                         }
                         // Maps packet progress onto the remaining range. Example: erase ended at 7
                         // with 101 packets; at index 50 the bar reads 7 + 50*93/100 = 53.5. A
@@ -543,6 +549,15 @@ namespace GardeRex_Utility.TestDev
                             return false;
                         }
                     }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         if (uiBldStatus == BLD_STATUS_READY)
@@ -553,6 +568,11 @@ namespace GardeRex_Utility.TestDev
 
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                  break;
