@@ -667,7 +667,14 @@ namespace GardeRex_Utility.TestDev
 
         private void btnTabDebugSetFanSpeed_Click(object sender, RoutedEventArgs e)
         {
-            device.SetFanSpeed(Convert.ToUInt16(tbTabDebugSetFanSpeed.Text));
+            try
+            {
+                device.SetFanSpeed(Convert.ToUInt16(tbTabDebugSetFanSpeed.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Fan speed value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
         }
 
         private void btnTabMonitorDisableFan_Click(object sender, RoutedEventArgs e)
@@ -687,10 +694,21 @@ namespace GardeRex_Utility.TestDev
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // Index i is the constant number. A text that fails to convert throws at that index,
-            // after the lower constants have already been written.
+            // Index i is the constant number. All texts are converted first; one that fails shows
+            // the error and nothing is written.
+            ushort[] uiaVals = new ushort[saCalibrationVals.Length];
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                    uiaVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));  
+                device.WriteCalibrationConst((ushort)i, uiaVals[i]);  
         }
 
         private void btnTabCalibrationWriteToEeprom_Click(object sender, RoutedEventArgs e)
