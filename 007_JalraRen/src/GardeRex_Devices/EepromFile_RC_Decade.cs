@@ -78,9 +78,14 @@ namespace GardeRex_Devices
                     do
                     {
                         sLine += swCsvFileRead.ReadLine();
-                        semicolonCounter += (ushort)sLine.Count(x => x == ';');
+                        semicolonCounter = (ushort)sLine.Count(x => x == ';');
                     }
-                    while (semicolonCounter < (saFileEepromLineValues.Length - 1));
+                    while (semicolonCounter < (saFileEepromLineValues.Length - 1) && !swCsvFileRead.EndOfStream);
+                    // The file ended before a whole row, e.g. no rows or a blank last line.
+                    if (semicolonCounter < (saFileEepromLineValues.Length - 1))
+                    {
+                        break;
+                    }
 
                     // The value is the text after the last semicolon. Example: "3;a;b;c;d;41;65"
                     // gives "65", but a row ending in ";" gives an empty value.
