@@ -626,6 +626,7 @@ namespace JalraRen.BPEU2510
                         if(!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             // Each packet is retried at most twice; the third failure (a send
                             // error, timeout or CRC fail) aborts the upload.
@@ -651,8 +652,8 @@ namespace JalraRen.BPEU2510
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index advances on any reply. A CRC failure moves it back for a
-                        // resend, and any other non-READY status is logged but still advances the
-                        // index.
+                        // resend, and any other non-READY status is logged and aborts the
+                        // upload.
                         uiPacketIdx++;
                         uiRepeatedPacketSum += uiRepeatPacketCnt;
                         uiRepeatPacketCnt = 0;
@@ -672,6 +673,7 @@ namespace JalraRen.BPEU2510
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
 
                         // Progress is linear from uiProgressVal to 100, for example base 20 with
@@ -1200,7 +1202,7 @@ namespace JalraRen.BPEU2510
                 if (SerialCom_BPEU2510.TxMsg_WriteBootloader(bDevAddr, uiBootControl, uiPacketNumber, baPacketData, true))
                 {
                     // The timeout starts only after a successful send; on failure eTxError is left
-                    // set, which none of the state machines handle, so they stay in that state.
+                    // set for the caller to clear.
                     BldTimeout(TMR_BLD_TIMEOUT_EN, uiBldTimeout);
                     return true;
                 }
