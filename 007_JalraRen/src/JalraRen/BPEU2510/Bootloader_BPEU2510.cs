@@ -630,6 +630,7 @@ System.Environment.NewLine + System.Environment.NewLine;
                             // A failed send counts toward the same limit of three attempts as a
                             // timeout.
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             if (uiRepeatPacketCnt > 2)
                             {
                                 return false;
@@ -666,9 +667,12 @@ System.Environment.NewLine + System.Environment.NewLine;
                     {
                         uiPacketIdx++;
                         // Retries of the packet just answered are added to the total logged at the
-                        // end, and then the per-packet counter restarts.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
+                        // end, and then the per-packet counter restarts, unless it is resent.
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
+                        }
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -691,6 +695,7 @@ System.Environment.NewLine + System.Environment.NewLine;
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // Maps the packet index onto the rest of the bar. With uiProgressVal 6 and
                         // 101 entries, index 50 gives 6 + 50 * 94 / 100 = 53, and index 100 gives
@@ -736,6 +741,15 @@ System.Environment.NewLine + System.Environment.NewLine;
 
 
                     }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted == true)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
 
@@ -746,6 +760,11 @@ System.Environment.NewLine + System.Environment.NewLine;
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;
