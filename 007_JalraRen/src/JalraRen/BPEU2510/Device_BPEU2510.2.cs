@@ -60,9 +60,10 @@ namespace JalraRen.BPEU2510
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            // This constructor builds a new control instead of keeping ucDev and never sets
-            // ucDeviceTCP, so methods that use ucDeviceTCP need the other constructor.
-            this.ucDevice = new ucDevice_BPEU2510();
+            // This constructor keeps ucDev, or builds a new control when none is passed, and sets
+            // the typed reference.
+            this.ucDevice = ucDev ?? new ucDevice_BPEU2510();
+            ucDeviceTCP = (ucDevice_BPEU2510)ucDevice;
         }
         public Device_BPEU2510(string sDeviceName, byte bDevId, byte bDeviceAddress)
         {
@@ -413,7 +414,7 @@ namespace JalraRen.BPEU2510
         public static Protocol_BPEU2510.RxMessage[]            saTxMessageBuf           = new Protocol_BPEU2510.RxMessage[DEV_RX_BUF_SIZE];
         //
         //Process serial port received messages (!Event)
-        public static sRxMsgEvent[]                      saDeviceRxMsgEventsBuf   = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[]                             saDeviceRxMsgEventsBuf   = new sRxMsgEvent[DEV_RX_BUF_SIZE];
         //           
         public byte                                      bDeviceRxMsgEventsBufTail = 0;
         public byte                                      bDeviceRxMsgEventsBufHead = 0;
@@ -1163,7 +1164,7 @@ namespace JalraRen.BPEU2510
                     uiVoltage = 0x400;
 
                 SerialCom_BPEU2510.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, this.bStandByEn,this.bClearErrorsAllConnectedPS,this.bEnable2ndCOM, true);
-            } while (uiRepeat == 1);
+            } while (--uiRepeat > 0);
         }
 
         /// <summary>
@@ -1182,7 +1183,7 @@ namespace JalraRen.BPEU2510
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
 
             // The byte index is wrapped by hand below. It must stay below DEV_RX_BUF_SIZE because
-            // it indexes the 20-slot static array.
+            // it indexes the 20-slot array.
             bDeviceRxMsgEventsBufHead++;
             if (bDeviceRxMsgEventsBufHead == DEV_RX_BUF_SIZE) bDeviceRxMsgEventsBufHead = 0;
         }
@@ -1242,7 +1243,7 @@ namespace JalraRen.BPEU2510
                                 // The physical value is the raw count divided by the channel's
                                 // uiUnit. For example, raw 1250 with uiUnit 100 gives 12.5.
                                 dTemp = (double)uiTemp / Protocol_BPEU2510.saChannels[(byte)Protocol_BPEU2510.eChannelIdx.eChannelVin].uiUnit;
-                                saMonitorReadBackValues[(byte)eReadbackValueIdx.eVin].dVal = uiTemp;
+                                saMonitorReadBackValues[(byte)eReadbackValueIdx.eVin].dVal = dTemp;
 
                                 DevReadBackData.uiVin = dTemp.ToString();
                                 if (bEnableLogToFile)
