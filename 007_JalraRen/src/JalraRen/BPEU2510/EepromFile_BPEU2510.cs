@@ -78,9 +78,12 @@ namespace JalraRen.BPEU2510
                     sRaw[i] = sRaw[i] + swCsvFileRead.ReadLine();
                     // ReadLine returns null at end of stream; concatenating null keeps the string,
                     // but the Count call then sees only what was gathered.
-                    sc += (ushort)(sRaw[i].Count(x => x == ';'));
+                    sc = (ushort)(sRaw[i].Count(x => x == ';'));
                 }
-                while (sc < (saFileEepromLineValues.Length - 1));
+                while (sc < (saFileEepromLineValues.Length - 1) && swCsvFileRead.EndOfStream == false);
+
+                // An incomplete row at end of stream is not stored.
+                if (sc < (saFileEepromLineValues.Length - 1)) break;
 
                 // Address is the first column and value the last; the columns between are ignored
                 // on reading.
