@@ -203,7 +203,7 @@ namespace JalraRen.BPEU2510
         // Writes the debug status word
         public static ushort[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, ushort uiData)
         {
-            byte[] baTxMessage = new byte[Protocol_BPEU2510.saChannels[(byte)Protocol_BPEU2510.Channel.DEBUG_STAT_WORD].bWriteArgsLengthInBytes];
+            byte[] baTxMessage = new byte[Protocol_BPEU2510.saChannels[(byte)Protocol_BPEU2510.Channel.DEBUG_STAT_WORD].bWriteArgsLengthInBytes + 2];
             byte[] TxBytes = new byte[0];
             baTxMessage[0] = Protocol_BPEU2510.saChannels[(byte)Protocol_BPEU2510.Channel.DEBUG_STAT_WORD].bChannel_code;
             baTxMessage[1] = 0x80;
