@@ -112,6 +112,7 @@ namespace JalraRen.BPEU2510
 
 
                     //set up tmrMsgRxTimeout
+                    tmrMsgRxTimeout.Tick -= new EventHandler(tmrMsgRxTimeout_Tick);
                     tmrMsgRxTimeout.Tick += new EventHandler(tmrMsgRxTimeout_Tick);
                     tmrMsgRxTimeout.Interval = new System.TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgRxTimeout.Start();
@@ -120,6 +121,7 @@ namespace JalraRen.BPEU2510
                     tmrMsgRxTimeout.IsEnabled = false;
 
                     // set up tmrMsgReplyTimeOut
+                    tmrMsgReplyTimeOut.Tick -= new EventHandler(tmrMsgReplyTimeOut_Tick);
                     tmrMsgReplyTimeOut.Tick += new EventHandler(tmrMsgReplyTimeOut_Tick);
                     tmrMsgReplyTimeOut.Interval = new System.TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgReplyTimeOut.Start();
@@ -528,6 +530,10 @@ namespace JalraRen.BPEU2510
         {
             // The bytes are copied, so the caller may reuse its array. The head moves only here
             // and the tail only in SendTxData.
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            {
+                return false;
+            }
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
