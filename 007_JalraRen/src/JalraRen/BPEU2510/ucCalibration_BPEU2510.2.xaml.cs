@@ -25,6 +25,8 @@ namespace JalraRen.BPEU2510
             // Two-point fit: gain is set-voltage span over measured span, inputs divided by 1000
             // first. Example: set 1000 and 5000, measured 1010 and 5030 gives gain 4/4.02 ≈ 0.995.
             // Equal measured values divide by zero, giving infinity or NaN, not an exception.
+            try
+            {
             double gain = (((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) 
                                             - (Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000)) /
                                             ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) 
@@ -39,6 +41,11 @@ namespace JalraRen.BPEU2510
             // stays signed here.
             tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + 
                                         (short)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -101,8 +108,18 @@ namespace JalraRen.BPEU2510
             // The signed offset goes through Int16 and is then reinterpreted as UInt16, so -5 is
             // sent as 65531. Constant 9 is the offset and 8 the gain; the saCalibrationVals slots
             // below use the same indexes.
-            ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            try
+            {
+                UInt16 offsetConst = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                UInt16 gainConst = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+                ucDevice.device.WriteCalibrationConst(9, offsetConst);
+                ucDevice.device.WriteCalibrationConst(8, gainConst);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
             MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -112,6 +129,8 @@ namespace JalraRen.BPEU2510
         {
             // Same fit as the Vout Set tab, but the numerator uses values read back from the unit.
             // Only the gain box is filled; the offset is computed but not shown.
+            try
+            {
             double gain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000
                 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
                 (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000
@@ -119,6 +138,11 @@ namespace JalraRen.BPEU2510
             double offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000)
                                         - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * gain;
             tbCalibVoutGain.Text = ((ushort)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
