@@ -28,15 +28,22 @@ namespace JalraRen.BPEU2510
             // With set values 1000 and 5000 and measured values 1010 and 5030, gain is
             // (5-1)/(5.03-1.01) ≈ 0.995. Equal measured values make the divisor zero, which gives
             // Infinity or NaN rather than an exception.
-            GainValue = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
-            // For the same numbers, the offset is 5.03 - 5 × 0.995 ≈ 0.055.
-            OffsetValue = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * GainValue;
-            // The gain is scaled by the default gain label and truncated, so a default of 10000
-            // gives 9950.
-            tbCalibVoutSetGain.Text = ((UInt16)(GainValue * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // The scaled offset is truncated to Int16 and added to the default, so the result can
-            // be negative.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(OffsetValue * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();      
+            try
+            {
+                GainValue = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
+                // For the same numbers, the offset is 5 - 5.03 × 0.995 ≈ -0.005.
+                OffsetValue = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * GainValue;
+                // The gain is scaled by the default gain label and truncated, so a default of 10000
+                // gives 9950.
+                tbCalibVoutSetGain.Text = ((UInt16)(GainValue * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // The scaled offset is truncated to Int16 and added to the default, so the result can
+                // be negative.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(OffsetValue * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();      
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -102,12 +109,21 @@ namespace JalraRen.BPEU2510
         {
             // A negative offset keeps its bit pattern through the unsigned cast, so -5 is sent as
             // 65531. Indices 9 and 8 must match the saCalibrationVals entries updated below.
-            ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
-            ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
-            ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
+            try
+            {
+                UInt16 uiOffset = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                UInt16 uiGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+                ucDevice.device.WriteCalibrationConst(9, uiOffset);
+                ucDevice.device.WriteCalibrationConst(8, uiGain);
+                ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
+                ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
 
-            MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
@@ -115,9 +131,16 @@ namespace JalraRen.BPEU2510
             Double GainValue;
             Double OffsetValue;
 
-            GainValue = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-            OffsetValue = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
-            tbCalibVoutGain.Text = ((UInt16)(GainValue * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            try
+            {
+                GainValue = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
+                OffsetValue = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
+                tbCalibVoutGain.Text = ((UInt16)(GainValue * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
