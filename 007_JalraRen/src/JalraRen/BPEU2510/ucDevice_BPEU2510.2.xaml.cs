@@ -26,6 +26,7 @@ namespace JalraRen.BPEU2510
     public ushort uiChart3AxisXRange = 0;
     public ucCalibration_BPEU2510 calib = null;
     public string[] sAxisXRangeInMinutes = { "1", "10", "30", "60" };
+    private static readonly byte[] baChartSeriesDevIdx = { 0, 1, 2, 3, 4, 5, 6, 7, 10, 11, 8, 9 };
     /// <summary>
     /// A status LED is a rectangle whose Fill is bound to one bit of a word in the read-back data.
     /// The fault and inverted flags choose among four bit-to-colour converters, and the bit index
@@ -210,6 +211,7 @@ namespace JalraRen.BPEU2510
       BitmapImage pictureSource = Device_Template.ReturnImage(JalraRen.Properties.Resources.dev_bpeu2509);
       this.imgTabInfoDeviceImage.Source = pictureSource;
       
+      if (this.cbTabMonitorReadInterval.Items.Count == 0)
       for (int i = 0; i < device.GetReadIntervals.Length; i++)
       {
         this.cbTabMonitorReadInterval.Items.Add(this.device.GetReadIntervals[i]);
@@ -218,6 +220,7 @@ namespace JalraRen.BPEU2510
         this.cbTabMonitorReadInterval.SelectedIndex = 0;
       }
 
+      if (this.cbTabDebugReadInterval.Items.Count == 0)
       for (int i = 0; i < device.GetReadIntervals.Length; i++)
       {
         this.cbTabDebugReadInterval.Items.Add(this.device.GetReadIntervals[i]);
@@ -316,8 +319,8 @@ namespace JalraRen.BPEU2510
       };
 
 
-      // The order of this array sets the order of the chart selection entries and the index handed
-      // to SetChartSeriesSource. Fan and joystick names come from device indices 10, 11, 8, 9, not
+      // The order of this array sets the order of the chart selection entries, and baChartSeriesDevIdx
+      // maps it to the index for SetChartSeriesSource. Fan and joystick names come from device indices 10, 11, 8, 9, not
       // in sequence, so each row is matched by its binding path rather than by position.
       saReadBackValues = new ReadBackValue[]
       {
@@ -397,10 +400,13 @@ namespace JalraRen.BPEU2510
       this.tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
       // The calibration panel gets this control so it can reach saCalibrationVals and the device.
       // It is placed in column 1, row 1 of the Calibration grid.
-      calib = new ucCalibration_BPEU2510(this);
-      Grid.SetColumn(calib, 1);
-      Grid.SetRow(calib, 1);
-      gTabCalibration.Children.Add(calib);
+      if (calib == null)
+      {
+        calib = new ucCalibration_BPEU2510(this);
+        Grid.SetColumn(calib, 1);
+        Grid.SetRow(calib, 1);
+        gTabCalibration.Children.Add(calib);
+      }
 
       // Pushes the interval chosen above to the device now that all combos are filled.
       device.UpdateReadInterval();
@@ -694,10 +700,22 @@ namespace JalraRen.BPEU2510
     {
       for (int i = 0; i < this.saCalibrationVals.Length;i++ )
       {
-        // Constants are written in index order. A value that does not parse as 0-65535 throws and
-        // stops the loop, and the earlier constants stay written.
-        device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(this.saCalibrationVals[i].tbValue.Text));
+        // Constants are written in index order. A value that does not parse as 0-65535 is reported
+        // and stops the loop, and the earlier constants stay written.
+        if (!WriteCalibrationConstFromText((ushort)i, this.saCalibrationVals[i].tbValue.Text)) break;
       }
+    }
+
+    private bool WriteCalibrationConstFromText(ushort uiIdx, string sText)
+    {
+      ushort uiVal;
+      if (!UInt16.TryParse(sText, out uiVal))
+      {
+        System.Windows.MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+        return false;
+      }
+      device.WriteCalibrationConst(uiIdx, uiVal);
+      return true;
     }
 
     private void btnTabCalibrationWriteToEeprom_Click(object sender, RoutedEventArgs e)
@@ -734,82 +752,82 @@ namespace JalraRen.BPEU2510
 
     private void btnTabCalibrationWriteCalibVal0_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(0, Convert.ToUInt16(this.tbTabCalibrationCalibVal0.Text));
+      WriteCalibrationConstFromText(0, this.tbTabCalibrationCalibVal0.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal1_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(1, Convert.ToUInt16(this.tbTabCalibrationCalibVal1.Text));
+      WriteCalibrationConstFromText(1, this.tbTabCalibrationCalibVal1.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal2_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(2, Convert.ToUInt16(this.tbTabCalibrationCalibVal2.Text));
+      WriteCalibrationConstFromText(2, this.tbTabCalibrationCalibVal2.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal3_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(3, Convert.ToUInt16(this.tbTabCalibrationCalibVal3.Text));
+      WriteCalibrationConstFromText(3, this.tbTabCalibrationCalibVal3.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal4_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(4, Convert.ToUInt16(this.tbTabCalibrationCalibVal4.Text));
+      WriteCalibrationConstFromText(4, this.tbTabCalibrationCalibVal4.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal5_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(5, Convert.ToUInt16(this.tbTabCalibrationCalibVal5.Text));
+      WriteCalibrationConstFromText(5, this.tbTabCalibrationCalibVal5.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal6_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(6, Convert.ToUInt16(this.tbTabCalibrationCalibVal6.Text));
+      WriteCalibrationConstFromText(6, this.tbTabCalibrationCalibVal6.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal7_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(7, Convert.ToUInt16(this.tbTabCalibrationCalibVal7.Text));
+      WriteCalibrationConstFromText(7, this.tbTabCalibrationCalibVal7.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal8_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(8, Convert.ToUInt16(this.tbTabCalibrationCalibVal8.Text));
+      WriteCalibrationConstFromText(8, this.tbTabCalibrationCalibVal8.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal9_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(9, Convert.ToUInt16(this.tbTabCalibrationCalibVal9.Text));
+      WriteCalibrationConstFromText(9, this.tbTabCalibrationCalibVal9.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal10_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(10, Convert.ToUInt16(this.tbTabCalibrationCalibVal10.Text));
+      WriteCalibrationConstFromText(10, this.tbTabCalibrationCalibVal10.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal11_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(11, Convert.ToUInt16(this.tbTabCalibrationCalibVal11.Text));
+      WriteCalibrationConstFromText(11, this.tbTabCalibrationCalibVal11.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal12_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(12, Convert.ToUInt16(this.tbTabCalibrationCalibVal12.Text));
+      WriteCalibrationConstFromText(12, this.tbTabCalibrationCalibVal12.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal13_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(13, Convert.ToUInt16(this.tbTabCalibrationCalibVal13.Text));
+      WriteCalibrationConstFromText(13, this.tbTabCalibrationCalibVal13.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal14_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(14, Convert.ToUInt16(this.tbTabCalibrationCalibVal14.Text));
+      WriteCalibrationConstFromText(14, this.tbTabCalibrationCalibVal14.Text);
     }
 
     private void btnTabCalibrationWriteCalibVal15_Click(object sender, RoutedEventArgs e)
     {
-      device.WriteCalibrationConst(15, Convert.ToUInt16(this.tbTabCalibrationCalibVal15.Text));
+      WriteCalibrationConstFromText(15, this.tbTabCalibrationCalibVal15.Text);
     }
 
     private void btnTabEepromClear_Click(object sender, RoutedEventArgs e)
@@ -1324,11 +1342,11 @@ namespace JalraRen.BPEU2510
 
     private void cbTabMonitorChart1Selection_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-      // Combo index 0 is "Off", so the series source index is SelectedIndex - 1. This is the
-      // position in saReadBackValues, not in device.saMonitorReadBackValues.
+      // Combo index 0 is "Off", so SelectedIndex - 1 is the position in saReadBackValues, and
+      // baChartSeriesDevIdx maps it to the index in device.saMonitorReadBackValues.
       if (this.cbTabMonitorChart1Selection.SelectedIndex > 0) //index 0 is "Off"
       {
-        device.SetChartSeriesSource(1, (byte)(this.cbTabMonitorChart1Selection.SelectedIndex - 1), true);
+        device.SetChartSeriesSource(1, baChartSeriesDevIdx[this.cbTabMonitorChart1Selection.SelectedIndex - 1], true);
         // A new source restarts the window at 0..range, and Y returns to 10 so that
         // UpdateChart1Axis can grow it from the new data.
         this.axisTabMonitorChart1AxisX.Minimum = 0;
@@ -1350,7 +1368,7 @@ namespace JalraRen.BPEU2510
     {
       if (this.cbTabMonitorChart2Selection.SelectedIndex > 0) //index 0 is "Off"
       {
-        device.SetChartSeriesSource(2, (short)(this.cbTabMonitorChart2Selection.SelectedIndex - 1), true);
+        device.SetChartSeriesSource(2, (short)baChartSeriesDevIdx[this.cbTabMonitorChart2Selection.SelectedIndex - 1], true);
         this.axisTabMonitorChart2AxisX.Minimum = 0;
         this.axisTabMonitorChart2AxisX.Maximum = (double)this.uiChart2AxisXRange;
         this.axisTabMonitorChart2AxisY.Title = this.saReadBackValues[(byte)(this.cbTabMonitorChart2Selection.SelectedIndex - 1)].sLabel;
@@ -1368,7 +1386,7 @@ namespace JalraRen.BPEU2510
     {
       if (this.cbTabMonitorChart3Selection.SelectedIndex > 0) //index 0 is "Off"
       {
-        device.SetChartSeriesSource(3, (short)(this.cbTabMonitorChart3Selection.SelectedIndex - 1), true);
+        device.SetChartSeriesSource(3, (short)baChartSeriesDevIdx[this.cbTabMonitorChart3Selection.SelectedIndex - 1], true);
         this.axisTabMonitorChart3AxisX.Minimum = 0;
         this.axisTabMonitorChart3AxisX.Maximum = (double)this.uiChart3AxisXRange;
         this.axisTabMonitorChart3AxisY.Title = this.saReadBackValues[(byte)(this.cbTabMonitorChart3Selection.SelectedIndex - 1)].sLabel;
