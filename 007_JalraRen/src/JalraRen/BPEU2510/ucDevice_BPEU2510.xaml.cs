@@ -285,8 +285,8 @@ namespace JalraRen.BPEU2510
 
         /// <summary>
         /// Loaded can fire again each time the control re-enters the visual tree. The Count checks
-        /// on the chart lists keep them from being filled twice. Steps without such a check run
-        /// again.
+        /// on the lists and the null check on calib keep them from being filled or added twice.
+        /// Steps without such a check run again.
         /// </summary>
         private void ucDeviceControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -295,6 +295,7 @@ namespace JalraRen.BPEU2510
 
             imgTabInfoDeviceImage.Source = bmp;
 
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabMonitorReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -305,6 +306,7 @@ namespace JalraRen.BPEU2510
                 cbTabMonitorReadInterval.SelectedIndex = 0;
             }
             // Dodat u debug tab read interval
+            if (cbTabDebugReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabDebugReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -499,11 +501,14 @@ namespace JalraRen.BPEU2510
 
             // The calibration control sits in column 1, row 1 of gTabCalibration. That puts it to
             // the right of the 400-wide button canvas and below the 40-high first row.
-            calib = new ucCalibration_BPEU2510(this);
-            Grid.SetColumn(calib, 1);
-            Grid.SetRow(calib, 1);
+            if (calib == null)
+            {
+                calib = new ucCalibration_BPEU2510(this);
+                Grid.SetColumn(calib, 1);
+                Grid.SetRow(calib, 1);
 
-            gTabCalibration.Children.Add(calib);
+                gTabCalibration.Children.Add(calib);
+            }
 
             device.UpdateReadInterval();
 
@@ -838,11 +843,20 @@ namespace JalraRen.BPEU2510
         }
 
         /// <summary>
-        /// Constants are sent one by one in index order. Each text must parse as 0..65535, and a
-        /// text that fails throws after the lower indices have already been written.
+        /// Constants are sent one by one in index order. Each text must parse as 0..65535; if any
+        /// text fails, a message is shown and nothing is written.
         /// </summary>
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            for (int i = 0; i < saCalibrationVals.Length; i++)
+            {
+                ushort uiVal;
+                if (UInt16.TryParse(saCalibrationVals[i].tbValue.Text, out uiVal) == false)
+                {
+                    MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    return;
+                }
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
                 device.WriteCalibrationConst(((ushort)i), Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
@@ -878,6 +892,17 @@ namespace JalraRen.BPEU2510
             
         }
 
+        private void WriteCalibVal(ushort uiIdx, string sText)
+        {
+            ushort uiVal;
+            if (UInt16.TryParse(sText, out uiVal) == false)
+            {
+                MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
+            }
+            device.WriteCalibrationConst(uiIdx, uiVal);
+        }
+
         private void tbTabCalibrationCalibVal0_TextChanged(object sender, TextChangedEventArgs e)
         {
 
@@ -889,82 +914,82 @@ namespace JalraRen.BPEU2510
         /// </summary>
         private void btnTabCalibrationWriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationCalibVal0.Text));
+            WriteCalibVal(0, tbTabCalibrationCalibVal0.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationCalibVal1.Text));
+            WriteCalibVal(1, tbTabCalibrationCalibVal1.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationCalibVal2.Text));
+            WriteCalibVal(2, tbTabCalibrationCalibVal2.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationCalibVal3.Text));
+            WriteCalibVal(3, tbTabCalibrationCalibVal3.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationCalibVal4.Text));
+            WriteCalibVal(4, tbTabCalibrationCalibVal4.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationCalibVal5.Text));
+            WriteCalibVal(5, tbTabCalibrationCalibVal5.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationCalibVal6.Text));
+            WriteCalibVal(6, tbTabCalibrationCalibVal6.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationCalibVal7.Text));
+            WriteCalibVal(7, tbTabCalibrationCalibVal7.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationCalibVal8.Text));
+            WriteCalibVal(8, tbTabCalibrationCalibVal8.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationCalibVal9.Text));
+            WriteCalibVal(9, tbTabCalibrationCalibVal9.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationCalibVal10.Text));
+            WriteCalibVal(10, tbTabCalibrationCalibVal10.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationCalibVal11.Text));
+            WriteCalibVal(11, tbTabCalibrationCalibVal11.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationCalibVal12.Text));
+            WriteCalibVal(12, tbTabCalibrationCalibVal12.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationCalibVal13.Text));
+            WriteCalibVal(13, tbTabCalibrationCalibVal13.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationCalibVal14.Text));
+            WriteCalibVal(14, tbTabCalibrationCalibVal14.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationCalibVal15.Text));
+            WriteCalibVal(15, tbTabCalibrationCalibVal15.Text);
         }
 
         private void btnTabEepromClear_Click(object sender, RoutedEventArgs e)
@@ -1269,7 +1294,7 @@ namespace JalraRen.BPEU2510
             try
             {
                 bool isEnabled;
-                if (device.EnableOutput(Convert.ToUInt16(tbTabMonitorPwmDuty.Text), (bool)cbTabmonitorReversePolarity.IsChecked, out isEnabled) == false)
+                if (device.EnableOutput(Convert.ToUInt16(tbTabDebugPwmDuty.Text), (bool)cbTabDebugReversePolarity.IsChecked, out isEnabled) == false)
                 {
                     MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
@@ -1277,9 +1302,9 @@ namespace JalraRen.BPEU2510
                 else
                 {
                     if (isEnabled)
-                        btnTabMonitorEnable.Content = "Disable Out";
+                        btnTabDebugEnable.Content = "Disable Out";
                     else
-                        btnTabMonitorEnable.Content = "Enable Out";
+                        btnTabDebugEnable.Content = "Enable Out";
                 }
             }
             catch
