@@ -270,8 +270,8 @@ namespace JalraRen
             addr_b= StartAddress;
 
             // Word images start with an explicit upper address record, whatever the start address.
-            // Byte images have none, so only the low 16 bits of StartAddress end up in the file.
-            if (hex32bit)
+            // Byte images get one only when the start address does not fit in 16 bits.
+            if (hex32bit || StartAddress > 0xffff)
             {
                 file_line.Byte_cnt = 2;
                 file_line.Record_type = 4;//zapisanie adresy typu record* vzdy
@@ -292,7 +292,7 @@ namespace JalraRen
                 // Upper address records are written only when the low 16 bits wrap to zero.
                 // Because the first record was already written above, a start address whose low
                 // half is zero writes that record twice.
-                if (hex32bit && ((UInt16)(addr_b & (UInt64)0x00000000000000ffff) == 0))
+                if ((hex32bit || addr_b > 0xffff) && ((UInt16)(addr_b & (UInt64)0x00000000000000ffff) == 0))
                 {
                     file_line.Byte_cnt = 2;
                     file_line.Record_type = 4;
@@ -306,14 +306,13 @@ namespace JalraRen
                 
                 suma = 0;
                 file_line.Address = Convert.ToUInt16(addr_b & (UInt64)0xffff);
-                // A line holds 16 data bytes in byte mode and 32 in word mode. binarydata's length
-                // must be a multiple of this, or indexing runs past the end or i never equals the
-                // length.
-                file_line.Byte_cnt = Convert.ToByte(16 + Convert.ToByte(hex32bit) * 16); //nacitavanie datovych bajtov - moze byt 8/16 bit v zavislosti od param hex32bit
+                // A line holds 16 data bytes in byte mode and 32 in word mode; the last line holds
+                // whatever bytes remain.
+                file_line.Byte_cnt = Convert.ToByte(Math.Min(16ul + Convert.ToByte(hex32bit) * 16ul, (UInt64)binarydata.Length - i)); //nacitavanie datovych bajtov - moze byt 8/16 bit v zavislosti od param hex32bit
                 file_line.Record_type = 0;
                 for (int j1 = 0; j1 < file_line.Byte_cnt; j1++)
                 {
-                    suma += binarydata[j1 + file_line.Byte_cnt * k];
+                    suma += binarydata[j1 + (16 + Convert.ToByte(hex32bit) * 16) * k];
                     i++;
                 }
                 k++;
@@ -323,7 +322,7 @@ namespace JalraRen
                 {
                     for (int j1 = 0; j1 < file_line.Byte_cnt; j1++)
                     {
-                        file_line.Data[j1] = binarydata[j1 + file_line.Byte_cnt * (k - 1)];
+                        file_line.Data[j1] = binarydata[j1 + (16 + Convert.ToByte(hex32bit) * 16) * (k - 1)];
                     }
                     file_line.CRC = CalcLineCRC(file_line.Line_bytes, (byte)(file_line.Line_bytes.Length - 1));
                     sw.WriteLine(file_line.Line);
@@ -356,13 +355,12 @@ namespace JalraRen
         {
             char[][] baHexFile;
             byte[][] baTest;
-            UInt16 Length = 0;
+            int Length = 0;
             string sLine;
             UInt32 iCnt = 0;
 
-            // The length is cast to UInt16, so a file with more than 65535 lines wraps the count
-            // and the array is sized too small.
-            Length = (UInt16)System.IO.File.ReadAllLines(filename).Length;
+            // The arrays are sized from the number of lines in the file.
+            Length = System.IO.File.ReadAllLines(filename).Length;
             if (Length > 0)
             {
                 baHexFile = new char[Length][];
@@ -377,6 +375,7 @@ namespace JalraRen
                     iCnt++;
                 }
 
+                sr.Close();
                 baHexFileTxt = baTest;
                 return true;
             }
@@ -412,9 +411,9 @@ namespace JalraRen
             byte[] SendData = new byte[uiLength];
             if (ulAddress >= StartAddress)
             {
-                // The byte offset into the image is always the address difference times two, in
-                // both modes. The copy throws if the range runs past the image.
-                Array.Copy(baBinaryData, (ulAddress - (UInt32)StartAddress)*2, SendData, 0, uiLength);
+                // The byte offset into the image is the address difference, times two in word
+                // mode. The copy throws if the range runs past the image.
+                Array.Copy(baBinaryData, (ulAddress - (UInt32)StartAddress) * (bHex32bit ? 2u : 1u), SendData, 0, uiLength);
             }
             else
             {
