@@ -242,15 +242,18 @@ namespace JalraRen
 
             if (!LockBuff)
             {
+                if (bRxFifoTail == (bRxFifo.Length - 2)) bRxFifoTail = 0;
                 if (bRxFifoTail != bRxFifoHead)
                 {
                     // Both bytes must already be in the ring. Otherwise nothing is consumed and
                     // false is returned.
-                    if ((byte)(bRxFifoHead - bRxFifoTail) >= 2)
+                    if ((bRxFifoHead - bRxFifoTail + (bRxFifo.Length - 2)) % (bRxFifo.Length - 2) >= 2)
                     {
                         // Bytes arrive low byte first.
                         rxbyte_LSB = bRxFifo[bRxFifoTail];
                         bRxFifoTail++;
+                        if (bRxFifoTail == (bRxFifo.Length - 2))
+                            bRxFifoTail = 0;
                         rxbyte_MSB = bRxFifo[bRxFifoTail];
                         bRxFifoTail++;
 
@@ -278,14 +281,14 @@ namespace JalraRen
                 try
                 {
 
-                    // Up to three tries. A retry only happens if copying the reply throws, for
-                    // example when rxData is shorter than rx_length.
+                    // Up to three tries. A retry happens when the reply stays short or copying it
+                    // throws, for example when rxData is shorter than rx_length.
                     for (int i = 0; i < 3; i++)
                     {
-                        // This clears only the driver buffers. Bytes already in the ring stay
-                        // there and are read as part of the reply.
+                        // The driver buffers and the ring are cleared, so only the reply is read.
                         comPort.DiscardOutBuffer();
                         comPort.DiscardInBuffer();
+                        InitFifo();
                         MessageReceived = false;
 
                         try
@@ -302,14 +305,18 @@ namespace JalraRen
 
                         try
                         {
-                            // GetFifoByte does not wait for data, so any byte not yet in the ring
-                            // is stored as 0.
-                            for(int x=0; x<rx_length; x++)
+                            // Each byte is waited for up to ReadTimeout; a reply that stays short
+                            // is sent again.
+                            bool complete = true;
+                            for(int x=0; x<rx_length && complete; x++)
                             {
-                                GetFifoByte(out bVal);
+                                long deadline = System.Environment.TickCount64 + comPort.ReadTimeout;
+                                while (!(complete = GetFifoByte(out bVal)) && System.Environment.TickCount64 < deadline)
+                                    System.Threading.Thread.Sleep(1);
                                 rxData[x] = bVal;
                             }
-                            return true;
+                            if (complete)
+                                return true;
                         }
                         catch
                         {
@@ -335,8 +342,8 @@ namespace JalraRen
                 }
                 catch
                 {
+                    return false;
                 }
-                // Returns true whenever the port was open, even if the write threw.
                 return true;
             }
             return false;
