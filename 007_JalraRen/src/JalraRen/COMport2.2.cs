@@ -191,12 +191,14 @@ namespace JalraRen
         {
             if (!LockBuff)
             {
-                if (bRxFifoTail == 255)
+                if (bRxFifoTail == bRxFifo.Length - 2)
                     bRxFifoTail = 0;
                 rxbyte = bRxFifo[bRxFifoTail];
                 if (bRxFifoTail != bRxFifoHead)
                 {
                     bRxFifoTail++;
+                    if (bRxFifoTail == bRxFifo.Length - 2)
+                        bRxFifoTail = 0;
                     return true;
                 }
                 else
@@ -214,10 +216,12 @@ namespace JalraRen
             {
                 if (bRxFifoTail != (byte)bRxFifoHead)
                 {
-                    if ((byte)(bRxFifoHead - bRxFifoTail) >= 2)
+                    if ((bRxFifoHead - bRxFifoTail + (bRxFifo.Length - 2)) % (bRxFifo.Length - 2) >= 2)
                     {
                         rxbyte_LSB = bRxFifo[bRxFifoTail];
                         bRxFifoTail++;
+                        if (bRxFifoTail == bRxFifo.Length - 2)
+                            bRxFifoTail = 0;
                         rxbyte_MSB = bRxFifo[bRxFifoTail];
                         bRxFifoTail++;
                         if (bRxFifoTail == bRxFifo.Length - 2)
