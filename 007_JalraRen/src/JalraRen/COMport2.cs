@@ -1,4 +1,6 @@
+using System;
 using System.IO.Ports;
+using System.Threading;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Xml.Serialization;
@@ -185,12 +187,21 @@ public static class COMport2
     {
         if (!_lockBuff)
         {
+            if (bRxFifoTail == (bRxFifo.Length - 2))
+            {
+                bRxFifoTail = 0;
+            }
+
             if (bRxFifoTail != bRxFifoHead)
             {
-                if ((byte) (bRxFifoHead - bRxFifoTail) >= 2)
+                if ((bRxFifoHead - bRxFifoTail + (bRxFifo.Length - 2)) % (bRxFifo.Length - 2) >= 2)
                 {
                     rxbyte_LSB = bRxFifo[bRxFifoTail];
                     bRxFifoTail += 1;
+                    if (bRxFifoTail == (bRxFifo.Length - 2))
+                    {
+                        bRxFifoTail = 0;
+                    }
 
                     rxbyte_MSB = bRxFifo[bRxFifoTail];
                     bRxFifoTail += 1;
@@ -223,6 +234,7 @@ public static class COMport2
                 {
                     COMport.DiscardOutBuffer();
                     COMport.DiscardInBuffer();
+                    InitFifo();
                     MessageReceived = false;
 
                     try
@@ -240,12 +252,16 @@ public static class COMport2
                     try
                     {
                         byte rxData_temp;
-                        for (int j = 0; j < rx_length; j++)
+                        bool complete = true;
+                        for (int j = 0; j < rx_length && complete; j++)
                         {
-                            GetFifoByte(out rxData_temp);
+                            long deadline = Environment.TickCount64 + COMport.ReadTimeout;
+                            while (!(complete = GetFifoByte(out rxData_temp)) && Environment.TickCount64 < deadline)
+                                Thread.Sleep(1);
                             rxData[j] = rxData_temp;
                         }
-                        return true;
+                        if (complete)
+                            return true;
                     }
                     catch
                     {
@@ -270,6 +286,7 @@ public static class COMport2
             }
             catch
             {
+                return false;
             }
 
             return true;
