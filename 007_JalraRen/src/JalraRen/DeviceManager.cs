@@ -120,7 +120,8 @@ namespace JalraRen
                     if (DevList[i] is Device_RC_Decade)
                     {
                         result = new GardeRex_Devices.RC_Decade.Protocol_RC_Decade.RxMessage_RC_Decade();
-                        SerialCom.RxMessageBuf.TryDequeue(out result);
+                        if (!SerialCom.RxMessageBuf.TryDequeue(out result))
+                            break;
                         buffer = result.baRxMessageData;
                         sender = 1;
                         // The message is delivered regardless of its receiver address.
