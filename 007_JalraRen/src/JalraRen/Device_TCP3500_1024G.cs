@@ -98,15 +98,14 @@ namespace JalraRen
             public const UInt16 DEV_EEPROM_PAGE_LENGTH_IN_BYTES = 32;
 
             /// <summary>
-            /// Static, so this buffer is shared by every instance of the device class rather than
-            /// held per unit.
+            /// Held per unit, so each instance of the device class has its own buffer.
             /// </summary>
-            public static Protocol_TCP3500_1024G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_1024G.RxMessage[DEV_TX_BUF_SIZE];
+            public Protocol_TCP3500_1024G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_1024G.RxMessage[DEV_TX_BUF_SIZE];
             /// <summary>
-            /// Static ring buffer of received events, shared by all instances, while each instance
-            /// keeps its own head and tail indexes below.
+            /// Per-instance ring buffer of received events, used with this instance's own head and
+            /// tail indexes below.
             /// </summary>
-            public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+            public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
             public LogFile_TCP3500_1024G LogToFile = new LogFile_TCP3500_1024G();
             public EepromFile_TCP3500_1024G EepromFile = new EepromFile_TCP3500_1024G();
