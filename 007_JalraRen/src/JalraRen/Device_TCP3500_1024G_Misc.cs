@@ -12,14 +12,15 @@ namespace JalraRen
         public partial class Device_TCP3500_1024G : Device_Template
         {
             /// <summary>
-            /// This overload does not link ucDeviceTCP, so the methods that use ucDeviceTCP need
-            /// the other constructor.
+            /// This overload links the passed view as ucDeviceTCP; a new view is made only when none
+            /// is passed.
             /// </summary>
             public Device_TCP3500_1024G(ucDevice_TCP3500_1024G ucDev, byte bDeviceAddress)
             {
                 bDevAddr = bDeviceAddress;
                 DeviceInitialize();
-                ucDevice = new ucDevice_TCP3500_1024G();
+                ucDeviceTCP = ucDev ?? new ucDevice_TCP3500_1024G();
+                ucDevice = ucDeviceTCP;
             }
 
             /// <summary>
