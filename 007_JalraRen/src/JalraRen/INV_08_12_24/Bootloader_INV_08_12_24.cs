@@ -593,8 +593,9 @@ namespace JalraRen.INV_08_12_24
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // Three failed sends of the same packet in a row end the upload. The
-                            // count is reset when a reply is received.
+                            // count is reset when a ready reply is received.
                             if (uiRepeatPacketCnt > 2)
                             {
                                 return false;
@@ -620,12 +621,12 @@ namespace JalraRen.INV_08_12_24
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         uiPacketIdx++;
-                        // The retry count is added to the total and cleared before the status is
-                        // examined, so the CRC-fail branch below counts again from one.
-                        uiRepeatedPacketSum = (ushort)(uiRepeatedPacketSum + uiRepeatPacketCnt);
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            // The retry count is added to the total and cleared only on a ready
+                            // reply, so CRC fails of the same packet add up to the limit below.
+                            uiRepeatedPacketSum = (ushort)(uiRepeatedPacketSum + uiRepeatPacketCnt);
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -641,9 +642,9 @@ namespace JalraRen.INV_08_12_24
                         }
                         else
                         {
-                            // Any other status still leaves the index advanced, so this packet is
-                            // not resent.
+                            // Any other status, such as a write or erase failure, ends the upload.
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // Spreads the written packets over the rest of the bar. With a base of 6
                         // and 501 rows, index 250 gives 6 + 250 * 94 / 500 = 53. The product is
@@ -673,7 +674,7 @@ namespace JalraRen.INV_08_12_24
                     break;
                 case eStateUpload.eStateJumpToApp:
                     // Runs on every tick in this state, so each pass blocks the dispatcher thread
-                    // for 100 ms.
+                    // for 100 ms. A timeout or a non-ready reply ends the upload.
                     Thread.Sleep(100);
                     if (eReplyStatus == eBldMsgStatus.eNoReply)
                     {
@@ -681,6 +682,15 @@ namespace JalraRen.INV_08_12_24
 
                         if (!JumpToApp())
                         {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
@@ -694,6 +704,11 @@ namespace JalraRen.INV_08_12_24
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;
