@@ -15,7 +15,8 @@ namespace JalraRen.INV_08_12_24
         {
             bDevAddr = bDeviceAddress;            
             DeviceInitialize();        
-            ucDevice = new ucDevice_INV_08_12_24();
+            ucDevice = ucDev;
+            ucDeviceINV = ucDev;
         }
 
         public Device_INV_08_12_24(string sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -464,7 +465,7 @@ namespace JalraRen.INV_08_12_24
         public string ReadVout()
         {
             Thread.Sleep(200);
-            return DevReadBackData.uiVin;
+            return DevReadBackData.uiVout;
         }
         /// <summary>
         /// Column 0 holds the timestamp and columns 1..12 hold the monitored values in
@@ -1023,7 +1024,7 @@ namespace JalraRen.INV_08_12_24
                                 case 2:
                                     uiRead = SerialCom_INV_08_12_24.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLen);
                                     dVal = (double)uiRead / (double)Protocol_INV_08_12_24.saChannels[(int)SerialCom_INV_08_12_24.eChannelId.eReadbackValVinCh2].uiUnit;
-                                    saMonitorReadBackValues[(int)eReadbackValueIdx.eVin].dVal = uiRead;//
+                                    saMonitorReadBackValues[(int)eReadbackValueIdx.eVin].dVal = dVal;//
                                     DevReadBackData.uiVin = dVal.ToString();
                                     //
                                     if (bEnableLogToFile == true)
