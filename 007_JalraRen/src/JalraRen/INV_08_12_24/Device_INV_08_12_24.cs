@@ -375,12 +375,12 @@ namespace JalraRen.INV_08_12_24
         };
         public Device_INV_08_12_24(ucDevice_INV_08_12_24 ucDev, byte bDeviceAddress)
         {
-            // This overload creates a blank control, leaves ucDeviceINV unset, sets no protocol
-            // and subscribes to no messages. Members that use ucDeviceINV rely on the overload
-            // below.
+            // This overload uses the passed control, sets no protocol and subscribes to no
+            // messages.
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_INV_08_12_24();
+            ucDevice = ucDev;
+            ucDeviceINV = ucDev;
         }
 
         public Device_INV_08_12_24(string sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -805,7 +805,7 @@ namespace JalraRen.INV_08_12_24
         public string ReadVout()
         {
             Thread.Sleep(200);
-            return DevReadBackData.uiVin;
+            return DevReadBackData.uiVout;
         }
 
 
@@ -1001,10 +1001,10 @@ namespace JalraRen.INV_08_12_24
 
         public ushort GetCunederVoltageConverted()
         {
-            // Converts volts to tenths of a volt. The cast truncates toward zero, so a value that
-            // ends slightly under a tenth boundary after repeated 0.1 steps loses one count. For
-            // example, 11.4999999 gives 114, not 115.
-            return (ushort)(DevReadBackData.CunderVoltage / 0.1);
+            // Converts volts to tenths of a volt. The value is rounded to the nearest count, so a
+            // value that ends slightly under a tenth boundary after repeated 0.1 steps keeps its
+            // count. For example, 11.4999999 gives 115.
+            return (ushort)Math.Round(DevReadBackData.CunderVoltage / 0.1);
         }
 
 
@@ -1511,7 +1511,7 @@ namespace JalraRen.INV_08_12_24
 
                                     uiData = SerialCom_INV_08_12_24.RxMsg_SendChannelValue(rxMessage.baRxMessageData, out byte bDataType);
                                     dData = (double)uiData / (double)Protocol_INV_08_12_24.saChannels[(int)eRxChannelIndexes.eChI_VinL2_ReadBackVal].uiUnit;
-                                    saMonitorReadBackValues[(int)eReadbackValueIdx.eVin].dVal = uiData;
+                                    saMonitorReadBackValues[(int)eReadbackValueIdx.eVin].dVal = dData;
                                     DevReadBackData.uiVin = dData.ToString();
 
                                     if (bEnableLogToFile)
