@@ -88,12 +88,13 @@ namespace JalraRen.INV_08_12_24
                 do
                 {
                     strTestLine += swCsvFileRead.ReadLine();
-                    semicolonCount += (ushort)(strTestLine.Count(x => x == ';'));
+                    semicolonCount = (ushort)(strTestLine.Count(x => x == ';'));
                 }
-                while (semicolonCount < saFileEepromLineValues.Length -1);
+                while (semicolonCount < saFileEepromLineValues.Length -1 && swCsvFileRead.EndOfStream == false);
 
                 // Example: for "5;x;y;z;a;b;42" the address is "5" and the value is "42".
-                saAddress[i] = strTestLine.Substring(0, strTestLine.IndexOf(";"));
+                int iFirstSep = strTestLine.IndexOf(";");
+                saAddress[i] = iFirstSep < 0 ? strTestLine : strTestLine.Substring(0, iFirstSep);
                 saValue[i] = strTestLine.Substring((strTestLine.LastIndexOf(";") + 1), (strTestLine.Length - strTestLine.LastIndexOf(";") - 1));
                 // Counts the row just read, so a row that ends the loop below is still included in
                 // the count.
