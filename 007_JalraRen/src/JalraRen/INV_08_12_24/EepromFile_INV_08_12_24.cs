@@ -81,10 +81,21 @@ namespace JalraRen.INV_08_12_24
                 // without separators until at least six semicolons (Length - 1) have been seen.
                 do
                 {
-                    sInputFileData += swCsvFileRead.ReadLine(); //read single line with all delimiters
-                    CommaCount += (UInt16)sInputFileData.Count(x => x == ';');
+                    string sLine = swCsvFileRead.ReadLine(); //read single line with all delimiters
+                    if (sLine == null)
+                    {
+                        break;
+                    }
+                    sInputFileData += sLine;
+                    CommaCount += (UInt16)sLine.Count(x => x == ';');
                 }
                 while (CommaCount < (saFileEepromLineValues.Length - 1));
+
+                if (CommaCount < (saFileEepromLineValues.Length - 1))
+                {
+                    // End of file reached before the row was complete; stop reading log file
+                    break;
+                }
 
                 saAddress[uiLineCount] = sInputFileData.Substring(0, sInputFileData.IndexOf(";"));
                 // The value is the text after the last semicolon, e.g. "3;a;b;c;d;0A;10" gives
