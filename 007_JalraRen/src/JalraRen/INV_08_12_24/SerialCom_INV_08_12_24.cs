@@ -19,6 +19,7 @@ namespace JalraRen.INV_08_12_24
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxBufLock = new object();
 
         public static Protocol_INV_08_12_24.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_INV_08_12_24.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -87,6 +88,7 @@ namespace JalraRen.INV_08_12_24
                 {
                     if (bTxMessageBufHead != bTxMessageBufTail)
                     {
+                        byte bSentTail = bTxMessageBufTail;
                         if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
                         {
                             // The timer is armed before the write, so a fast reply arriving before
@@ -105,10 +107,16 @@ namespace JalraRen.INV_08_12_24
                             saTxMessageBuf[bTxMessageBufTail].baTxMessage);
 
                         //**********************************************//
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        lock (oTxBufLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail++;
+                                if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                                {
+                                    bTxMessageBufTail = 0;
+                                }
+                            }
                         }
                         COMport.ComBinding.bComActivity = !COMport.ComBinding.bComActivity;
                     }
@@ -209,6 +217,8 @@ namespace JalraRen.INV_08_12_24
             {
                 if (!bReadThreadEnable && !bWriteThreadEnable)
                 {
+                    tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);
+                    tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     readThread = new Thread(new ThreadStart(ReadRxData));
                     writeThread = new Thread(new ThreadStart(SendTxData));
                     bReadThreadEnable = true;
@@ -222,14 +232,12 @@ namespace JalraRen.INV_08_12_24
                     bSerialComEnabled = true;
 
                     tmrMsgRxTimeout.Tick += tmrMsgRxTimeout_Tick;
-                    tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     // The timer is started and then disabled, so it is configured but idle until a
                     // timeout call enables it.
                     tmrMsgRxTimeout.Start();
                     tmrMsgRxTimeout.IsEnabled = false;
 
                     tmrMsgReplyTimeOut.Tick += tmrMsgReplyTimeOut_Tick;
-                    tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgReplyTimeOut.Start();
                     tmrMsgReplyTimeOut.IsEnabled = false;
 
@@ -664,7 +672,10 @@ namespace JalraRen.INV_08_12_24
         {
             // Drops every queued message not yet written. A request already sent still waits for
             // its reply or timeout.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxBufLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
 
