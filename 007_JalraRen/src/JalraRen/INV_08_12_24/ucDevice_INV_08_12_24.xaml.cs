@@ -562,7 +562,11 @@ namespace JalraRen.INV_08_12_24
         {
             // The IDs and revisions are read before the file is chosen. testProductIDBeforeUpload
             // and testHWRevBeforeUpload then compare the file against fresh values.
-            device.SetAddressForGUI(Convert.ToByte(tbtabInfoAddr.Text));
+            byte bAddr;
+            if (byte.TryParse(tbtabInfoAddr.Text, out bAddr))
+            {
+                device.SetAddressForGUI(bAddr);
+            }
             device.ClearAllPsuData();
             device.ReadProductID();
             device.ReadFWrevision();
@@ -577,6 +581,7 @@ namespace JalraRen.INV_08_12_24
             bool? result = openFileDlg.ShowDialog();
             tbTabUploadStatusLog.AppendText("Opening file...");
             string fileLog = "";
+            bool bFileLoaded = false;
             device.bBroadCastEnabled = false;
 
             if (result == true)
@@ -592,6 +597,7 @@ namespace JalraRen.INV_08_12_24
                     tbTabUploadStatusLog.AppendText("Reading and parsing binary file...");
                     if (device.Bootloader.OpenHexFile(openFileDlg.FileName, out fileLog))
                     {
+                        bFileLoaded = true;
                         tbTabUploadBrowse.Text = openFileDlg.FileName;
 
                         tbTabUploadStatusLog.AppendText(Messages.sStatusSucces + Environment.NewLine);
@@ -606,7 +612,10 @@ namespace JalraRen.INV_08_12_24
                 
             }
             device.EnableCommunication();
-            btnTabUploadUpload.IsEnabled = true;
+            if (result == true)
+            {
+                btnTabUploadUpload.IsEnabled = bFileLoaded;
+            }
         }
 
         /// <summary>
@@ -698,11 +707,13 @@ namespace JalraRen.INV_08_12_24
 
             if (!testProductIDBeforeUpload())
             {
+                btnTabUploadBrowse.IsEnabled = true;
                 return;
             }
 
             if (!testHWRevBeforeUpload())
             {
+                btnTabUploadBrowse.IsEnabled = true;
                 return;
             }
 
@@ -851,11 +862,20 @@ namespace JalraRen.INV_08_12_24
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            ushort[] uiaCalibVals = new ushort[saCalibrationVals.Length];
+            for (int i = 0; i < saCalibrationVals.Length; i++)
+            {
+                if (!ushort.TryParse(saCalibrationVals[i].tbValue.Text, out uiaCalibVals[i]))
+                {
+                    MessageBox.Show("Invalid calibration value: " + saCalibrationVals[i].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
+            }
             // Write all calib const
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
                 // Write SetVal
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                device.WriteCalibrationConst((ushort)i, uiaCalibVals[i]);
             }
         }
 
@@ -886,6 +906,17 @@ namespace JalraRen.INV_08_12_24
             }
         }
 
+        private void WriteCalibVal(ushort uiIdx, string sText)
+        {
+            ushort uiVal;
+            if (!ushort.TryParse(sText, out uiVal))
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[uiIdx].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                return;
+            }
+            device.WriteCalibrationConst(uiIdx, uiVal);
+        }
+
         private void tbTabCalibrationCalibVal0_TextChanged(object sender, TextChangedEventArgs e)
         {
         }
@@ -893,82 +924,82 @@ namespace JalraRen.INV_08_12_24
         private void btnTabCalibrationWriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
             // Each per-row handler sends its own row index, 0–15, which matches saCalibrationVals.
-            device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationCalibVal0.Text));
+            WriteCalibVal(0, tbTabCalibrationCalibVal0.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationCalibVal1.Text));
+            WriteCalibVal(1, tbTabCalibrationCalibVal1.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationCalibVal2.Text));
+            WriteCalibVal(2, tbTabCalibrationCalibVal2.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationCalibVal3.Text));
+            WriteCalibVal(3, tbTabCalibrationCalibVal3.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationCalibVal4.Text));
+            WriteCalibVal(4, tbTabCalibrationCalibVal4.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationCalibVal5.Text));
+            WriteCalibVal(5, tbTabCalibrationCalibVal5.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationCalibVal6.Text));
+            WriteCalibVal(6, tbTabCalibrationCalibVal6.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationCalibVal7.Text));
+            WriteCalibVal(7, tbTabCalibrationCalibVal7.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationCalibVal8.Text));
+            WriteCalibVal(8, tbTabCalibrationCalibVal8.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationCalibVal9.Text));
+            WriteCalibVal(9, tbTabCalibrationCalibVal9.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationCalibVal10.Text));
+            WriteCalibVal(10, tbTabCalibrationCalibVal10.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationCalibVal11.Text));
+            WriteCalibVal(11, tbTabCalibrationCalibVal11.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationCalibVal12.Text));
+            WriteCalibVal(12, tbTabCalibrationCalibVal12.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationCalibVal13.Text));
+            WriteCalibVal(13, tbTabCalibrationCalibVal13.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationCalibVal14.Text));
+            WriteCalibVal(14, tbTabCalibrationCalibVal14.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationCalibVal15.Text));
+            WriteCalibVal(15, tbTabCalibrationCalibVal15.Text);
         }
 
         #endregion
