@@ -462,6 +462,7 @@ namespace JalraRen.LBC
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
 
                             if (uiRepeatPacketCnt > Constants.MAX_REPEAT_COUNT)
                             {
@@ -490,20 +491,25 @@ namespace JalraRen.LBC
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index advances before the status is checked. A CRC-fail reply
-                        // (0x0002) undoes the advance so the same packet is resent. Other
-                        // non-ready statuses are logged and the index still moves on.
+                        // (0x0002), write-fail (0x0010) or erase-fail (0x0008) reply undoes the
+                        // advance so the same packet is resent. Other non-ready statuses are
+                        // logged and the index still moves on.
                         uiPacketIdx++;
                         
-                        // The retry count is added to the total before it is cleared. A CRC-fail
-                        // retry is counted here on the packet's next accepted reply.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
+                        // The retry count is added to the total before it is cleared, on any
+                        // reply that is not resent. A resent packet's retries are counted here
+                        // on its next accepted reply.
+                        if ((uiBldStatus != BLD_STATUS_CRC_FAIL) && (uiBldStatus != BLD_STATUS_WRITE_FAIL) && (uiBldStatus != BLD_STATUS_ERASE_FAIL))
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
+                        }
 
                         if (uiBldStatus == 0x0001)
                         {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
-                        else if (uiBldStatus == 0x0002)
+                        else if ((uiBldStatus == BLD_STATUS_CRC_FAIL) || (uiBldStatus == BLD_STATUS_WRITE_FAIL) || (uiBldStatus == BLD_STATUS_ERASE_FAIL))
                         {
                             uiPacketIdx--;
                             uiRepeatPacketCnt++;
@@ -556,6 +562,15 @@ namespace JalraRen.LBC
                             return false;
                         }
                     }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted == true)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
                     else if ((eReplyStatus == eBldMsgStatus.eReplyRxed) && (uiBldStatus == 0x0001))
                     {
                         UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -564,6 +579,11 @@ namespace JalraRen.LBC
                         btnBreakUpload.IsEnabled = true;
 
                         eReplyStatus = eBldMsgStatus.eNoReply;
+                    }
+                    else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
+                    {
+                        UpdateStatusLog(Messages.sStatusFail, 1);
+                        return false;
                     }
                     break;
                 case eStateUpload.eStateUploadFinished:
