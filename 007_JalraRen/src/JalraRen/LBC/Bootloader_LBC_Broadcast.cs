@@ -382,8 +382,8 @@ namespace JalraRen.LBC
                         eReplyStatus = eBldMsgStatus.eNoReply;
                         for (int i=0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         
@@ -430,8 +430,8 @@ namespace JalraRen.LBC
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                    saDevData[uiDevIdx].uiBldStatus = 0;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].uiBldStatus = 0;
                                 }
                             }
                         }
@@ -450,7 +450,7 @@ namespace JalraRen.LBC
                 case eStateUpload.eStateGetBldInfo:
                     // Replies in this state carry version bytes, not a packet index.
                     bStatusOnlyReply = true;
-                    if (eReplyStatus == eBldMsgStatus.eNoReply)
+                    if (eReplyStatus == eBldMsgStatus.eNoReply || eReplyStatus == eBldMsgStatus.eTxError)
                     {
                         BldTimeout(TMR_BLD_TIMEOUT_EN, 1500);
                         if (!GetBldStatusAndInfo())
@@ -467,8 +467,8 @@ namespace JalraRen.LBC
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int x = 0; x < saDevData.Length; x++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[x].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[x].uiBldStatus = 0;
                             }
 
                             // The counter is incremented first, so the third consecutive timeout
@@ -528,8 +528,8 @@ namespace JalraRen.LBC
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                         }
                         else
@@ -607,7 +607,7 @@ namespace JalraRen.LBC
 
                                     for (int x = 0; x < saDevData.Length; x++)
                                     {
-                                        saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                        saDevData[x].eReplyStatus = eBldMsgStatus.eNoReply;
                                     }
                                     btnBreakUpload.IsEnabled = true;
                                     uiProgressVal = (ushort)pbarLog.Value;
@@ -646,7 +646,7 @@ namespace JalraRen.LBC
                                 if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                                 {
                                     uiRepeatPacketCnt++;
-                                    uiPacketIdx--;
+                                    i--;
                                     UpdateStatusLog(String.Format("Retry attempt {0}...", uiRepeatPacketCnt), 1);
                                     // The counter is also raised by batch rewinds, so failures of
                                     // both kinds add up, and the third one aborts.
@@ -686,8 +686,8 @@ namespace JalraRen.LBC
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
 
                             if (uiRepeatPacketCnt > 2)
@@ -745,15 +745,15 @@ namespace JalraRen.LBC
                         return true;
                     }
 
-                    // Compared as int, so an empty file gives -1 and this never matches.
-                    if (uiPacketIdx == (uiTotalPacketCount - 1))
+                    // Only outside a batch send, once every line has been sent.
+                    if (eState == eStateUpload.eStateWriteFlash && uiPacketIdx >= uiTotalPacketCount)
                     {
                         eReplyStatus = eBldMsgStatus.eNoReply;
                         eState = eStateUpload.eStateJumpToApp;
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                     }
 
@@ -768,8 +768,8 @@ namespace JalraRen.LBC
                         for (int i=0; i < saDevData.Length; i++)
                         {
 
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -790,8 +790,8 @@ namespace JalraRen.LBC
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                             if (uiRepeatPacketCnt > 2)
                             {
@@ -818,7 +818,7 @@ namespace JalraRen.LBC
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
                                 }
                             }
                         }
@@ -838,8 +838,8 @@ namespace JalraRen.LBC
                         for (int i = 0; i < saDevData.Length; i++)
                         {
 
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -860,8 +860,8 @@ namespace JalraRen.LBC
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                             if (uiRepeatPacketCnt > 2)
                             {
@@ -888,7 +888,7 @@ namespace JalraRen.LBC
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
                                 }
                             }
                         }
