@@ -949,6 +949,7 @@ namespace JalraRen.LBC
                 if (uiVoltage == 1024) uiVoltage = 200;
                 else uiVoltage = 1024;
                 SerialCom_LBC.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM,false);
+                Interval = 0;
             }
             while (Interval == 1) ;
         }
