@@ -19,6 +19,8 @@ namespace JalraRen.LBC
             // bits. The /1000 factors cancel. Example: set 1000/5000, measured 1010/5030 gives
             // 0.99502 * 32768 = 32605. Equal measured values divide by zero, and a ratio of 2 or
             // more does not fit in 16 bits.
+            try
+            {
             tbCalibVoutSetGain.Text = ((UInt16)(((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000)) * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
 
             // Offset in volts is Meas2 - Set2 * ratio. With the numbers above, 5.030 - 4.9751 =
@@ -26,6 +28,11 @@ namespace JalraRen.LBC
             double offset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
             // Scaling by 100 and casting to short truncates toward zero, so 0.0549 V becomes 5.
             tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (short)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
 
         }
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -88,8 +95,18 @@ namespace JalraRen.LBC
         {
             // The signed offset is stored as its 16-bit pattern, so -5 is sent as 65531. Index 9
             // holds the offset and 8 the gain, matching the saCalibrationVals refresh below.
-            ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            try
+            {
+                UInt16 offsetVal = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                UInt16 gainVal = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+                ucDevice.device.WriteCalibrationConst(9, offsetVal);
+                ucDevice.device.WriteCalibrationConst(8, gainVal);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
             // Refresh new values
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
@@ -98,12 +115,19 @@ namespace JalraRen.LBC
         }
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
             // Gain = (Vcv2 - Vcv1) / (Vmv2-Vmv1)
             double gain = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
             /* "New Gain = Gain * current gain value". Calculation of offset is useless*/
             double offset = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
             // This uses the device readback in place of the set values. Offset is not applied.
             tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
