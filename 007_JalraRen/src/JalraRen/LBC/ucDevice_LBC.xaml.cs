@@ -446,7 +446,8 @@ namespace JalraRen.LBC
 
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
-            // Add calibration screen
+            // Add calibration screen, only on the first Loaded
+            if (calib != null) return;
             calib = new ucCalibration_LBC(this);
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
@@ -519,7 +520,15 @@ namespace JalraRen.LBC
             {
                 // File.Create truncates an existing file to zero length. Close releases the handle
                 // so EnableLog can open the file later.
-                System.IO.File.Create(dlg.FileName).Close();
+                try
+                {
+                    System.IO.File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 if (!System.IO.File.Exists(dlg.FileName))
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -1098,7 +1107,15 @@ namespace JalraRen.LBC
             {
                 // This creates or truncates the target file so its existence can be checked before
                 // ExportEepromTable writes to it.
-                System.IO.File.Create(dlg.FileName).Close();
+                try
+                {
+                    System.IO.File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 if (System.IO.File.Exists(dlg.FileName) == false)
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -1151,10 +1168,17 @@ namespace JalraRen.LBC
         }
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            for (int i = 0; i < saCalibrationVals.Length; i++)
+            try
             {
-                // Constant i goes to device index i, taken from that row's Value box.
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    // Constant i goes to device index i, taken from that row's Value box.
+                    device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         private void btnTabCalibrationWriteToEeprom_Click(object sender, RoutedEventArgs e)
@@ -1546,11 +1570,16 @@ namespace JalraRen.LBC
             try
             {
                 // The Debug tab has no EEPROM checkbox, so the Monitor tab's "Save Vout to Eeprom"
-                // choice applies here too. The return value is not checked, and the other boxes
-                // are updated whenever no exception occurs.
-                device.SetOutputVoltage(Convert.ToDouble(tbTabDebugSetVoltage.Text), cbTabMonitorSaveVoutToEeprom.IsChecked.Value);
-                tbTabUploadSetVoutVoltage.Text = tbTabDebugSetVoltage.Text;
-                tbTabMonitorSetVoltage.Text = tbTabDebugSetVoltage.Text;
+                // choice applies here too. The other boxes are updated only on success.
+                if (device.SetOutputVoltage(Convert.ToDouble(tbTabDebugSetVoltage.Text), cbTabMonitorSaveVoutToEeprom.IsChecked.Value) == true)
+                {
+                    tbTabUploadSetVoutVoltage.Text = tbTabDebugSetVoltage.Text;
+                    tbTabMonitorSetVoltage.Text = tbTabDebugSetVoltage.Text;
+                }
+                else
+                {
+                    MessageBox.Show("Incorrect voltage setpoint! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
             catch (Exception)
             {
