@@ -511,9 +511,10 @@ namespace JalraRen.LORBEBEX_01
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // A packet may fail three times in a row (send error, timeout or CRC
                             // failure). The fourth failure aborts the upload. The counter is
-                            // cleared whenever a reply is received.
+                            // cleared whenever a reply other than CRC failure is received.
                             if (uiRepeatPacketCnt > 2)
                             {
                                 return false;
@@ -540,11 +541,14 @@ namespace JalraRen.LORBEBEX_01
                     {
                         // The index is advanced before the status is checked. On a CRC failure it
                         // is stepped back so the same packet is resent. Any status other than
-                        // READY or CRC_FAIL still counts the packet as done.
+                        // READY or CRC_FAIL aborts the upload.
                         uiPacketIdx++;
                         // Collects the retries of each packet for the final fail-count log line.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
+                        }
 
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
@@ -563,6 +567,7 @@ namespace JalraRen.LORBEBEX_01
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // Scales packet progress over the part of the bar left after erasing. For
                         // example, with a base of 6, 101 packets and index 50: 6 + 50 × 94 / 100 =
@@ -604,16 +609,29 @@ namespace JalraRen.LORBEBEX_01
                             return false;
                         }
                     }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted == TMR_BLD_TIMEOUT_EN)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
-                        // A reply with any status other than READY leaves this state waiting. No
-                        // timeout is checked here.
+                        // A reply with any status other than READY fails the upload.
                         if (uiBldStatus == BLD_STATUS_READY){
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                             eState = eStateUpload.eStateUploadFinished;
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;
