@@ -510,9 +510,10 @@ namespace JalraRen.LORBEBEX_01
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt ++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // The counter is tested after incrementing, so the third failure of
                             // one packet aborts the upload. It is reset to zero, and added to the
-                            // total, once a reply arrives.
+                            // total, once a reply other than a CRC failure arrives.
                             if (uiRepeatPacketCnt > 2)
                             {
                                 return false;
@@ -537,10 +538,13 @@ namespace JalraRen.LORBEBEX_01
                     {
                         // The index is advanced before the status is checked. A CRC failure steps
                         // it back so the same packet is sent again, while any other non-ready
-                        // status still moves on to the next packet.
+                        // status aborts the upload.
                         uiPacketIdx ++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0x00;
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0x00;
+                        }
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -558,6 +562,7 @@ namespace JalraRen.LORBEBEX_01
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // Write progress starts from the value reached after erasing and spreads
                         // the rest up to 100 over the packet indices. For example, with
@@ -594,6 +599,15 @@ namespace JalraRen.LORBEBEX_01
                             return false;
                         }
                     }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted == true)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         if (uiBldStatus == BLD_STATUS_READY)
@@ -603,6 +617,11 @@ namespace JalraRen.LORBEBEX_01
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;
@@ -655,7 +674,7 @@ namespace JalraRen.LORBEBEX_01
                 else
                 {
                     // A failed send leaves the state at eTxError. UploadFW has no branch for that
-                    // value, so the caller's false return is what ends the upload.
+                    // value, so the caller acts on the false return, ending the upload or resending.
                     eReplyStatus = eBldMsgStatus.eTxError;
                     return false;
                 }
