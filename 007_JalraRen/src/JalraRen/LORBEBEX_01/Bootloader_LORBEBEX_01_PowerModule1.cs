@@ -482,6 +482,7 @@ namespace JalraRen.LORBEBEX_01
                         if (!this.WriteDataToFlash(this.uiPacketIdx, this.baHexFileAsString[this.uiPacketIdx]))
                         {
                             this.UpdateStatusLog(Messages.sStatusFail, 1);
+                            this.eReplyStatus = eBldMsgStatus.eNoReply;
                             this.uiRepeatPacketCnt++;
                             // A send failure counts as a retry, and the third failure for the same
                             // packet aborts the upload. The counter is cleared only once a reply
@@ -513,14 +514,17 @@ namespace JalraRen.LORBEBEX_01
                     {
                         // The index moves forward before the status is checked. A status of 2
                         // (BLD_STATUS_CRC_FAIL alone) undoes this, so the same page is sent again.
-                        // Any other status that is not 1 is logged as failed but still moves on to
-                        // the next packet.
+                        // Any other status that is not 1 is logged as failed and aborts the
+                        // upload.
                         this.uiPacketIdx++;
                         // The retries for the packet just answered are added to the running total
                         // before the counter is cleared. Retries caused by a status of 2 are
-                        // counted in the sum at the next reply.
-                        this.uiRepeatedPacketSum = (ushort)(this.uiRepeatedPacketSum + this.uiRepeatPacketCnt);
-                        this.uiRepeatPacketCnt = 0;
+                        // counted in the sum at the next reply with another status.
+                        if (uiBldStatus != 2)
+                        {
+                            this.uiRepeatedPacketSum = (ushort)(this.uiRepeatedPacketSum + this.uiRepeatPacketCnt);
+                            this.uiRepeatPacketCnt = 0;
+                        }
                         if (uiBldStatus == 1)
                         {
                             this.UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -538,6 +542,7 @@ namespace JalraRen.LORBEBEX_01
                         else
                         {
                             this.UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         //Calculate and refresh progress bar
                         this.pbarLog.Value = (uiProgressVal 
@@ -572,10 +577,19 @@ namespace JalraRen.LORBEBEX_01
                             return false;
                         }
                     }
+                    else if (this.eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (this.bBldCmdTimeOuted)
+                        {
+                            this.BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            this.UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
                     else if(this.eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // Only a status of exactly BLD_STATUS_READY completes the upload. Any
-                        // other reply leaves the machine in this state.
+                        // other reply fails the upload.
                         if(this.uiBldStatus == BLD_STATUS_READY)
                         {
                             this.UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -583,6 +597,11 @@ namespace JalraRen.LORBEBEX_01
                             this.UpdateStatusLog("Uploading has been done succesfully!", 1);
                             this.btnBreakUpload.IsEnabled = true;
                             this.eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            this.UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;
