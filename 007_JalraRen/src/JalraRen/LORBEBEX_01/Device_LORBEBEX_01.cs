@@ -1833,12 +1833,14 @@ namespace JalraRen.LORBEBEX_01
                                     uiData = (UInt16)((saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[idx++] << 8) + (UInt16)(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[idx++]));
                                     uiTmp[0] = uiData;
                                     DevReadBackData.uiaStatusFaultDspWord = uiTmp;
+                                    uiTmp = new UInt16[4];
 
                                     uiData = (UInt16)((saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[idx++] << 8) + (UInt16)(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[idx++]));
                                     uiTmp[0] = uiData;
                                     uiTmp[1] = 0;
 
                                     DevReadBackData.uiaStatusGlobalDspWord = uiTmp;
+                                    uiTmp = new UInt16[4];
 
                                     uiData = (UInt16)((saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[idx++] << 8) + (UInt16)(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[idx++]));
                                     uiTmp[0] = uiData;
@@ -1855,7 +1857,7 @@ namespace JalraRen.LORBEBEX_01
                                     DevReadBackData.uiTrtd_1 = (retVoltage / 10.0).ToString("0.0");
                                     if (bEnableLogToFile)
                                     {
-                                        LogToFile.saFileLogValues[(int)LogFile_LORBEBEX_01.eLogHeader.Trtd_1].sVal = retVoltage.ToString("0.0");
+                                        LogToFile.saFileLogValues[(int)LogFile_LORBEBEX_01.eLogHeader.Trtd_1].sVal = (retVoltage / 10.0).ToString("0.0");
                                     }
 
                                     uiData = (UInt16)((saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[idx++] << 8) + (UInt16)(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[idx++]));
@@ -1863,7 +1865,7 @@ namespace JalraRen.LORBEBEX_01
                                     DevReadBackData.uiTcontroller_1 = (retVoltage / 10.0).ToString("0.0");
                                     if (bEnableLogToFile)
                                     {
-                                        LogToFile.saFileLogValues[(int)LogFile_LORBEBEX_01.eLogHeader.Tcontroller_1].sVal = retVoltage.ToString("0.0");
+                                        LogToFile.saFileLogValues[(int)LogFile_LORBEBEX_01.eLogHeader.Tcontroller_1].sVal = (retVoltage / 10.0).ToString("0.0");
                                     }
 
                                     // The main status is the single byte at fixed position 29,
