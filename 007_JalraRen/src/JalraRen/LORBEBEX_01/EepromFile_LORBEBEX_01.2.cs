@@ -74,14 +74,22 @@ namespace JalraRen.LORBEBEX_01
             // columns minus 1).
             for (int i = 0; i < (256); i++) // copy file data into address and value tables
             {
+                if (swCsvFileRead.EndOfStream)
+                {
+                    break;
+                }
                 ushort uiSemicount = 0;
                 sLineTemp = null;
                 do
                 {
                     sLineTemp += swCsvFileRead.ReadLine();
-                    uiSemicount += (ushort)(sLineTemp.Count(x => x == ';'));
+                    uiSemicount = (ushort)(sLineTemp.Count(x => x == ';'));
                 }
-                while (uiSemicount < saFileEepromLineValues.Length - 1);
+                while (uiSemicount < saFileEepromLineValues.Length - 1 && !swCsvFileRead.EndOfStream);
+                if (uiSemicount < saFileEepromLineValues.Length - 1)
+                {
+                    break;
+                }
 
                 // save address now
                 saAddress[i] = sLineTemp.Substring(0, sLineTemp.IndexOf(";"));
