@@ -71,14 +71,17 @@ namespace JalraRen.LORBEBEX_01
             {
                 ushort li = 0;
                 sLineBuffer = null;
-                // Physical lines are appended without their line breaks until at least 6
-                // separators, the count between seven columns, have been tallied. A row split
-                // across lines is therefore read as one.
+                // Physical lines are appended without their line breaks until the joined text
+                // holds at least 6 separators, the count between seven columns, or the file
+                // ends. A row split across lines is therefore read as one.
                 do
                 {
                     sLineBuffer += swCsvFileRead.ReadLine();
-                    li += (ushort)sLineBuffer.Count(x => x == ';');
-                } while (li < (saFileEepromLineValues.Length - 1));
+                    li = (ushort)sLineBuffer.Count(x => x == ';');
+                } while ((li < (saFileEepromLineValues.Length - 1)) && !swCsvFileRead.EndOfStream);
+
+                if (li < (saFileEepromLineValues.Length - 1))
+                    break;
 
                 // The address is the first column and the value is the last, Content (DEC). For
                 // example, "5;a;b;c;d;0A;10" gives "5" and "10".
