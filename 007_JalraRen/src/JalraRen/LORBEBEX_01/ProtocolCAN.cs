@@ -134,7 +134,7 @@ namespace JalraRen.LORBEBEX_01
         {
             byte[] msg_data_in = new byte[ProtocolCAN.CAN_MSG_DLC];
             
-            if (msg_data[0] == TPCmds[(int)TPCmdId.TP_CM_EOM_ACK].cmd_code && msg_data[1] == msg_len && msg_data[2] == ((msg_len >> 8) & 0xFF) && msg_data[3] == packet_cnt && msg_data[5] == (byte)((PGN & 0xFF)) && msg_data[6] == (byte)((PGN >> 8) & 0xFF) && msg_data[7] == (byte)((PGN >> 16) & 0xFF))
+            if (msg_data[0] == TPCmds[(int)TPCmdId.TP_CM_EOM_ACK].cmd_code && msg_data[1] == (msg_len & 0xFF) && msg_data[2] == ((msg_len >> 8) & 0xFF) && msg_data[3] == packet_cnt && msg_data[5] == (byte)((PGN & 0xFF)) && msg_data[6] == (byte)((PGN >> 8) & 0xFF) && msg_data[7] == (byte)((PGN >> 16) & 0xFF))
             {
                 return true;
             }
