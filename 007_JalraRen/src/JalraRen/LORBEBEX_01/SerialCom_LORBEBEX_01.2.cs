@@ -103,6 +103,7 @@ namespace JalraRen.LORBEBEX_01
                     bSerialComEnabled = true;
 
                     // Timer use for message reply and message arrive wait servive.
+                    tmrMsgRxTimeout.Tick -= new EventHandler(tmrMsgRxTimeout_Tick);
                     tmrMsgRxTimeout.Tick += new EventHandler(tmrMsgRxTimeout_Tick);
                     tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgRxTimeout.Start();
@@ -110,6 +111,7 @@ namespace JalraRen.LORBEBEX_01
                     // MsgReplyTimeout and MsgRxTimeout switch it on when needed.
                     tmrMsgRxTimeout.IsEnabled = false;
 
+                    tmrMsgReplyTimeOut.Tick -= new EventHandler(tmrMsgReplyTimeOut_Tick);
                     tmrMsgReplyTimeOut.Tick += new EventHandler(tmrMsgReplyTimeOut_Tick);
                     tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgReplyTimeOut.Start();
@@ -658,6 +660,9 @@ namespace JalraRen.LORBEBEX_01
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply, bool bParity)
         {
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
+                return false;
+
             // Add received data into message data buffer
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 
