@@ -66,6 +66,10 @@ namespace JalraRen.LORBEBEX_01
                     // disabled.
                     if ((bReadThreadEnable == false) && (bWriteThreadEnable == false))
                     {
+                        if (readThread != null)
+                            readThread.Join();
+                        if (writeThread != null)
+                            writeThread.Join();
                         readThread = new Thread(new ThreadStart(ReadRxData));
                         writeThread = new Thread(new ThreadStart(SendTxData));
                         bReadThreadEnable = true;
@@ -79,12 +83,14 @@ namespace JalraRen.LORBEBEX_01
                         writeThread.Priority = ThreadPriority.Highest;
                         readThread.Priority = ThreadPriority.Highest;
                         bSerialComEnabled = true;
+                        tmrMsgRxTimeout.Tick -= new System.EventHandler(tmrMsgRxTimeout_Tick);
                         tmrMsgRxTimeout.Tick += new System.EventHandler(tmrMsgRxTimeout_Tick);
                         // Both timers tick every 100 ms. Start followed by IsEnabled = false
                         // leaves them stopped until MsgRxTimeout or MsgReplyTimeout arms them.
                         tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);
                         tmrMsgRxTimeout.Start();
                         tmrMsgRxTimeout.IsEnabled = false;
+                        tmrMsgReplyTimeOut.Tick -= new System.EventHandler(tmrMsgReplyTimeOut_Tick);
                         tmrMsgReplyTimeOut.Tick += new System.EventHandler(tmrMsgReplyTimeOut_Tick);
                         tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0,100);
                         tmrMsgReplyTimeOut.Start();
@@ -98,8 +104,8 @@ namespace JalraRen.LORBEBEX_01
             {
                 if (bSerialComEnabled == true)
                 {
-                    // The threads leave their loops at their next check of these flags. Nothing
-                    // waits for them to end.
+                    // The threads leave their loops at their next check of these flags. Enabling
+                    // again waits for them to end.
                     bReadThreadEnable = false;
                     bWriteThreadEnable = false;
                     bSerialComEnabled = false;
@@ -638,6 +644,9 @@ namespace JalraRen.LORBEBEX_01
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply, bool bParity)
         {
             { // Fill the Tx buffer with new message
+                // A full queue refuses the message, so the head never catches up with the tail.
+                if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
+                    return false;
                 // The message is copied into the queue slot, so the caller may reuse or change its
                 // array after this returns.
                 saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
@@ -647,8 +656,7 @@ namespace JalraRen.LORBEBEX_01
                 }
                 saTxMessageBuf[bTxMessageBufHead].bWaitReply = bWaitReply;
                 saTxMessageBuf[bTxMessageBufHead].bParity = bParity;
-                // Head equal to tail means empty, and nothing here checks the tail. Fewer than 40
-                // messages may therefore be pending at once.
+                // Head equal to tail means empty, so at most 39 messages are pending at once.
                 bTxMessageBufHead++;
                 if (bTxMessageBufHead == SerialCom_LORBEBEX_01.TX_MSG_BUF_SIZE)
                     bTxMessageBufHead = 0;
