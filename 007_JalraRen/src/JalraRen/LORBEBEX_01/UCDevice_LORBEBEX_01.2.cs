@@ -146,9 +146,9 @@ namespace JalraRen.LORBEBEX_01
 
                 if (!device.bBroadCastEnabled)
                 {
-                    // A new Bootloader replaces any earlier one, even if the file then fails to
-                    // parse. In that case the upload uses this empty instance.
-                    device.Bootloader = new Bootloader_LORBEBEX_01();
+                    // A new Bootloader replaces any earlier one only once the file parses. If it
+                    // fails, the earlier instance stays in use.
+                    Bootloader_LORBEBEX_01 l_Bootloader = new Bootloader_LORBEBEX_01();
                     tbTabUploadStatusLog.AppendText(Messages.sStatusSucces + Environment.NewLine);
                     tbTabUploadStatusLog.AppendText("  " + l_DlgOpenFile.FileName + Environment.NewLine);
                     tbTabUploadStatusLog.AppendText(Environment.NewLine);
@@ -156,8 +156,9 @@ namespace JalraRen.LORBEBEX_01
 
 
                     // Open document 
-                    if (device.Bootloader.OpenHexFile(l_DlgOpenFile.FileName, out l_sMessage) == true)
+                    if (l_Bootloader.OpenHexFile(l_DlgOpenFile.FileName, out l_sMessage) == true)
                     {
+                        device.Bootloader = l_Bootloader;
                         tbTabUploadBrowse.Text = l_DlgOpenFile.FileName;
                         tbTabUploadStatusLog.AppendText(Messages.sStatusSucces + Environment.NewLine);
                         tbTabUploadStatusLog.AppendText(l_sMessage);
@@ -380,13 +381,21 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabCalibrationModule1WriteAll_Click(object sender, RoutedEventArgs e)
         {
+            ushort[] l_aValues = new ushort[saCalibrationValsModule1.Length];
             for (int i = 0; i < saCalibrationValsModule1.Length; i++)
             {
-                // Constants are sent one at a time in index order. Convert.ToUInt16 throws on
-                // empty, non-numeric or out-of-range text (for example "70000" or "-1"). When it
-                // throws, the constants before the failing box have already been written and the
-                // rest are not.
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationValsModule1[i].tbValue.Text), 1);
+                // Every box is checked first. Empty, non-numeric or out-of-range text (for example
+                // "70000" or "-1") stops the write before any constant is sent.
+                if (!ushort.TryParse(saCalibrationValsModule1[i].tbValue.Text, out l_aValues[i]))
+                {
+                    System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+            }
+            for (int i = 0; i < saCalibrationValsModule1.Length; i++)
+            {
+                // Constants are sent one at a time in index order.
+                device.WriteCalibrationConst((ushort)i, l_aValues[i], 1);
             }
 
         }
@@ -408,9 +417,18 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabCalibrationModule2WriteAll_Click(object sender, RoutedEventArgs e)
         {
+            ushort[] l_aValues = new ushort[saCalibrationValsModule2.Length];
             for (int i = 0; i < saCalibrationValsModule2.Length; i++)
             {
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationValsModule2[i].tbValue.Text), 2);
+                if (!ushort.TryParse(saCalibrationValsModule2[i].tbValue.Text, out l_aValues[i]))
+                {
+                    System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+            }
+            for (int i = 0; i < saCalibrationValsModule2.Length; i++)
+            {
+                device.WriteCalibrationConst((ushort)i, l_aValues[i], 2);
             }
 
         }
@@ -433,9 +451,18 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabCalibrationModule3WriteAll_Click(object sender, RoutedEventArgs e)
         {
+            ushort[] l_aValues = new ushort[saCalibrationValsModule3.Length];
             for (int i = 0; i < saCalibrationValsModule3.Length; i++)
             {
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationValsModule3[i].tbValue.Text), 3);
+                if (!ushort.TryParse(saCalibrationValsModule3[i].tbValue.Text, out l_aValues[i]))
+                {
+                    System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+            }
+            for (int i = 0; i < saCalibrationValsModule3.Length; i++)
+            {
+                device.WriteCalibrationConst((ushort)i, l_aValues[i], 3);
             }
 
         }
@@ -458,12 +485,21 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabCalibrationDspWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            ushort[] l_aValues = new ushort[saCalibrationValsDsp.Length];
+            for (int i = 0; i < saCalibrationValsDsp.Length; i++)
+            {
+                if (!ushort.TryParse(saCalibrationValsDsp[i].tbValue.Text, out l_aValues[i]))
+                {
+                    System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+            }
             for (int i = 0; i < saCalibrationValsDsp.Length; i++)
             {
                 // The DSP block (module 4) writes its constants starting at index 5, so text box 0
                 // goes to constant 5, box 1 to constant 6, and so on. This matches the
                 // single-value DSP handlers, which write constants 5 and 6.
-                device.WriteCalibrationConst((ushort)(i + 5), Convert.ToUInt16(saCalibrationValsDsp[i].tbValue.Text), 4);
+                device.WriteCalibrationConst((ushort)(i + 5), l_aValues[i], 4);
             }
 
             // The serial number is written only after every DSP constant has been sent, so a
