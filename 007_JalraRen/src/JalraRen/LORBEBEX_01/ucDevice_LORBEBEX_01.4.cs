@@ -51,6 +51,7 @@ namespace JalraRen.LORBEBEX_01
             // The read-interval selector lists every entry of device.GetReadIntervals in order and
             // starts on the first one. When that array is empty, nothing is added and nothing is
             // selected.
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabMonitorReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -383,8 +384,8 @@ namespace JalraRen.LORBEBEX_01
                 new CalibrationVal(tbTabCalibrationModule2CalibValEeprom11,      0,   tbTabCalibrationModule2CalibVal11,lTabCalibrationModule2CalibVal11, "Iout PWM"              ),  //'Iout Ref  
                 new CalibrationVal(tbTabCalibrationModule2CalibValEeprom12,   2500,   tbTabCalibrationModule2CalibVal12,lTabCalibrationModule2CalibVal12, "CHIM Gain"              ),  //'CHIM Gain  
                 new CalibrationVal(tbTabCalibrationModule2CalibValEeprom13,  50000,   tbTabCalibrationModule2CalibVal13,lTabCalibrationModule2CalibVal13, "CHIM Offset"            ),  //'CHIM Offset  
-                new CalibrationVal(tbTabCalibrationModule2CalibValEeprom16,   2400,   tbTabCalibrationModule2CalibVal17,lTabCalibrationModule2CalibVal16, "CHIM Treshold"           ),  // CHIM Treshold
-                new CalibrationVal(tbTabCalibrationModule2CalibValEeprom17,    200,   tbTabCalibrationModule2CalibVal16,lTabCalibrationModule2CalibVal17, "CHIM Selftest Error " ),  // CHIM measured but Selftest active
+                new CalibrationVal(tbTabCalibrationModule2CalibValEeprom16,   2400,   tbTabCalibrationModule2CalibVal16,lTabCalibrationModule2CalibVal16, "CHIM Treshold"           ),  // CHIM Treshold
+                new CalibrationVal(tbTabCalibrationModule2CalibValEeprom17,    200,   tbTabCalibrationModule2CalibVal17,lTabCalibrationModule2CalibVal17, "CHIM Selftest Error " ),  // CHIM measured but Selftest active
             };
 
             // These are module 2's copies of bits 39, 27 and 33, read from "uiaStatusWords2".
