@@ -90,7 +90,8 @@ public partial class ucDevice_LORBEBEX_01 : UserControl {
 			this.sCalibVal = "0x" + sCalibVal.ToString("X4");
 			this.uiVal = sCalibVal;
 			
-			oCalibVal.Text = this.sCalibVal;
+			if (oCalibVal != null)
+				oCalibVal.Text = this.sCalibVal;
 
 			// Must run before the label is filled below, since it supplies sInfo; as shown it
 			// always yields "Unused".
