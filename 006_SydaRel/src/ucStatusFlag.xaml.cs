@@ -70,7 +70,7 @@ namespace SydaRel
                 byte.TryParse((string)parameter, out index);
                 // Types are compared exactly, so any type other than ushort or ushort[] falls
                 // through to the last branch.
-                if (typeof(ushort[]) == value.GetType())
+                if (typeof(ushort[]) == value?.GetType())
                 {
                     ushort[] word = (ushort[])value;
                     if (((word[index / 16] >> (index % 16)) & 1) == 1)
@@ -82,7 +82,7 @@ namespace SydaRel
                         return Brushes.Red;
                     }
                 }
-                else if (typeof(ushort) == value.GetType())
+                else if (typeof(ushort) == value?.GetType())
                 {
                     // The shift runs on int, so indices 16–31 read as clear. C# takes the shift
                     // count modulo 32, so index 32 reads bit 0.
@@ -114,7 +114,7 @@ namespace SydaRel
             {
                 byte index;
                 byte.TryParse((string)parameter, out index);
-                if (typeof(ushort[]) == value.GetType())
+                if (typeof(ushort[]) == value?.GetType())
                 {
                     ushort[] word = (ushort[])value;
                     if (((word[index / 16] >> (index % 16)) & 1) == 1)
@@ -126,7 +126,7 @@ namespace SydaRel
                         return Brushes.Green;
                     }
                 }
-                else if (typeof(ushort) == value.GetType())
+                else if (typeof(ushort) == value?.GetType())
                 {
                     if ((((ushort)value >> index) & 1) == 1)
                     {
@@ -158,7 +158,7 @@ namespace SydaRel
             {
                 byte index;
                 byte.TryParse((string)parameter, out index);
-                if (typeof(ushort[]) == value.GetType())
+                if (typeof(ushort[]) == value?.GetType())
                 {
                     ushort[] word = (ushort[])value;
                     if (((word[index / 16] >> (index % 16)) & 1) == 1)
@@ -170,7 +170,7 @@ namespace SydaRel
                         return Brushes.Gray;
                     }
                 }
-                else if (typeof(ushort) == value.GetType())
+                else if (typeof(ushort) == value?.GetType())
                 {
                     if ((((ushort)value >> index) & 1) == 1)
                     {
@@ -200,7 +200,7 @@ namespace SydaRel
             {
                 byte index;
                 byte.TryParse((string)parameter, out index);
-                if (typeof(ushort[]) == value.GetType())
+                if (typeof(ushort[]) == value?.GetType())
                 {
                     ushort[] word = (ushort[])value;
                     if (((word[index / 16] >> (index % 16)) & 1) == 1)
@@ -212,7 +212,7 @@ namespace SydaRel
                         return Brushes.Blue;
                     }
                 }
-                else if (typeof(ushort) == value.GetType())
+                else if (typeof(ushort) == value?.GetType())
                 {
                     if ((((ushort)value >> index) & 1) == 1)
                     {

@@ -110,9 +110,14 @@ namespace GardeRex_API.Api_TCP3500_24S590
 
         public bool _EnableSerialCom(bool state)
         {
-            // The port is disconnected first for both values of state.
-            COM.disconnect();
-            return SerialCom.EnableSerialCom(state);
+            // The port is disconnected only for false, before the enable flag is changed.
+            if (!state)
+            {
+                COM.disconnect();
+            }
+            bool bRes = SerialCom.EnableSerialCom(state);
+            isCommunicationEnabled = SerialCom.bSerialComEnabled;
+            return bRes;
         }
 
         private void SerialCom_CanBeParsedByAddres(object sender, RxMessage e)

@@ -100,13 +100,18 @@ namespace GardeRex_API.Api_TLS_4_90
         }
 
         /// <summary>
-        /// The port is disconnected first for both values of state. The result is whatever
-        /// EnableSerialCom reports.
+        /// The port is disconnected only for false. The result is whatever EnableSerialCom
+        /// reports.
         /// </summary>
         public bool _EnableSerialCom(bool state)
         {
-            COM.disconnect();
-            return SerialCom.EnableSerialCom(state);
+            if (!state)
+            {
+                COM.disconnect();
+            }
+            bool bRes = SerialCom.EnableSerialCom(state);
+            isCommunicationEnabled = SerialCom.bSerialComEnabled;
+            return bRes;
         }
 
         /// <summary>

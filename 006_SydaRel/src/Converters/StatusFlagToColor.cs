@@ -30,13 +30,13 @@ namespace SydaRel.Converters
             // tested.
             Byte.TryParse((String)parameter, out bitIndex);
 
-            if (typeof(UInt16[]) == value.GetType())
+            if (typeof(UInt16[]) == value?.GetType())
             {
                 parts = (UInt16[])value;
                 // Bit 19 reads word 1, bit 3.
                 return (((parts[(int)(bitIndex / 16)] >> (bitIndex % 16)) & 1) == 1) ? TrueValue : FalseValue;
             }
-            else if (typeof(Byte[]) == value.GetType())
+            else if (typeof(Byte[]) == value?.GetType())
             {
                 parts = (Byte[])value;
                 // Bit 19 reads byte 2, bit 3.

@@ -468,8 +468,8 @@ namespace GardeRex_Devices.RC_Decade
 
                 emptyPSR.baRxMessageData[9 + packetLength] = (byte)(calCRC >> 8);
 
-                emptyPSR.bChannel_code = lastSentMessage.baTxMessage[5];
-                emptyPSR.bChannel_id = lastSentMessage.baTxMessage[5];
+                emptyPSR.bChannel_code = lastSentMessage.baTxMessage[6];
+                emptyPSR.bChannel_id = lastSentMessage.baTxMessage[6];
                 emptyPSR.bLength = (byte)(packetLength);
                 emptyPSR.bRxMessageDataByteCount = (byte)((packetLength));
                 emptyPSR.bReceiverAddress = lastSentMessage.baTxMessage[2];

@@ -647,11 +647,14 @@ namespace GardeRex_Devices.TCP3500_24S590
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;
                             sRxedMessage.uiCRC += rxbyte;
-                            // These fields are overwritten on every data byte, so once the frame
-                            // is complete they hold the byte just before the checksum.
-                            eEvtChanelMng = rxbyte;
-                            sRxedMessage.bChannel_id = rxbyte;
-                            sRxedMessage.bChannel_code = rxbyte;
+                            // Only the first data byte, the channel byte at the start of the
+                            // payload, sets these fields.
+                            if (sRxedMessage.bRxMessageDataByteCount == (byte)eFrameData.PACKET_DATA_CHANNEL + 1)
+                            {
+                                eEvtChanelMng = rxbyte;
+                                sRxedMessage.bChannel_id = rxbyte;
+                                sRxedMessage.bChannel_code = rxbyte;
+                            }
 
                             // Example: for length 9, bytes 0 to 7 are stored here and the next
                             // byte is taken as the checksum at index 8. A length below 7 never
@@ -752,8 +755,8 @@ namespace GardeRex_Devices.TCP3500_24S590
             }
             emptyPacket.baRxMessageData[9 + dataLength] = (byte)(iChecksum >> 8);
 
-            emptyPacket.bChannel_code = lastSentMessage.baTxMessage[5];
-            emptyPacket.bChannel_id = lastSentMessage.baTxMessage[5];
+            emptyPacket.bChannel_code = lastSentMessage.baTxMessage[6];
+            emptyPacket.bChannel_id = lastSentMessage.baTxMessage[6];
             // bLength and the byte count hold dataLength, not the length of the buffer.
             emptyPacket.bLength = (byte)dataLength;
             emptyPacket.bRxMessageDataByteCount = (byte)dataLength;

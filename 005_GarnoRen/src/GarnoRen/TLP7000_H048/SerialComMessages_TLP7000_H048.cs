@@ -1057,12 +1057,12 @@ namespace GardeRex_Devices.TLP7000_H048
         }
         
         /// <summary>
-        /// Returns true when no write transfer is running and false while packets are still being
-        /// sent.
+        /// Returns true while packets are still being sent and false when no write transfer is
+        /// running.
         /// </summary>
         public Boolean IsWriteEepromInProgress()
         {
-            return (!bWriteEeprom);
+            return (bWriteEeprom);
         }
 
         /// <summary>
