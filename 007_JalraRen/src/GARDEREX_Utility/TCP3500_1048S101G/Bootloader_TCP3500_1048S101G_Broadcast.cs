@@ -273,6 +273,7 @@ namespace JalraRen.TCP3500_1048S101G
             uiRepeatedPacketSum = 0;
             uiRepeatPacketCnt = 0;
             uiPacketIdx = 0;
+            uiDevIdx = 0;
             // Clears any half-received frame so a leftover byte cannot be taken as the first
             // reply.
             Protocol_TCP3500_1048S101G.ResetRxedMessageFrame();
@@ -344,8 +345,8 @@ namespace JalraRen.TCP3500_1048S101G
 
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
 
@@ -390,8 +391,8 @@ namespace JalraRen.TCP3500_1048S101G
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                    saDevData[uiDevIdx].uiBldStatus = 0;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].uiBldStatus = 0;
                                 }
                             }                                
                         }
@@ -460,8 +461,8 @@ namespace JalraRen.TCP3500_1048S101G
 
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
 
                             pbarLog.Value += 0.5;
@@ -543,7 +544,7 @@ namespace JalraRen.TCP3500_1048S101G
                                 eReplyStatus = eBldMsgStatus.eNoReply;
 
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
 
                                 btnBreakUpload.IsEnabled = true;
 
@@ -571,9 +572,10 @@ namespace JalraRen.TCP3500_1048S101G
                         if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             // The upload stops on the third failure of the same packet. The count
-                            // is cleared when a reply moves the index on.
+                            // is cleared when a written packet moves the index on.
                             if (uiRepeatPacketCnt > 2)
                             {
                                 return false;
@@ -590,8 +592,8 @@ namespace JalraRen.TCP3500_1048S101G
 
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                                 
                             if (uiRepeatPacketCnt > 2)
@@ -621,14 +623,14 @@ namespace JalraRen.TCP3500_1048S101G
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index is advanced first and then rolled back on a CRC fail. So a
-                        // CRC_FAIL from any unit resends the packet, while any other non-READY status is logged
-                        // and the upload goes on.
+                        // CRC_FAIL from any unit resends the packet, while any other non-READY status ends
+                        // the upload.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
 
                         if (uiBldStatus == Bootloader_TCP3500_1048S101G_Broadcast.BLD_STATUS_READY)
                         {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         else if ((uiBldStatus & Bootloader_TCP3500_1048S101G_Broadcast.BLD_STATUS_CRC_FAIL) != 0)
@@ -644,6 +646,7 @@ namespace JalraRen.TCP3500_1048S101G
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
 
 
@@ -674,8 +677,8 @@ namespace JalraRen.TCP3500_1048S101G
 
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                         }
                     }
@@ -696,8 +699,8 @@ namespace JalraRen.TCP3500_1048S101G
 
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -737,7 +740,7 @@ namespace JalraRen.TCP3500_1048S101G
 
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
 
                             }
                         }

@@ -290,8 +290,8 @@ namespace JalraRen.LORVOVEL_01
                         eReplyStatus = eBldMsgStatus.eNoReply;
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -331,8 +331,8 @@ namespace JalraRen.LORVOVEL_01
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                    saDevData[uiDevIdx].uiBldStatus = 0;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].uiBldStatus = 0;
                                 }
                             }
                         }
@@ -396,8 +396,8 @@ namespace JalraRen.LORVOVEL_01
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                             // The pre-write stages advance the bar by half-percent steps. The
                             // write stage later starts from whatever value they reached.
@@ -474,7 +474,7 @@ namespace JalraRen.LORVOVEL_01
                                 eState = eStateUpload.eStateWriteFlash;
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
                                 btnBreakUpload.IsEnabled = true;
                                 // The bar value at the end of erasing becomes the base that the
                                 // write progress scales from.
@@ -499,6 +499,7 @@ namespace JalraRen.LORVOVEL_01
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // A packet that cannot be sent is retried on the next tick. The third
                             // failure in a row aborts the upload.
                             if (uiRepeatPacketCnt > 2)
@@ -517,8 +518,8 @@ namespace JalraRen.LORVOVEL_01
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                             if (uiRepeatPacketCnt > 2)
                             {
@@ -555,8 +556,11 @@ namespace JalraRen.LORVOVEL_01
                         // The index is advanced before the status check. The CRC_FAIL branch
                         // undoes this so the same packet is sent again.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
+                        }
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -574,6 +578,8 @@ namespace JalraRen.LORVOVEL_01
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            if ((uiBldStatus & (BLD_STATUS_WRITE_FAIL | BLD_STATUS_ERASE_FAIL)) != 0)
+                                return false;
                         }
                         // The bar is scaled from the post-erase base to 100 over the packets. For
                         // example, with a base of 5 and 101 packets, packet 50 gives 5 + 50 * 95 /
@@ -599,8 +605,8 @@ namespace JalraRen.LORVOVEL_01
                         eState = eStateUpload.eStateJumpToApp;
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                     }
                     break;
@@ -615,8 +621,8 @@ namespace JalraRen.LORVOVEL_01
                         eReplyStatus = eBldMsgStatus.eNoReply;
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -653,7 +659,7 @@ namespace JalraRen.LORVOVEL_01
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
                             }
                         }
                         else
@@ -711,8 +717,8 @@ namespace JalraRen.LORVOVEL_01
                 }
                 else
                 {
-                    // A failed send leaves the shared status at eTxError. The stages only test for
-                    // eNoReply, eWaitForReply and eReplyRxed, so none of them matches it.
+                    // A failed send leaves the shared status at eTxError; the write stage sets it
+                    // back to eNoReply to resend.
                     eReplyStatus = eBldMsgStatus.eTxError;
                     return false;
                 }

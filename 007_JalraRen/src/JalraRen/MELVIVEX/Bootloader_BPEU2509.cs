@@ -726,6 +726,7 @@ namespace JalraRen.MELVIVEX
                             // A failed send counts toward the same three-failure limit as a
                             // timeout.
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
 
                             if (uiRepeatPacketCnt > 2)
                             {
@@ -761,8 +762,11 @@ namespace JalraRen.MELVIVEX
                         // Count" line.
                         uiPacketIdx++;
 
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
+                        }
 
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
@@ -772,8 +776,8 @@ namespace JalraRen.MELVIVEX
                         else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
                         {
                             // The index was advanced above, so stepping it back makes the next
-                            // tick resend the same packet. uiRepeatPacketCnt was reset to 0 above,
-                            // so after a CRC failure it holds 1.
+                            // tick resend the same packet. uiRepeatPacketCnt is kept, so the third
+                            // failure of the same packet ends the upload.
                             uiPacketIdx--;
                             uiRepeatPacketCnt++;
                             UpdateStatusLog(Messages.sStatusFail, (byte)1);
@@ -784,10 +788,9 @@ namespace JalraRen.MELVIVEX
                         }
                         else
                         {
-                            // Any status other than READY or CRC_FAIL still counts the packet as
-                            // written and moves on to the next one.
+                            // Any status other than READY or CRC_FAIL ends the upload.
                             UpdateStatusLog(Messages.sStatusFail, 1);
-
+                            return false;
                         }
                         // Progress runs from uiProgressVal, the value left after erasing, to 100
                         // at index count-1. Example: uiProgressVal 6, 101 lines, index 50 gives 6
@@ -819,8 +822,8 @@ namespace JalraRen.MELVIVEX
                     break;
 
                 case eStateUpload.eStateJumpToApp:
-                    // Runs on every tick of this step, so the step repeats about every 100 ms. No
-                    // timeout is checked here; the step waits for a READY reply.
+                    // Runs on every tick of this step, so the step repeats about every 100 ms. A
+                    // reply timeout or a status other than READY ends the upload.
                     Thread.Sleep(100);
 
                     if (eReplyStatus == eBldMsgStatus.eNoReply)
@@ -833,7 +836,15 @@ namespace JalraRen.MELVIVEX
                             return false;
                         }
                     }
-
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            UpdateStatusLog(Messages.sStatusFail, (byte)1);
+                            return false;
+                        }
+                    }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         if (uiBldStatus == BLD_STATUS_READY)
@@ -843,6 +854,11 @@ namespace JalraRen.MELVIVEX
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, (byte)1);
+                            return false;
                         }
                     }
 

@@ -419,10 +419,11 @@ namespace JalraRen.TCP3500
                             if (!WriteDataToFlash(uiPacketIdx, (byte[])baHexFileAsString[uiPacketIdx]))
                             {
                                 UpdateStatusLog(Messages.sStatusFail, 1);
+                                eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiRepeatPacketCnt++;
                                 // A packet is given up after three failed attempts. The counter is
                                 // shared by send errors, timeouts and CRC failures, and it is only
-                                // reset when a reply arrives.
+                                // reset when a packet is written.
                                 if (uiRepeatPacketCnt > 2) return false;
                             }
                         }
@@ -443,16 +444,15 @@ namespace JalraRen.TCP3500
                         {
                             // The index is advanced before the status is checked, so that a CRC
                             // failure can step it back and resend the same packet. Any other
-                            // non-ready status still moves on to the next packet.
+                            // non-ready status ends the upload.
                             uiPacketIdx++;
-
-                            // Retries are added to the running total only when a reply arrives,
-                            // then cleared for the next packet.
-                            uiRepeatedPacketSum = (ushort)(uiRepeatedPacketSum + uiRepeatPacketCnt);
-                            uiRepeatPacketCnt = 0;
 
                             if (uiBldStatus == BLD_STATUS_READY)
                             {
+                                // Retries are added to the running total only when a packet is
+                                // written, then cleared for the next packet.
+                                uiRepeatedPacketSum = (ushort)(uiRepeatedPacketSum + uiRepeatPacketCnt);
+                                uiRepeatPacketCnt = 0;
                                 UpdateStatusLog(Messages.sStatusSucces, 1);
                             }
                             else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -465,6 +465,7 @@ namespace JalraRen.TCP3500
                             else
                             {
                                 UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
                             }
 
                             // Progress resumes from the value reached after the erase and spreads
@@ -495,9 +496,8 @@ namespace JalraRen.TCP3500
                     }
                 case eStateUpload.eStateJumpToApp:
                     {
-                        // Every tick in this state sleeps for 100 ms on the UI thread. There is no
-                        // timeout branch here, so a missing reply keeps this state polling until
-                        // the timer is stopped.
+                        // Every tick in this state sleeps for 100 ms on the UI thread. A missing
+                        // reply or a non-ready status ends the upload.
                         Thread.Sleep(100);
                         //***** Send jump to Application command *****
                         if (eReplyStatus == eBldMsgStatus.eNoReply)
@@ -506,6 +506,15 @@ namespace JalraRen.TCP3500
 
                             if (!JumpToApp())
                             {
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
+                            }
+                        }
+                        else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                        {
+                            if (bBldCmdTimeOuted)
+                            {
+                                BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                                 UpdateStatusLog(Messages.sStatusFail, 1);
                                 return false;
                             }
@@ -521,6 +530,11 @@ namespace JalraRen.TCP3500
                                 UpdateStatusLog("Uploading has been done succesfully!", 1);
                                 btnBreakUpload.IsEnabled = true;
                                 eReplyStatus = eBldMsgStatus.eNoReply;
+                            }
+                            else
+                            {
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
                             }
                         }
 

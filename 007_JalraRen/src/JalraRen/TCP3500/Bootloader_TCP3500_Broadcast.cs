@@ -230,6 +230,7 @@ namespace JalraRen.TCP3500
             uiRepeatedPacketSum = 0;
             uiRepeatPacketCnt = 0;
             uiPacketIdx = 0;
+            uiDevIdx = 0;
 
             // Drops any partly received frame left over from earlier traffic before the first
             // command goes out.
@@ -289,8 +290,8 @@ namespace JalraRen.TCP3500
                         eReplyStatus = eBldMsgStatus.eNoReply;
                         for (int j = 0; j < saDevData.Length; j++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[j].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[j].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         // The jump reply carries a packet index rather than version info, so
@@ -336,8 +337,8 @@ namespace JalraRen.TCP3500
                                 // clear list again
                                 for (int j = 0; j < saDevData.Length; j++)
                                     {
-                                        saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                        saDevData[uiDevIdx].uiBldStatus = 0;
+                                        saDevData[j].eReplyStatus = eBldMsgStatus.eNoReply;
+                                        saDevData[j].uiBldStatus = 0;
                                     }
                             }
                         }
@@ -407,8 +408,8 @@ namespace JalraRen.TCP3500
                             // clear list again
                             for (int j = 0; j < saDevData.Length; j++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[j].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[j].uiBldStatus = 0;
                             }
                             pbarLog.Value += 0.5;
 
@@ -481,7 +482,7 @@ namespace JalraRen.TCP3500
                                 eState = eStateUpload.eStateWriteFlash;
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 for (int j = 0; j < saDevData.Length; j++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[j].eReplyStatus = eBldMsgStatus.eNoReply;
                                 btnBreakUpload.IsEnabled = true;
                                 // Bar position at the end of the erase phase. It is the base for
                                 // the packet progress formula.
@@ -504,6 +505,7 @@ namespace JalraRen.TCP3500
                         if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             // A packet is given up after the third failure. The counter is shared
                             // by send failures, timeouts and CRC-fail replies for the same packet.
@@ -520,8 +522,8 @@ namespace JalraRen.TCP3500
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int j = 0; j < saDevData.Length; j++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[j].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[j].uiBldStatus = 0;
                             }
                             if (uiRepeatPacketCnt > 2)
                                 return false;
@@ -535,14 +537,15 @@ namespace JalraRen.TCP3500
                             }
                         }
                         eBldMsgStatus temp = eBldMsgStatus.eReplyRxed;
+                        uiBldStatus = 0;
                         for (int j = 0; j < saDevData.Length; j++)
                         {
-                            // Only devices still marked as waiting enter the AND. Any of them
-                            // turns temp into 2 & 1 = 0, so the aggregate becomes eReplyRxed only
-                            // when no device is still waiting.
-                            if (saDevData[j].eReplyStatus == eBldMsgStatus.eWaitForReply)
+                            // Every device enters the AND. One still waiting or reset turns temp
+                            // into 0, so the aggregate becomes eReplyRxed only when all devices
+                            // have replied; their statuses are combined.
+                            temp = temp & saDevData[j].eReplyStatus;
+                            if (saDevData[j].eReplyStatus == eBldMsgStatus.eReplyRxed)
                             {
-                                temp = temp & saDevData[j].eReplyStatus;
                                 uiBldStatus = (ushort)(uiBldStatus | saDevData[j].uiBldStatus);
                             }
                         }
@@ -554,12 +557,12 @@ namespace JalraRen.TCP3500
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         uiPacketIdx++;
-                        // Retries for the finished packet are added to the total reported at the
-                        // end. Then the counter starts again at zero for the next packet.
-                        uiRepeatedPacketSum = (ushort)(uiRepeatedPacketSum + uiRepeatPacketCnt);
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            // Retries for the finished packet are added to the total reported at
+                            // the end. Then the counter starts again at zero for the next packet.
+                            uiRepeatedPacketSum = (ushort)(uiRepeatedPacketSum + uiRepeatPacketCnt);
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -575,6 +578,7 @@ namespace JalraRen.TCP3500
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // update progress bar
                         pbarLog.Value = uiProgressVal + ((double)uiPacketIdx * (100 - uiProgressVal)/ (double)(uiTotalPacketCount-1));
@@ -600,8 +604,8 @@ namespace JalraRen.TCP3500
                         eState = eStateUpload.eStateJumpToApp;
                         for (int j = 0; j < saDevData.Length; j++)
                          {
-                             saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                             saDevData[uiDevIdx].uiBldStatus = 0;
+                             saDevData[j].eReplyStatus = eBldMsgStatus.eNoReply;
+                             saDevData[j].uiBldStatus = 0;
                          }
                     }
                     break;
@@ -616,8 +620,8 @@ namespace JalraRen.TCP3500
                         eReplyStatus = eBldMsgStatus.eNoReply;
                         for (int j = 0; j < saDevData.Length; j++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[j].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[j].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -657,7 +661,7 @@ namespace JalraRen.TCP3500
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiDevIdx = 0;
                                 for (int j = 0; j < saDevData.Length; j++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[j].eReplyStatus = eBldMsgStatus.eNoReply;
                             }
                         }
                         else

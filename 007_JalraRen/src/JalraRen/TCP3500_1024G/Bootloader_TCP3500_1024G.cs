@@ -469,6 +469,7 @@ namespace JalraRen.TCP3500_1024G
                                 UpdateStatusLog(Messages.sStatusFail, 1);
                                 // A send failure is retried on the next tick; the third
                                 // consecutive failure of one packet aborts the upload.
+                                eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiRepeatPacketCnt++;
                                 if (uiRepeatPacketCnt > 2)
                                 {
@@ -492,14 +493,14 @@ namespace JalraRen.TCP3500_1024G
                         }
                         else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                         {
-                            // Index is advanced first and stepped back only on CRC_FAIL, so any
-                            // other non-READY status counts the packet as written.
+                            // Index is advanced first and stepped back only on CRC_FAIL; any
+                            // other non-READY status ends the upload.
                             uiPacketIdx++;
-                            uiRepeatedPacketSum += uiRepeatPacketCnt;
-                            uiRepeatPacketCnt = 0;
 
                             if (uiBldStatus == BLD_STATUS_READY)
                             {
+                                uiRepeatedPacketSum += uiRepeatPacketCnt;
+                                uiRepeatPacketCnt = 0;
                                 UpdateStatusLog(Messages.sStatusSucces, 1);
                             }
                             else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -516,6 +517,7 @@ namespace JalraRen.TCP3500_1024G
                             else
                             {
                                 UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
                             }
                             // Example: progress 10 with 91 packets gives 10 + idx*90/90, reaching
                             // 100 when idx is 90, the last index.
@@ -561,10 +563,18 @@ namespace JalraRen.TCP3500_1024G
                             }
 
                         }
+                        else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                        {
+                            if (bBldCmdTimeOuted == true)
+                            {
+                                BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
+                            }
+                        }
                         else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                         {
-                            // A status other than READY leaves the state unchanged and the step
-                            // repeats waiting; no timeout is checked in this state.
+                            // A status other than READY ends the upload.
                             if (uiBldStatus == BLD_STATUS_READY)
                             {
                                 UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -572,6 +582,11 @@ namespace JalraRen.TCP3500_1024G
                                 UpdateStatusLog("Uploading has been done succesfully!", 1);
                                 btnBreakUpload.IsEnabled = true;
                                 eReplyStatus = eBldMsgStatus.eNoReply;
+                            }
+                            else
+                            {
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
                             }
                         }
                         break;
@@ -622,8 +637,8 @@ namespace JalraRen.TCP3500_1024G
                 }
                 else
                 {
-                    // eTxError matches no branch in UploadFW, so the state stalls unless the step
-                    // itself returns false.
+                    // eTxError matches no branch in UploadFW, so the step that sent must reset
+                    // the state or return false.
                     eReplyStatus = eBldMsgStatus.eTxError;
                     return false;
                 }

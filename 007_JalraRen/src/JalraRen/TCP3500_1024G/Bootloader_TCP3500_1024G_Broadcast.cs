@@ -292,8 +292,8 @@ namespace JalraRen.TCP3500_1024G
 
                         for (Int32 i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                        
@@ -337,8 +337,8 @@ namespace JalraRen.TCP3500_1024G
                                 uiDevIdx = 0;
                                 for (Int32 i = 0; i < saDevData.Length; i++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                    saDevData[uiDevIdx].uiBldStatus = 0;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].uiBldStatus = 0;
                                 }
                             }
                         }
@@ -411,8 +411,8 @@ namespace JalraRen.TCP3500_1024G
 
                             for (Int32 i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
 
                             pbarLog.Value += 0.5;
@@ -500,7 +500,7 @@ namespace JalraRen.TCP3500_1024G
                                 eReplyStatus = eBldMsgStatus.eNoReply;
 
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
 
                                 btnBreakUpload.IsEnabled = true;
                                 uiProgressVal = (UInt16)pbarLog.Value;
@@ -528,6 +528,7 @@ namespace JalraRen.TCP3500_1024G
                         if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             // A packet may fail to send three times. The third failure (count
                             // above 2) ends the upload.
@@ -551,8 +552,8 @@ namespace JalraRen.TCP3500_1024G
 
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
 
                             if (uiRepeatPacketCnt > 2)
@@ -567,12 +568,13 @@ namespace JalraRen.TCP3500_1024G
                         }
 
                         eReply = eBldMsgStatus.eReplyRxed;
+                        uiBldStatus = 0;
 
                         for (Int32 i = 0; i < saDevData.Length; i++)
                         {
-                            if (saDevData[i].eReplyStatus == eBldMsgStatus.eWaitForReply)
+                            eReply &= saDevData[i].eReplyStatus;
+                            if (saDevData[i].eReplyStatus == eBldMsgStatus.eReplyRxed)
                             {
-                                eReply &= saDevData[i].eReplyStatus;
                                 uiBldStatus |= saDevData[i].uiBldStatus;
                             }
                         }
@@ -587,12 +589,12 @@ namespace JalraRen.TCP3500_1024G
                         // The index moves forward first and is stepped back on a CRC failure, so a
                         // CRC failure resends the same packet.
                         uiPacketIdx++;
-                        // Failure counts are added to the total only after a reply arrives. The
-                        // counter then restarts at zero for the next packet.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            // Failure counts are added to the total only after the packet is
+                            // written. The counter then restarts at zero for the next packet.
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -607,9 +609,9 @@ namespace JalraRen.TCP3500_1024G
                         }
                         else
                         {
-                            // Statuses other than READY and CRC_FAIL are logged as failures but
-                            // the index still moves forward.
+                            // Statuses other than READY and CRC_FAIL end the upload.
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // The write phase fills the progress bar from the value reached after
                         // clearing up to 100. For example, with uiProgressVal 7, 301 packets and
@@ -639,8 +641,8 @@ namespace JalraRen.TCP3500_1024G
 
                         for (Int32 i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                     }
                     break;
@@ -657,8 +659,8 @@ namespace JalraRen.TCP3500_1024G
 
                         for (Int32 i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
 
@@ -698,7 +700,7 @@ namespace JalraRen.TCP3500_1024G
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiDevIdx = 0;
                                 for (Int32 i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
                             }
                         }
                         else

@@ -467,6 +467,7 @@ namespace JalraRen.TCP3500_1048G
                             if (!WriteDataToFlash(this.uiPacketIdx, this.baHexFileAsString[this.uiPacketIdx]))
                             {
                                 UpdateStatusLog(Messages.sStatusFail, 1);
+                                this.eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiRepeatPacketCnt++;
                                 // Three failed attempts on one packet (count above 2) abort the
                                 // upload.
@@ -500,12 +501,12 @@ namespace JalraRen.TCP3500_1048G
                             // The index advances before the status is checked; a CRC failure steps
                             // it back so the packet is sent again.
                             this.uiPacketIdx++;
-                            // Retries that ended in a reply are added to the total; an aborted
-                            // packet's retries are not.
-                            this.uiRepeatedPacketSum += this.uiRepeatPacketCnt;
-                            this.uiRepeatPacketCnt = 0;
                             if (uiBldStatus == BLD_STATUS_READY)
                             {
+                                // Retries that ended in a written packet are added to the total;
+                                // an aborted packet's retries are not.
+                                this.uiRepeatedPacketSum += this.uiRepeatPacketCnt;
+                                this.uiRepeatPacketCnt = 0;
                                 UpdateStatusLog(Messages.sStatusSucces, 1);
                             }
                             else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -518,6 +519,7 @@ namespace JalraRen.TCP3500_1048G
                             else
                             {
                                 UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
                             }
                             // Example: with base 10, 51 packets and index 25, the bar shows 10 +
                             // 25 × 90 / 50 = 55. A file with one packet divides by zero here.
@@ -555,6 +557,15 @@ namespace JalraRen.TCP3500_1048G
                                 return false;
                             }
                         }
+                        else if (this.eReplyStatus == eBldMsgStatus.eWaitForReply)
+                        {
+                            if (bBldCmdTimeOuted)
+                            {
+                                BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
+                            }
+                        }
                         else if (this.eReplyStatus == eBldMsgStatus.eReplyRxed)
                         {
                             if (this.uiBldStatus == Bootloader_TCP3500_1048G.BLD_STATUS_READY)
@@ -564,6 +575,11 @@ namespace JalraRen.TCP3500_1048G
                                 UpdateStatusLog("Uploading has been done succesfully!", 1);
                                 btnBreakUpload.IsEnabled = true;
                                 this.eReplyStatus = eBldMsgStatus.eNoReply;
+                            }
+                            else
+                            {
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return false;
                             }
                         }
                         break;

@@ -283,8 +283,8 @@ namespace JalraRen.TCP3500_1048G {
               btnBreakUpload.IsEnabled = false;
               eReplyStatus = eBldMsgStatus.eNoReply;
               for (int i = 0; i < saDevData.Length; i++) {
-                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                saDevData[uiDevIdx].uiBldStatus = 0;
+                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                saDevData[i].uiBldStatus = 0;
               }
               BldTimeout(false, 0);
               bStatusOnlyReply = false;
@@ -321,8 +321,8 @@ namespace JalraRen.TCP3500_1048G {
                   eState = eStateUpload.eStateGetBldInfo;
                   uiDevIdx = 0;
                   for (int i = 0; i < saDevData.Length; i++) {
-                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                    saDevData[uiDevIdx].uiBldStatus = 0;
+                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                    saDevData[i].uiBldStatus = 0;
                   }
                 }
 
@@ -381,8 +381,8 @@ namespace JalraRen.TCP3500_1048G {
                 eState = eStateUpload.eStateClearFlash;
                 eReplyStatus = eBldMsgStatus.eNoReply;
                 for (int i = 0; i < saDevData.Length; i++) {
-                  saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                  saDevData[uiDevIdx].uiBldStatus = 0;
+                  saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                  saDevData[i].uiBldStatus = 0;
 
                 }
                 pbarLog.Value += 0.5;
@@ -460,7 +460,7 @@ namespace JalraRen.TCP3500_1048G {
                 eState = eStateUpload.eStateWriteFlash;
                 eReplyStatus = eBldMsgStatus.eNoReply;
                 for (int i = 0; i < saDevData.Length; i++)
-                  saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                  saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
                 btnBreakUpload.IsEnabled = true;
                 uiProgressVal = (ushort)pbarLog.Value;
               }
@@ -483,6 +483,7 @@ namespace JalraRen.TCP3500_1048G {
               UpdateStatusLog("Packet " + uiPacketIdx + "...", 0);
               if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx])) {
                 UpdateStatusLog(Messages.sStatusFail, 1);
+                eReplyStatus = eBldMsgStatus.eNoReply;
                 uiRepeatPacketCnt++;
                 // A send that fails counts as a repeat; a fourth failure in a row ends the upload.
                 if (uiRepeatPacketCnt > 2) {
@@ -495,8 +496,8 @@ namespace JalraRen.TCP3500_1048G {
                 uiRepeatPacketCnt++;
                 eReplyStatus = eBldMsgStatus.eNoReply;
                 for (int i = 0; i < saDevData.Length; i++) {
-                  saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                  saDevData[uiDevIdx].uiBldStatus = 0;
+                  saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                  saDevData[i].uiBldStatus = 0;
                 }
                 // A packet gets at most three timeouts; after that the upload fails.
                 if (uiRepeatPacketCnt > 2)
@@ -509,11 +510,12 @@ namespace JalraRen.TCP3500_1048G {
                 }
               }
               eBldMsgStatus eStatus = eBldMsgStatus.eReplyRxed;
+              uiBldStatus = 0;
               for (int i = 0; i < saDevData.Length; i++) {
-                // Only units still marked waiting are folded in; any such unit makes eStatus 0, so
-                // the packet counts as answered once no unit is waiting.
-                if (saDevData[i].eReplyStatus == eBldMsgStatus.eWaitForReply) {
-                  eStatus &= saDevData[i].eReplyStatus;
+                // Every unit is folded in; one still waiting or reset makes eStatus 0, so the
+                // packet counts as answered once all units have replied.
+                eStatus &= saDevData[i].eReplyStatus;
+                if (saDevData[i].eReplyStatus == eBldMsgStatus.eReplyRxed) {
                   uiBldStatus |= saDevData[i].uiBldStatus;
                 }
               }
@@ -526,10 +528,10 @@ namespace JalraRen.TCP3500_1048G {
               // back.
               uiPacketIdx++;
               // Analyze received response
-              uiRepeatedPacketSum += uiRepeatPacketCnt;
-              uiRepeatPacketCnt = 0;
               if (uiBldStatus == BLD_STATUS_READY) {
                 // Write flash was succesfull
+                uiRepeatedPacketSum += uiRepeatPacketCnt;
+                uiRepeatPacketCnt = 0;
                 UpdateStatusLog(Messages.sStatusSucces, 1);
               }
               else if (uiBldStatus == BLD_STATUS_CRC_FAIL) {
@@ -543,6 +545,7 @@ namespace JalraRen.TCP3500_1048G {
               }
               else {
                 UpdateStatusLog(Messages.sStatusFail, 1);
+                return false;
               }
               // Set progress value and clear the status
               pbarLog.Value = uiProgressVal + uiPacketIdx * (100 - uiProgressVal) / (uiTotalPacketCount - 1d);
@@ -564,8 +567,8 @@ namespace JalraRen.TCP3500_1048G {
               eReplyStatus = eBldMsgStatus.eNoReply;
               eState = eStateUpload.eStateJumpToApp;
               for (int i = 0; i < saDevData.Length; i++) {
-                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                saDevData[uiDevIdx].uiBldStatus = 0;
+                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                saDevData[i].uiBldStatus = 0;
               }
             }
 
@@ -581,8 +584,8 @@ namespace JalraRen.TCP3500_1048G {
               btnBreakUpload.IsEnabled = false;
               eReplyStatus = eBldMsgStatus.eNoReply;
               for (int i = 0; i < saDevData.Length; i++) {
-                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                saDevData[uiDevIdx].uiBldStatus = 0;
+                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                saDevData[i].uiBldStatus = 0;
               }
               BldTimeout(false, 0);
               bStatusOnlyReply = false;
@@ -615,7 +618,7 @@ namespace JalraRen.TCP3500_1048G {
                   eReplyStatus = eBldMsgStatus.eNoReply;
                   uiDevIdx = 0;
                   for (int i = 0; i < saDevData.Length; i++)
-                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
 
                 }
               }

@@ -451,10 +451,11 @@ namespace JalraRen.TCP3500_1048S101G
                         if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[(int)(uiPacketIdx)]))
                         {                                                                  
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             // A packet gets at most three attempts. The counter is only reset when
-                            // a reply arrives, and uiRepeatedPacketSum collects the retries for
-                            // the final log line.
+                            // the packet is written, and uiRepeatedPacketSum collects the retries
+                            // for the final log line.
                             if(uiRepeatPacketCnt > 2)
                             {
                                 return (false);
@@ -485,12 +486,12 @@ namespace JalraRen.TCP3500_1048S101G
                         // eReplyRxed:
                         
                             uiPacketIdx++;
-                            uiRepeatedPacketSum += uiRepeatPacketCnt;
-                            uiRepeatPacketCnt = 0; 
 
 
                             if (uiBldStatus == BLD_STATUS_READY)
                             {
+                                uiRepeatedPacketSum += uiRepeatPacketCnt;
+                                uiRepeatPacketCnt = 0; 
                                 UpdateStatusLog(Messages.sStatusSucces, 1);
                             }
                             else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -507,6 +508,7 @@ namespace JalraRen.TCP3500_1048S101G
                             else
                             {
                                UpdateStatusLog(Messages.sStatusFail, 1);
+                               return (false);
                             }
                             
                             // Progress continues from the value reached after erasing
@@ -542,8 +544,7 @@ namespace JalraRen.TCP3500_1048S101G
                 case eStateUpload.eStateJumpToApp:
 
                     // The 100 ms pause runs on every tick in this state, including while waiting
-                    // for the reply. This state has no timeout branch, and a non-ready reply
-                    // leaves it waiting indefinitely.
+                    // for the reply. A missing or non-ready reply ends the upload.
                     Thread.Sleep(100); 
                     //jump to app with jumptoapp message
                     if (this.eReplyStatus == eBldMsgStatus.eNoReply)
@@ -551,6 +552,15 @@ namespace JalraRen.TCP3500_1048S101G
                         UpdateStatusLog("Jumping to application...", 0);
                         if (JumpToApp() == false)
                         {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return (false);
+                        }
+                    }
+                    else if (this.eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted == true)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             return (false);
                         }
@@ -565,6 +575,11 @@ namespace JalraRen.TCP3500_1048S101G
 
                             this.btnBreakUpload.IsEnabled = true;
                             this.eReplyStatus = eBldMsgStatus.eNoReply; 
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return (false);
                         }
                     }
                     break;

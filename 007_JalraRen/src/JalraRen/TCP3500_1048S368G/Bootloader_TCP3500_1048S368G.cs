@@ -483,7 +483,7 @@ namespace JalraRen.TCP3500_1048S368G
                         if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
-                             
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // A packet may fail up to three times in a row (counter above 2
                             // aborts) whether by send error, timeout or CRC fail.
                             uiRepeatPacketCnt++;
@@ -512,11 +512,11 @@ namespace JalraRen.TCP3500_1048S368G
                         // Index advances optimistically and is stepped back on CRC fail so the
                         // same packet is resent.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
 
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                              
                         }
@@ -534,6 +534,7 @@ namespace JalraRen.TCP3500_1048S368G
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
 
                         // Example: base 5, 201 packets, index 100 gives 5 + 100*95/200 = 52.5. A
@@ -562,8 +563,7 @@ namespace JalraRen.TCP3500_1048S368G
 
                 case eStateUpload.eStateJumpToApp:
 
-                    // A 100 ms pause between polls in this state; there is no timeout branch, so
-                    // without a READY reply it keeps polling.
+                    // A 100 ms pause between polls in this state.
                     System.Threading.Thread.Sleep(100);
                     
                     if (eReplyStatus == eBldMsgStatus.eNoReply)
@@ -572,6 +572,15 @@ namespace JalraRen.TCP3500_1048S368G
                         UpdateStatusLog("Jumping to application...", 0);
                         if (!JumpToApp())
                         {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
@@ -586,6 +595,11 @@ namespace JalraRen.TCP3500_1048S368G
                            
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;

@@ -207,6 +207,7 @@ namespace JalraRen.TCP3500_1048S368G
             uiRepeatedPacketSum = 0;
             uiRepeatPacketCnt = 0;
             uiPacketIdx = 0;
+            uiDevIdx = 0;
             Protocol_TCP3500_1048S368G.ResetRxedMessageFrame();
             return true;
         }
@@ -476,6 +477,7 @@ namespace JalraRen.TCP3500_1048S368G
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // A send that fails counts as a retry, and the third failure aborts.
                             if (uiRepeatPacketCnt > 2) return false;
                         }
@@ -516,13 +518,13 @@ namespace JalraRen.TCP3500_1048S368G
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index is advanced before the status check. A CRC failure steps it
-                        // back so the same packet is resent; any other non-ready status leaves it
-                        // advanced.
+                        // back so the same packet is resent; any other non-ready status ends the
+                        // upload.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
@@ -535,6 +537,7 @@ namespace JalraRen.TCP3500_1048S368G
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // Maps packet progress onto the range left after the erase. With a base of
                         // 6, 101 lines and index 50: 6 + 50 * 94 / 100 = 53.

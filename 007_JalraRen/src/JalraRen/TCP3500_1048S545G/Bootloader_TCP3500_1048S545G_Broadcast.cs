@@ -262,6 +262,7 @@ namespace JalraRen.TCP3500_1048S545G
             uiRepeatedPacketSum = 0;
             uiRepeatPacketCnt = 0;
             uiPacketIdx = 0;
+            uiDevIdx = 0;
             // Clears any half-received frame so a leftover byte cannot be taken as the first
             // reply.
             Protocol_TCP3500_1048S545G.ResetRxedMessageFrame();
@@ -333,8 +334,8 @@ namespace JalraRen.TCP3500_1048S545G
 
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
 
@@ -379,8 +380,8 @@ namespace JalraRen.TCP3500_1048S545G
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                    saDevData[uiDevIdx].uiBldStatus = 0;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].uiBldStatus = 0;
                                 }
                             }                                
                         }
@@ -449,8 +450,8 @@ namespace JalraRen.TCP3500_1048S545G
 
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
 
                             pbarLog.Value += 0.5;
@@ -532,7 +533,7 @@ namespace JalraRen.TCP3500_1048S545G
                                 eReplyStatus = eBldMsgStatus.eNoReply;
 
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
 
                                 btnBreakUpload.IsEnabled = true;
 
@@ -560,9 +561,10 @@ namespace JalraRen.TCP3500_1048S545G
                         if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             // The upload stops on the third failure of the same packet. The count
-                            // is cleared when a reply moves the index on.
+                            // is cleared when a written packet moves the index on.
                             if (uiRepeatPacketCnt > 2)
                             {
                                 return false;
@@ -579,8 +581,8 @@ namespace JalraRen.TCP3500_1048S545G
 
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                                 
                             if (uiRepeatPacketCnt > 2)
@@ -610,14 +612,14 @@ namespace JalraRen.TCP3500_1048S545G
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index is advanced first and then rolled back on a CRC fail. So a
-                        // CRC_FAIL from any unit resends the packet, while any other non-READY status is logged
-                        // and the upload goes on.
+                        // CRC_FAIL from any unit resends the packet, while any other non-READY status ends
+                        // the upload.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
 
                         if (uiBldStatus == Bootloader_TCP3500_1048S545G_Broadcast.BLD_STATUS_READY)
                         {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         else if ((uiBldStatus & Bootloader_TCP3500_1048S545G_Broadcast.BLD_STATUS_CRC_FAIL) != 0)
@@ -633,6 +635,7 @@ namespace JalraRen.TCP3500_1048S545G
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
 
 
@@ -663,8 +666,8 @@ namespace JalraRen.TCP3500_1048S545G
 
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                         }
                     }
@@ -685,8 +688,8 @@ namespace JalraRen.TCP3500_1048S545G
 
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -726,7 +729,7 @@ namespace JalraRen.TCP3500_1048S545G
 
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
 
                             }
                         }

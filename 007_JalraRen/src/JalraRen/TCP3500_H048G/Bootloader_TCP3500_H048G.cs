@@ -484,6 +484,7 @@ namespace JalraRen.TCP3500_H048G
                         if (!(WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx])))   // packet # & image data
                         {                            
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             if (uiRepeatPacketCnt > 2)
                             {
@@ -498,7 +499,7 @@ namespace JalraRen.TCP3500_H048G
                         if (bBldCmdTimeOuted)
                         {
                             // After three failed tries for one packet the upload stops; the count
-                            // resets once a reply for that packet arrives.
+                            // resets once that packet is written.
                             uiRepeatPacketCnt++;
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             if (uiRepeatPacketCnt > 2)
@@ -514,20 +515,18 @@ namespace JalraRen.TCP3500_H048G
                     // Data rx'ed from TCP3500-H048G                
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
-                        // The index moves on before the status is checked; only a CRC fail steps
-                        // it back, so any other failing status skips the packet.
+                        // The index moves on before the status is checked; a CRC fail steps it
+                        // back, any other failing status ends the upload.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum = (UInt16)(uiRepeatedPacketSum + uiRepeatPacketCnt);
-                        uiRepeatPacketCnt = 0;
                         // Packet transferred and programmed
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            uiRepeatedPacketSum = (UInt16)(uiRepeatedPacketSum + uiRepeatPacketCnt);
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         // CRC error, so try to upload same packet
                         else if (uiBldStatus == BLD_STATUS_CRC_FAIL) {                            
-                            // The retry count was zeroed just above, so the three-try limit is
-                            // counted again from this CRC fail.
                             uiPacketIdx--; //try again with same packet, so decrememet previously incremented packet no
                             uiRepeatPacketCnt++;
                             UpdateStatusLog(Messages.sStatusFail, 1);
@@ -540,6 +539,7 @@ namespace JalraRen.TCP3500_H048G
                         else
                         {                            
                             UpdateStatusLog(Messages.sStatusFail, 1);                            
+                            return (false);
                         }
                         // Scales the rest of the bar over the packets, e.g. base 5, 101 packets,
                         // index 50 gives 5 + 50*95/100 = 52.5.
@@ -582,6 +582,16 @@ namespace JalraRen.TCP3500_H048G
                             return (false);
                         }
                     }                 
+                    // Wait for reply from BLD JUMP TO APP command
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)  // Bld command is timeouted, stop
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return (false);
+                        }
+                    }
                     // Data rx'ed successfuly from TCP3500-H048G
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
@@ -593,6 +603,11 @@ namespace JalraRen.TCP3500_H048G
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else   // Any other errors..
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return (false);
                         }
                     }
                     break;
@@ -644,7 +659,7 @@ namespace JalraRen.TCP3500_H048G
                 }
                 else
                 {
-                    // TxError has no branch in UploadFW, so that state waits with no further step.
+                    // TxError has no branch in UploadFW; each state ends the upload or resends.
                     eReplyStatus = eBldMsgStatus.eTxError;
                     return (false);
                 }

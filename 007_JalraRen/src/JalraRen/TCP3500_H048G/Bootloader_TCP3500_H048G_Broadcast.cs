@@ -301,10 +301,8 @@ namespace JalraRen.TCP3500_H048G
 
                         for (int i = 0; i < saDevData.Length; i++)
                         {// reset reply and status data in array according to the number of devices
-                            // This loop uses uiDevIdx rather than i, so every pass resets the same
-                            // current device and the others keep their values.
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
 
@@ -352,8 +350,8 @@ namespace JalraRen.TCP3500_H048G
 
                                 for (int i = 0; i < saDevData.Length; i++)
                                 {// reset reply and status data in array according to the number of devices
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                    saDevData[uiDevIdx].uiBldStatus = 0;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].uiBldStatus = 0;
                                 }
                             }
                         }
@@ -431,8 +429,8 @@ namespace JalraRen.TCP3500_H048G
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int i = 0; i < saDevData.Length; i++)
                             {// reset reply and status data in array according to the number of devices
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                             pbarLog.Value += 0.5;
                         }
@@ -519,7 +517,7 @@ namespace JalraRen.TCP3500_H048G
                                 eReplyStatus = eBldMsgStatus.eNoReply;
 
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
 
                                 btnBreakUpload.IsEnabled = true;
                                 uiProgressVal =(UInt16) pbarLog.Value;
@@ -545,6 +543,7 @@ namespace JalraRen.TCP3500_H048G
                         if (!WriteDataToFlash((UInt16)uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             // A failed send and a send made while a reply is still pending both
                             // return false and add to the retry count. After three, the upload
@@ -565,8 +564,8 @@ namespace JalraRen.TCP3500_H048G
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int i = 0; i < saDevData.Length; i++)
                             {// reset reply and status data in array according to the number of devices
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                             // A timed-out packet is sent again, because the reply state goes back
                             // to eNoReply. After three timeouts the upload stops.
@@ -604,12 +603,12 @@ namespace JalraRen.TCP3500_H048G
                     {
                         // The index is advanced first and then stepped back on a CRC failure, so
                         // that packet is sent again on the next tick. Any other status is logged
-                        // as a failure but the upload still moves on to the next packet.
+                        // as a failure and ends the upload.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
@@ -628,6 +627,7 @@ namespace JalraRen.TCP3500_H048G
                         {
                             //Stop uploading
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // Progress resumes from the value reached after the erase and spreads the
                         // rest over the packets. Example: uiProgressVal 7, packet 50 of 101 gives
@@ -655,8 +655,8 @@ namespace JalraRen.TCP3500_H048G
 
                         for (int i = 0; i < saDevData.Length; i++)
                         {// reset reply and status data in array according to the number of devices
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                     }
                     break;
@@ -674,8 +674,8 @@ namespace JalraRen.TCP3500_H048G
 
                         for (int i = 0; i < saDevData.Length; i++)
                         {// reset reply and status data in array according to the number of devices
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
 
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
@@ -717,7 +717,7 @@ namespace JalraRen.TCP3500_H048G
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
                             }
                         }
                         else

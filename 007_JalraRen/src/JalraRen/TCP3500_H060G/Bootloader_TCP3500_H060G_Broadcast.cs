@@ -282,8 +282,8 @@ namespace JalraRen.TCP3500_H060G
                         //reset all devices reply status
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         //stop cmd timeout
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
@@ -331,8 +331,8 @@ namespace JalraRen.TCP3500_H060G
                                 //reset all devices reply status
                                 for (int i = 0; i < saDevData.Length; i++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                    saDevData[uiDevIdx].uiBldStatus = 0;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].uiBldStatus = 0;
                                 }
                             }
                         }
@@ -405,8 +405,8 @@ namespace JalraRen.TCP3500_H060G
                             //reset all devices reply status
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                             pbarLog.Value += 0.5;
                         }
@@ -492,7 +492,7 @@ namespace JalraRen.TCP3500_H060G
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 //reset all devices reply status
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
                                 
                                 btnBreakUpload.IsEnabled = true;
 
@@ -519,6 +519,7 @@ namespace JalraRen.TCP3500_H060G
                         if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             // A packet may fail to send at most twice. On the third consecutive
                             // failure of the same packet, the upload aborts.
@@ -539,8 +540,8 @@ namespace JalraRen.TCP3500_H060G
                             //reset all devices reply status
                             for (int i = 0; i < saDevData.Length; i++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = 0;
+                                saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[i].uiBldStatus = 0;
                             }
                             if (uiRepeatPacketCnt > 2)
                             {
@@ -574,12 +575,12 @@ namespace JalraRen.TCP3500_H060G
                         // The index is advanced first, then wound back on a CRC failure. The net
                         // effect is that the same packet is re-sent on the next tick.
                         uiPacketIdx++;
-                        // The running total collects the retries used by each packet before the
-                        // per-packet counter is cleared. It is reported once all packets are done.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            // The running total collects the retries used by each packet before the
+                            // per-packet counter is cleared. It is reported once all packets are done.
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                    
                         }
@@ -595,6 +596,7 @@ namespace JalraRen.TCP3500_H060G
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
 
                         // Example: if the base is 6 and there are 201 packets, packet index 100
@@ -625,8 +627,8 @@ namespace JalraRen.TCP3500_H060G
                         //reset all devices reply status
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                     }
                     break;
@@ -644,8 +646,8 @@ namespace JalraRen.TCP3500_H060G
                         //reset all devices reply status
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = 0;
+                            saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[i].uiBldStatus = 0;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -685,7 +687,7 @@ namespace JalraRen.TCP3500_H060G
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiDevIdx = 0;
                                 for (int i = 0; i < saDevData.Length; i++)
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[i].eReplyStatus = eBldMsgStatus.eNoReply;
 
                             }
                         }

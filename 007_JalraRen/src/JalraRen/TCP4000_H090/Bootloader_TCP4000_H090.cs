@@ -455,9 +455,10 @@ namespace JalraRen.TCP4000_H090
                             if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                             {
                                 UpdateStatusLog(Messages.sStatusFail,1);
+                                eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiRepeatPacketCnt++;
                                 // Three failures in a row on one packet end the upload; the
-                                // counter resets only when a reply arrives.
+                                // counter resets only when a READY reply arrives.
                                 if (uiRepeatPacketCnt > 2)
                                 {
                                     return false;
@@ -485,13 +486,13 @@ namespace JalraRen.TCP4000_H090
                         // The index moves forward on any reply, and CRC_FAIL steps it back so the
                         // same packet is sent again.
                         uiPacketIdx++;
-                        // Retries are added to the running total before the counter is cleared for
-                        // the next packet.
-                        uiRepeatedPacketSum = (UInt16)(uiRepeatedPacketSum + uiRepeatPacketCnt);
-                        uiRepeatPacketCnt = 0;
 
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            // Retries are added to the running total before the counter is cleared
+                            // for the next packet.
+                            uiRepeatedPacketSum = (UInt16)(uiRepeatedPacketSum + uiRepeatPacketCnt);
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces,1);
                         }
                         else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -506,9 +507,8 @@ namespace JalraRen.TCP4000_H090
                         }
                         else
                         {
-                            // Any other status is logged as a failure but the packet still counts
-                            // as written.
-                            UpdateStatusLog(Messages.sStatusFail,1);                            
+                            UpdateStatusLog(Messages.sStatusFail,1);
+                            return false;
                         }
 
                         // With a stored value of 10 and 101 packets, packet index 50 gives 10 +
@@ -534,14 +534,21 @@ namespace JalraRen.TCP4000_H090
                     break;
                 // # SEND JUMP TO APP COMMAND...
                 case eStateUpload.eStateJumpToApp:
-                    // A wait-for-reply case is absent here, so if the app never answers, the state
-                    // keeps polling with no timeout.
                     Thread.Sleep(100);
                     if (eReplyStatus == eBldMsgStatus.eNoReply)
                     {
                         UpdateStatusLog("Jumping to application...",0);
                         if (!JumpToApp())
                         {
+                            UpdateStatusLog(Messages.sStatusFail,1);
+                            return false;
+                        }
+                    }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(false, 0);
                             UpdateStatusLog(Messages.sStatusFail,1);
                             return false;
                         }
@@ -556,6 +563,11 @@ namespace JalraRen.TCP4000_H090
                             btnBreakUpload.IsEnabled = true;
                             
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail,1);
+                            return false;
                         }
                     }
                     break;

@@ -398,6 +398,7 @@ namespace JalraRen.TCP4000_H090
                         if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             if (uiRepeatPacketCnt > 2)
                             {
@@ -428,11 +429,11 @@ namespace JalraRen.TCP4000_H090
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         uiPacketIdx++;
-                        uiRepeatedPacketSum = (ushort)(uiRepeatedPacketSum + uiRepeatPacketCnt);
-                        uiRepeatPacketCnt = 0;
 
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            uiRepeatedPacketSum = (ushort)(uiRepeatedPacketSum + uiRepeatPacketCnt);
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
@@ -449,6 +450,7 @@ namespace JalraRen.TCP4000_H090
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
 
                         pbarLog.Value = uiProgressVal + (double)uiPacketIdx * (100 - uiProgressVal) / (uiTotalPacketCount - 1.0);

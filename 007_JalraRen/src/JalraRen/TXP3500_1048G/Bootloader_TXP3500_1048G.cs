@@ -465,6 +465,7 @@ namespace JalraRen.TXP3500_1048G
                                 // Each packet gets at most three attempts. A transmit failure, a
                                 // timeout or a CRC failure counts one, and the upload fails once
                                 // the count exceeds 2.
+                                eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiRepeatPacketCnt++;
                                 if (uiRepeatPacketCnt > 2)
                                 {
@@ -495,13 +496,12 @@ namespace JalraRen.TXP3500_1048G
                         {
                             uiPacketIdx++;
 
-                            // Retries of the packet just answered are added to the total logged at
-                            // the end, then the count restarts for the next packet.
-                            uiRepeatedPacketSum += uiRepeatPacketCnt;
-                            uiRepeatPacketCnt = 0;
-
                             if (uiBldStatus == BLD_STATUS_READY)
                             {
+                                // Retries of the packet just written are added to the total logged
+                                // at the end, then the count restarts for the next packet.
+                                uiRepeatedPacketSum += uiRepeatPacketCnt;
+                                uiRepeatPacketCnt = 0;
                                 UpdateStatusLog(Messages.sStatusSucces, 1);
                             }
                             else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -519,6 +519,7 @@ namespace JalraRen.TXP3500_1048G
                             else
                             {
                                 UpdateStatusLog(Messages.sStatusFail, 1);
+                                return (false);
                             }
                             // Spreads the rest of the bar over the packets, e.g. base 6, 201 rows
                             // and index 100 give 6 + 100 * 94 / 200 = 53.
@@ -555,6 +556,15 @@ namespace JalraRen.TXP3500_1048G
                                 return (false);
                             }
                         }
+                        else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                        {
+                            if (bBldCmdTimeOuted)
+                            {
+                                BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return (false);
+                            }
+                        }
                         else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                         {
                             if (uiBldStatus == BLD_STATUS_READY)
@@ -564,6 +574,11 @@ namespace JalraRen.TXP3500_1048G
                                 UpdateStatusLog("Uploading has been done succesfully!", 1);
                                 btnBreakUpload.IsEnabled = true;
                                 eReplyStatus = eBldMsgStatus.eNoReply;
+                            }
+                            else
+                            {
+                                UpdateStatusLog(Messages.sStatusFail, 1);
+                                return (false);
                             }
                         }
                         break;

@@ -464,6 +464,7 @@ namespace JalraRen.TXP4000_1060G
               if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
               {
                 UpdateStatusLog(Messages.sStatusFail, 1);
+                eReplyStatus = eBldMsgStatus.eNoReply;
                 uiRepeatPacketCnt++;
                 if (uiRepeatPacketCnt > 2) return false;
               }
@@ -486,11 +487,11 @@ namespace JalraRen.TXP4000_1060G
               // resend. Progress example: base 6, 101 packets, after index 50: 6 + 50 * 94 / 100 =
               // 53.
               uiPacketIdx++;
-              // Total retries across all packets, logged when writing ends.
-              uiRepeatedPacketSum += uiRepeatPacketCnt;
-              uiRepeatPacketCnt = 0;
               if (uiBldStatus == BLD_STATUS_READY)
               {
+                // Total retries across all packets, logged when writing ends.
+                uiRepeatedPacketSum += uiRepeatPacketCnt;
+                uiRepeatPacketCnt = 0;
                 UpdateStatusLog(Messages.sStatusSucces, 1);
               }
               else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -503,6 +504,7 @@ namespace JalraRen.TXP4000_1060G
               else
               {
                 UpdateStatusLog(Messages.sStatusFail, 1);
+                return false;
               }
 
               // itt fromvalom a progressbart es jelenitem meg statuszt, hogy kb. hol tarunk
@@ -542,6 +544,15 @@ namespace JalraRen.TXP4000_1060G
                 return false;
               }
             }
+            else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+            {
+              if (bBldCmdTimeOuted)
+              {
+                BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                UpdateStatusLog(Messages.sStatusFail, 1);
+                return false;
+              }
+            }
             else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
             {
               if (uiBldStatus == BLD_STATUS_READY)
@@ -552,6 +563,11 @@ namespace JalraRen.TXP4000_1060G
 
                 btnBreakUpload.IsEnabled = true;
                 eReplyStatus = eBldMsgStatus.eNoReply;
+              }
+              else
+              {
+                UpdateStatusLog(Messages.sStatusFail, 1);
+                return false;
               }
             }
           }

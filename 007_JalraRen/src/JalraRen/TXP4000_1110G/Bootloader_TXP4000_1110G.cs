@@ -550,6 +550,7 @@ namespace JalraRen.TXP4000_1110G
                           if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                           { 
                               UpdateStatusLog(Messages.sStatusFail, 1); 
+                              eReplyStatus = eBldMsgStatus.eNoReply;
                               uiRepeatPacketCnt++; 
                               // A failed send counts toward the retry limit. The third failure for
                               // one packet ends the upload.
@@ -575,13 +576,13 @@ namespace JalraRen.TXP4000_1110G
                           // The index is advanced first. A CRC fail steps it back so the same
                           // packet is sent again.
                           uiPacketIdx++;
-                          uiRepeatedPacketSum += uiRepeatPacketCnt;
-                          // The retry count is per packet and is added to the total before the
-                          // reset.
-                          uiRepeatPacketCnt = 0;
 
                           if (uiBldStatus == BLD_STATUS_READY)
                           {
+                              uiRepeatedPacketSum += uiRepeatPacketCnt;
+                              // The retry count is per packet and is added to the total before the
+                              // reset.
+                              uiRepeatPacketCnt = 0;
                               UpdateStatusLog(Messages.sStatusSucces, 1);
                           }
                           else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -594,6 +595,7 @@ namespace JalraRen.TXP4000_1110G
                           else
                           {
                               UpdateStatusLog(Messages.sStatusFail, 1);
+                              return false;
                           }
 
                           //update log
@@ -643,6 +645,15 @@ namespace JalraRen.TXP4000_1110G
                         }
 
                     }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         if (uiBldStatus == BLD_STATUS_READY)
@@ -652,6 +663,11 @@ namespace JalraRen.TXP4000_1110G
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
 

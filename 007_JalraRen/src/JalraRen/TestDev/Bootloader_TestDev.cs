@@ -462,6 +462,7 @@ namespace JalraRen.TestDev
                         {
                             this.UpdateStatusLog(Messages.sStatusFail, 1);
                             uiRepeatPacketCnt++;
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             if (uiRepeatPacketCnt > 2)
                             {
                                 return false;
@@ -486,12 +487,16 @@ namespace JalraRen.TestDev
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index advances on any reply. Only CRC_FAIL steps it back for a
-                        // resend; any other non-READY status moves on to the next packet.
+                        // resend; a write or erase failure aborts; any other non-READY status
+                        // moves on to the next packet.
                         uiPacketIdx++;
                         // The retries of a packet are added to the total before its counter
                         // resets.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
+                        }
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
                             this.UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -509,6 +514,10 @@ namespace JalraRen.TestDev
                         else
                         {
                             this.UpdateStatusLog(Messages.sStatusFail, 1);
+                            if ((uiBldStatus & (BLD_STATUS_WRITE_FAIL | BLD_STATUS_ERASE_FAIL)) != 0)
+                            {
+                                return false;
+                            }
                         }
                         // For example, with a base of 10, 201 packets and index 100, the progress
                         // is 10 + 100 * 90 / 200 = 55. It reaches 100 at index count - 1.
@@ -544,6 +553,15 @@ namespace JalraRen.TestDev
                             return false;
                         }
                     }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            this.UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed && uiBldStatus == BLD_STATUS_READY)
                     {
                         this.UpdateStatusLog(Messages.sStatusSucces, 1);
@@ -551,6 +569,11 @@ namespace JalraRen.TestDev
                         this.UpdateStatusLog("Uploading has been done succesfully!", 1);
                         btnBreakUpload.IsEnabled = true;
                         eReplyStatus = eBldMsgStatus.eNoReply;
+                    }
+                    else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
+                    {
+                        this.UpdateStatusLog(Messages.sStatusFail, 1);
+                        return false;
                     }
                     break;
 
