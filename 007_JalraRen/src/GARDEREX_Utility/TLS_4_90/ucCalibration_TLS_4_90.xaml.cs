@@ -1,3 +1,4 @@
+using JalraRen;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -34,22 +35,29 @@ namespace GardeRex_Utility.TLS_4_90
         {
             // Calculate calibration set variables based on measured voltages and desired set voltages
 
-            // calculate potential Vout gain value ([V_La-V_Lb)/(V_Na-V_Nb))
-            double f_Gain = (double) ((Convert.ToDouble (tbCalibVoutSetSetVout2.Text)/1000 - 
-                                       Convert.ToDouble (tbCalibVoutSetSetVout1.Text)/1000) / 
-                                      (Convert.ToDouble (tbCalibVoutSetMeasVout2.Text)/1000 - 
-                                       Convert.ToDouble (tbCalibVoutSetMeasVout1.Text)/1000));
-            // calculate Vout offset error (V_La - Gain V_Na)
-            double f_Offset = Convert.ToDouble (tbCalibVoutSetMeasVout2.Text)/1000 - Convert.ToDouble (tbCalibVoutSetSetVout2.Text)/1000*f_Gain;
-            // calculate calibration constants for Vout
-            tbCalibVoutSetGain.Text = ((UInt16)(f_Gain*Convert.ToUInt16 (lCalibVoutSetGainDefault.Content))).ToString();
-            // The entries are divided by 1000 before use; this cancels out in the gain and only
-            // scales the offset. Example: set 1000/5000 and measured 1010/5030 give a gain of
-            // 4/4.02 ≈ 0.995 and an offset of 5.03 − 5×0.995 ≈ 0.0549. With a gain default of
-            // 32768, the gain constant is 32604, since the casts truncate toward zero. With a
-            // scale of 1000, the offset constant is the default + 54. Equal measured values divide
-            // by zero and give no usable constant, and non-numeric text throws.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16 (lCalibVoutSetOffsetDefault.Content) + (Int16)(f_Offset*(Convert.ToDouble (lCalibVoutSetVoutSetScale.Content)))).ToString();
+            try
+            {
+                // calculate potential Vout gain value ([V_La-V_Lb)/(V_Na-V_Nb))
+                double f_Gain = (double) ((Convert.ToDouble (tbCalibVoutSetSetVout2.Text)/1000 - 
+                                           Convert.ToDouble (tbCalibVoutSetSetVout1.Text)/1000) / 
+                                          (Convert.ToDouble (tbCalibVoutSetMeasVout2.Text)/1000 - 
+                                           Convert.ToDouble (tbCalibVoutSetMeasVout1.Text)/1000));
+                // calculate Vout offset error (V_La - Gain V_Na)
+                double f_Offset = Convert.ToDouble (tbCalibVoutSetSetVout2.Text)/1000 - Convert.ToDouble (tbCalibVoutSetMeasVout2.Text)/1000*f_Gain;
+                // calculate calibration constants for Vout
+                tbCalibVoutSetGain.Text = ((UInt16)(f_Gain*Convert.ToUInt16 (lCalibVoutSetGainDefault.Content))).ToString();
+                // The entries are divided by 1000 before use; this cancels out in the gain and only
+                // scales the offset. Example: set 1000/5000 and measured 1010/5030 give a gain of
+                // 4/4.02 ≈ 0.995 and an offset of 5 − 5.03×0.995 ≈ −0.0050. With a gain default of
+                // 32768, the gain constant is 32604, since the casts truncate toward zero. With a
+                // scale of 1000, the offset constant is the default − 4. Equal measured values divide
+                // by zero and give no usable constant, and non-numeric text shows an error.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16 (lCalibVoutSetOffsetDefault.Content) + (Int16)(f_Offset*(Convert.ToDouble (lCalibVoutSetVoutSetScale.Content)))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
 		/// <summary>
@@ -107,12 +115,25 @@ namespace GardeRex_Utility.TLS_4_90
         {
             // Constant 9 takes the offset and 8 takes the gain. The signed offset is passed as its
             // 16-bit pattern, so −5 is sent as 65531.
+            // Both values are converted before either is written.
+            ushort offset;
+            ushort gain;
+            try
+            {
+                offset = (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                gain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
             ucDevice.device.WriteCalibrationConst(
                9, 
-               (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text));
+               offset);
             ucDevice.device.WriteCalibrationConst(
                8,
-               Convert.ToUInt16(tbCalibVoutSetGain.Text));
+               gain);
 
             // Mirror the written values into the device's calibration list, which uses the same
             // indices as the constant numbers.
@@ -133,14 +154,21 @@ namespace GardeRex_Utility.TLS_4_90
         {
             // Calculate calibration set variables based on measured voltages and desired set voltages
 
-            // calculate potential Vout gain value ([V_La-V_Lb)/(V_Na-V_Nb))
-            double f_Gain = (double) ((Convert.ToDouble (tbCalibVoutReadVout2.Text)/1000 - Convert.ToDouble (tbCalibVoutReadVout1.Text)/1000) / 
-                                      (Convert.ToDouble (tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble (tbCalibVoutMeasVout1.Text) / 1000));
-            // calculate Vout offset error (V_La - Gain V_Na)
-            double f_Offset = Convert.ToDouble (tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble (tbCalibVoutSetVout2.Text)/1000*f_Gain;
+            try
+            {
+                // calculate potential Vout gain value ([V_La-V_Lb)/(V_Na-V_Nb))
+                double f_Gain = (double) ((Convert.ToDouble (tbCalibVoutReadVout2.Text)/1000 - Convert.ToDouble (tbCalibVoutReadVout1.Text)/1000) / 
+                                          (Convert.ToDouble (tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble (tbCalibVoutMeasVout1.Text) / 1000));
+                // calculate Vout offset error (V_La - Gain V_Na)
+                double f_Offset = Convert.ToDouble (tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble (tbCalibVoutSetVout2.Text)/1000*f_Gain;
 
-            // calculate calibration constants for Vout
-            tbCalibVoutGain.Text = ((UInt16)(f_Gain*Convert.ToUInt16 (lCalibVoutGainDefault.Content))).ToString();
+                // calculate calibration constants for Vout
+                tbCalibVoutGain.Text = ((UInt16)(f_Gain*Convert.ToUInt16 (lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
 		/// <summary>

@@ -24,17 +24,24 @@ namespace JalraRen.LORVOVEL_01
 
             // Two-point fit in volts: gain = (set2 − set1) / (meas2 − meas1). For example, set
             // 1000 and 5000 mV and measured 1010 and 5030 mV give 4 / 4.02 ≈ 0.99502. The two
-            // measured values must differ. Non-numeric text throws, since nothing here catches it.
+            // measured values must differ. Non-numeric text shows an error message.
+            try
+            {
             fGain = (Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutSetSetVout1.Text) / 1000) /
                 (Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutSetMeasVout1.Text) / 1000);
-            // Residual at point 2 in volts: 5.03 − 5 × 0.99502 ≈ 0.0549.
-            fTemp = Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000 * fGain;
+            // Residual at point 2 in volts: 5 − 5.03 × 0.99502 ≈ −0.0050.
+            fTemp = Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000 * fGain;
             // The cast truncates, e.g. 0.99502 × a default of 10000 → 9950.
             this.tbCalibVoutSetGain.Text = ((UInt16)(fGain * Convert.ToUInt16(this.lCalibVoutSetGainDefault.Content))).ToString();
-            // Scale turns the volt residual into counts added to the default, e.g. 0.0549 × 1000 →
-            // 54 (truncated).
+            // Scale turns the volt residual into counts added to the default, e.g. −0.0050 × 1000 →
+            // −4 (truncated).
             this.tbCalibVoutSetOffset.Text = (Convert.ToInt16(this.lCalibVoutSetOffsetDefault.Content) +
                 (Int16)(fTemp * Convert.ToDouble(this.lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                JalraRen.Messages.ShowErrorMessage(JalraRen.Messages.sMessageIncorrectValue);
+            }
         }
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
         {
@@ -95,8 +102,20 @@ namespace JalraRen.LORVOVEL_01
         {
             // The unchecked cast stores a negative offset as two's complement, e.g. −54 → 65482.
             // Index 9 is the offset and 8 is the gain, matching saCalibrationVals below.
-            this.ucDevice.device.WriteCalibrationConst(9, (ushort)(Convert.ToInt16(this.tbCalibVoutSetOffset.Text)));
-            this.ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(this.tbCalibVoutSetGain.Text));
+            // Both values are converted before either is written.
+            ushort uiOffset, uiGain;
+            try
+            {
+                uiOffset = (ushort)(Convert.ToInt16(this.tbCalibVoutSetOffset.Text));
+                uiGain = Convert.ToUInt16(this.tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                JalraRen.Messages.ShowErrorMessage(JalraRen.Messages.sMessageIncorrectValue);
+                return;
+            }
+            this.ucDevice.device.WriteCalibrationConst(9, uiOffset);
+            this.ucDevice.device.WriteCalibrationConst(8, uiGain);
             this.ucDevice.saCalibrationVals[9].tbValue.Text = this.tbCalibVoutSetOffset.Text;
             this.ucDevice.saCalibrationVals[8].tbValue.Text = this.tbCalibVoutSetGain.Text;
             MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -110,11 +129,18 @@ namespace JalraRen.LORVOVEL_01
             double fGain, fVlsb, fVlsbset;
 
             // Readback gain from the same two points: (read2 − read1) / (meas2 − meas1).
+            try
+            {
             fGain = (Convert.ToDouble(this.tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutReadVout1.Text) / 1000) /
                 (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutMeasVout1.Text) / 1000);
             fVlsb = Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000; // 2vlsb
             fVlsbset = Convert.ToDouble(this.tbCalibVoutSetVout2.Text) / 1000; // 2vlsbset
             this.tbCalibVoutGain.Text = ((UInt16)(fGain * Convert.ToUInt16(this.lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                JalraRen.Messages.ShowErrorMessage(JalraRen.Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)

@@ -25,22 +25,29 @@ namespace JalraRen.TCP3500
         {
             double  dOffset, dGain;
 
-            // Gain is the ratio of the two set-point steps to the two measured steps, with entries
-            // divided by 1000. Example: set 1000 and 5000, measured 1010 and 5030, gives
-            // (5-1)/(5.03-1.01) = 0.995. Equal measured values make the divisor zero, which yields
-            // infinity or NaN rather than an exception.
-            dGain   = (double)((Convert.ToDouble(tbCalibVoutSetSetVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text)/1000) /
-                      (double)      (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text)/1000));
+            try
+            {
+                // Gain is the ratio of the two set-point steps to the two measured steps, with entries
+                // divided by 1000. Example: set 1000 and 5000, measured 1010 and 5030, gives
+                // (5-1)/(5.03-1.01) = 0.995. Equal measured values make the divisor zero, which yields
+                // infinity or NaN rather than an exception.
+                dGain   = (double)((Convert.ToDouble(tbCalibVoutSetSetVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text)/1000) /
+                          (double)      (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text)/1000));
 
-            // Offset is taken at the second point. Example: 5.03 - 5 * 0.995 = 0.055.
-            dOffset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text)/1000 * dGain;
+                // Offset is taken at the second point. Example: 5 - 5.03 * 0.995 = -0.005.
+                dOffset = Convert.ToDouble(tbCalibVoutSetSetVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text)/1000 * dGain;
 
-            // The gain is scaled by the default gain label and truncated to an unsigned 16-bit
-            // value.
-            tbCalibVoutSetGain.Text    = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // The offset is scaled by the scale label, truncated to short, then added to the
-            // default offset, so it may be negative.
-            tbCalibVoutSetOffset.Text  = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (short)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                // The gain is scaled by the default gain label and truncated to an unsigned 16-bit
+                // value.
+                tbCalibVoutSetGain.Text    = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // The offset is scaled by the scale label, truncated to short, then added to the
+                // default offset, so it may be negative.
+                tbCalibVoutSetOffset.Text  = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (short)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -102,8 +109,19 @@ namespace JalraRen.TCP3500
         {
             // A signed offset is cast to ushort, so negative values keep their two's-complement
             // bits. Constant 9 holds the offset and 8 the gain.
-            ucDevice.device.WriteCalibrationConst(9, (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            ushort uOffset, uGain;
+            try
+            {
+                uOffset = (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                uGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst(9, uOffset);
+            ucDevice.device.WriteCalibrationConst(8, uGain);
 
             // This mirrors the written values into the device's calibration list so the list shows
             // what the unit now holds.
@@ -117,13 +135,20 @@ namespace JalraRen.TCP3500
         {
             double  dOffset, dGain;
 
-            // Here the read-back values replace the set points in the numerator.
-            dGain   = (double)((Convert.ToDouble(tbCalibVoutReadVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text)/1000) /
-                      (double)      (Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text)/1000));
+            try
+            {
+                // Here the read-back values replace the set points in the numerator.
+                dGain   = (double)((Convert.ToDouble(tbCalibVoutReadVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text)/1000) /
+                          (double)      (Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text)/1000));
 
-            dOffset = Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text)/1000 * dGain;
+                dOffset = Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text)/1000 * dGain;
 
-            tbCalibVoutGain.Text    = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                tbCalibVoutGain.Text    = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)

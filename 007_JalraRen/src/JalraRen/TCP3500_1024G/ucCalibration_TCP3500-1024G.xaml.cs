@@ -25,19 +25,26 @@ namespace JalraRen.TCP3500_1024G
 
             double dScale, dOffset;
 
-            // Scale is set span over measured span, in volts. For example, setting 1000 and 5000
-            // mV and measuring 1010 and 5030 mV gives 4 / 4.02 = 0.99502. Equal measured values
-            // make the divisor zero.
-            dScale = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
-            // Offset is the error left at point 2, for example 5.030 - 5.000 * 0.99502 = 0.0549 V.
-            dOffset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * dScale;
+            try
+            {
+                // Scale is set span over measured span, in volts. For example, setting 1000 and 5000
+                // mV and measuring 1010 and 5030 mV gives 4 / 4.02 = 0.99502. Equal measured values
+                // make the divisor zero.
+                dScale = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
+                // Offset is the correction at point 2, for example 5.000 - 5.030 * 0.99502 = -0.00495 V.
+                dOffset = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * dScale;
 
-            // Gain is the default 32768 times the scale, truncated, so 0.99502 * 32768 gives
-            // 32604.
-            tbCalibVoutSetGain.Text = ((UInt16)(dScale * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // Offset is multiplied by the scale label (1000) and truncated toward zero, so 0.0549
-            // V gives 54, which is added to the default 0.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                // Gain is the default 32768 times the scale, truncated, so 0.99502 * 32768 gives
+                // 32604.
+                tbCalibVoutSetGain.Text = ((UInt16)(dScale * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // Offset is multiplied by the scale label (1000) and truncated toward zero, so -0.00495
+                // V gives -4, which is added to the default 0.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -103,8 +110,19 @@ namespace JalraRen.TCP3500_1024G
         {
             // Offset is parsed as signed and then reinterpreted, so -54 is sent as 65482. The
             // constant indices 9 and 8 must match the saCalibrationVals indices below.
-            ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            ushort uOffset, uGain;
+            try
+            {
+                uOffset = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                uGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst(9, uOffset);
+            ucDevice.device.WriteCalibrationConst(8, uGain);
 
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
@@ -123,11 +141,18 @@ namespace JalraRen.TCP3500_1024G
             double dScale;
             double dOffset1, dOffset2;
 
-            dScale = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-            dOffset1 = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000;
-            dOffset2 = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
+            try
+            {
+                dScale = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
+                dOffset1 = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000;
+                dOffset2 = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
 
-            tbCalibVoutGain.Text = ((UInt16)(dScale * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                tbCalibVoutGain.Text = ((UInt16)(dScale * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)

@@ -26,22 +26,29 @@ namespace JalraRen.TCP3500_1048G
         /// </summary>
         private void btnCalibVoutSetCalculate_Click(object sender, RoutedEventArgs e)
         {
-        //Calculate gain        
-        double dGain = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text)/1000 -
-            Convert.ToDouble(tbCalibVoutSetSetVout1.Text)/1000) /
-                (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text)/1000 -
-                Convert.ToDouble(tbCalibVoutSetMeasVout1.Text)/1000);
-        //Calculate offset
-        double dOffset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 -
-            Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * dGain;
+            try
+            {
+            //Calculate gain        
+            double dGain = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text)/1000 -
+                Convert.ToDouble(tbCalibVoutSetSetVout1.Text)/1000) /
+                    (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text)/1000 -
+                    Convert.ToDouble(tbCalibVoutSetMeasVout1.Text)/1000);
+            //Calculate offset
+            double dOffset = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 -
+                Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * dGain;
 
-        //Show result
-        tbCalibVoutSetGain.Text = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+            //Show result
+            tbCalibVoutSetGain.Text = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
 
-            // The signed offset is default + (Int16)(offset × scale). The cast truncates toward
-            // zero. Continuing the example, offset = 5.03 − 5 × 0.995 ≈ 0.055 before scaling.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) +
-                (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                // The signed offset is default + (Int16)(offset × scale). The cast truncates toward
+                // zero. Continuing the example, offset = 5 − 5.03 × 0.995 ≈ −0.005 before scaling.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) +
+                    (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -104,8 +111,16 @@ namespace JalraRen.TCP3500_1048G
             UInt16 offset, gain;
             // Parsing as Int16 and then casting to ushort keeps the two's-complement bits, so -5
             // is sent as 65531.
-            offset = (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text);
-            gain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            try
+            {
+                offset = (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                gain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
 
             // Constant 9 holds the offset and 8 the gain. The same indices are mirrored into
             // saCalibrationVals below.
@@ -127,14 +142,21 @@ namespace JalraRen.TCP3500_1048G
         /// </summary>
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            //Calculate gain        
-            double dGain = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
-                    (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-            //Calculate offset
-            double dOffset = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * dGain;
+            try
+            {
+                //Calculate gain        
+                double dGain = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
+                        (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
+                //Calculate offset
+                double dOffset = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * dGain;
             
-            //Show result
-            tbCalibVoutGain.Text = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                //Show result
+                tbCalibVoutGain.Text = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
 
         }
 

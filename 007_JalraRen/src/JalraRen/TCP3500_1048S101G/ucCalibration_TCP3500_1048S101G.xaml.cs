@@ -28,19 +28,26 @@ namespace JalraRen.TCP3500_1048S101G
             double dScale;
             double dOffset;
 
-            // Scale is (set2 - set1) / (meas2 - meas1), with each reading divided by 1000. The two
-            // measured readings must differ, or the denominator is zero. For example, set
-            // 1000/5000 and measured 1010/5050 give 4 / 4.04 = 0.990099.
-            dScale = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
-                     (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
+            try
+            {
+                // Scale is (set2 - set1) / (meas2 - meas1), with each reading divided by 1000. The two
+                // measured readings must differ, or the denominator is zero. For example, set
+                // 1000/5000 and measured 1010/5050 give 4 / 4.04 = 0.990099.
+                dScale = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
+                         (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
 
-            // The offset uses only the second point. With the example above it is 5.05 - 5 ×
-            // 0.990099 = 0.0995.
-            dOffset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * dScale;
+                // The offset uses only the second point. With the example above it is 5 - 5.05 ×
+                // 0.990099 = 0.
+                dOffset = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * dScale;
 
-            // The cast truncates rather than rounds. A default of 10000 gives 9900.
-            tbCalibVoutSetGain.Text = ((UInt16)(dScale * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                // The cast truncates rather than rounds. A default of 10000 gives 9900.
+                tbCalibVoutSetGain.Text = ((UInt16)(dScale * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -100,8 +107,19 @@ namespace JalraRen.TCP3500_1048S101G
         {
             // The signed offset is sent as its raw 16-bit pattern, so -5 is written as 65531.
             // Constant 9 holds the offset and 8 holds the gain.
-            ucDevice.device.WriteCalibrationConst(9, unchecked((UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text)));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            ushort uOffset, uGain;
+            try
+            {
+                uOffset = unchecked((UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
+                uGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst(9, uOffset);
+            ucDevice.device.WriteCalibrationConst(8, uGain);
 
             // This mirrors the written values into the device panel's constant list so both views
             // agree.
@@ -116,14 +134,21 @@ namespace JalraRen.TCP3500_1048S101G
             double dScale;
             double dOffset;
 
-            // This tab scales the read-back voltages against the measured ones, not the set
-            // values.
-            dScale = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
-                     (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
+            try
+            {
+                // This tab scales the read-back voltages against the measured ones, not the set
+                // values.
+                dScale = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
+                         (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
 
-            dOffset = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * dScale;
+                dOffset = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * dScale;
 
-            tbCalibVoutGain.Text = ((UInt16)(dScale * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                tbCalibVoutGain.Text = ((UInt16)(dScale * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         /// <summary>

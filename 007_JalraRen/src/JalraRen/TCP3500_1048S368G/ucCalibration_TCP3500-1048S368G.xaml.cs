@@ -27,28 +27,39 @@ namespace JalraRen.TCP3500_1048S368G
         {
             double fGain, fOffset;
 
-            // Set and measured values are divided by 1000 before use, so the text boxes hold
-            // integer units scaled by 1000. Equal measured values make the divisor zero and the
-            // double result infinite or NaN. Bad text throws FormatException, which nothing here
-            // catches.
-            fGain = (double)(Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 -
-                    Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
-                    (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 -
-                    Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
-            // Offset is the measured minus the set value times gain at point 2. For example set 10
-            // and 20, measured 10.2 and 20.4 (after /1000): gain = 10/10.2 ≈ 0.980, offset = 20.4
-            // − 20·0.980 ≈ 0.79.
-            fOffset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) -
-                ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * fGain);
+            try
+            {
+                // Set and measured values are divided by 1000 before use, so the text boxes hold
+                // integer units scaled by 1000. Equal measured values make the divisor zero and the
+                // double result infinite or NaN; that and bad text are reported as incorrect values.
+                fGain = (double)(Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 -
+                        Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
+                        (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 -
+                        Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
+                // Offset is the measured minus the set value times gain at point 2. For example set 10
+                // and 20, measured 10.2 and 20.4 (after /1000): gain = 10/10.2 ≈ 0.980, offset = 20.4
+                // − 20·0.980 ≈ 0.79.
+                fOffset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) -
+                    ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * fGain);
 
-            // Gain is stored as the fraction times the default gain shown in the label, truncated
-            // toward zero by the ushort cast.
-            tbCalibVoutSetGain.Text = ((ushort)(fGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                if (double.IsNaN(fGain) || double.IsInfinity(fGain))
+                {
+                    Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                    return;
+                }
+                // Gain is stored as the fraction times the default gain shown in the label, truncated
+                // toward zero by the ushort cast.
+                tbCalibVoutSetGain.Text = ((ushort)(fGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
 
-            // The offset in volts is scaled by the label's scale factor and added to the default
-            // offset. The Int16 cast truncates the scaled offset.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) +
-                (Int16)(fOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                // The offset in volts is scaled by the label's scale factor and added to the default
+                // offset. The Int16 cast truncates the scaled offset.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) +
+                    (Int16)(fOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -108,6 +119,16 @@ namespace JalraRen.TCP3500_1048S368G
 
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
             // Offset is parsed as a signed 16-bit value and its bits are reinterpreted as
             // unsigned, so −5 is sent as 65531. Constant 9 holds offset and 8 holds gain; the same
             // indices are mirrored into the device's list below.
@@ -128,19 +149,26 @@ namespace JalraRen.TCP3500_1048S368G
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            // The read-back values from the device form the numerator here, and the measured
-            // values form the denominator.
-            double fGain, fOffset;
+            try
+            {
+                // The read-back values from the device form the numerator here, and the measured
+                // values form the denominator.
+                double fGain, fOffset;
 
-            fGain = (double)(Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 -
-                    Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
-                    (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 -
-                    Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-            // This offset is computed but never shown or written.
-            fOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) -
-                ((Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * fGain);
+                fGain = (double)(Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 -
+                        Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
+                        (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 -
+                        Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
+                // This offset is computed but never shown or written.
+                fOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) -
+                    ((Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * fGain);
 
-            tbCalibVoutGain.Text = ((ushort)(fGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                tbCalibVoutGain.Text = ((ushort)(fGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)

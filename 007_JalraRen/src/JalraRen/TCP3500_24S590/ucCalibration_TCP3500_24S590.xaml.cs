@@ -22,18 +22,25 @@ namespace JalraRen.TCP3500_24S590
             double dGain;
             double dOffset;
 
-            // Text boxes hold mV and are converted to V. gain = (set2 - set1) / (meas2 - meas1).
-            // Example: set 1000/5000, measured 1020/5060 gives 4 / 4.04 ≈ 0.990.
-            dGain = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000)));
-            // Continuing the example: offset = 5.06 - 5 × 0.990 ≈ 0.110 V.
-            dOffset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * dGain);
+            try
+            {
+                // Text boxes hold mV and are converted to V. gain = (set2 - set1) / (meas2 - meas1).
+                // Example: set 1000/5000, measured 1020/5060 gives 4 / 4.04 ≈ 0.990.
+                dGain = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000)));
+                // Continuing the example: offset = 5 - 5.06 × 0.990 ≈ -0.010 V.
+                dOffset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * dGain);
 
-            // Gain is scaled by the default gain and truncated, not rounded. A default of 1000
-            // gives 990.
-            tbCalibVoutSetGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // The scaled offset is truncated to Int16 and then added to the default offset. A
-            // scale of 100 adds 11.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                // Gain is scaled by the default gain and truncated, not rounded. A default of 1000
+                // gives 990.
+                tbCalibVoutSetGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // The scaled offset is truncated to Int16 and then added to the default offset. A
+                // scale of 100 adds 0.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
 
         }
 
@@ -64,9 +71,22 @@ namespace JalraRen.TCP3500_24S590
 
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
-            // A negative offset is sent as its 16-bit pattern, so -5 becomes 65531.
-            ucDevice.device.WriteCalibrationConst((UInt16)YUREX01012_DeviceParam.eYUREX01012_DeviceParam.eSetVoutCalibrationOffset, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst((UInt16)YUREX01012_DeviceParam.eYUREX01012_DeviceParam.eSetVoutCalibrationGain, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            // A negative offset is sent as its 16-bit pattern, so -5 becomes 65531. Both values
+            // are converted before either is written.
+            UInt16 offset;
+            UInt16 gain;
+            try
+            {
+                offset = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                gain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst((UInt16)YUREX01012_DeviceParam.eYUREX01012_DeviceParam.eSetVoutCalibrationOffset, offset);
+            ucDevice.device.WriteCalibrationConst((UInt16)YUREX01012_DeviceParam.eYUREX01012_DeviceParam.eSetVoutCalibrationGain, gain);
             // Mirrors the written constants into the device control's table so it shows what the
             // unit now holds.
             ucDevice.saCalibrationVals[(UInt16)YUREX01012_DeviceParam.eYUREX01012_DeviceParam.eSetVoutCalibrationOffset].tbValue.Text = tbCalibVoutSetOffset.Text;
@@ -79,11 +99,18 @@ namespace JalraRen.TCP3500_24S590
             double dGain;
             double dOffset;
 
-            dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000)));
-            dOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000);
+            try
+            {
+                dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000)));
+                dOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000);
 
-            // Only the gain is shown on this tab.
-            tbCalibVoutGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                // Only the gain is shown on this tab.
+                tbCalibVoutGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
 
         }
 

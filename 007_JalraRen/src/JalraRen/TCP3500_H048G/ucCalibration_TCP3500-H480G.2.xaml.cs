@@ -25,22 +25,34 @@ namespace JalraRen.TCP3500_H048G
             double dM;
             double dA;
 
-            // Gain is the set-to-measured slope, with inputs in millivolts scaled to volts. For
-            // example, set 10000 and 40000 and measured 10100 and 40400 give dM = 30 / 30.3 ≈
-            // 0.990. Equal measured values make the divisor zero, so dM becomes infinity or NaN.
-            dM = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000.0) /
-                 (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000.0);
+            try
+            {
+                // Gain is the set-to-measured slope, with inputs in millivolts scaled to volts. For
+                // example, set 10000 and 40000 and measured 10100 and 40400 give dM = 30 / 30.3 ≈
+                // 0.990. Equal measured values make the divisor zero, so dM becomes infinity or NaN.
+                dM = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000.0) /
+                     (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000.0);
 
-            // Offset in volts, taken at the second point. With the numbers above, 40.4 - 40 *
-            // 0.990 ≈ 0.796.
-            dA = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000.0) - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000.0) * dM;
+                // Offset in volts, taken at the second point. With the numbers above, 40 - 40.4 *
+                // 0.990 ≈ 0.
+                dA = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000.0) - (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000.0) * dM;
 
-            // The slope multiplies the default gain and is truncated to UInt16. A default of 1000
-            // gives 990.
-            tbCalibVoutSetGain.Text   = ((UInt16)(dM*Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // The volt offset is converted to device units by the scale label, truncated to Int16,
-            // and then added to the default offset.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dA * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();    
+                if (double.IsNaN(dM) || double.IsInfinity(dM))
+                {
+                    Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                    return;
+                }
+                // The slope multiplies the default gain and is truncated to UInt16. A default of 1000
+                // gives 990.
+                tbCalibVoutSetGain.Text   = ((UInt16)(dM*Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // The volt offset is converted to device units by the scale label, truncated to Int16,
+                // and then added to the default offset.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dA * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();    
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -100,6 +112,16 @@ namespace JalraRen.TCP3500_H048G
 
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
             // The offset may be negative, and the cast to UInt16 keeps its bit pattern, so -5 is
             // sent as 65531.
             ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
@@ -118,14 +140,21 @@ namespace JalraRen.TCP3500_H048G
             double dM;
             double dA;
 
-            // This slope uses the unit's read-back values instead of the set values, so it
-            // calibrates the reported voltage.
-            dM = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000.0) /
-                 (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000.0);
+            try
+            {
+                // This slope uses the unit's read-back values instead of the set values, so it
+                // calibrates the reported voltage.
+                dM = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000.0) /
+                     (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000.0);
 
-            dA = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000.0) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000.0) * dM;
+                dA = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000.0) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000.0) * dM;
 
-            tbCalibVoutGain.Text = ((UInt16)(dM * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                tbCalibVoutGain.Text = ((UInt16)(dM * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)

@@ -23,20 +23,26 @@ namespace JalraRen.TCP3500_H060G
         {
             double gain, offset;
 
-            // Volts per volt: (Set2 − Set1) / (Meas2 − Meas1), with mV inputs divided by 1000.
-            // Example: set 1000 and 5000, measured 1010 and 5030, gives 4 / 4.02 ≈ 0.995. Equal
-            // measured values divide by zero without throwing, and parse errors are not caught
-            // here.
-            gain = (((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000))) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000))));
-            // Offset in volts at the second point. With the numbers above: 5.03 − 5 × 0.995 ≈
-            // 0.055.
-            offset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * gain;
+            try
+            {
+                // Volts per volt: (Set2 − Set1) / (Meas2 − Meas1), with mV inputs divided by 1000.
+                // Example: set 1000 and 5000, measured 1010 and 5030, gives 4 / 4.02 ≈ 0.995. Equal
+                // measured values divide by zero without throwing.
+                gain = (((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000))) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000))));
+                // Offset in volts at the second point. With the numbers above: 5 − 5.03 × 0.995 ≈
+                // −0.005.
+                offset = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * gain;
 
-            // Scales the ratio by the default gain; the cast drops the fraction.
-            tbCalibVoutSetGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // Converts the volt offset to device units with the scale label and adds the default
-            // offset.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                // Scales the ratio by the default gain; the cast drops the fraction.
+                tbCalibVoutSetGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // Converts the volt offset to device units with the scale label and adds the default
+                // offset.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -98,8 +104,19 @@ namespace JalraRen.TCP3500_H060G
         {
             // The offset is signed; the unchecked cast keeps its bit pattern, so −5 is sent as
             // 65531.
-            ucDevice.device.WriteCalibrationConst(9, (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            ushort uOffset, uGain;
+            try
+            {
+                uOffset = (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                uGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst(9, uOffset);
+            ucDevice.device.WriteCalibrationConst(8, uGain);
 
             // Indices match the constant numbers just written, so the device panel shows the new
             // values.
@@ -115,10 +132,17 @@ namespace JalraRen.TCP3500_H060G
         {
             double gain;
 
-            // Compares device readback with external measurement; no offset is computed on this
-            // tab.
-            gain = (((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000))) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000))));
-            tbCalibVoutGain.Text = ((ushort)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            try
+            {
+                // Compares device readback with external measurement; no offset is computed on this
+                // tab.
+                gain = (((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000))) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000))));
+                tbCalibVoutGain.Text = ((ushort)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         // read vout 1

@@ -22,19 +22,31 @@ namespace JalraRen.TCP4000_H090
 
         private void btnCalibVoutSetCalculate_Click(object sender, RoutedEventArgs e)
         {
-            // Entered values are in mV and divided by 1000, so M and C are in volts. M maps the
-            // measured span onto the set span: set 1000 and 5000, measured 1010 and 5030 gives M =
-            // 4 / 4.02 ≈ 0.995. Equal measured values divide by zero.
-            double M = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
-            // The offset comes from point 2: 5.030 - 5.000 * 0.995 ≈ 0.055 V.
-            double C = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * M);
+            try
+            {
+                // Entered values are in mV and divided by 1000, so M and C are in volts. M maps the
+                // measured span onto the set span: set 1000 and 5000, measured 1010 and 5030 gives M =
+                // 4 / 4.02 ≈ 0.995. Equal measured values divide by zero.
+                double M = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
+                // The offset comes from point 2: 5.000 - 5.030 * 0.995 ≈ -0.005 V.
+                double C = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * M);
 
-            // Gain scales the default of 8192. With M ≈ 0.995 this gives about 8151. The cast
-            // truncates, and out-of-range results do not fit UInt16.
-            tbCalibVoutSetGain.Text = ((UInt16)(M * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // C is scaled by the "Vout set scale" label and truncated toward zero, so 0.055 * 100
-            // gives 5 added to the default offset. The result can be negative.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(C * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                if (double.IsNaN(M) || double.IsInfinity(M))
+                {
+                    Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                    return;
+                }
+                // Gain scales the default of 8192. With M ≈ 0.995 this gives about 8151. The cast
+                // truncates, and out-of-range results do not fit UInt16.
+                tbCalibVoutSetGain.Text = ((UInt16)(M * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // C is scaled by the "Vout set scale" label and truncated toward zero, so -0.005 * 100
+                // gives 0 added to the default offset. The result can be negative.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(C * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -95,8 +107,17 @@ namespace JalraRen.TCP4000_H090
 
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
             // A negative offset is written with the same bits as UInt16, so -5 is sent as 65531.
-            // Conversion errors are not caught here.
             ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
             ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
             // The list entries at 9 and 8 mirror the constants just written, so the device list
@@ -108,12 +129,19 @@ namespace JalraRen.TCP4000_H090
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            // Only the gain is filled on this tab. It compares the values read back from the
-            // device with the measured ones.
-            double M = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-            double C = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * M);
+            try
+            {
+                // Only the gain is filled on this tab. It compares the values read back from the
+                // device with the measured ones.
+                double M = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
+                double C = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * M);
 
-            tbCalibVoutGain.Text = ((UInt16)(M * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                tbCalibVoutGain.Text = ((UInt16)(M * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)

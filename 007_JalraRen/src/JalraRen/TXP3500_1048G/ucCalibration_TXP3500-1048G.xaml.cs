@@ -17,21 +17,33 @@ namespace JalraRen.TXP3500_1048G
 
         private void btnCalibVoutSetCalculate_Click(object sender, RoutedEventArgs e)
         {
-            // Inputs are in mV and are converted to volts. Scale is the set span divided by the
-            // measured span, so equal measured values make the divisor zero. Example: set
-            // 1000/5000 and measured 1010/5030 give 4/4.02 ≈ 0.99502.
-            double Scale = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
-                     (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
-            // Offset in volts at the second point: 5.030 - 5.0 × 0.99502 ≈ 0.05488.
-            double Offset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 -
-                        Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * Scale;
+            try
+            {
+                // Inputs are in mV and are converted to volts. Scale is the set span divided by the
+                // measured span, so equal measured values make the divisor zero. Example: set
+                // 1000/5000 and measured 1010/5030 give 4/4.02 ≈ 0.99502.
+                double Scale = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
+                         (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
+                // Offset in volts at the second point: 5.030 - 5.0 × 0.99502 ≈ 0.05488.
+                double Offset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 -
+                            Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * Scale;
 
-            // A gain of 32768 stands for a scale of 1. The cast truncates, so 0.99502 × 32768 ≈
-            // 32604.97 becomes 32604.
-            tbCalibVoutSetGain.Text = ((UInt16)(Scale * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // The offset times 100 LSB/V is about 5.49, which truncates to 5 and is added to the
-            // default offset 0.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(Offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                if (double.IsNaN(Scale) || double.IsInfinity(Scale))
+                {
+                    Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                    return;
+                }
+                // A gain of 32768 stands for a scale of 1. The cast truncates, so 0.99502 × 32768 ≈
+                // 32604.97 becomes 32604.
+                tbCalibVoutSetGain.Text = ((UInt16)(Scale * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // The offset times 100 LSB/V is about 5.49, which truncates to 5 and is added to the
+                // default offset 0.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(Offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -95,6 +107,16 @@ namespace JalraRen.TXP3500_1048G
 
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
             // Constant 9 holds the offset and 8 the gain. Negative offsets go out as two's
             // complement, so -5 is sent as 65531.
             ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
@@ -107,12 +129,19 @@ namespace JalraRen.TXP3500_1048G
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double Scale = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
-                     (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
+            try
+            {
+                double Scale = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
+                         (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
 
-            double Meas = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000;
-            double Set = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
-            tbCalibVoutGain.Text = ((UInt16)(Scale * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                double Meas = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000;
+                double Set = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
+                tbCalibVoutGain.Text = ((UInt16)(Scale * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)

@@ -19,21 +19,33 @@ namespace JalraRen.TXP4000_1060G
         {
             double GAIN, OFFSET;
 
-            // Gain is the set span over the measured span, both in volts. Scaling mV by 1000
-            // cancels in the ratio. Example: set 1000/5000 mV, measured 1010/5030 mV gives 4/4.02
-            // = 0.995.
-            GAIN = (double)((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000)));
+            try
+            {
+                // Gain is the set span over the measured span, both in volts. Scaling mV by 1000
+                // cancels in the ratio. Example: set 1000/5000 mV, measured 1010/5030 mV gives 4/4.02
+                // = 0.995.
+                GAIN = (double)((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000)));
 
-            // Offset in volts from point 2: measured minus set times gain. From the example: 5.030
-            // - 5 * 0.995 = 0.055.
-            OFFSET = (double)((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * GAIN);
+                // Offset in volts from point 2: set minus measured times gain. From the example: 5
+                // - 5.030 * 0.995 ≈ -0.005.
+                OFFSET = (double)((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) * GAIN);
 
-            // The default gain of 16384 stands for a ratio of 1, so 0.995 * 16384 = 16302.5, and
-            // the cast truncates it to 16302.
-            tbCalibVoutSetGain.Text = ((UInt16)(GAIN * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // Offset is scaled, truncated to Int16 and added to the default. With scale 1, 0.055
-            // becomes 0.
-            tbCalibVoutSetOffset.Text = ((Convert.ToInt16(lCalibVoutSetOffsetDefault.Content)) + (Int16)(OFFSET * (Convert.ToDouble(lCalibVoutSetVoutSetScale.Content)))).ToString();
+                if (double.IsNaN(GAIN) || double.IsInfinity(GAIN))
+                {
+                    Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                    return;
+                }
+                // The default gain of 16384 stands for a ratio of 1, so 0.995 * 16384 = 16302.5, and
+                // the cast truncates it to 16302.
+                tbCalibVoutSetGain.Text = ((UInt16)(GAIN * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // Offset is scaled, truncated to Int16 and added to the default. With scale 1, -0.005
+                // becomes 0.
+                tbCalibVoutSetOffset.Text = ((Convert.ToInt16(lCalibVoutSetOffsetDefault.Content)) + (Int16)(OFFSET * (Convert.ToDouble(lCalibVoutSetVoutSetScale.Content)))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -103,6 +115,16 @@ namespace JalraRen.TXP4000_1060G
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
 
+            try
+            {
+                Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
             // The offset may be negative, so it is parsed as Int16 and then reinterpreted as
             // UInt16 bits. For example, -5 is sent as 65531.
             ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
@@ -122,12 +144,19 @@ namespace JalraRen.TXP4000_1060G
         {
             double GAIN, OFFSET;
 
-            // The gain here uses the device's own Vout readbacks as the set span.
-            GAIN = (double)((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000)));
+            try
+            {
+                // The gain here uses the device's own Vout readbacks as the set span.
+                GAIN = (double)((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000)));
 
-            OFFSET = (double)((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * GAIN);
+                OFFSET = (double)((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * GAIN);
 
-            tbCalibVoutGain.Text = ((UInt16)(GAIN * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                tbCalibVoutGain.Text = ((UInt16)(GAIN * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
        private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
         {

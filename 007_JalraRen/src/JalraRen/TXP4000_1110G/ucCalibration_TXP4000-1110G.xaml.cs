@@ -24,19 +24,31 @@ namespace JalraRen.TXP4000_1110G
         {
             Double dDz, dDrichtig;
 
-            // Both set-point pairs and both measured pairs must differ. Equal measured values give
-            // a zero divisor, and the double result becomes Infinity or NaN rather than an
-            // exception.
-            dDz = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
-            dDrichtig = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * dDz;
-            // Gain is the ratio of set-point span to measured span, scaled by the default gain.
-            // Example: set 1000 and 5000 mV, measured 990 and 4960 mV gives about 1.0076; with a
-            // default of 10000 that is 10075. A ratio above 6.55 at that default goes past UInt16
-            // and the cast does not throw.
-            tbCalibVoutSetGain.Text = ((UInt16)(dDz * (Convert.ToUInt16(lCalibVoutSetGainDefault.Content)))).ToString();
-            // Offset is the default plus the residual at point 2, converted to device units by the
-            // scale label; the Int16 cast bounds that term.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dDrichtig * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            try
+            {
+                // Both set-point pairs and both measured pairs must differ. Equal measured values give
+                // a zero divisor, and the double result becomes Infinity or NaN rather than an
+                // exception.
+                dDz = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
+                dDrichtig = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * dDz;
+                if (double.IsNaN(dDz) || double.IsInfinity(dDz))
+                {
+                    Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                    return;
+                }
+                // Gain is the ratio of set-point span to measured span, scaled by the default gain.
+                // Example: set 1000 and 5000 mV, measured 990 and 4960 mV gives about 1.0076; with a
+                // default of 10000 that is 10075. A ratio above 6.55 at that default goes past UInt16
+                // and the cast does not throw.
+                tbCalibVoutSetGain.Text = ((UInt16)(dDz * (Convert.ToUInt16(lCalibVoutSetGainDefault.Content)))).ToString();
+                // Offset is the default plus the residual at point 2, converted to device units by the
+                // scale label; the Int16 cast bounds that term.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dDrichtig * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
        
@@ -98,6 +110,16 @@ namespace JalraRen.TXP4000_1110G
 
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
             // Offset may be negative, so it is parsed as Int16 and its bits are passed on as
             // UInt16; -5 goes out as 65531.
             ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
@@ -114,11 +136,18 @@ namespace JalraRen.TXP4000_1110G
         {
             Double dDz, dDrichtig;
 
-            dDz = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-            // This offset is computed against the set-point box but never shown; only the gain box
-            // is filled.
-            dDrichtig = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * dDz;
-            tbCalibVoutGain.Text = ((UInt16)(dDz * (Convert.ToUInt16(lCalibVoutGainDefault.Content)))).ToString();
+            try
+            {
+                dDz = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
+                // This offset is computed against the set-point box but never shown; only the gain box
+                // is filled.
+                dDrichtig = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * dDz;
+                tbCalibVoutGain.Text = ((UInt16)(dDz * (Convert.ToUInt16(lCalibVoutGainDefault.Content)))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
