@@ -65,9 +65,12 @@ namespace JalraRen.TCP3500_1048S368G
                 // six separators of a seven-field record are seen.
                 do
                 {
-                    sCsvFileReadLine += swCsvFileRead.ReadLine();
-                    uiSemicolonCount += (UInt16)sCsvFileReadLine.Count(x => x == ';');
+                    string sCsvFilePart = swCsvFileRead.ReadLine();
+                    if (sCsvFilePart == null) break;
+                    sCsvFileReadLine += sCsvFilePart;
+                    uiSemicolonCount += (UInt16)sCsvFilePart.Count(x => x == ';');
                 } while (uiSemicolonCount < this.saFileEepromLineValues.Length - 1);
+                if (uiSemicolonCount < this.saFileEepromLineValues.Length - 1) break;
 
                 this.saAddress[i] = sCsvFileReadLine.Substring(0, sCsvFileReadLine.IndexOf(";"));
                 // The last field, "Content (DEC)", is taken as the value.

@@ -155,11 +155,13 @@ namespace JalraRen.LBC
                 UInt16 count = 0;
                 line = null;
                 // A row has 6 separators; physical lines are joined until they are all seen.
-                while (count < saFileEepromLineValues.Length - 1)
+                while (count < saFileEepromLineValues.Length - 1 && !swCsvFileRead.EndOfStream)
                 {
                     line += swCsvFileRead.ReadLine();
-                    count += (UInt16)(line.Count(x => x == ';'));
+                    count = (UInt16)(line.Count(x => x == ';'));
                 }
+                if (line == null || line.IndexOf(";") < 0)
+                    break;
                 saAddress[i] = line.Substring(0, line.IndexOf(";"));
                 saValue[i] = line.Substring((line.LastIndexOf(";") + 1), (line.Length - line.LastIndexOf(";") - 1));
 

@@ -420,16 +420,20 @@ namespace JalraRen.LORVOVEL
                 // One logical row needs 6 separators for the 7 columns, so physical lines are
                 // joined until enough ';' are seen. This lets a quoted cell hold a line break, but
                 // the joined text keeps no newline between the parts.
-                while (count < saFileEepromLineValues.Length - 1)
+                while (count < saFileEepromLineValues.Length - 1 && !swCsvFileRead.EndOfStream)
                 {
-                    // If the stream ends before 6 separators are read, ReadLine returns null and
-                    // the row holds only what came before, so the loop never reaches its count.
+                    // The joined text is counted again on each pass; the end of the stream also
+                    // ends the row.
                     line += swCsvFileRead.ReadLine();
-                    count += (UInt16)(line.Count(x => x == ';'));
+                    count = (UInt16)(line.Count(x => x == ';'));
                 }
 
-                // The first column is the byte location. A row with no ';' makes IndexOf return -1
-                // and Substring throws.
+                // The first column is the byte location. Nothing read, or a row with no ';', ends
+                // the table.
+                if (line == null || line.IndexOf(";") < 0)
+                {
+                    break;
+                }
                 saAddress[i] = line.Substring(0, line.IndexOf(";"));
                 // The value is taken from the last column, Content (DEC). For "5;x;u8;d;a;41;65"
                 // this gives "65".

@@ -73,13 +73,15 @@ namespace JalraRen.MELVIVEX
                 sLine = null;
                 // A cell holding a line break splits one row across several physical lines, so
                 // lines are joined until the row has at least 6 semicolons, the count for 7
-                // columns. At end of file ReadLine returns null, adding nothing, so a short final
-                // row would loop forever.
+                // columns, or until end of file.
                 do
                 {
                     sLine += swCsvFileRead.ReadLine();
-                    uiSemicolonCount += (UInt16)sLine.Count(x => x == ';');
-                } while (uiSemicolonCount < saFileEepromLineValues.Length-1);
+                    uiSemicolonCount = (UInt16)sLine.Count(x => x == ';');
+                } while (uiSemicolonCount < saFileEepromLineValues.Length-1 && !swCsvFileRead.EndOfStream);
+                // An incomplete row at end of file is not stored.
+                if (uiSemicolonCount < saFileEepromLineValues.Length-1)
+                    break;
                 saAddress[i] = sLine.Substring(0, sLine.IndexOf(";"));
                 saValue[i] = sLine.Substring(sLine.LastIndexOf(";") + 1, sLine.Length - sLine.LastIndexOf(";") - 1);
 

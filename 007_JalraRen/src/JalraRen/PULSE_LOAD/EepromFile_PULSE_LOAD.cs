@@ -84,9 +84,13 @@ namespace JalraRen.PULSE_LOAD
                 do
                 {
                     sCsvFileLine += swCsvFileRead.ReadLine();   // stores the line values from CSV file in sCsvFileLine
-                    usSemicloncnt += (ushort)sCsvFileLine.Count(x => x == ';'); // counts the semi coloumn
+                    usSemicloncnt = (ushort)sCsvFileLine.Count(x => x == ';'); // counts the semi coloumn
 
-                } while (usSemicloncnt < (saFileEepromLineValues.Length) - 1); // checks the semi coloumn count
+                } while ((usSemicloncnt < (saFileEepromLineValues.Length) - 1) && !swCsvFileRead.EndOfStream); // checks the semi coloumn count
+                if (sCsvFileLine.IndexOf(";") < 0) // a line with no separator ends the table
+                {
+                    break;
+                }
                 // The address is the first field and the value the last (decimal content). For
                 // example "5;x;u8;d;A;41;65" gives address "5" and value "65".
                 saAddress[idx] = sCsvFileLine.Substring(0, (sCsvFileLine.IndexOf(";"))); // parces the values before the first semicolon from string

@@ -75,11 +75,14 @@ namespace JalraRen.TCP3500
                 {
                     //Save the lines until obtaining the 7 header items.
                     sLineRead += swCsvFileRead.ReadLine();
-                    // ReadLine returns null at end of file, and concatenating null leaves the text
-                    // unchanged, so a truncated last row loops on without reaching six separators.
-                    uiCSVLineCount += (UInt16)(sLineRead.Count(x => x == (';')));
+                    // The joined text is counted anew, and the end of file stops the join, so a
+                    // truncated last row ends reading below.
+                    uiCSVLineCount = (UInt16)(sLineRead.Count(x => x == (';')));
 
-                }while (uiCSVLineCount < (saFileEepromLineValues.Length-1));
+                }while (uiCSVLineCount < (saFileEepromLineValues.Length-1) && !swCsvFileRead.EndOfStream);
+
+                if (uiCSVLineCount < (saFileEepromLineValues.Length - 1))
+                    break;
 
                 // The first field is the byte location and the last field is the decimal content;
                 // a row with no separator makes Substring throw.

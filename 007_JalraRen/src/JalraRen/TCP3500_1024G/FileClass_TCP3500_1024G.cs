@@ -483,14 +483,15 @@ namespace JalraRen.TCP3500_1024G
                 sLineData = null;
                 // A value may span several physical lines when a field contains a line break, so
                 // lines are concatenated until the record holds six semicolons, one fewer than the
-                // seven columns. Because the count is over the whole joined text, a longer record
-                // simply stops early; a stream that ends mid-record makes ReadLine return null,
-                // the concatenation stays unchanged and the loop never ends.
-                while (uiSemicolon < saFileEepromLineValues.Length - 1)
+                // seven columns. The joined text is counted anew on each pass; a stream that ends
+                // mid-record ends reading.
+                while (uiSemicolon < saFileEepromLineValues.Length - 1 && !this.swCsvFileRead.EndOfStream)
                 {
                     sLineData += this.swCsvFileRead.ReadLine();
-                    uiSemicolon += Convert.ToUInt16((sLineData.Count(x => x == ';')));
+                    uiSemicolon = Convert.ToUInt16((sLineData.Count(x => x == ';')));
                 }
+                if (uiSemicolon < saFileEepromLineValues.Length - 1)
+                    break;
 					// The address is the text before the first semicolon; a record without any
 					// semicolon cannot reach here, since the loop above needs six.
 					saAddress[i] = sLineData.Substring(0, sLineData.IndexOf(";"));

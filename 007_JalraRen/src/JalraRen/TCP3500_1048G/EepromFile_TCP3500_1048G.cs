@@ -73,17 +73,17 @@ namespace JalraRen.TCP3500_1048G
                 sRead = null;
 
                 // A field may contain a line break, so physical lines are joined until six
-                // separators are seen. The count is taken over the whole joined text, which
-                // already includes earlier lines, so the total can grow faster than the real
-                // number of separators.
+                // separators are seen or the stream ends. The count is taken anew over the whole
+                // joined text.
                 do
                 {
-                    // ReadLine returns null at end of stream, and appending null leaves the text
-                    // unchanged.
                     sRead += swCsvFileRead.ReadLine();
-                    uiMaxValues += (UInt16)sRead.Count(x => x == ';');//Count the separators read so far
+                    uiMaxValues = (UInt16)sRead.Count(x => x == ';');//Count the separators read so far
 
-                } while (uiMaxValues < saFileEepromLineValues.Length - 1);
+                } while (uiMaxValues < saFileEepromLineValues.Length - 1 && !swCsvFileRead.EndOfStream);
+
+                if (uiMaxValues < saFileEepromLineValues.Length - 1)
+                    break;
 
                     // The first field holds the address and the last field holds the decimal
                     // content.

@@ -72,14 +72,16 @@ namespace JalraRen.TCP3500_1048S101G
                 sLine = null;
                 // A field may hold a line break, so physical lines are joined until the row has
                 // six semicolons. For example, a row split over two lines with 3 and 3 semicolons
-                // is joined into one. ReadLine returns null at the end of the stream, and the join
-                // then adds nothing.
+                // is joined into one. A row cut off by the end of the stream ends reading.
                 do
                 {
                     sLine += swCsvFileRead.ReadLine();
-                    uiDelimiterCount += (ushort)sLine.Count(c => c == ';');
+                    uiDelimiterCount = (ushort)sLine.Count(c => c == ';');
                 }
-                while (uiDelimiterCount < saFileEepromLineValues.Length - 1);
+                while (uiDelimiterCount < saFileEepromLineValues.Length - 1 && !swCsvFileRead.EndOfStream);
+
+                if (uiDelimiterCount < saFileEepromLineValues.Length - 1)
+                    break;
 
                 // The address is the text before the first semicolon, and the value is the text
                 // after the last one, which is the decimal column.

@@ -48,12 +48,12 @@ namespace JalraRen.TCP3500_H048G
 				// quoted field broken over lines still gives one row.
 				while (uiCommaCount_d < (saFileEepromLineValues.Length - 1))
 				{
-					sLocalData += swCsvFileRead.ReadLine();
-					// Counting runs over the whole joined text on each pass, so separators from
-					// earlier lines are counted again. A row split over two lines can therefore
-					// stop early with too few fields.
-					uiCommaCount_d += (ushort)(from s in sLocalData where s == (';') select s).Count();
+					string sLocalPart = swCsvFileRead.ReadLine();
+					if (sLocalPart == null) break;
+					sLocalData += sLocalPart;
+					uiCommaCount_d += (ushort)(from s in sLocalPart where s == (';') select s).Count();
 				}
+				if (uiCommaCount_d < (saFileEepromLineValues.Length - 1)) break;
 				// The first field is the byte location and the last field is the decimal content;
 				// the columns in between are skipped.
 				saAddress[i] = sLocalData.Substring(0, sLocalData.IndexOf(";"));

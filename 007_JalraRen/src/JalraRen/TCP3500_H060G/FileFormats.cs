@@ -78,16 +78,17 @@ namespace JalraRen.TCP3500_H060G
                 s = null;
 
                 // A quoted field may contain line breaks, so lines are joined until the record
-                // holds six separators. The count is taken over the whole joined text each time,
-                // so earlier lines are counted again.
+                // holds six separators or the stream ends. The count is taken anew over the whole
+                // joined text each time.
                 do
                 {
-                    // At end of stream ReadLine returns null; appending it adds nothing, so the
-                    // loop keeps going if six separators are never reached.
                     s += swCsvFileRead.ReadLine();
-                    uMultiLineCounter += (UInt16)s.Count(x => x == ';');
+                    uMultiLineCounter = (UInt16)s.Count(x => x == ';');
                     
-                } while (uMultiLineCounter < saFileEepromLineValues.Length - 1);
+                } while (uMultiLineCounter < saFileEepromLineValues.Length - 1 && !swCsvFileRead.EndOfStream);
+
+                if (uMultiLineCounter < saFileEepromLineValues.Length - 1)
+                    break;
 
                 // The address is the first field and the value is the last; the fields between are
                 // ignored.

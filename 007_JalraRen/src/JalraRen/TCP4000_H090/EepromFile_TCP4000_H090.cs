@@ -98,11 +98,14 @@ namespace JalraRen.TCP4000_H090
                 // seen, one fewer than the seven columns. A row is then "address;...;decimal".
                 do
                 {
-                    uiLineData += this.swCsvFileRead.ReadLine();
-                    // ReadLine returns null at end of file, so a stream that ends mid-row leaves
-                    // the text unchanged and the loop never gets more semicolons.
-                    uiSemiColonCount += (UInt16)uiLineData.Count(x => x == ';');
+                    string uiLinePart = this.swCsvFileRead.ReadLine();
+                    // ReadLine returns null at end of file, so a stream that ends mid-row ends
+                    // the read.
+                    if (uiLinePart == null) break;
+                    uiLineData += uiLinePart;
+                    uiSemiColonCount += (UInt16)uiLinePart.Count(x => x == ';');
                 } while (uiSemiColonCount < (this.saFileEepromLineValues.Length - 1));
+                if (uiSemiColonCount < (this.saFileEepromLineValues.Length - 1)) break;
                 
                 /**
                  * Get the value (Decimal format)

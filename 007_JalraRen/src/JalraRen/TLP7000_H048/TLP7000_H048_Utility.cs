@@ -108,8 +108,13 @@ namespace JalraRen.TLP7000_H048
                     // Physical lines are joined until the row holds at least six ';' separators
                     // (one fewer than the column count), so a field with line breaks is read back
                     // as one row.
-                    uiCommaCount += (UInt16)sLine.Count(x => x == (char)';');                    
-                } while(uiCommaCount< (saFileEepromLineValues.Length - 1));
+                    uiCommaCount = (UInt16)sLine.Count(x => x == (char)';');                    
+                } while(uiCommaCount< (saFileEepromLineValues.Length - 1) && !swCsvFileRead.EndOfStream);
+                // The file ended before a whole row, e.g. no rows or a blank last line.
+                if (uiCommaCount < (saFileEepromLineValues.Length - 1))
+                {
+                    break;
+                }
                 
                     // The address is the text before the first ';' and the value the text after
                     // the last one, i.e. the Content (DEC) column.

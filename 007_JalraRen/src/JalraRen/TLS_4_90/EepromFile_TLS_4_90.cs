@@ -87,10 +87,13 @@ namespace JalraRen.TLS_4_90
                 csvData = null;
                 do
                 {
-                    csvData += swCsvFileRead.ReadLine();
-                    uiLineCnt += (UInt16)csvData.Count(x => x == csvSeperator[0]);
+                    string csvPart = swCsvFileRead.ReadLine();
+                    if (csvPart == null) break;
+                    csvData += csvPart;
+                    uiLineCnt += (UInt16)csvPart.Count(x => x == csvSeperator[0]);
                 }
                 while (uiLineCnt < saFileEepromLineValues.Length - 1);  // Poll till all entrys are readed, looking for the ";"
+                if (uiLineCnt < saFileEepromLineValues.Length - 1) break;
 
                 // The first column is the address, and the last column (Content DEC) is the value.
                 saAddress[i] = csvData.Substring(0, csvData.IndexOf(csvSeperator));

@@ -69,13 +69,16 @@ namespace JalraRen.TXP4000_1060G
                 ushort uiLineValueCount = 0;
                 sCsvFileString = null;
                 // A row may span several physical lines; lines are joined until six separators are
-                // found. A row cut off by the end of the file never ends this loop.
+                // found. A row cut off by the end of the file ends reading.
                 do
                 {
-                    sCsvFileString = sCsvFileString + swCsvFileRead.ReadLine();
-                    uiLineValueCount += (ushort)(sCsvFileString.Count(x => x == ';'));
+                    string sCsvFilePart = swCsvFileRead.ReadLine();
+                    if (sCsvFilePart == null) break;
+                    sCsvFileString = sCsvFileString + sCsvFilePart;
+                    uiLineValueCount += (ushort)(sCsvFilePart.Count(x => x == ';'));
 
                 } while (uiLineValueCount < (saFileEepromLineValues.Length - 1));
+                if (uiLineValueCount < (saFileEepromLineValues.Length - 1)) break;
 
                 // Address is the first column and value the last; e.g. "3;...;;;;;42" gives "3"
                 // and "42".

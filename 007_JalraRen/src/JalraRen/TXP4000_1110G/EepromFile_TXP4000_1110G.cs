@@ -72,10 +72,13 @@ namespace JalraRen.TXP4000_1110G
                 {
                     // Joins lines with no separator between them, so a newline inside a field is
                     // dropped rather than kept.
-                    line += swCsvFileRead.ReadLine();
-                    // A row cut off by the end of the file never ends this loop.
-                    uiSeperatorCount += (ushort)line.Count(x => x == ';');
+                    string part = swCsvFileRead.ReadLine();
+                    // A row cut off by the end of the file ends reading.
+                    if (part == null) break;
+                    line += part;
+                    uiSeperatorCount += (ushort)part.Count(x => x == ';');
                 } while (uiSeperatorCount < saFileEepromLineValues.Length - 1);       //Read data from csv file till the last seperator.
+                if (uiSeperatorCount < saFileEepromLineValues.Length - 1) break;
                 
                 // The address is the first column and the value is the last column (decimal
                 // content).

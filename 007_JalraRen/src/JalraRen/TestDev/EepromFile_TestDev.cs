@@ -68,13 +68,17 @@ namespace JalraRen.TestDev
                 ushort uValuesIdx = 0;
                 sLines = null;
                 // A row may span several physical lines, so lines are joined until six separators
-                // are found, one fewer than the seven columns. If the stream ends first, ReadLine
-                // returns null, the text stops growing and the loop does not end.
+                // are found, one fewer than the seven columns, or the stream ends.
                 do
                 {
                     sLines = sLines + swCsvFileRead.ReadLine(); //Concatenate lines
                     uValuesIdx = (ushort)sLines.Count(x => x == ';'); //Count number of separators
-                } while (uValuesIdx < (saFileEepromLineValues.Length - 1));
+                } while ((uValuesIdx < (saFileEepromLineValues.Length - 1)) && !swCsvFileRead.EndOfStream);
+                if (sLines.IndexOf(';') < 0)
+                {
+                    //A line with no separator ends the table
+                    break;
+                }
                 //For single row, read first and last values only
                 saAddress[iLoopCount] = sLines.Substring(0, sLines.IndexOf(';'));
                 // Only the first column (address) and the last column are kept; with
