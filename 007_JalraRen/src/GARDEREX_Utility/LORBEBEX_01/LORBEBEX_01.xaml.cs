@@ -573,10 +573,9 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabEEPROMSetv1_Click(object sender, RoutedEventArgs e)
         {
-            // The 48 limit is checked on text parsed with the current culture. The value actually
-            // sent comes from calibDataPreparation, which swaps commas for dots and parses with
-            // the invariant culture. Text that is not a number throws here, before either happens.
-            double x = Convert.ToDouble(tbTabEEPROMDMod1CalVoltage.Text);
+            // The 48 limit is checked on the value that is sent, from calibDataPreparation, which
+            // swaps commas for dots and parses with the invariant culture; empty text gives 0.
+            double x = calibDataPreparation()[0];
             if (x > 48)
             {
                 System.Windows.MessageBox.Show("Please do check calibration values. \n Values will not be set ! ",
@@ -589,7 +588,7 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabEEPROMSetv2_Click(object sender, RoutedEventArgs e)
         {
-            double x = Convert.ToDouble(tbTabEEPROMDMod2CalVoltage.Text);
+            double x = calibDataPreparation()[1];
             if (x > 48)
             {
                 System.Windows.MessageBox.Show("Please do check calibration values. \n Values will not be set ! ",
@@ -602,7 +601,7 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabEEPROMSetv3_Click(object sender, RoutedEventArgs e)
         {
-            double x = Convert.ToDouble(tbTabEEPROMDMod3CalVoltage.Text);
+            double x = calibDataPreparation()[2];
             if (x > 48)
             {
                 System.Windows.MessageBox.Show("Please do check calibration values. \n Values will not be set ! ",
@@ -631,34 +630,33 @@ namespace JalraRen.LORBEBEX_01
         private void btnTabCalibrationModule1WriteCalibVal16_Click(object sender, RoutedEventArgs e)
         {
             // The last argument selects module 1 to 3; every module uses the same constant numbers
-            // 33 and 34. Convert.ToUInt16 throws on text outside 0 to 65535, and then nothing is
-            // written.
-            device.WriteCalibrationConst(33, Convert.ToUInt16(tbTabCalibrationModule1CalibVal16.Text),1);
+            // 33 and 34. Text outside 0 to 65535 shows a message, and then nothing is written.
+            WriteCalibVal(33, tbTabCalibrationModule1CalibVal16.Text, 1);
         }
 
         private void btnTabCalibrationModule1WriteCalibVal17_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(34, Convert.ToUInt16(tbTabCalibrationModule1CalibVal17.Text),1);
+            WriteCalibVal(34, tbTabCalibrationModule1CalibVal17.Text, 1);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal16_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(33, Convert.ToUInt16(tbTabCalibrationModule2CalibVal16.Text),2);
+            WriteCalibVal(33, tbTabCalibrationModule2CalibVal16.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal17_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(34, Convert.ToUInt16(tbTabCalibrationModule2CalibVal17.Text ),2);
+            WriteCalibVal(34, tbTabCalibrationModule2CalibVal17.Text, 2);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal16_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(33, Convert.ToUInt16(tbTabCalibrationModule3CalibVal16.Text ),3);
+            WriteCalibVal(33, tbTabCalibrationModule3CalibVal16.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal17_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(34, Convert.ToUInt16(tbTabCalibrationModule3CalibVal17.Text ),3);
+            WriteCalibVal(34, tbTabCalibrationModule3CalibVal17.Text, 3);
         }
     }
     

@@ -94,9 +94,8 @@ namespace JalraRen.TCP3500_1048S368G
                     // error.
                     if (tbAscii.Text.Length == 1)
                     {
-                        // The cast keeps only the low 8 bits of the UTF-16 code, so a character
-                        // above 255 wraps instead of failing.
-                        byte bVal = (byte)(tbAscii.Text[0]);
+                        // A character above 255 throws and shows the error.
+                        byte bVal = Convert.ToByte(tbAscii.Text[0]);
                         tbDec.Text = bVal.ToString();
                         tbHex.Text = bVal.ToString("X");
                     }

@@ -1257,10 +1257,17 @@ namespace JalraRen.TCP3500_1048S545G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            for (int i = 0; i < saCalibrationVals.Length; i++)
-            {                
-                    // Sends every value box, with array index i as the constant number.
-                    device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {                
+                        // Sends every value box, with array index i as the constant number.
+                        device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

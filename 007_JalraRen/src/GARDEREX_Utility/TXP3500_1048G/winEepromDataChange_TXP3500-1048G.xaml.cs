@@ -90,9 +90,8 @@ namespace JalraRen.TXP3500_1048G
                     // Any length other than one character, including a cleared box, is rejected.
                     if (tbAscii.Text.Length == 1)
                     {
-                        // The cast keeps only the low byte of the UTF-16 code unit, so a character
-                        // above 255 silently wraps instead of failing.
-                        byte unValue = (byte)tbAscii.Text[0];
+                        // A character above 255 throws and shows the error.
+                        byte unValue = Convert.ToByte(tbAscii.Text[0]);
                         tbDec.Text = unValue.ToString();
                         tbHex.Text = unValue.ToString("X");
                     }

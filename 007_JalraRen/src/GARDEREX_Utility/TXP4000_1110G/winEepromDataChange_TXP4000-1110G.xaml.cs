@@ -84,9 +84,8 @@ namespace GardeRex_Utility.TXP4000_1110G
                 {
                     if (tbAscii.Text.Length == 1)
                     {
-                        // The cast keeps only the low 8 bits of the UTF-16 char, so a character
-                        // above U+00FF wraps silently instead of failing.
-                        byte val = (byte)tbAscii.Text[0];
+                        // A character above U+00FF throws and shows the error.
+                        byte val = Convert.ToByte(tbAscii.Text[0]);
                         tbDec.Text = val.ToString();
                         tbHex.Text = val.ToString("X");
                     }

@@ -16,9 +16,9 @@ namespace JalraRen.LORBEBEX_01
     public partial class ucDevice_LORBEBEX_01 : UserControl
     {
         /// <summary>
-        /// Runs when the control enters the visual tree, which WPF can do more than once. The chart
-        /// range and series lists are filled only while they are empty. The bit, calibration and
-        /// read-back arrays are rebuilt on every call.
+        /// Runs when the control enters the visual tree, which WPF can do more than once. The read
+        /// interval, chart range and series lists are filled only while they are empty. The bit,
+        /// calibration and read-back arrays are rebuilt on every call.
         /// </summary>
         private void ucDeviceControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -53,6 +53,7 @@ namespace JalraRen.LORBEBEX_01
             imgTabInfoDeviceImage.Source = bTemp;
 
             //get read interval selection
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 // Intervals are listed in the order device.GetReadIntervals returns them, so the

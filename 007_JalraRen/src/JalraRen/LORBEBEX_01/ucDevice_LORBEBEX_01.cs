@@ -223,9 +223,10 @@ namespace JalraRen.LORBEBEX_01
             {
                 if (!device.bBroadCastEnabled)
                 {
-                    // A new bootloader is made for each selected file. The upload and hold
-                    // handlers use whatever instance device.Bootloader holds at that time.
-                    device.Bootloader = new Bootloader_LORBEBEX_01();
+                    // A new bootloader is made for each selected file and replaces the earlier
+                    // one only once the file parses. The upload and hold handlers use whatever
+                    // instance device.Bootloader holds at that time.
+                    Bootloader_LORBEBEX_01 bootloader = new Bootloader_LORBEBEX_01();
                     tbTabUploadStatusLog.AppendText(Messages.sStatusSucces + Environment.NewLine);
                     tbTabUploadStatusLog.AppendText("  " + openFile.FileName + Environment.NewLine);
                     tbTabUploadStatusLog.AppendText(Environment.NewLine);
@@ -233,8 +234,9 @@ namespace JalraRen.LORBEBEX_01
                     string strInfoTmp;
                     // On success strInfoTmp carries the parse summary written to the log. On
                     // failure only the fail status and a message box are shown.
-                    if (device.Bootloader.OpenHexFile(openFile.FileName, out strInfoTmp))
+                    if (bootloader.OpenHexFile(openFile.FileName, out strInfoTmp))
                     {
+                        device.Bootloader = bootloader;
                         tbTabUploadBrowse.Text = openFile.FileName;
                         tbTabUploadStatusLog.AppendText(Messages.sStatusSucces + Environment.NewLine);
                         tbTabUploadStatusLog.AppendText(strInfoTmp);
@@ -323,19 +325,20 @@ namespace JalraRen.LORBEBEX_01
                 if (!device.bBroadCastEnabled)
                 {
                     // Power module uploads use a separate bootloader instance from the main
-                    // controller one.
-                    device.BootloaderPowerModule = new Bootloader_LORBEBEX_01_PowerModule();
-                    // CAN_Master keeps its own reference. It is reassigned each time a new file is
-                    // chosen so both point to the same instance.
-                    CAN_Master.bootloader = device.BootloaderPowerModule;
+                    // controller one. It replaces the earlier one only once the file parses.
+                    Bootloader_LORBEBEX_01_PowerModule bootloader = new Bootloader_LORBEBEX_01_PowerModule();
                     tbTabUploadStatusLog.AppendText(Messages.sStatusSucces + Environment.NewLine);
                     tbTabUploadStatusLog.AppendText("  " + openFile.FileName + Environment.NewLine);
                     tbTabUploadStatusLog.AppendText(Environment.NewLine);
                     tbTabUploadStatusLog.AppendText("Reading and parsing binary file...");
                     string strInfoTmp;
                     {
-                        if (device.BootloaderPowerModule.OpenHexFile(openFile.FileName, out strInfoTmp))
+                        if (bootloader.OpenHexFile(openFile.FileName, out strInfoTmp))
                         {
+                            device.BootloaderPowerModule = bootloader;
+                            // CAN_Master keeps its own reference. It is reassigned each time a new
+                            // file is loaded so both point to the same instance.
+                            CAN_Master.bootloader = device.BootloaderPowerModule;
                             tbTabUploadBrowsePowerModule.Text = openFile.FileName;
                             tbTabUploadStatusLog.AppendText(Messages.sStatusSucces + Environment.NewLine);
                             tbTabUploadStatusLog.AppendText(strInfoTmp);
@@ -433,13 +436,15 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabCalibrationModule1WriteAll_Click(object sender, RoutedEventArgs e)
         {
+            UInt16[] uiaVals;
+            if (!GetCalibrationValues(saCalibrationValsModule1, out uiaVals))
+                return;
             StopAllCommunication();
 
             // Text box i is written as constant index i, so the array order must match the
-            // constant order. A box that fails Convert.ToUInt16 (non-numeric, or outside 0..65535)
-            // throws and ends the loop. Constants before it have already been written.
+            // constant order.
             for (int i = 0; i < saCalibrationValsModule1.Length; i++)
-                device.WriteCalibrationConst((UInt16)i, Convert.ToUInt16(saCalibrationValsModule1[i].tbValue.Text), 1);
+                device.WriteCalibrationConst((UInt16)i, uiaVals[i], 1);
         }
 
         private void btnTabCalibrationModule2ReadData_Click(object sender, RoutedEventArgs e)
@@ -465,10 +470,13 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabCalibrationModule2WriteAll_Click(object sender, RoutedEventArgs e)
         {
+            UInt16[] uiaVals;
+            if (!GetCalibrationValues(saCalibrationValsModule2, out uiaVals))
+                return;
             StopAllCommunication();
 
             for (int i = 0; i < saCalibrationValsModule2.Length; i++)
-                device.WriteCalibrationConst((UInt16)i, Convert.ToUInt16(saCalibrationValsModule2[i].tbValue.Text), 2);
+                device.WriteCalibrationConst((UInt16)i, uiaVals[i], 2);
         }
 
         private void btnTabCalibrationModule3ReadData_Click(object sender, RoutedEventArgs e)
@@ -494,10 +502,13 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabCalibrationModule3WriteAll_Click(object sender, RoutedEventArgs e)
         {
+            UInt16[] uiaVals;
+            if (!GetCalibrationValues(saCalibrationValsModule3, out uiaVals))
+                return;
             StopAllCommunication();
 
             for (int i = 0; i < saCalibrationValsModule3.Length; i++)
-                device.WriteCalibrationConst((UInt16)i, Convert.ToUInt16(saCalibrationValsModule3[i].tbValue.Text), 3);
+                device.WriteCalibrationConst((UInt16)i, uiaVals[i], 3);
         }
 
         private void btnTabCalibrationDspReadData_Click(object sender, RoutedEventArgs e)
@@ -527,6 +538,9 @@ namespace JalraRen.LORBEBEX_01
         /// </summary>
         private void btnTabCalibrationDspWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            UInt16[] uiaVals;
+            if (!GetCalibrationValues(saCalibrationValsDsp, out uiaVals))
+                return;
             StopAllCommunication();
 
             for (int i = 0; i < saCalibrationValsDsp.Length; i++)
@@ -534,8 +548,8 @@ namespace JalraRen.LORBEBEX_01
                 // Each entry is written to two indices. For i = 0 the value goes to constants 5
                 // and 6; for i = 1 it goes to 6 and 7. So constant 6 ends up with the value of the
                 // later entry.
-                device.WriteCalibrationConst((UInt16)((UInt16)i+5), Convert.ToUInt16(saCalibrationValsDsp[i].tbValue.Text), 4);
-                device.WriteCalibrationConst((UInt16)((UInt16)i+6), Convert.ToUInt16(saCalibrationValsDsp[i].tbValue.Text), 4);
+                device.WriteCalibrationConst((UInt16)((UInt16)i+5), uiaVals[i], 4);
+                device.WriteCalibrationConst((UInt16)((UInt16)i+6), uiaVals[i], 4);
             }
 
             // WriteSerialNumber returns false when it rejects the string. The remaining steps
@@ -555,6 +569,35 @@ namespace JalraRen.LORBEBEX_01
             device.voutOneSet(calibDataPreparation()[0]);
             device.voutTwoSet(calibDataPreparation()[1]);
             device.voutThreeSet(calibDataPreparation()[2]);
+        }
+
+        /// <summary>
+        /// Parses every value box before anything is written, so an empty, non-numeric or
+        /// out-of-range box (outside 0..65535) writes no constant at all.
+        /// </summary>
+        private bool GetCalibrationValues(CalibrationVal[] saVals, out UInt16[] uiaVals)
+        {
+            uiaVals = new UInt16[saVals.Length];
+            for (int i = 0; i < saVals.Length; i++)
+            {
+                if (!UInt16.TryParse(saVals[i].tbValue.Text, out uiaVals[i]))
+                {
+                    MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private void WriteCalibVal(UInt16 uiIdx, string sText, byte bModuleIdx)
+        {
+            UInt16 uiVal;
+            if (!UInt16.TryParse(sText, out uiVal))
+            {
+                MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            device.WriteCalibrationConst(uiIdx, uiVal, bModuleIdx);
         }
 
         /// <summary>
@@ -640,85 +683,85 @@ namespace JalraRen.LORBEBEX_01
 
         /// <summary>
         /// Single-constant writes do not stop other devices' communication, unlike the bulk
-        /// handlers. Text that fails Convert.ToUInt16 throws here.
+        /// handlers. Text that is not a number from 0 to 65535 shows a message and is not written.
         /// </summary>
         private void btnTabCalibrationWriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationModule1CalibVal0.Text), 1);
+            WriteCalibVal(0, tbTabCalibrationModule1CalibVal0.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationModule1CalibVal1.Text), 1);
+            WriteCalibVal(1, tbTabCalibrationModule1CalibVal1.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationModule1CalibVal2.Text), 1);
+            WriteCalibVal(2, tbTabCalibrationModule1CalibVal2.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationModule1CalibVal3.Text), 1);
+            WriteCalibVal(3, tbTabCalibrationModule1CalibVal3.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationModule1CalibVal4.Text), 1);
+            WriteCalibVal(4, tbTabCalibrationModule1CalibVal4.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationModule1CalibVal5.Text), 1);
+            WriteCalibVal(5, tbTabCalibrationModule1CalibVal5.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationModule1CalibVal6.Text), 1);
+            WriteCalibVal(6, tbTabCalibrationModule1CalibVal6.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationModule1CalibVal7.Text), 1);
+            WriteCalibVal(7, tbTabCalibrationModule1CalibVal7.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationModule1CalibVal8.Text), 1);
+            WriteCalibVal(8, tbTabCalibrationModule1CalibVal8.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationModule1CalibVal9.Text), 1);
+            WriteCalibVal(9, tbTabCalibrationModule1CalibVal9.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationModule1CalibVal10.Text), 1);
+            WriteCalibVal(10, tbTabCalibrationModule1CalibVal10.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationModule1CalibVal11.Text), 1);
+            WriteCalibVal(11, tbTabCalibrationModule1CalibVal11.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationModule1CalibVal12.Text), 1);
+            WriteCalibVal(12, tbTabCalibrationModule1CalibVal12.Text, 1);
         }
         private void btnTabCalibrationWriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationModule1CalibVal13.Text), 1);
+            WriteCalibVal(13, tbTabCalibrationModule1CalibVal13.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationModule1CalibVal14.Text), 1);
+            WriteCalibVal(14, tbTabCalibrationModule1CalibVal14.Text, 1);
         }
 
         private void btnTabCalibrationWriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationModule1CalibVal15.Text), 1);
+            WriteCalibVal(15, tbTabCalibrationModule1CalibVal15.Text, 1);
         }
 
         /// <summary>
@@ -727,82 +770,82 @@ namespace JalraRen.LORBEBEX_01
         /// </summary>
         private void btnTabCalibrationModule2WriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationModule2CalibVal0.Text), 2);
+            WriteCalibVal(0, tbTabCalibrationModule2CalibVal0.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationModule2CalibVal1.Text), 2);
+            WriteCalibVal(1, tbTabCalibrationModule2CalibVal1.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationModule2CalibVal2.Text), 2);
+            WriteCalibVal(2, tbTabCalibrationModule2CalibVal2.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationModule2CalibVal3.Text), 2);
+            WriteCalibVal(3, tbTabCalibrationModule2CalibVal3.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationModule2CalibVal4.Text), 2);
+            WriteCalibVal(4, tbTabCalibrationModule2CalibVal4.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationModule2CalibVal5.Text), 2);
+            WriteCalibVal(5, tbTabCalibrationModule2CalibVal5.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationModule2CalibVal6.Text), 2);
+            WriteCalibVal(6, tbTabCalibrationModule2CalibVal6.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationModule2CalibVal7.Text), 2);
+            WriteCalibVal(7, tbTabCalibrationModule2CalibVal7.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationModule2CalibVal8.Text), 2);
+            WriteCalibVal(8, tbTabCalibrationModule2CalibVal8.Text, 2);
         }
         
         private void btnTabCalibrationModule2WriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationModule2CalibVal9.Text), 2);
+            WriteCalibVal(9, tbTabCalibrationModule2CalibVal9.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationModule2CalibVal10.Text), 2);
+            WriteCalibVal(10, tbTabCalibrationModule2CalibVal10.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationModule2CalibVal11.Text), 2);
+            WriteCalibVal(11, tbTabCalibrationModule2CalibVal11.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationModule2CalibVal12.Text), 2);
+            WriteCalibVal(12, tbTabCalibrationModule2CalibVal12.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationModule2CalibVal13.Text), 2);
+            WriteCalibVal(13, tbTabCalibrationModule2CalibVal13.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationModule2CalibVal14.Text), 2);
+            WriteCalibVal(14, tbTabCalibrationModule2CalibVal14.Text, 2);
         }
 
         private void btnTabCalibrationModule2WriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationModule2CalibVal15.Text), 2);
+            WriteCalibVal(15, tbTabCalibrationModule2CalibVal15.Text, 2);
         }
 
         /// <summary>
@@ -811,82 +854,82 @@ namespace JalraRen.LORBEBEX_01
         /// </summary>
         private void btnTabCalibrationModule3WriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationModule3CalibVal0.Text), 3);
+            WriteCalibVal(0, tbTabCalibrationModule3CalibVal0.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationModule3CalibVal1.Text), 3);
+            WriteCalibVal(1, tbTabCalibrationModule3CalibVal1.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationModule3CalibVal2.Text), 3);
+            WriteCalibVal(2, tbTabCalibrationModule3CalibVal2.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationModule3CalibVal3.Text), 3);
+            WriteCalibVal(3, tbTabCalibrationModule3CalibVal3.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationModule3CalibVal4.Text), 3);
+            WriteCalibVal(4, tbTabCalibrationModule3CalibVal4.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationModule3CalibVal5.Text), 3);
+            WriteCalibVal(5, tbTabCalibrationModule3CalibVal5.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationModule3CalibVal6.Text), 3);
+            WriteCalibVal(6, tbTabCalibrationModule3CalibVal6.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationModule3CalibVal7.Text), 3);
+            WriteCalibVal(7, tbTabCalibrationModule3CalibVal7.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationModule3CalibVal8.Text), 3);
+            WriteCalibVal(8, tbTabCalibrationModule3CalibVal8.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationModule3CalibVal9.Text), 3);
+            WriteCalibVal(9, tbTabCalibrationModule3CalibVal9.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationModule3CalibVal10.Text), 3);
+            WriteCalibVal(10, tbTabCalibrationModule3CalibVal10.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationModule3CalibVal11.Text), 3);
+            WriteCalibVal(11, tbTabCalibrationModule3CalibVal11.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationModule3CalibVal12.Text), 3);
+            WriteCalibVal(12, tbTabCalibrationModule3CalibVal12.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationModule3CalibVal13.Text), 3);
+            WriteCalibVal(13, tbTabCalibrationModule3CalibVal13.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationModule3CalibVal14.Text), 3);
+            WriteCalibVal(14, tbTabCalibrationModule3CalibVal14.Text, 3);
         }
 
         private void btnTabCalibrationModule3WriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationModule3CalibVal15.Text), 3);
+            WriteCalibVal(15, tbTabCalibrationModule3CalibVal15.Text, 3);
         }
 
         /// <summary>
@@ -902,12 +945,12 @@ namespace JalraRen.LORBEBEX_01
         /// </summary>
         private void btnTabCalibrationDspWriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationDspCalibVal5.Text), 4);
+            WriteCalibVal(5, tbTabCalibrationDspCalibVal5.Text, 4);
         }
 
         private void btnTabCalibrationDspWriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationDspCalibVal6.Text), 4);
+            WriteCalibVal(6, tbTabCalibrationDspCalibVal6.Text, 4);
         }
         #endregion
 

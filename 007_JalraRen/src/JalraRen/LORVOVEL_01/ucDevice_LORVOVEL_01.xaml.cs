@@ -545,7 +545,8 @@ namespace JalraRen.LORVOVEL_01
             }
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();            
             // The calibration subcontrol gets this control and sits in row 1, column 1 of the
-            // Calibration grid, below the button row.
+            // Calibration grid, below the button row. It is created only on the first Loaded.
+            if (calib != null) return;
             calib = new ucCalibration_LORVOVEL_01(this);
             System.Windows.Controls.Grid.SetColumn(calib, 1);
             System.Windows.Controls.Grid.SetRow(calib, 1);
@@ -623,7 +624,15 @@ namespace JalraRen.LORVOVEL_01
             tbTabUploadStatusLog.AppendText("Opening file...");
             if (bLogFileDialogResult == true)
             {
-                File.Create(openFileDialog.FileName).Close();
+                try
+                {
+                    File.Create(openFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (File.Exists(openFileDialog.FileName) == false)
                 {
@@ -1141,7 +1150,15 @@ namespace JalraRen.LORVOVEL_01
             bool? bLogFileDialogResult = openFileDialog.ShowDialog();
             if (bLogFileDialogResult == true)
             {
-                File.Create(openFileDialog.FileName).Close();
+                try
+                {
+                    File.Create(openFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (File.Exists(openFileDialog.FileName) == false)
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1200,14 +1217,27 @@ namespace JalraRen.LORVOVEL_01
         }
 
         /// <summary>
-        /// Constants are sent in index order. If a later text box fails Convert.ToUInt16, the
-        /// earlier ones have already been sent.
+        /// Constants are sent in index order. All text boxes are converted first; if one fails
+        /// Convert.ToUInt16, the error is shown and nothing is sent.
         /// </summary>
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            ushort[] uiaVals = new ushort[saCalibrationVals.Length];
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    uiaVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                device.WriteCalibrationConst((ushort)i, uiaVals[i]);
             }
         }
 

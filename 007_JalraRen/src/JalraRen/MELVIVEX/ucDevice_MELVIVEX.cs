@@ -213,8 +213,8 @@ namespace JalraRen.MELVIVEX
 
         /// <summary>
         /// Loaded can fire again when the control is re-attached to the visual tree. The
-        /// Items.Count checks below keep the combos from being filled twice, but the interval
-        /// combos and the StatusBit and ReadBackValue arrays are rebuilt on every load.
+        /// Items.Count checks below keep the combos from being filled twice, but the StatusBit
+        /// and ReadBackValue arrays are rebuilt on every load.
         /// </summary>
         private void ucDeviceControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -222,6 +222,7 @@ namespace JalraRen.MELVIVEX
             System.Windows.Media.Imaging.BitmapImage bmp = Device_Template.ReturnImage(Properties.Resources.dev_melvivex);
             this.imgTabInfoDeviceImage.Source = bmp;
 
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < this.device.GetReadIntervals.Length; i++)
               {
                   cbTabMonitorReadInterval.Items.Add(this.device.GetReadIntervals[i]);
@@ -231,6 +232,7 @@ namespace JalraRen.MELVIVEX
                   cbTabMonitorReadInterval.SelectedIndex = 0;
               }
 
+              if (cbTabDebugReadInterval.Items.Count == 0)
               for (int i = 0; i < this.device.GetReadIntervals.Length; i++)
               {
                   cbTabDebugReadInterval.Items.Add(this.device.GetReadIntervals[i]);
@@ -323,8 +325,7 @@ namespace JalraRen.MELVIVEX
             };
 
             // The chart combos list these entries in this order, and chart selection index minus
-            // one picks from this array. The device indices are not in the same order: fans come
-            // from 10 and 11, joysticks from 8 and 9.
+            // one picks from this array, so each position is the index of its device value.
             this.saReadBackValues = new ReadBackValue[] {
                 new ReadBackValue(tbTabMonitorVal1, lTabMonitorVal1, "Vout [V]", "uiVout", device.saMonitorReadBackValues[0].sValName),
                 new ReadBackValue(tbTabMonitorVal2, lTabMonitorVal2, "Iout [A]", "uiIout", device.saMonitorReadBackValues[1].sValName),
@@ -334,10 +335,10 @@ namespace JalraRen.MELVIVEX
                 new ReadBackValue(tbTabMonitorVal6, lTabMonitorVal6, "Ths [degC]", "uiThs", device.saMonitorReadBackValues[5].sValName),
                 new ReadBackValue(tbTabMonitorVal7, lTabMonitorVal7, "Tmtr [degC]", "uiTmtr", device.saMonitorReadBackValues[6].sValName),
                 new ReadBackValue(tbTabMonitorVal8, lTabMonitorVal8, "Tint [degC]", "uiTint", device.saMonitorReadBackValues[7].sValName),
-                new ReadBackValue(tbTabMonitorVal9, lTabMonitorVal9, "Fan1 [rps]", "uiFanSpeedRpm1", device.saMonitorReadBackValues[10].sValName),
-                new ReadBackValue(tbTabMonitorVal10, lTabMonitorVal10, "Fan2 [rps]", "uiFanSpeedRpm2", device.saMonitorReadBackValues[11].sValName),
                 new ReadBackValue(tbTabMonitorVal11, lTabMonitorVal11, "Jstc1[bit]", "uiVjstc1", device.saMonitorReadBackValues[8].sValName),
-                new ReadBackValue(tbTabMonitorVal12, lTabMonitorVal12, "Jstc2[bit]", "uiVjstc2", device.saMonitorReadBackValues[9].sValName)
+                new ReadBackValue(tbTabMonitorVal12, lTabMonitorVal12, "Jstc2[bit]", "uiVjstc2", device.saMonitorReadBackValues[9].sValName),
+                new ReadBackValue(tbTabMonitorVal9, lTabMonitorVal9, "Fan1 [rps]", "uiFanSpeedRpm1", device.saMonitorReadBackValues[10].sValName),
+                new ReadBackValue(tbTabMonitorVal10, lTabMonitorVal10, "Fan2 [rps]", "uiFanSpeedRpm2", device.saMonitorReadBackValues[11].sValName)
             };
 
             if (this.cbTabMonitorChart1AxisXRange.Items.Count == 0)
@@ -712,9 +713,17 @@ namespace JalraRen.MELVIVEX
         }
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // Writes run in index order. A non-numeric value, or one outside 0 to 65535, throws
-            // from Convert.ToUInt16 partway through, after the earlier constants have already been
-            // sent. This exception is not caught here.
+            // Writes run in index order. If any value is non-numeric or outside 0 to 65535, a
+            // message is shown and nothing is written.
+            for (int i = 0; i < this.saCalibrationVals.Length; i++)
+            {
+                ushort uiVal;
+                if (UInt16.TryParse(this.saCalibrationVals[i].tbValue.Text, out uiVal) == false)
+                {
+                    MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+                    return;
+                }
+            }
             for (int i = 0; i < this.saCalibrationVals.Length; i++)
             {
                 this.device.WriteCalibrationConst((ushort)i, Convert.ToUInt16( this.saCalibrationVals[i].tbValue.Text));
@@ -752,6 +761,17 @@ namespace JalraRen.MELVIVEX
             }
         }
 
+        private void WriteCalibVal(ushort uiIdx, string sText)
+        {
+            ushort uiVal;
+            if (UInt16.TryParse(sText, out uiVal) == false)
+            {
+                MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
+            this.device.WriteCalibrationConst(uiIdx, uiVal);
+        }
+
         private void tbTabCalibrationCalibVal0_TextChanged(object sender, TextChangedEventArgs e)
         {
 
@@ -762,84 +782,84 @@ namespace JalraRen.MELVIVEX
         /// </summary>
         private void btnTabCalibrationWriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationCalibVal0.Text));
+            WriteCalibVal(0, tbTabCalibrationCalibVal0.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationCalibVal1.Text));
+            WriteCalibVal(1, tbTabCalibrationCalibVal1.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationCalibVal2.Text));
+            WriteCalibVal(2, tbTabCalibrationCalibVal2.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationCalibVal3.Text));
+            WriteCalibVal(3, tbTabCalibrationCalibVal3.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationCalibVal4.Text));
+            WriteCalibVal(4, tbTabCalibrationCalibVal4.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationCalibVal5.Text));
+            WriteCalibVal(5, tbTabCalibrationCalibVal5.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationCalibVal6.Text));
+            WriteCalibVal(6, tbTabCalibrationCalibVal6.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationCalibVal7.Text));
+            WriteCalibVal(7, tbTabCalibrationCalibVal7.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationCalibVal8.Text));
+            WriteCalibVal(8, tbTabCalibrationCalibVal8.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationCalibVal9.Text));
+            WriteCalibVal(9, tbTabCalibrationCalibVal9.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationCalibVal10.Text));
+            WriteCalibVal(10, tbTabCalibrationCalibVal10.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationCalibVal11.Text));
+            WriteCalibVal(11, tbTabCalibrationCalibVal11.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationCalibVal12.Text));
+            WriteCalibVal(12, tbTabCalibrationCalibVal12.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationCalibVal13.Text));
+            WriteCalibVal(13, tbTabCalibrationCalibVal13.Text);
         }
 
        
 
         private void btnTabCalibrationWriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationCalibVal14.Text));
+            WriteCalibVal(14, tbTabCalibrationCalibVal14.Text);
         }
 
         private void btnTabCalibrationWriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            this.device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationCalibVal15.Text));
+            WriteCalibVal(15, tbTabCalibrationCalibVal15.Text);
         }
 
         private void btnTabEepromClear_Click(object sender, RoutedEventArgs e)
@@ -1036,7 +1056,7 @@ namespace JalraRen.MELVIVEX
             bool bDirection;
             try
             {
-                if (device.EnableOutput(Convert.ToUInt16(this.tbTabMonitorPwmDuty.Text), (bool)cbTabmonitorReversePolarity.IsChecked, out bDirection) == false)
+                if (device.EnableOutput(Convert.ToUInt16(this.tbTabDebugPwmDuty.Text), (bool)cbTabDebugReversePolarity.IsChecked, out bDirection) == false)
                 {
                     MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
@@ -1045,11 +1065,11 @@ namespace JalraRen.MELVIVEX
                     if (bDirection)
                     {
 
-                        this.btnTabMonitorEnable.Content = "Disable Out";
+                        this.btnTabDebugEnable.Content = "Disable Out";
                     }
                     else
                     {
-                        this.btnTabMonitorEnable.Content = "Enable Out";
+                        this.btnTabDebugEnable.Content = "Enable Out";
                     }
                 }
             }

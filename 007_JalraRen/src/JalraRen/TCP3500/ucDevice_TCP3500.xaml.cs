@@ -935,11 +935,18 @@ namespace JalraRen.TCP3500
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
             // Constants are written in index order 0 to 15. A box that is empty, non-numeric or
-            // over 65535 throws out of this handler after the lower indices have already been
+            // over 65535 stops the loop with a message after the lower indices have already been
             // sent.
-            for (Int32 i = 0; i < saCalibrationVals.Length; i++)
+            try
             {
-                device.WriteCalibrationConst((UInt16)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                for (Int32 i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    device.WriteCalibrationConst((UInt16)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         /// <summary>

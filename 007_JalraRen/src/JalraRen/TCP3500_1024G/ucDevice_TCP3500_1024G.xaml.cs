@@ -395,8 +395,15 @@ namespace JalraRen.TCP3500_1024G
                 // tbtabInfoAddr_TextChanged, and it replaces the upload list contents.
                 device.SetAddress(Convert.ToUInt16(tbtabInfoNewAddr.Text));
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
-                lbTabUploadAddresses.Items.Clear();
-                lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                if (lbTabUploadAddresses.ItemsSource == null)
+                {
+                    lbTabUploadAddresses.Items.Clear();
+                    lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                }
+                else
+                {
+                    lbTabUploadAddresses.Items.Refresh();
+                }
             }
             catch
             {
@@ -1107,11 +1114,18 @@ namespace JalraRen.TCP3500_1024G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // This loop has no catch: a non-numeric or out-of-range box throws partway through,
+            // A non-numeric or out-of-range box stops the loop with a message partway through,
             // after the earlier constants have already been sent.
-            for (int i = 0; i < saCalibrationVals.Length; i++)
+            try
             {
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -512,8 +512,15 @@ namespace JalraRen.TCP3500_1048G
             {
                 device.SetAddress(Convert.ToUInt16(tbtabInfoNewAddr.Text));
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
-                lbTabUploadAddresses.Items.Clear();
-                lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                if (lbTabUploadAddresses.ItemsSource == null)
+                {
+                    lbTabUploadAddresses.Items.Clear();
+                    lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                }
+                else
+                {
+                    lbTabUploadAddresses.Items.Refresh();
+                }
             
             }
             catch
@@ -1189,11 +1196,18 @@ namespace JalraRen.TCP3500_1048G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // A non-numeric box throws and ends the loop; constants at lower indexes have already
-            // been written.
-            for (int x = 0; x < saCalibrationVals.Length; x++)
+            // A non-numeric box ends the loop with a message; constants at lower indexes have
+            // already been written.
+            try
             {
-                device.WriteCalibrationConst((UInt16)x, Convert.ToUInt16(saCalibrationVals[x].tbValue.Text));
+                for (int x = 0; x < saCalibrationVals.Length; x++)
+                {
+                    device.WriteCalibrationConst((UInt16)x, Convert.ToUInt16(saCalibrationVals[x].tbValue.Text));
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -1138,6 +1138,18 @@ namespace JalraRen.TCP3500_1048S368G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    System.Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
                 device.WriteCalibrationConst((ushort)i, System.Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));

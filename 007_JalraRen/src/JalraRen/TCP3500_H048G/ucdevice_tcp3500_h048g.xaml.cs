@@ -1450,6 +1450,18 @@ namespace JalraRen.TCP3500_H048G
 
         private void btnTabCalibrationWriteAll_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            try
+            {
+                for (ushort i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // All constants are sent in array order, so index i goes to constant i.
             for (ushort i = 0; i < saCalibrationVals.Length; i++)
             {

@@ -90,7 +90,7 @@ namespace JalraRen.TCP3500_H048G
                     // An empty box or more than one character is rejected before any conversion.
                     if (tbAscii.Text.Length == 1)
                     {
-                        byte iAsciiVal = (byte)tbAscii.Text[0];
+                        byte iAsciiVal = Convert.ToByte(tbAscii.Text[0]);
                         tbDec.Text = Convert.ToString(iAsciiVal);
                         tbHex.Text = iAsciiVal.ToString("X");
                     }

@@ -1258,10 +1258,17 @@ namespace JalraRen.TCP3500_H060G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            for (int i = 0; i < saCalibrationVals.Length; i++)
+            try
             {
-                // Constants are written in array order, and the index is the array position.
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    // Constants are written in array order, and the index is the array position.
+                    device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -1146,9 +1146,20 @@ namespace JalraRen.TCP4000_H090
         }
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // Index i is the constant number sent to the device. A box that doesn't parse as
-            // UInt16 throws out of this loop without a message, after the constants before it have
-            // already been written.
+            // UInt16 shows a message before any constant is written.
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
                 device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));

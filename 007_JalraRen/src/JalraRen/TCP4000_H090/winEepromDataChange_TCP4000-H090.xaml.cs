@@ -83,9 +83,8 @@ namespace JalraRen.TCP4000_H090
                 {
                     if (tbAscii.Text.Length == 1)
                     {
-                        // Takes the low eight bits of the UTF-16 character, so a character above
-                        // 255 is truncated rather than rejected.
-                        byte value = (byte)tbAscii.Text[0];
+                        // A character above 255 throws and is rejected.
+                        byte value = Convert.ToByte(tbAscii.Text[0]);
                         tbDec.Text = value.ToString();
                         tbHex.Text = value.ToString("X");
                     }                    

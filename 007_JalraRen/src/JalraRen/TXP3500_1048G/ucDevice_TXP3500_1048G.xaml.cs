@@ -713,8 +713,19 @@ namespace JalraRen.TXP3500_1048G
 
 		private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
 		{
-			// Constants are sent in address order. A text that does not convert throws out of the
-			// loop after the earlier addresses have been written.
+			try
+			{
+				for (int uiCaLAddr = 0; uiCaLAddr < this.saCalibrationVals.Length; uiCaLAddr++)
+				{
+					Convert.ToUInt16(this.saCalibrationVals[uiCaLAddr].tbValue.Text);
+				}
+			}
+			catch
+			{
+				MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+				return;
+			}
+			// Constants are sent in address order, once every text converts.
 			for (int uiCaLAddr = 0; uiCaLAddr < this.saCalibrationVals.Length; uiCaLAddr++)
 			{
 				this.device.WriteCalibrationConst((ushort)uiCaLAddr, Convert.ToUInt16(this.saCalibrationVals[uiCaLAddr].tbValue.Text));

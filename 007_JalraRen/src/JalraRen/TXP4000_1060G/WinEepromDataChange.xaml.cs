@@ -85,9 +85,8 @@ namespace JalraRen.TXP4000_1060G
                     // shows the error.
                     if (tbAscii.Text.Length == 1)
                     {
-                        // A character above 255 is truncated by the byte cast, so only its low
-                        // eight bits are kept.
-                        byte bData = (byte)tbAscii.Text[0];
+                        // A character above 255 throws and shows the error.
+                        byte bData = Convert.ToByte(tbAscii.Text[0]);
                         tbDec.Text = bData.ToString();
                         tbHex.Text = bData.ToString("X");
                     }

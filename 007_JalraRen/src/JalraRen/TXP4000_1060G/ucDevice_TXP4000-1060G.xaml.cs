@@ -805,10 +805,22 @@ namespace JalraRen.TXP4000_1060G
 
         /// <summary>
         /// Sends each value under its position index. Text that cannot be converted to 0 to 65535
-        /// throws here, and nothing catches it.
+        /// shows a message, and nothing is sent.
         /// </summary>
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    Convert.ToUInt16(this.saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
                 device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(this.saCalibrationVals[i].tbValue.Text));

@@ -91,9 +91,8 @@ namespace JalraRen.TXP4000_1110G
                     if(tbAscii.Text.Length == 1)
                     {
                         byte i;
-                        // The cast keeps only the low 8 bits of the UTF-16 character, so
-                        // characters above 255 map to that low byte.
-                        i = (byte)tbAscii.Text[0];
+                        // Characters above 255 throw and show the error.
+                        i = Convert.ToByte(tbAscii.Text[0]);
                         tbDec.Text = i.ToString();
                         tbHex.Text = i.ToString("X");// HEX
                     }

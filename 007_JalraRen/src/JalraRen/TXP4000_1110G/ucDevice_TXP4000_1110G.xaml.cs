@@ -729,6 +729,18 @@ namespace JalraRen.TXP4000_1110G
 
     private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
     {
+      try
+      {
+        for (int i = 0; i < this.saCalibrationVals.Length; i++)
+        {
+          Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+        }
+      }
+      catch
+      {
+        MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+        return;
+      }
       for (int i = 0; i < this.saCalibrationVals.Length; i++)
       {
         // Sends every text box in array order, and each text must be a number from 0 to 65535.

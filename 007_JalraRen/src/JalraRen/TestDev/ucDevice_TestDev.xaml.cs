@@ -496,11 +496,14 @@ namespace JalraRen.TestDev
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
             // The calibration sub-control goes into column 1, row 1 of the calibration grid, next
-            // to the canvas of constant rows.
-            calib = new ucCalibration_TestDev(this);
-            Grid.SetColumn(calib, 1);
-            Grid.SetRow(calib, 1);
-            gTabCalibration.Children.Add(calib);
+            // to the canvas of constant rows. It is created only on the first Loaded.
+            if (calib == null)
+            {
+                calib = new ucCalibration_TestDev(this);
+                Grid.SetColumn(calib, 1);
+                Grid.SetRow(calib, 1);
+                gTabCalibration.Children.Add(calib);
+            }
             device.UpdateReadInterval();
         }
 
@@ -828,8 +831,14 @@ namespace JalraRen.TestDev
 
         private void btnTabDebugSetFanSpeed_Click(object sender, RoutedEventArgs e)
         {
-            // Non-numeric text or values above 65535 throw here, and nothing catches them.
-            device.SetFanSpeed(Convert.ToUInt16(tbTabDebugSetFanSpeed.Text));
+            try
+            {
+                device.SetFanSpeed(Convert.ToUInt16(tbTabDebugSetFanSpeed.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Fan speed value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
         }
 
         private void btnTabMonitorDisableFan_Click(object sender, RoutedEventArgs e)
@@ -853,12 +862,23 @@ namespace JalraRen.TestDev
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // The loop stops at the first text box that does not parse, so the constants before it
-            // are written and the ones after it are not.
+            // All text boxes are converted first; one that does not parse shows the error and
+            // nothing is written.
+            ushort[] uiaVals = new ushort[saCalibrationVals.Length];
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                    uiaVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length;i++)
             {
                 // The array index is the constant index sent to the device.
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                device.WriteCalibrationConst((ushort)i, uiaVals[i]);
 
             }
         }
@@ -1566,8 +1586,16 @@ namespace JalraRen.TestDev
                 // The file is created, or truncated if it exists, at once, so the existence check
                 // right after confirms the path can be written. Any earlier content of the chosen
                 // file is lost.
-                FileStream fs = File.Create(openFileDialog1.FileName);
-                fs.Close();
+                try
+                {
+                    FileStream fs = File.Create(openFileDialog1.FileName);
+                    fs.Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!File.Exists(openFileDialog1.FileName))
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1670,8 +1698,16 @@ namespace JalraRen.TestDev
             {
                 // An empty file is created first so the existence check confirms the path can be
                 // written before the export fills it.
-                FileStream fs = File.Create(saveFileDialog.FileName);
-                fs.Close();
+                try
+                {
+                    FileStream fs = File.Create(saveFileDialog.FileName);
+                    fs.Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!File.Exists(saveFileDialog.FileName))
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
