@@ -201,14 +201,15 @@ namespace JalraRen.BPEU2510
         ucDevice_BPEU2510 ucDeviceTCP;
 
         /// <summary>
-        /// This constructor leaves ucDeviceTCP unset. SelectTab, ReadAllData, ParseControlWord and
-        /// the other members that use it need the other constructor.
+        /// This constructor keeps ucDev, or builds a new control when none is passed, and sets
+        /// ucDeviceTCP to it.
         /// </summary>
         public Device_BPEU2510(ucDevice_BPEU2510 ucDev, byte bDeviceAddress)
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_BPEU2510();
+            ucDevice = ucDev ?? new ucDevice_BPEU2510();
+            ucDeviceTCP = (ucDevice_BPEU2510)ucDevice;
         }
 
 
@@ -928,7 +929,7 @@ namespace JalraRen.BPEU2510
                     uiVoltage = 1024;
                 SerialCom_BPEU2510.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, true);
 
-            } while (cnt == 1);
+            } while (--cnt > 0);
         }
 
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
@@ -996,7 +997,7 @@ namespace JalraRen.BPEU2510
                                 case (byte)Protocol_BPEU2510.eChannelIdx.eChVin:
                                     uiData = SerialCom_BPEU2510.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bChannelValAddr);
                                     uiVoutVal = (double)uiData / (double)(Protocol_BPEU2510.saChannels[(byte)Protocol_BPEU2510.eChannelIdx.eChVin].uiUnit);
-                                    saMonitorReadBackValues[(byte)eReadbackValueIdx.eVin].dVal = (uiData);
+                                    saMonitorReadBackValues[(byte)eReadbackValueIdx.eVin].dVal = uiVoutVal;
                                     DevReadBackData.uiVin = uiVoutVal.ToString();
                                     if (bEnableLogToFile)
                                         LogToFile.saFileLogValues[3].sVal = uiVoutVal.ToString();

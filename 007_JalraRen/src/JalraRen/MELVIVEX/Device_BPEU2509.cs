@@ -244,7 +244,8 @@ namespace JalraRen.MELVIVEX
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_MELVIVEX();
+            ucDevice = ucDev ?? new ucDevice_MELVIVEX();
+            ucDeviceBPEU = (ucDevice_MELVIVEX)ucDevice;
         }
 
         public Device_BPEU2509(String sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -1073,8 +1074,7 @@ namespace JalraRen.MELVIVEX
         public void Read(ushort uiVoltage)
         {
             UInt32 i = 1;
-            // i never changes, so this loop does not return. Each pass alternates the requested
-            // value between 1024 and 200.
+            // Sends once: 200 when given 1024, otherwise 1024.
             do
             {
                 if (uiVoltage == 1024)
@@ -1086,7 +1086,7 @@ namespace JalraRen.MELVIVEX
                     uiVoltage = 1024;
                 }
                 SerialCom_BPEU2509.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, SAVE_VOUT_TO_EEPROM);
-            } while (i == 1);
+            } while (--i > 0);
         }
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
@@ -1211,7 +1211,7 @@ namespace JalraRen.MELVIVEX
                                 // Readings are scaled by dividing by the unit of their channel.
                                 // With a unit of 10, raw 245 becomes 24.5.
                                 dbRealVal = (double)uiVal / Protocol_BPEU2509.saChannels[2].uiUnit;
-                                saMonitorReadBackValues[2].dVal = uiVal;
+                                saMonitorReadBackValues[2].dVal = dbRealVal;
                                 DevReadBackData.uiVin = dbRealVal.ToString();
                                 if (bEnableLogToFile)
                                 {

@@ -80,6 +80,7 @@ namespace JalraRen.MELVIVEX
                     readThread.Priority = ThreadPriority.Highest;
                     bSerialComEnabled = true;
 
+                    tmrMsgRxTimeout.Tick -= tmrMsgRxTimeout_Tick;
                     tmrMsgRxTimeout.Tick += tmrMsgRxTimeout_Tick;
                     tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     // Start followed by IsEnabled = false leaves the timer configured but idle.
@@ -87,6 +88,7 @@ namespace JalraRen.MELVIVEX
                     tmrMsgRxTimeout.Start();
                     tmrMsgRxTimeout.IsEnabled = false;
 
+                    tmrMsgReplyTimeOut.Tick -= tmrMsgReplyTimeOut_Tick;
                     tmrMsgReplyTimeOut.Tick += tmrMsgReplyTimeOut_Tick;
                     tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgReplyTimeOut.Start();
@@ -180,7 +182,7 @@ namespace JalraRen.MELVIVEX
 
         public static ushort[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, ushort uiData)
         {
-            byte[] baData = new byte[Protocol_BPEU2509.saChannels[(int)Protocol_BPEU2509.eArgNames.ARG_DEBUG_WORD].bWriteArgsLengthInBytes];
+            byte[] baData = new byte[Protocol_BPEU2509.saChannels[(int)Protocol_BPEU2509.eArgNames.ARG_DEBUG_WORD].bWriteArgsLengthInBytes + 2];
             byte[] baTxMsg = new byte[0];
 
             // copy the first argument byte
@@ -547,6 +549,10 @@ namespace JalraRen.MELVIVEX
 
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            {
+                return false;
+            }
             // copy the bytes to tx buffer
             saTxMessageBuf[bTxMessageBufHead].baTxMessage  = new byte[baTxMessageData.Length];
             

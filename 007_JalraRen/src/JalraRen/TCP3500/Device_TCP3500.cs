@@ -270,7 +270,8 @@ namespace JalraRen.TCP3500
 
             DeviceInitialize();
 
-            ucDevice        = new ucDevice_TCP3500();
+            ucDeviceTCP     = ucDev ?? new ucDevice_TCP3500();
+            ucDevice        = ucDeviceTCP;
         }
 
         /// <summary>

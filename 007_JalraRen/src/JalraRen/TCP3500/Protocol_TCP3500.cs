@@ -126,6 +126,12 @@ namespace JalraRen.TCP3500
                         break;
 
                     case (byte)RxMessageEvt.eEvtLength:
+                        // A byte counter cannot reach a length of 128 words or more.
+                        if (rxbyte * WORD_LENGTH > byte.MaxValue)
+                        {
+                            eEvtMng = (byte)RxMessageEvt.eEvtCommandByte;
+                            break;
+                        }
                         // initialize array size before storing length data.
                         sRxedMessage.baRxMessageData = new byte[(rxbyte*2)];
 

@@ -218,9 +218,8 @@ namespace JalraRen.TCP3500_1024G
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            // This constructor leaves ucDeviceTCP unset. Members that use it, such as SelectTab,
-            // ReadAllData and the search, need the other constructor.
-            base.ucDevice = new ucDevice_TCP3500_1024G();
+            ucDeviceTCP = ucDev ?? new ucDevice_TCP3500_1024G();
+            base.ucDevice = ucDeviceTCP;
         }
         /// <summary>
         /// Instance Device_TCP3500_1024G

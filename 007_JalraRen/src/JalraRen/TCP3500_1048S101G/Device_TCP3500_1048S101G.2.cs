@@ -361,14 +361,15 @@ namespace JalraRen.TCP3500_1048S101G
                                                                                                                 new MonitorReadBackValue("Tsec",0, 0, false)};
 
         /// <summary>
-        /// This overload creates a bare control without a device reference and never sets
-        /// ucDeviceTCP, so the methods that use ucDeviceTCP throw after this constructor.
+        /// This overload links the passed view as ucDeviceTCP; a bare control is made only when
+        /// none is passed.
         /// </summary>
         public Device_TCP3500_1048S101G(ucDevice_TCP3500_1048S101G ucDev, byte bDeviceAddress)
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();                
-            ucDevice = new ucDevice_TCP3500_1048S101G();
+            ucDeviceTCP = ucDev ?? new ucDevice_TCP3500_1048S101G();
+            ucDevice = ucDeviceTCP;
         }
 
         //Constructor & Destructor

@@ -159,10 +159,9 @@ namespace JalraRen.TCP3500_1048S101G
             eEvtRxMsgEventCount
         }
         /// <summary>
-        /// Static, so one array serves every device instance, while the head and tail indices are
-        /// instance fields.
+        /// Held per device instance, like the head and tail indices.
         /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
         public struct sRxMsgEvent
         {
             public byte bDevAddress;    

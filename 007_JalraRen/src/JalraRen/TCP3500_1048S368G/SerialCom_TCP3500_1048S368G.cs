@@ -126,8 +126,10 @@ namespace JalraRen.TCP3500_1048S368G
             }
             if (!bEnable && bSerialComEnabled)
             {
-                // Disabling clears the flag and reply timer only. Both threads keep running.
+                // Disabling clears the flags, which ends both thread loops, and the reply timer.
                 bSerialComEnabled = false;
+                bReadThreadEnable = false;
+                bWriteThreadEnable = false;
                 tmrMsgReplyTimeOut.IsEnabled = false;
                 tmrMsgReplyTimeOut.Stop();
                 return true;

@@ -204,15 +204,12 @@ namespace JalraRen.TCP3500_1048S368G
 
         ucDevice_TCP3500_1048S368G ucDeviceTCP;
 
-        /// <summary>
-        /// ucDeviceTCP stays null with this constructor. Members that use it, such as SelectTab,
-        /// ReadAllData and bus search, need the other constructor.
-        /// </summary>
         public Device_TCP3500_1048S368G(ucDevice_TCP3500_1048S368G ucDev, byte bDeviceAddress)
         {
             this.bDevAddr = bDeviceAddress;
             this.DeviceInitialize();
-            this.ucDevice = new ucDevice_TCP3500_1048S368G();
+            this.ucDeviceTCP = ucDev;
+            this.ucDevice = ucDeviceTCP;
         }
 
 

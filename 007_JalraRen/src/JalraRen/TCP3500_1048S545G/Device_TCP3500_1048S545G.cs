@@ -207,7 +207,8 @@ namespace JalraRen.TCP3500_1048S545G
 
             DeviceInitialize();
           
-            ucDevice = new ucDevice_TCP3500_1048S545G();
+            ucDeviceTCP = ucDev ?? new ucDevice_TCP3500_1048S545G();
+            ucDevice = ucDeviceTCP;
         }
 
         public Device_TCP3500_1048S545G(string sDeviceName, byte bDevId, byte bDeviceAddress)

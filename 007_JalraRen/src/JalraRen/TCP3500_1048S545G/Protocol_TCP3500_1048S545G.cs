@@ -75,6 +75,12 @@ namespace JalraRen.TCP3500_1048S545G
                         
                         
                     case (int)RxMessageEvt.eEvtLength:                        
+                        // A byte counter cannot reach a length of 128 words or more.
+                        if (rxbyte * 2 > byte.MaxValue)
+                        {
+                            eEvtMng = (int)RxMessageEvt.eEvtCommandByte;
+                            break;
+                        }
                         // The length counts 16-bit words, so the buffer is twice that many bytes.
                         // The status and address bytes are stored in it too and count toward that
                         // total.

@@ -249,7 +249,7 @@ namespace JalraRen.TCP3500_H060G
             /// <summary>
             /// Queue with function return messages.
             /// </summary>
-            public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+            public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
             /// <summary>
             /// Index to end of Device Received messages queue.
             /// </summary>

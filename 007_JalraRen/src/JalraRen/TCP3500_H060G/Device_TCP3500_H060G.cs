@@ -279,7 +279,8 @@ namespace JalraRen.TCP3500_H060G
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_TCP3500_H060G();
+            ucDeviceTCP = ucDev ?? new ucDevice_TCP3500_H060G();
+            ucDevice = ucDeviceTCP;
         }
         public Device_TCP3500_H060G(string sDeviceName, byte bDevId, byte bDeviceAddress)
         {
