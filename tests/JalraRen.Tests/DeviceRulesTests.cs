@@ -36,22 +36,26 @@ namespace JalraRen.Tests
             File.Delete(path);
         }
 
+        // The EEPROM files of the device folders, each a CsvFile whose ReadData fills saAddress/saValue.
+        private static readonly Type[] EepromFiles =
+        {
+            typeof(TestDev.EepromFile_TestDev), typeof(BPEU2510.EepromFile_BPEU2510), typeof(MELVIVEX.EepromFile_MELVIVEX),
+            typeof(PULSE_LOAD.EepromFile_PULSE_LOAD), typeof(LORBEBEX_01.EepromFile_LORBEBEX_01), typeof(LBC.EepromFile_LBC),
+            typeof(TXP3500_1048G.EepromFile_TXP3500_1048G), typeof(TXP4000_1060G.EepromFile_TXP4000_1060G),
+            typeof(TXP4000_1110G.EepromFile_TXP4000_1110G), typeof(TCP3500.EepromFile_TCP3500),
+            typeof(TCP3500_1024G.EepromFile_TCP3500_1024G), typeof(TCP3500_1048G.EepromFile_TCP3500_1048G),
+            typeof(TCP3500_1048S101G.EepromFile_TCP3500_1048S101G), typeof(TCP3500_1048S368G.EepromFile_TCP3500_1048S368G),
+            typeof(TCP3500_1048S545G.EepromFile_TCP3500_1048S545G), typeof(TCP3500_H048G.EepromFile_TCP3500_H048G),
+            typeof(TCP3500_H060G.EepromFile_TCP3500_H060G), typeof(TCP4000_H090.EepromFile_TCP4000_H090),
+            typeof(TLS_4_90.EepromFile_TLS_4_90), typeof(INV_08_12_24.EepromFile_INV_08_12_24),
+            typeof(TLP7000_H048.EepromFile_TLP7000_H048), typeof(LORVOVEL_01.EepromFile_LORVOVEL_01),
+            typeof(LORVOVEL.EepromFile_LORVOVEL), typeof(GardeRex_Devices.RC_Decade.EepromFile_RC_Decade),
+        };
+
         [Fact]
         public void Import_of_an_exported_empty_eeprom_table_returns()
         {
-            Type[] files =
-            {
-                typeof(TestDev.EepromFile_TestDev), typeof(BPEU2510.EepromFile_BPEU2510), typeof(MELVIVEX.EepromFile_MELVIVEX),
-                typeof(PULSE_LOAD.EepromFile_PULSE_LOAD), typeof(LORBEBEX_01.EepromFile_LORBEBEX_01), typeof(LBC.EepromFile_LBC),
-                typeof(TXP3500_1048G.EepromFile_TXP3500_1048G), typeof(TXP4000_1060G.EepromFile_TXP4000_1060G),
-                typeof(TXP4000_1110G.EepromFile_TXP4000_1110G), typeof(TCP3500.EepromFile_TCP3500),
-                typeof(TCP3500_1024G.EepromFile_TCP3500_1024G), typeof(TCP3500_1048G.EepromFile_TCP3500_1048G),
-                typeof(TCP3500_1048S101G.EepromFile_TCP3500_1048S101G), typeof(TCP3500_1048S368G.EepromFile_TCP3500_1048S368G),
-                typeof(TCP3500_1048S545G.EepromFile_TCP3500_1048S545G), typeof(TCP3500_H048G.EepromFile_TCP3500_H048G),
-                typeof(TCP3500_H060G.EepromFile_TCP3500_H060G), typeof(TCP4000_H090.EepromFile_TCP4000_H090),
-                typeof(TLS_4_90.EepromFile_TLS_4_90),
-            };
-            foreach (Type t in files)
+            foreach (Type t in EepromFiles)
             {
                 string path = ExportEmptyTable(t);
                 var r = (CsvFile)Activator.CreateInstance(t);
@@ -61,8 +65,25 @@ namespace JalraRen.Tests
                 r.CloseFile();
             }
             // The table import of the TLP7000_H048 and TCP3500_24S590 screens.
-            string table = ExportEmptyTable(files[0]);
+            string table = ExportEmptyTable(EepromFiles[0]);
             Assert.True(Task.Run(() => EepromTable.ImportEepromTable(table, new ObservableCollection<EepromData>(), new EepromFile(), 256)).Wait(3000));
+        }
+
+        [Fact]
+        public void Import_reads_a_row_split_over_lines_whole_and_ends_at_a_blank_last_line()
+        {
+            // Title, column names, row 0 over three lines of two separators each, row 1, blank line.
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "EEPROM Table\na;b;c;d;e;f;g\n0;x;\nx;x;\nx;x;10\n1;y;y;y;y;y;20\n\n");
+            foreach (Type t in EepromFiles.Append(typeof(EepromFile)))
+            {
+                dynamic r = Activator.CreateInstance(t);
+                ((CsvFile)r).sFilePath = path;
+                ((CsvFile)r).OpenFile(false);
+                Assert.True(Task.Run(() => { if (r is EepromFile e) e.ReadData(256); else r.ReadData(); }).Wait(3000), t.Name);
+                ((CsvFile)r).CloseFile();
+                Assert.Equal(t.Name + " 2 0 10 1 20", $"{t.Name} {r.uiDataCount} {r.saAddress[0]} {r.saValue[0]} {r.saAddress[1]} {r.saValue[1]}");
+            }
         }
 
         // Export of an empty table: the class's own header and no row.

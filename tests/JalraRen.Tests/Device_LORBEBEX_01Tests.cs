@@ -58,6 +58,15 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void End_of_message_ack_of_a_CAN_transfer_of_256_bytes_or_more_is_accepted()
+        {
+            // TP.CM_EOMAck (0x13) for 300 bytes = 0x012C, low byte first, in 43 packets, PGN 0x00EF00
+            byte[] ack = { 0x13, 0x2C, 0x01, 43, 0xFF, 0x00, 0xEF, 0x00 };
+
+            Assert.True(ProtocolCAN.Check_Msg_TP_CM_EOM_ACK(300, 43, ack, 0x00EF00));
+        }
+
+        [Fact]
         public void Eeprom_table_written_as_csv_reads_back_address_and_value()
         {
             string path = Path.Combine(Path.GetTempPath(), "eeprom_lorbebex_" + Guid.NewGuid() + ".csv");

@@ -23,6 +23,16 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Reply_length_of_128_words_or_more_is_dropped()
+        {
+            // Only the length state is fed: the command byte lookup reads SerialCom_TCP3500 (WPF timers).
+            // 128 words are 256 bytes, more than the byte counter can count to.
+            Protocol_TCP3500.eEvtMng = 1;
+            Assert.False(Protocol_TCP3500.RxedMessageFrame(0x80, out _));
+            Assert.Equal(0, Protocol_TCP3500.eEvtMng); // waits for a new command byte
+        }
+
+        [Fact]
         public void Eeprom_table_written_as_csv_reads_back_address_and_value()
         {
             string path = Path.Combine(Path.GetTempPath(), "eeprom_tcp3500_" + Guid.NewGuid() + ".csv");

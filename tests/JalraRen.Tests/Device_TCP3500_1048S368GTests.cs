@@ -47,6 +47,17 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Protocol_DropsFrameLongerThanByteCounter()
+        {
+            // A length of 128 words is 256 data bytes, past what the byte counter can count: the
+            // frame is dropped and the parser waits for the next command byte instead of eating
+            // every later byte as data.
+            Protocol_TCP3500_1048S368G.eEvtMng = 1;
+            Assert.False(Protocol_TCP3500_1048S368G.RxedMessageFrame(128, out _));
+            Assert.Equal(0, Protocol_TCP3500_1048S368G.eEvtMng);
+        }
+
+        [Fact]
         public void EepromFile_WritesAndReadsBackTable()
         {
             string path = TempFile("eeprom.csv");

@@ -66,6 +66,15 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Protocol_DropsLengthOf128Words()
+        {
+            // 128 words are 256 bytes, more than the byte counter can count to.
+            Protocol_TCP3500_1048S545G.eEvtMng = 1;
+            Assert.False(Protocol_TCP3500_1048S545G.RxedMessageFrame(0x80, out _));
+            Assert.Equal(0, Protocol_TCP3500_1048S545G.eEvtMng); // waits for a new command byte
+        }
+
+        [Fact]
         public void EepromFile_WritesAndReadsBackTable()
         {
             string path = TempFile("eeprom.csv");

@@ -80,6 +80,35 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void ChannelFields_HoldTheChannelByte_OfRepliesAndTimeoutPlaceholders()
+        {
+            // Four payload bytes: the channel fields take the channel byte (6), not the last data byte.
+            // RC_Decade's parser is not checked here: it records only its own three channels.
+            Protocol_TCP3500_24S590.ResetRxedMessageFrame();
+            (Protocol p, byte[] frame, bool parse)[] cases =
+            {
+                (new Protocol_TLP7000_H048(), Protocol_TLP7000_H048.CreateCompleteTxMessage(5, new byte[] { 141, 0x00, 0x12, 0x34 }, 1), true),
+                (new Protocol_TCP3500_24S590(), Protocol_TCP3500_24S590.CreateCompleteTxMessage(5, new byte[] { 0x95, 0x00, 0x12, 0x34 }, 1), true),
+                (new Protocol_TLS_4_90(), Protocol_TLS_4_90.CreateCompleteTxMessage(5, new byte[] { 0x95, 0x00, 0x12, 0x34 }, 1), true),
+                (new Protocol_RC_Decade(), SerialComMessages_RC_Decade.RS485_F165_RelaySetReset(5, 0, 0x0103, 0, true).baTxMessage, false),
+            };
+            foreach (var (p, frame, parse) in cases)
+            {
+                if (parse)
+                {
+                    Protocol.RxMessage parsed = Feed(p, frame);
+                    Assert.Equal((frame[6], frame[6]), (parsed.bChannel_code, parsed.bChannel_id));
+                }
+                Protocol.TxMessage tx = p.ReturnNewTxMessage();
+                tx.baTxMessage = frame;
+                var rxBuf = new ConcurrentQueue<Protocol.RxMessage>();
+                Assert.True(p.createTimeOutedEmptyMessage(tx, rxBuf));
+                Assert.True(rxBuf.TryDequeue(out Protocol.RxMessage rx));
+                Assert.Equal((frame[6], frame[6]), (rx.bChannel_code, rx.bChannel_id));
+            }
+        }
+
+        [Fact]
         public void Tlp7000_StatesNamed()
         {
             Assert.Equal("RUNNING", DeviceStates_TLP7000_H048.StateConverter(5, Protocol_TLP7000_H048.eReadbackValue.eSigMachineState));

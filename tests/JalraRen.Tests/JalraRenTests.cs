@@ -71,6 +71,90 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void FifoWords_AreReadAcrossTheRingWrap()
+        {
+            // Both ports keep a ring whose head and tail wrap at slot 254.
+            RingWrap(typeof(COMport), p => COMport.PortName = p, COMport.connect, COMport.disconnect,
+                () => COMport.GetFifoByte(out byte b) ? new[] { b } : null,
+                () => COMport.GetFifoWord(out byte l, out byte m) ? new[] { l, m } : null);
+            RingWrap(typeof(COMport2), p => COMport2.PortName = p, COMport2.connect, COMport2.disconnect,
+                () => COMport2.GetFifoByte(out byte b) ? new[] { b } : null,
+                () => COMport2.GetFifoWord(out byte l, out byte m) ? new[] { l, m } : null);
+        }
+
+        private static void RingWrap(Type port, Action<string> setPortName, Func<bool> connect, Func<bool> disconnect, Func<byte[]> getByte, Func<byte[]> getWord)
+        {
+            using var pty = new PtyPair();
+            setPortName(pty.PortA);
+            Assert.True(connect());
+            try
+            {
+                using var device = new System.IO.Ports.SerialPort(pty.PortB, 9600);
+                device.Open();
+                var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+                // The reply's first byte lands in slot 253: read as the low byte of a word, then
+                // as a single byte followed by a word.
+                foreach (bool byteFirst in new[] { false, true })
+                {
+                    port.GetField("bRxFifoHead", flags).SetValue(null, (byte)253);
+                    port.GetField("bRxFifoTail", flags).SetValue(null, (byte)253);
+                    device.Write(new byte[] { 1, 2, 3, 4, 5 }, 0, 5);
+                    var reads = byteFirst ? new[] { getByte, getWord, getWord } : new[] { getWord, getWord, getByte };
+                    Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, reads.SelectMany(Poll).ToArray());
+                }
+            }
+            finally
+            {
+                disconnect();
+            }
+        }
+
+        private static byte[] Poll(Func<byte[]> read)
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                byte[] got = read();
+                if (got != null) return got;
+                Thread.Sleep(10);
+            }
+            return new byte[0];
+        }
+
+        // JalraRen.BinaryFile is internal to the program, so it is reached by reflection.
+        private static Func<string, object[], object> BinaryFile()
+        {
+            Type t = typeof(COMport).Assembly.GetType("JalraRen.BinaryFile");
+            object f = Activator.CreateInstance(t, true);
+            t.GetProperty("StartAddress").SetValue(f, 0ul);
+            return (name, args) => t.GetMethod(name).Invoke(f, args);
+        }
+
+        [Fact]
+        public void BinaryFile_ByteImageOf1MiBIsWrittenAndReadBack()
+        {
+            string path = Path.Combine(Directory.CreateTempSubdirectory("jalraren").FullName, "image.hex");
+            var call = BinaryFile();
+            // 1 MiB and one byte: more than 65535 lines, past 64 KiB, and a last line of one byte.
+            byte[] image = Enumerable.Range(0, 0x100001).Select(i => (byte)(i % 251)).ToArray();
+            Assert.True((bool)call("CreateBinaryFile", new object[] { path, image, false }));
+            string[] lines = File.ReadAllLines(path);
+            Assert.Contains(":020000040001F9", lines);
+
+            object[] read = { path, null, null };
+            Assert.True((bool)call("ReadBinaryFile", read));
+            Assert.False((bool)read[2]);
+            Assert.Equal(image, (byte[])read[1]);
+            // Byte addresses: the bytes at address 0x10010 are those at offset 0x10010.
+            Assert.Equal(image.Skip(0x10010).Take(4), (byte[])call("GetBytes", new object[] { read[1], 0x10010u, (ushort)4, false }));
+
+            // Read as text, every line is kept and the file is released.
+            object[] text = { path, null };
+            Assert.True((bool)call("ReadBinaryFileAsText", text));
+            Assert.Equal(lines.Length, ((byte[][])text[1]).Length);
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
+        [Fact]
         public void License_FileThatDoesNotDecryptIsRefused()
         {
             // The path License reads (Windows separators kept, as in the program).

@@ -20,5 +20,18 @@ namespace JalraRen.Tests
             Assert.False(vm.IsHeader1);
             Assert.False(vm.IsHeader2);
         }
+
+        [Fact]
+        public void ChartPrinterViewModel_HeaderClearsNormal()
+        {
+            var vm = new ChartPrinter_ViewModel();
+            vm.IsNormal = true;
+            vm.IsHeader1 = true;
+            Assert.False(vm.IsNormal);
+
+            vm.IsNormal = true;
+            vm.IsHeader2 = true;
+            Assert.False(vm.IsNormal);
+        }
     }
 }

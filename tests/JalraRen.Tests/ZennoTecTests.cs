@@ -21,6 +21,13 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void ByteToString_WithPrefix_EmptyAndFilled()
+        {
+            Assert.Equal("", ByteConvert.ByteToString(new byte[0], true));
+            Assert.Equal("0xAB, 0x01", ByteConvert.ByteToString(new byte[] { 0xAB, 0x01 }, true));
+        }
+
+        [Fact]
         public void HexFile_WriteThenReadBack()
         {
             string file = Path.GetTempFileName();
