@@ -435,6 +435,7 @@ namespace JalraRen.LORVOVEL
                         if (WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]) != true)
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             // Three tries are allowed per packet: the count reaches 3 on the third
                             // failure and the upload stops.
@@ -464,15 +465,15 @@ namespace JalraRen.LORVOVEL
                     {
                         // The index is advanced before the status is checked, so a CRC fail reply
                         // (0x0002) must step it back to resend the same packet; any other
-                        // non-ready status still moves on to the next packet.
+                        // non-ready status ends the upload.
                         uiPacketIdx++;
-                        // Retries of a packet are added to the running total only once a reply
-                        // arrives, and the per-packet count is cleared so the next packet gets its
-                        // own three tries.
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            // Retries of a packet are added to the running total once it is
+                            // written, and the per-packet count is cleared so the next packet gets
+                            // its own three tries.
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             //Packet succesfully written
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
@@ -490,6 +491,7 @@ namespace JalraRen.LORVOVEL
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // Progress runs from the value reached after erasing up to 100 as
                         // uiPacketIdx goes from 0 to uiTotalPacketCount-1; e.g. uiProgressVal 7,
@@ -527,6 +529,15 @@ namespace JalraRen.LORVOVEL
                             return false;
                         }
                     }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted == true)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         if (uiBldStatus == BLD_STATUS_READY)
@@ -536,6 +547,11 @@ namespace JalraRen.LORVOVEL
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;
