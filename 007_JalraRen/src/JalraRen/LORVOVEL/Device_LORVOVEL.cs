@@ -43,7 +43,8 @@ namespace JalraRen.LORVOVEL
         {
             this.bDevAddr = bDeviceAddress;
             this.DeviceInitialize();
-            this.ucDevice = new ucDevice_LORVOVEL();
+            this.ucDevice = ucDev;
+            this.ucDeviceTCP = ucDev;
         }
 
         public Device_LORVOVEL(string sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -272,10 +273,10 @@ namespace JalraRen.LORVOVEL
         // Rx Message Thread Buffer
         public static Protocol_LORVOVEL.RxMessage[] saTxMessageBuf = new Protocol_LORVOVEL.RxMessage[Device_LORVOVEL.DEV_TX_BUF_SIZE];
         /// <summary>
-        /// This array is static, so every Device_LORVOVEL instance shares it. The head and tail
-        /// indexes below are per instance.
+        /// Each Device_LORVOVEL instance has its own array, matching the per-instance head and
+        /// tail indexes below.
         /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[Device_LORVOVEL.DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[Device_LORVOVEL.DEV_RX_BUF_SIZE];
         public byte bDeviceRxMsgEventsBufTail = 0;
         public byte bDeviceRxMsgEventsBufHead = 0;
 
@@ -1360,9 +1361,10 @@ namespace JalraRen.LORVOVEL
         //*****************************************
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // The head advances on every received event and never checks the tail. If more than 20
-            // events arrive before ExecuteRxedMessages consumes them, the head passes the tail and
-            // older unread entries are overwritten.
+            // The head advances on every received event. If the buffer is full, so that the next
+            // head would meet the tail, the new event is dropped and unread entries are kept.
+            byte bNextHead = (byte)((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE);
+            if (bNextHead == bDeviceRxMsgEventsBufTail) return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1802,15 +1804,17 @@ namespace JalraRen.LORVOVEL
                 }
                 else
                 {
-                    // The search flag is cleared only if no more replies are pending. Otherwise it
-                    // stays set, so late MFRRevision replies are still added to the connected
-                    // list, even though the timer is stopped here either way.
+                    // The timer keeps ticking while replies are still pending, so late
+                    // MFRRevision replies are still added to the connected list before the
+                    // search ends.
                     if (SerialCom_LORVOVEL.NoMoreMessagesExpected() == true)
+                    {
                         this.bSearchEnabled = false;
-                    this.tmrSearch.IsEnabled = false;
-                    this.ucDeviceTCP.UpdateStatusLog("", 1);
-                    this.ucDeviceTCP.UpdateStatusLog("Search Results :" + this.DevReadBackData.DevicesConnectedList.Count, 1);
-                    this.ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                        this.tmrSearch.IsEnabled = false;
+                        this.ucDeviceTCP.UpdateStatusLog("", 1);
+                        this.ucDeviceTCP.UpdateStatusLog("Search Results :" + this.DevReadBackData.DevicesConnectedList.Count, 1);
+                        this.ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                    }
                 }
             }
         }
