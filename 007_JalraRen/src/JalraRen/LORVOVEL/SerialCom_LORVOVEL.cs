@@ -26,6 +26,7 @@ namespace JalraRen.LORVOVEL
         public static byte                          bRxMessageBufHead = 0;
         public static byte                          bTxMessageBufTail = 0;
         public static byte                          bTxMessageBufHead = 0;
+        private static readonly object              oTxTailLock = new object();
 
         public static Protocol_LORVOVEL.TxMessage[]  saTxMessageBuf2ndCOM = new Protocol_LORVOVEL.TxMessage[TX_MSG_BUF_SIZE];
         public static byte                          bTxMessageBufTail2ndCOM = 0;
@@ -265,7 +266,9 @@ namespace JalraRen.LORVOVEL
 
         public static ushort[] TxMsg_Write_GPIOs_Status(byte bReceiverAddress, UInt16 uiData)
         {
-            byte[] baChannelData = new byte[Protocol_LORVOVEL.saChannels[27].bChannel_code];
+            byte[] baChannelData = new byte[Protocol_LORVOVEL.saChannels[27].bWriteArgsLengthInBytes + 2];
+            baChannelData[0] = Protocol_LORVOVEL.saChannels[27].bChannel_code;   // channel = GPIO status word
+            baChannelData[1] = 0x80;                                            // 0x80 = write
 
 
             byte[] baTxData = new byte[0];
@@ -285,7 +288,7 @@ namespace JalraRen.LORVOVEL
         /// </summary>
         public static ushort[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, UInt16 uiData)
         {
-            byte[] baChannelData = new byte[Protocol_LORVOVEL.saChannels[24].bWriteArgsLengthInBytes];
+            byte[] baChannelData = new byte[Protocol_LORVOVEL.saChannels[24].bWriteArgsLengthInBytes + 2];
 
 
             byte[] baTxData = new byte[0];
@@ -547,14 +550,14 @@ namespace JalraRen.LORVOVEL
 
         /// <summary>
         /// Byte 7 of a received frame is the controller status, and byte 1 is the frame length. A
-        /// length above 9 means the value bytes 8 and 9 are present, high byte first. Otherwise the
-        /// result is 0xFFFF, which callers cannot tell apart from a real 0xFFFF value.
+        /// length above 10 means the value bytes 8 and 9 come before the checksum, high byte first.
+        /// Otherwise the result is 0xFFFF, which callers cannot tell apart from a real 0xFFFF value.
         /// </summary>
         public static ushort RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {
             bCtrlStatus = baRxMsgData[7];
 
-            if (baRxMsgData[1] > (0x09))
+            if (baRxMsgData[1] > (0x0A))
             {
                 ushort v = (ushort)((ushort)(baRxMsgData[9] & 0x00FF) + (baRxMsgData[8] << 8));
 
@@ -677,7 +680,7 @@ namespace JalraRen.LORVOVEL
 
         /// <summary>
         /// Byte 8 is the calibration pointer and bytes 9 and 10 are the value, high byte first.
-        /// 0xFFFF is returned when the length byte is 9 or less.
+        /// 0xFFFF is returned when the length byte is 11 or less.
         /// </summary>
         public static ushort RxMsg_ReadCalibrationData(byte[] baRxMsgData, out byte bCtrlStatus, out byte bCalibrPointer)
         {
@@ -689,7 +692,7 @@ namespace JalraRen.LORVOVEL
 
             bCalibrPointer = (byte)(baRxMsgData[8] & 0x00FF);
 
-            if (baRxMsgData[1] > (0x09))
+            if (baRxMsgData[1] > (0x0B))
             {
                 RxValue = (ushort)((ushort)(baRxMsgData[10] & 0x00FF) + (baRxMsgData[9] << 8));
 
@@ -713,13 +716,14 @@ namespace JalraRen.LORVOVEL
         //      baTxMessageData - complete Tx message
         //      bWaitReply      - a reply is expected
         //
-        /// <returns>True</returns>
+        /// <returns>True, or false when the buffer is full</returns>
         //
         //******************************************************************************
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
             // save the whole Tx message in the Tx message buffer
-
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             // The message is copied into a new array, so the caller may reuse its buffer.
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -732,8 +736,9 @@ namespace JalraRen.LORVOVEL
 
             // increment the head pointer
             bTxMessageBufHead++;
-            // Ring buffer of TX_MSG_BUF_SIZE slots. Head equal to tail means the queue is empty.
-            // Only this method advances the head and only SendTxData advances the tail.
+            // Ring buffer of TX_MSG_BUF_SIZE slots. Head equal to tail means the queue is empty,
+            // so a message that would make them equal is dropped above. Only this method advances
+            // the head and only SendTxData advances the tail.
             if (bTxMessageBufHead == TX_MSG_BUF_SIZE)
                 bTxMessageBufHead = 0;
 
@@ -742,7 +747,8 @@ namespace JalraRen.LORVOVEL
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
             // save the whole Tx message in the 2nd COM Tx message buffer
-
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -765,7 +771,10 @@ namespace JalraRen.LORVOVEL
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         /// <summary>
@@ -809,7 +818,7 @@ namespace JalraRen.LORVOVEL
         {
             bRxEnable = false;
 
-            while (bWriteThreadEnable == true)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // After a timeout the wait is abandoned so that the queue can move on. The reply
                 // to that frame, if it comes late, is still received and routed.
@@ -823,9 +832,10 @@ namespace JalraRen.LORVOVEL
                 // delays it too.
                 if (bRxEnable == false && !tmrMsgReplyTimeOut.IsEnabled)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             // 20 ms at the 10 ms timer interval gives a limit of 2 ticks. The flag
                             // is set on the third tick, about 30 ms later, depending on the UI
@@ -835,12 +845,15 @@ namespace JalraRen.LORVOVEL
                             // the thread is still marked as not waiting.
                             bRxEnable = true;
                         }
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
 
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
-                            bTxMessageBufTail = 0;
+                        // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                        }
                     }
 
 
@@ -870,7 +883,7 @@ namespace JalraRen.LORVOVEL
             byte bRxData;
             Protocol_LORVOVEL.RxMessage RxedMessage;
 
-            while (bReadThreadEnable == true)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out bRxData))
                 {
