@@ -22,15 +22,17 @@ namespace JalraRen.LORVOVEL
         private void btnCalibVoutSetCalculate_Click(object sender, RoutedEventArgs e)
         {
             double MeasCorrY, MeasCorrX;
+            try
+            {
             // Inputs are in millivolts, divided by 1000 to get volts. Gain factor is set span over
             // measured span. Example: set 1000 and 5000, measured 1010 and 5030, gives 4 / 4.02 ≈
             // 0.995. Equal measured values divide by zero, which in double gives infinity or NaN
             // rather than an exception.
             MeasCorrY = (Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutSetMeasVout1.Text) / 1000);
             
-            // Offset in volts, taken at the second point. With the example above, 5.03 − 5 × 0.995
-            // ≈ 0.055 V.
-            MeasCorrX = (Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000 * MeasCorrY);
+            // Offset in volts, taken at the second point. With the example above, 5 − 5.03 × 0.995
+            // ≈ −0.005 V.
+            MeasCorrX = (Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000 * MeasCorrY);
 
             // The scaled gain is truncated toward zero by the cast. With a default of 10000 and a
             // factor of 0.995, the result is 9950.
@@ -38,6 +40,11 @@ namespace JalraRen.LORVOVEL
             // The offset is converted to device units by the scale, truncated to short, then added
             // to the signed default.
             this.tbCalibVoutSetOffset.Text = (Convert.ToInt16(this.lCalibVoutSetOffsetDefault.Content) + (short)(MeasCorrX * Convert.ToDouble(this.lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
 
         }
 
@@ -101,8 +108,19 @@ namespace JalraRen.LORVOVEL
         {
             // The offset is signed. The cast keeps its bit pattern, so −5 is sent as 65531.
             // Constant 9 holds the offset and 8 holds the gain.
-            this.ucDevice.device.WriteCalibrationConst(9, (ushort)Convert.ToInt16(this.tbCalibVoutSetOffset.Text));
-            this.ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(this.tbCalibVoutSetGain.Text));
+            ushort offset, gain;
+            try
+            {
+                offset = (ushort)Convert.ToInt16(this.tbCalibVoutSetOffset.Text);
+                gain = Convert.ToUInt16(this.tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            this.ucDevice.device.WriteCalibrationConst(9, offset);
+            this.ucDevice.device.WriteCalibrationConst(8, gain);
 
             // Mirrors the written values into the device panel so both views agree.
             this.ucDevice.saCalibrationVals[9].tbValue.Text = this.tbCalibVoutSetOffset.Text;
@@ -114,10 +132,17 @@ namespace JalraRen.LORVOVEL
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double MeasCorrY, MeasCorrX;
+            try
+            {
             MeasCorrY = (Convert.ToDouble(this.tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutMeasVout1.Text) / 1000);
             MeasCorrX = (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutSetVout2.Text) / 1000 * MeasCorrY);
 
             this.tbCalibVoutGain.Text = ((ushort)(MeasCorrY * Convert.ToUInt16(this.lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
