@@ -27,12 +27,15 @@ namespace JalraRen.LORVOVEL
 			#region TAB GPIO
 			// The range 0 to 41 gives 42 pin numbers, one for each GPIO indicator built below
 			// (rectPin0 to rectPin41). Change both together.
+			if (cbGpioPin.Items.Count == 0)
+			{
 			for (int iPin = 0; iPin < 42; iPin++)
 				cbGpioPin.Items.Add(iPin);
 			// Only the two logic levels are offered, so index 0 selects the value 0 and index 1
 			// selects the value 1.
 			cbGpioValue.Items.Add(0);
 			cbGpioValue.Items.Add(1);
+			}
 			cbGpioValue.SelectedIndex = 0;
 			cbGpioPin.SelectedIndex = 0;			
 			#endregion TAB GPIO
@@ -352,12 +355,15 @@ namespace JalraRen.LORVOVEL
             #region TAB Calibration            
             // The calibration control receives this page as its parent, so it can reach the page's
             // fields.
+            if (calib == null)
+            {
             calib = new ucCalibration_LORVOVEL(this);
             // The column and row are set before the control is added to gTabCalibration, so it
             // appears in cell 1,1 of that grid from the start.
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
              #endregion TAB Calibration
 
 		}
