@@ -15,7 +15,7 @@ namespace JalraRen.LORVOVEL
 	{
 		private void TimerTick(object sender, System.Timers.ElapsedEventArgs e)
 		{
-			recTabDebugStatusBit0.Fill=System.Windows.Media.Brushes.Red;
+			Dispatcher.BeginInvoke(new Action(() => recTabDebugStatusBit0.Fill=System.Windows.Media.Brushes.Red));
 		}
 
 		#region tabInfo Tab
@@ -80,8 +80,15 @@ namespace JalraRen.LORVOVEL
 			{
 				// File.Create truncates an existing file of the same name to zero length. The
 				// stream is closed at once so the device logger can open the file later.
-				FileStream fs=File.Create(dialog.FileName);
-				fs.Close();
+				try
+				{
+					File.Create(dialog.FileName).Close();
+				}
+				catch
+				{
+					System.Windows.MessageBox.Show("Cannot create log file !","Error",MessageBoxButton.OK,MessageBoxImage.Warning);
+					return;
+				}
 				if(!File.Exists(dialog.FileName))
 				{
 					System.Windows.MessageBox.Show("Cannot create log file !","Error",MessageBoxButton.OK,MessageBoxImage.Warning);
@@ -502,9 +509,10 @@ namespace JalraRen.LORVOVEL
 				device.BootloaderBroadcast.BreakUpload();
 			}
 			
-			// After a break, the broadcast flag is cleared whichever bootloader ran, so later
-			// actions go to one address.
-			device.bBroadCastEnabled=false;
+			// After a break, the broadcast flag is cleared only when a single-unit bootloader
+			// exists, so the next Upload never selects one that was not created.
+			if(device.Bootloader!=null)
+				device.bBroadCastEnabled=false;
 		}
 
 		private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
@@ -658,7 +666,16 @@ namespace JalraRen.LORVOVEL
 					winEepromDataChange.Top=Mouse.GetPosition(Application.Current.MainWindow).Y;
 
 					if(winEepromDataChange.ShowDialog()==true)
-						device.UpdateEepromData(Convert.ToByte((string)winEepromDataChange.tbDec.Text),(byte)iRow);
+					{
+						try
+						{
+							device.UpdateEepromData(Convert.ToByte((string)winEepromDataChange.tbDec.Text),(byte)iRow);
+						}
+						catch
+						{
+							System.Windows.MessageBox.Show("Incorrect eeprom value! ","Error",MessageBoxButton.OK,MessageBoxImage.Error);
+						}
+					}
 				}
 			}
 		}
