@@ -201,9 +201,9 @@ namespace JalraRen.LORVOVEL_01
         #region Public Arrays
         public static Protocol_LORVOVEL_01.RxMessage[] saTxMessageBuf = new Protocol_LORVOVEL_01.RxMessage[DEV_RX_BUF_SIZE]; // RX Buffer to store the messages for that USB Handle (~ 8,3 msec worst case/message)
         /// <summary>
-        /// This array is static, so every instance of this class shares the same slots.
+        /// Each instance of this class has its own slots, matching its own head and tail indexes.
         /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[Device_LORVOVEL_01.DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[Device_LORVOVEL_01.DEV_RX_BUF_SIZE];
         #endregion
 
         #region Structs
@@ -288,7 +288,8 @@ namespace JalraRen.LORVOVEL_01
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_LORVOVEL_01();
+            ucDevice = ucDev ?? new ucDevice_LORVOVEL_01();
+            ucDeviceTCP = (ucDevice_LORVOVEL_01)ucDevice;
         }
 
         public Device_LORVOVEL_01(string sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -1188,9 +1189,10 @@ namespace JalraRen.LORVOVEL_01
 
         public override void AddRxedEvent(Byte bAddr, Byte bEvent, byte[] baData)
         {
-            // This is the producer side of the ring buffer. The slot at head is overwritten
-            // without looking at the tail, so at most DEV_RX_BUF_SIZE unprocessed entries can be
-            // held.
+            // This is the producer side of the ring buffer. When it is full the new event is
+            // dropped.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1572,14 +1574,16 @@ namespace JalraRen.LORVOVEL_01
                 }
                 else
                 {
-                    // bSearchEnabled is cleared only if no replies are still expected. Otherwise
-                    // later firmware replies are still logged as search results. SearchBus will
-                    // not start again until both this flag and the timer are off.
-                    if(SerialCom_LORVOVEL_01.NoMoreMessagesExpected()) bSearchEnabled = false;
-                    tmrSearch.IsEnabled = false;
-                    ucDeviceTCP.UpdateStatusLog("", sp_StatusLog);
-                    ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count, sp_StatusLog);
-                    ucDeviceTCP.UpdateStatusLog("Searching Finished.", sp_StatusLog);
+                    // The timer keeps ticking while replies are still expected, so later firmware
+                    // replies are still logged as search results before the search ends.
+                    if(SerialCom_LORVOVEL_01.NoMoreMessagesExpected())
+                    {
+                        bSearchEnabled = false;
+                        tmrSearch.IsEnabled = false;
+                        ucDeviceTCP.UpdateStatusLog("", sp_StatusLog);
+                        ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count, sp_StatusLog);
+                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", sp_StatusLog);
+                    }
                 }
             }
         }
@@ -1678,9 +1682,10 @@ namespace JalraRen.LORVOVEL_01
                 StopCommunication();
                 BootloaderBroadcast.BreakUpload();
             }
-            // The flag is cleared after either branch, so bootloader replies are next routed to
-            // the single-device bootloader.
-            bBroadCastEnabled = false;
+            // The flag is cleared after either branch only when a single-device bootloader
+            // exists, so the next Upload never selects a missing one.
+            if (Bootloader != null)
+                bBroadCastEnabled = false;
         }
 
         public void SetMonitorReadInterval(UInt32 ulSetReadInterval)
