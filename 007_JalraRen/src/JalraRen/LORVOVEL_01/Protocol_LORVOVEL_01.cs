@@ -724,6 +724,11 @@ namespace JalraRen.LORVOVEL_01
                                 eEvtMng = (byte)RxMessageEvt.eEvtData;
                                 sRxedMessage.uiCRC = (ushort)(sRxedMessage.uiCRC + rxbyte);
                                 sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
+                                // A frame without data bytes goes straight to the checksum.
+                                if (sRxedMessage.bRxMessageDataByteCount == (sRxedMessage.bLength - 1))
+                                {
+                                    eEvtMng = (byte)RxMessageEvt.eEvtCRCByte;
+                                }
                             }
                             else
                             {
@@ -782,17 +787,19 @@ namespace JalraRen.LORVOVEL_01
             catch
             {
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }
         }
 
         /// <summary>
-        /// Only the state is reset here; uiCRC and the partial buffer are left as they are.
+        /// Only the state and uiCRC are reset here; the partial buffer is left as it is.
         /// </summary>
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0;
         }
 
         public struct RxMessage
