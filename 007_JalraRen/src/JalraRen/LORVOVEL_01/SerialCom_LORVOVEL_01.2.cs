@@ -28,6 +28,7 @@ namespace JalraRen.LORVOVEL_01
         static public byte bRxMessageBufHead = 0;
         static public byte bTxMessageBufTail = 0;
         static public byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
         // The 2nd COM
         static public Protocol_LORVOVEL_01.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_LORVOVEL_01.TxMessage[TX_MSG_BUF_SIZE];
         static public byte bTxMessageBufTail2ndCOM = 0;
@@ -175,8 +176,10 @@ namespace JalraRen.LORVOVEL_01
 
         public static ushort[] TxMsg_Write_GPIOs_Status(byte bReceiverAddress, ushort uiData)
         {
-            byte[] s_baSerialCmdTx = new byte[Protocol_LORVOVEL_01.saChannels[28].bChannel_code];
+            byte[] s_baSerialCmdTx = new byte[Protocol_LORVOVEL_01.saChannels[28].bWriteArgsLengthInBytes + 2];
             //
+            s_baSerialCmdTx[0] = Protocol_LORVOVEL_01.saChannels[28].bChannel_code;
+            s_baSerialCmdTx[1] = 0x80;
             s_baSerialCmdTx[2] = (byte)(uiData >> 8);
             s_baSerialCmdTx[3] = (byte)(uiData & 0x00FF);
             //
@@ -188,7 +191,7 @@ namespace JalraRen.LORVOVEL_01
 
         public static ushort[] TxMsg_WriteDebugStatusWord(byte bReceiverAddress, ushort uiData)
         {
-            byte[] tx_Buffer = new byte[Protocol_LORVOVEL_01.saChannels[25].bWriteArgsLengthInBytes];
+            byte[] tx_Buffer = new byte[Protocol_LORVOVEL_01.saChannels[25].bWriteArgsLengthInBytes + 2];
             byte[] baCompleteFrame = new byte[0];
             //
             tx_Buffer[0] = Protocol_LORVOVEL_01.saChannels[25].bChannel_code;
@@ -404,8 +407,9 @@ namespace JalraRen.LORVOVEL_01
             bCtrlStatus = baRxMsgData[7];
 
             // baRxMsgData[1] is the frame length byte. The value field is present only when the
-            // frame is longer than 9 bytes. Otherwise 0xFFFF is returned.
-            if (baRxMsgData[1] > 9)
+            // frame is longer than 10 bytes (the value comes before the checksum). Otherwise 0xFFFF
+            // is returned.
+            if (baRxMsgData[1] > 10)
             {
                 // The reply is big-endian. For example, bytes 0x01 and 0x2C give 300.
                 ushort uiRxedData = (ushort)((((ushort)(baRxMsgData[9] & 0xFF)) + (baRxMsgData[8] << 8)));
@@ -492,8 +496,8 @@ namespace JalraRen.LORVOVEL_01
             bCtrlStatus = baRxMsgData[7];
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xFF);
             // The calibration value is at bytes 9 and 10, after the pointer byte. If the frame
-            // length byte is not above 9, the method returns 0xFFFF.
-            if (baRxMsgData[1] > 9)
+            // length byte is not above 11, the method returns 0xFFFF.
+            if (baRxMsgData[1] > 11)
             {
                 uiCalibrCode = (ushort)((((ushort)(baRxMsgData[10] & 0xFF)) + (baRxMsgData[9] << 8)));
                 return uiCalibrCode;
@@ -503,12 +507,15 @@ namespace JalraRen.LORVOVEL_01
         }
 
         /// <summary>
-        /// Appends a copy of the frame to the first-port ring buffer of 40 slots. No full check is
-        /// made, so a 41st unsent frame overwrites the oldest one, and head then equals tail, which
-        /// makes the queue look empty.
+        /// Appends a copy of the frame to the first-port ring buffer of 40 slots. A full buffer
+        /// refuses the frame, so pending frames are kept.
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            {
+                return false;
+            }
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -524,11 +531,14 @@ namespace JalraRen.LORVOVEL_01
         }
 
         /// <summary>
-        /// This is the same ring-buffer enqueue for the second port, and it has the same 40-slot
-        /// wrap with no full check.
+        /// This is the same ring-buffer enqueue for the second port, with the same full check.
         /// </summary>
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            {
+                return false;
+            }
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -547,7 +557,10 @@ namespace JalraRen.LORVOVEL_01
         {
             // Dropping pending frames is done by moving the tail up to the head. Slot contents are
             // left in place and get overwritten later.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         public static byte[] CreateCompleteTxMessage(byte bReceiverAddr, byte[] bTxdata, byte bReplyRequest)
@@ -586,7 +599,7 @@ namespace JalraRen.LORVOVEL_01
         public static void SendTxData()
         {
             bRxEnable = false;
-            while (bWriteThreadEnable == true)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A reply timeout that fired while a reply was awaited releases the wait, so the
                 // next queued frame can go out.
@@ -604,6 +617,7 @@ namespace JalraRen.LORVOVEL_01
                     //--------------------------------
                     if (bTxMessageBufHead != bTxMessageBufTail)
                     {
+                        byte bSentTail = bTxMessageBufTail;
                         // The timer is armed and bRxEnable set before the write. A reply arriving
                         // during the write is then handled by ReadRxData clearing both, instead of
                         // the flags being set after that reply has already come back.
@@ -617,10 +631,17 @@ namespace JalraRen.LORVOVEL_01
                         }
                         COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
                         (DeviceManager.DevList[0] as Utility).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7f), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail++;
+                                if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                                {
+                                    bTxMessageBufTail = 0;
+                                }
+                            }
                         }
                     }
                     //
@@ -651,7 +672,7 @@ namespace JalraRen.LORVOVEL_01
         public static void ReadRxData()
         {
             byte bRxedData = 0;
-            while (bReadThreadEnable == true)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 // All buffered bytes are drained before sleeping. Each byte is fed to the frame
                 // parser, which yields a message only when a complete frame has arrived.
