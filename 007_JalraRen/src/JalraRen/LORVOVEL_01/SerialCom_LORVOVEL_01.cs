@@ -32,6 +32,7 @@ namespace JalraRen.LORVOVEL_01
 
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_LORVOVEL_01.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_LORVOVEL_01.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -191,7 +192,9 @@ namespace JalraRen.LORVOVEL_01
         //All GPIO pins OnOff
         public static UInt16[] TxMsg_Write_GPIOs_Status(byte bReceiverAddress, UInt16 uiData)
         {
-            byte[] baTemp = new byte[Convert.ToInt32(Protocol_LORVOVEL_01.saChannels[Convert.ToUInt16((int)Protocol_LORVOVEL_01.Channel_Codes.gpio_status_channel)].bChannel_code)];
+            byte[] baTemp = new byte[Convert.ToInt32(Protocol_LORVOVEL_01.saChannels[Convert.ToUInt16((int)Protocol_LORVOVEL_01.Channel_Codes.gpio_status_channel)].bWriteArgsLengthInBytes) + 2];
+            baTemp[0] = Protocol_LORVOVEL_01.saChannels[Convert.ToUInt16((int)Protocol_LORVOVEL_01.Channel_Codes.gpio_status_channel)].bChannel_code;
+            baTemp[1] = Convert.ToByte((int)Protocol_LORVOVEL_01.Messeage_Type.WriteValue);
             baTemp[2] =Convert.ToByte(uiData >>8);
             baTemp[3] =Convert.ToByte(uiData &0x00FF);
 
@@ -405,13 +408,14 @@ namespace JalraRen.LORVOVEL_01
   
         /// <summary>
         /// Byte 7 is the status. Bytes 8 and 9 hold a big-endian value only when the length field
-        /// in byte 1 exceeds 9: 0x01 and 0x2C give 300. Otherwise 0xFFFF is returned.
+        /// in byte 1 exceeds 10 (the value comes before the checksum): 0x01 and 0x2C give 300.
+        /// Otherwise 0xFFFF is returned.
         /// </summary>
         public static UInt16 RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {
             UInt16 uiRetValue;
             bCtrlStatus = baRxMsgData[7];
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 10)
                 uiRetValue = (UInt16)((UInt16)(baRxMsgData[9] & 0x00FF) + (baRxMsgData[8] << 8));
             else
                 uiRetValue = 0xffff;
@@ -510,8 +514,8 @@ namespace JalraRen.LORVOVEL_01
 
             UInt16 uiRetValue;
             // The pointer is in byte 8 and the value is big-endian in bytes 9 and 10, read only
-            // when the length field exceeds 9.
-            if (baRxMsgData[1] > 9)
+            // when the length field exceeds 11 (the value comes before the checksum).
+            if (baRxMsgData[1] > 11)
                 uiRetValue = (UInt16)((UInt16)(baRxMsgData[10] & 0x00FF) + (baRxMsgData[9] << 8));
             else
                 uiRetValue = 0xffff;
@@ -524,6 +528,8 @@ namespace JalraRen.LORVOVEL_01
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false; //queue full, keep pending messages
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
                 saTxMessageBuf[bTxMessageBufHead].baTxMessage[i] = baTxMessageData[i];
@@ -537,6 +543,8 @@ namespace JalraRen.LORVOVEL_01
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false; //queue full, keep pending messages
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
                 saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage[i] = baTxMessageData[i];
@@ -554,7 +562,10 @@ namespace JalraRen.LORVOVEL_01
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         /// <summary>
@@ -596,7 +607,7 @@ namespace JalraRen.LORVOVEL_01
         {
             bRxEnable = false;
 
-            while (bWriteThreadEnable)
+            while (bWriteThreadEnable && Thread.CurrentThread == writeThread)
             {
                 // A timeout only counts while a reply is awaited. It releases the queue so the
                 // next message can go out even though no reply came.
@@ -613,6 +624,7 @@ namespace JalraRen.LORVOVEL_01
                     //check all TX Buffers
                     if (bTxMessageBufHead != bTxMessageBufTail) //we have new data to transmit first comport
                     {
+                        byte bSentTail = bTxMessageBufTail;
                         if (saTxMessageBuf[bTxMessageBufTail].bWaitReply == true)
                         {
                             // The timer and the wait flag are set before the write so that a reply
@@ -627,8 +639,15 @@ namespace JalraRen.LORVOVEL_01
                         ((Utility)DeviceManager.DevList[0]).AddMessage(false, Convert.ToByte(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7f),
                             saTxMessageBuf[bTxMessageBufTail].baTxMessage);
 
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE) bTxMessageBufTail = 0; //move pointer
+                        // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail++;
+                                if (bTxMessageBufTail == TX_MSG_BUF_SIZE) bTxMessageBufTail = 0; //move pointer
+                            }
+                        }
                         // Toggled on every first-port send so anything watching it sees each send
                         // as a change.
                         COMport.ComBinding.bComActivity = !COMport.ComBinding.bComActivity;
@@ -658,7 +677,7 @@ namespace JalraRen.LORVOVEL_01
             Protocol_LORVOVEL_01.RxMessage rxTmp;
 
             //check RX fifo for count of symbols
-            while (bReadThreadEnable)
+            while (bReadThreadEnable && Thread.CurrentThread == readThread)
             {
                 // Drains every buffered byte before sleeping. The framer returns true once per
                 // complete message.
