@@ -21,25 +21,31 @@ namespace JalraRen.LORVOVEL_01
         /// <summary>
         /// Two-point correction: slope maps the measured span onto the set span, and offset is what
         /// remains at point 2. Inputs are divided by 1000, so set 1000/5000 and measured 1010/5030
-        /// give slope 4/4.02, about 0.995. Equal measured values divide by zero; unparsable text
-        /// throws, since this handler has no try/catch.
+        /// give slope 4/4.02, about 0.995. Unparsable text shows the incorrect-value message.
         /// </summary>
         private void btnCalibVoutSetCalculate_Click(object sender, RoutedEventArgs e)
         {
             double dblSetVout1, dblMeasuredVout1, dblSetVout2, dblMeasuredVout2, dblSlope, dblOffset;
+            try
+            {
             dblSetVout1 = Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000;
             dblSetVout2 = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000;
             dblMeasuredVout1 = Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000;
             dblMeasuredVout2 = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000;
 
             dblSlope = (dblSetVout2 - dblSetVout1) / (dblMeasuredVout2 - dblMeasuredVout1);
-            dblOffset = dblMeasuredVout2 - dblSetVout2 * dblSlope;
+            dblOffset = dblSetVout2 - dblMeasuredVout2 * dblSlope;
             // The gain is the slope times the default gain label, truncated to UInt16, so a slope
             // of 0.995 with a default of 1000 gives 995.
             tbCalibVoutSetGain.Text = ((UInt16)(dblSlope * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
             // The offset is the default offset plus the volt offset times the scale label,
             // truncated to Int16.
             tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dblOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -101,8 +107,19 @@ namespace JalraRen.LORVOVEL_01
         {
             // The offset is parsed as signed and then cast to UInt16, so a negative offset is sent
             // as its two's-complement bit pattern. Slot 9 holds the offset and slot 8 the gain.
-            ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            UInt16 offset, gain;
+            try
+            {
+                offset = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                gain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst(9, offset);
+            ucDevice.device.WriteCalibrationConst(8, gain);
             // This mirrors the written values into the device control's calibration list so that
             // it matches what was sent to the device.
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
@@ -118,11 +135,18 @@ namespace JalraRen.LORVOVEL_01
         {
             double dblSetVout2, dblSlope, dblOffset;
 
+            try
+            {
             dblSlope = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text)/1000));
 
             dblSetVout2 = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
             dblOffset = Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - dblSetVout2 * dblSlope;
             tbCalibVoutGain.Text = ((UInt16)(dblSlope * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
