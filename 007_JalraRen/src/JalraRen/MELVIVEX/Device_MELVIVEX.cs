@@ -16,11 +16,11 @@ namespace JalraRen.MELVIVEX
     public class Device_MELVIVEX : Device_Template
     {
         /// <summary>
-        /// Static buffers are shared by every Device_MELVIVEX instance, while the head and tail
-        /// indices below belong to each instance.
+        /// The transmit buffer is static and shared by every Device_MELVIVEX instance, while the
+        /// receive event buffer and its head and tail indices below belong to each instance.
         /// </summary>
         public static Protocol_MELVIVEX.RxMessage[] saTxMessageBuf = new Protocol_MELVIVEX.RxMessage[DEV_TX_BUF_SIZE];
-        public static Device_MELVIVEX.sRxMsgEvent[] saDeviceRxMsgEventsBuf = new Device_MELVIVEX.sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public Device_MELVIVEX.sRxMsgEvent[] saDeviceRxMsgEventsBuf = new Device_MELVIVEX.sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public const bool GUI_FOR_CUSTOMER = true;
         public const bool GUI_FOR_RENVILIN_INTERNAL = false;
@@ -128,9 +128,9 @@ namespace JalraRen.MELVIVEX
       
         public const bool SAVE_VOUT_TO_EEPROM = true;
         /// <summary>
-        /// Both constants are true, so passing either one asks the device to save to EEPROM.
+        /// Passing SAVE_VOUT_TO_EEPROM asks the device to save to EEPROM; NOT_SAVE_VOUT_TO_EEPROM does not.
         /// </summary>
-        public const bool NOT_SAVE_VOUT_TO_EEPROM = true;
+        public const bool NOT_SAVE_VOUT_TO_EEPROM = false;
         public byte[] baConfigData = new byte[8];
 
        
@@ -243,7 +243,8 @@ namespace JalraRen.MELVIVEX
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_MELVIVEX();
+            ucDevice = ucDev ?? new ucDevice_MELVIVEX();
+            ucDeviceBPEU = (ucDevice_MELVIVEX)ucDevice;
         }
 
         private ucDevice_MELVIVEX ucDeviceBPEU;
@@ -584,9 +585,9 @@ namespace JalraRen.MELVIVEX
         public string ReadVout()
         {
             // Blocks the calling thread, which freezes the UI if it runs on the UI thread, and
-            // returns Vin, not Vout.
+            // returns the last Vout.
             Thread.Sleep(200);
-            return DevReadBackData.uiVin;
+            return DevReadBackData.uiVout;
         }
 
 
@@ -1203,25 +1204,25 @@ namespace JalraRen.MELVIVEX
             uint x = 1;
             do
             {
-                // This loop never ends; it alternates the setpoint between 1024 and 200 and blocks
-                // its thread.
+                // Sends once: 200 when given 1024, otherwise 1024.
                 if (uiVoltage == 1024)
                     uiVoltage = 200;
                 else
                     uiVoltage = 1024;
                 SerialCom_MELVIVEX.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, true);
-            } while (x == 1);
+            } while (--x > 0);
         }
 
 
 
         /// <summary>
         /// Producer side of the single-producer, single-consumer ring. The head wraps at
-        /// DEV_RX_BUF_SIZE. There is no lock and no full check, so the consumer must keep up within
-        /// 20 events.
+        /// DEV_RX_BUF_SIZE. There is no lock; when the ring is full the new event is dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             // Stores the array reference without copying it; the caller must not reuse the buffer
@@ -1266,9 +1267,8 @@ namespace JalraRen.MELVIVEX
             double dValue = 0;
 
 
-            // Head equal to tail means the ring is empty. AddRxedEvent never checks for a full
-            // ring, so more than DEV_RX_BUF_SIZE (20) unprocessed events overwrite the oldest ones
-            // and the whole backlog then looks empty.
+            // Head equal to tail means the ring is empty. AddRxedEvent drops new events when the
+            // ring is full.
             if (bDeviceRxMsgEventsBufHead != bDeviceRxMsgEventsBufTail)
             {
 
@@ -1297,10 +1297,9 @@ namespace JalraRen.MELVIVEX
                         case ((int)Protocol_MELVIVEX.eChannelIdx.eVinMainPower):
                             uiValue = SerialCom_MELVIVEX.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bStatus);
                             dValue = (double)uiValue / (double)Protocol_MELVIVEX.saChannels[(int)Protocol_MELVIVEX.eChannelIdx.eVinMainPower].uiUnit;
-                            // This stores the raw count, not the scaled dValue, so the chart and
-                            // the log show Vin unscaled while DevReadBackData.uiVin holds the
-                            // scaled value.
-                            saMonitorReadBackValues[(int)eReadbackValueIdx.eVin].dVal = uiValue;
+                            // Stores the scaled value, the same one DevReadBackData.uiVin
+                            // holds.
+                            saMonitorReadBackValues[(int)eReadbackValueIdx.eVin].dVal = dValue;
                             DevReadBackData.uiVin = dValue.ToString();
                             if (bEnableLogToFile)
                                 LogToFile.saFileLogValues[(int)LogFile_MELVIVEX.eLogFileLineValues.eLfVin].sVal = dValue.ToString();
