@@ -35,6 +35,7 @@ namespace JalraRen.OBVIREN2509
 
 		public const byte 					TX_MSG_BUF_SIZE = 40;
 		public static byte 					bTxMessageBufTail               = 0, bTxMessageBufHead = 0;
+		private static readonly object		oTxTailLock = new object();
 
 
 		public static Protocol_OBVIREN2509.TxMessage[] 
@@ -119,7 +120,7 @@ namespace JalraRen.OBVIREN2509
 		public static void SendTxData()
 		{
             bRxEnable = false;
-            while(bWriteThreadEnable == true)                								// Write thread loop
+            while((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))	// Write thread loop
             {
                 // re-enable rx is data reply time-out and tx buffer has message
                 if((bMsgReplyTimeOuted == true) && (bRxEnable == true))     // data reply expected timeout                            
@@ -132,20 +133,24 @@ namespace JalraRen.OBVIREN2509
                 if ((bRxEnable == false) && (false == tmrMsgReplyTimeOut.IsEnabled)) // 1st time after powerUp wait till Port is opened and then set Rx to ready
                 {
 					// Head equal to tail means the queue is empty.
-					if(bTxMessageBufHead != bTxMessageBufTail)	
+					byte bSentTail = bTxMessageBufTail;
+					if(bTxMessageBufHead != bSentTail)	
 					{
 						// The reply timer and bRxEnable are set before the write so that a fast
 						// reply cannot arrive while the flags still show nothing outstanding.
-						if(saTxMessageBuf[bTxMessageBufTail].bWaitReply == true)									// if wait for reply then start reply timeout
+						if(saTxMessageBuf[bSentTail].bWaitReply == true)									// if wait for reply then start reply timeout
                     	{	    
                         	MsgReplyTimeout(TMR_TIMEOUT_EN, 20);                                                    // start reply timeout		
                         	bRxEnable = true;                                                                       // re-enable rx to receive therefrom        
                     	}
-						COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-						((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);		// Add Txed Message to Utility Device TAB     
+						COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+						((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);		// Add Txed Message to Utility Device TAB     
 
-						bTxMessageBufTail ++;
-						if (bTxMessageBufTail == TX_MSG_BUF_SIZE) bTxMessageBufTail = 0;
+						// The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+						lock (oTxTailLock)
+						{
+							if (bTxMessageBufTail == bSentTail) bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+						}
 						COMport.ComBinding.bComActivity = !COMport.ComBinding.bComActivity;
 					}
 					// 2nd COM if populated
@@ -169,9 +174,9 @@ namespace JalraRen.OBVIREN2509
             byte                                    eVfdByteRead;
             Protocol_OBVIREN2509.RxMessage             saRxMessage;
 
-            while(bReadThreadEnable == true)   		// read message thread loop ( NOTE must be highest priority)
+            while((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))   		// read message thread loop ( NOTE must be highest priority)
             {
-                while(COMport.GetFifoByte(out eVfdByteRead) == true)
+                while((Thread.CurrentThread == readThread) && (COMport.GetFifoByte(out eVfdByteRead) == true))
                 {
                     // Code to process the Received Characters
                     MsgRxTimeout(TMR_TIMEOUT_EN, 200);
@@ -333,6 +338,8 @@ namespace JalraRen.OBVIREN2509
 
 		public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)	// call this when you wanna send message from packet buffer
 		{
+			if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+				return (false);
 			saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 			for(int i = 0; i < baTxMessageData.Length; i++)
 			{
@@ -340,8 +347,7 @@ namespace JalraRen.OBVIREN2509
 			}
 			saTxMessageBuf[bTxMessageBufHead].bWaitReply = bWaitReply;
 			bTxMessageBufHead ++;
-			// Nothing checks for a full queue. With 40 frames pending, head reaches tail and the
-			// queue reads as empty, so callers must keep at most 39 unsent frames.
+			// A frame that would bring head onto tail is refused above, so at most 39 frames wait.
 			if (bTxMessageBufHead == TX_MSG_BUF_SIZE) bTxMessageBufHead = 0;
 
 			return (true);
@@ -349,6 +355,8 @@ namespace JalraRen.OBVIREN2509
 
 		public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)	// call this when you wanna send message from packet buffer
 		{
+			if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+				return (false);
 			saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 			for(int i = 0; i < baTxMessageData.Length; i++)
 			{
@@ -365,7 +373,10 @@ namespace JalraRen.OBVIREN2509
 		{
 			// Drops every frame still queued for the first port and leaves the second port's queue
 			// as it is.
-			bTxMessageBufTail               = bTxMessageBufHead;
+			lock (oTxTailLock)
+			{
+				bTxMessageBufTail               = bTxMessageBufHead;
+			}
 		}
 
 
