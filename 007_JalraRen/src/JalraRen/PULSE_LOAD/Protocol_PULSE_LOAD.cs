@@ -199,6 +199,10 @@ namespace JalraRen.PULSE_LOAD
                             sRxedMessage.uiCRC += rxbyte;
 
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
+                            if (sRxedMessage.bRxMessageDataByteCount == (sRxedMessage.bLength - 1))
+                            {
+                                eEvtMng = (byte)RxMessageEvt.eEvtCRCByte;
+                            }
                         }
                         else
                         {
@@ -251,6 +255,7 @@ namespace JalraRen.PULSE_LOAD
             catch
             {
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }
@@ -267,6 +272,7 @@ namespace JalraRen.PULSE_LOAD
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0;
         }
 
         /// <summary>
