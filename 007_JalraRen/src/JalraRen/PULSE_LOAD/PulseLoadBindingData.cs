@@ -92,7 +92,7 @@ namespace JalraRen.PULSE_LOAD
         {
             get { return lifeTimeInMils; }
             set { lifeTimeInMils = value;
-                OnPropertyChanged("LifeTimeInMils;");
+                OnPropertyChanged("LifeTimeInMils");
             }
         }
         /// <summary>
