@@ -28,13 +28,14 @@ namespace JalraRen.PULSE_LOAD
         public const byte TX_MSG_BUF_SIZE = 40;
 
         /// <summary>
-        /// Every ring here is empty when head equals tail and wraps at 40. Adding does not check
-        /// for room, so at most 39 entries can be pending before the head meets the tail.
+        /// Every ring here is empty when head equals tail and wraps at 40. The transmit queues
+        /// refuse a message when full; the receive ring does not check for room.
         /// </summary>
         public static Protocol_PULSE_LOAD.RxMessage[] RxMessageBuf = new Protocol_PULSE_LOAD.RxMessage[RX_MSG_BUF_SIZE];
         public static Protocol_PULSE_LOAD.TxMessage[] saTxMessageBuf = new Protocol_PULSE_LOAD.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bRxMessageBufTail = 0, bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0, bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_PULSE_LOAD.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_PULSE_LOAD.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0, bTxMessageBufHead2ndCOM = 0;
@@ -266,7 +267,7 @@ namespace JalraRen.PULSE_LOAD
             // 8..9; 0xFFFF means the frame is too short to contain it.
             ushort uiReadVolts = 0;
             bCtrlStatus = baRxMsgData[7];
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 10)
             {
                 uiReadVolts = (ushort)(((ushort)(baRxMsgData[9] & 0xFF)) + (ushort)(baRxMsgData[8] << 8));
                 return uiReadVolts;
@@ -345,7 +346,7 @@ namespace JalraRen.PULSE_LOAD
             // The pointer is read from byte 8 even when the frame is too short for the value in
             // bytes 9..10.
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xFF);
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
             {
                 uiCalibrVolt = (ushort)(((ushort)(baRxMsgData[10] & 0xFF)) + (ushort)(baRxMsgData[9] << 8));
                 return uiCalibrVolt;
@@ -360,6 +361,8 @@ namespace JalraRen.PULSE_LOAD
         {
             // The payload is copied so the caller may reuse its array. The head advances only
             // after the slot is filled, so the writer never sends a half-built entry.
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; ++i)
                 saTxMessageBuf[bTxMessageBufHead].baTxMessage[i] = baTxMessageData[i];
@@ -376,6 +379,8 @@ namespace JalraRen.PULSE_LOAD
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; ++i)
                 saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage[i] = baTxMessageData[i];
@@ -394,7 +399,10 @@ namespace JalraRen.PULSE_LOAD
         {
             // Drops every unsent primary message; the second-port queue and a reply already
             // awaited are unaffected.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
 
@@ -434,7 +442,7 @@ namespace JalraRen.PULSE_LOAD
         public static void SendTxData()
         {
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while (bWriteThreadEnable && Thread.CurrentThread == writeThread)
             {
                 // An expired timeout releases the reply wait so the next queued message can go
                 // out.
@@ -447,9 +455,10 @@ namespace JalraRen.PULSE_LOAD
                 {
                     // The second-port queue is drained only in this window, so it also waits while
                     // a primary reply is pending.
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply == true)
+                        if (saTxMessageBuf[bSentTail].bWaitReply == true)
                         {
                             // Started before the write so a fast reply can stop it. 20 ms at a 10
                             // ms interval is 2 ticks, and the tick fires on the third, about 30
@@ -457,13 +466,16 @@ namespace JalraRen.PULSE_LOAD
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 20);
                             bRxEnable = true;
                         }
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        (DeviceManager.DevList[0] as Utility).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] &0x7F),
-                                                                      saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        (DeviceManager.DevList[0] as Utility).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] &0x7F),
+                                                                      saTxMessageBuf[bSentTail].baTxMessage);
+                        // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
                     }
                     if (bTxMessageBufHead2ndCOM != bTxMessageBufTail2ndCOM)
@@ -488,7 +500,7 @@ namespace JalraRen.PULSE_LOAD
             byte bRxByteData = 0;
             Protocol_PULSE_LOAD.RxMessage tempRxMessage;
 
-            while (bReadThreadEnable)
+            while (bReadThreadEnable && Thread.CurrentThread == readThread)
             {
                 while (COMport.GetFifoByte(out bRxByteData))
                 {
