@@ -152,10 +152,10 @@ namespace JalraRen.RC_Decade
         public Device_RC_Decade(ucDevice_RC_Decade ucDev, byte bDeviceAddress)
         {
             bDevAddr = bDeviceAddress;
+            ucDevice = ucDev ?? new ucDevice_RC_Decade();
             DeviceInitialize();
 
 
-            ucDevice = new ucDevice_RC_Decade();
             ReadBackValues = SerialCOM.DevReadBackData.saReadBackValues;
         }
 
@@ -920,7 +920,7 @@ namespace JalraRen.RC_Decade
             // AutoNext is checked only between waits, so a stop takes effect when the current wait
             // ends, or earlier if SequencerWaitHandle is signalled. Being auto-reset, one Set
             // releases one wait.
-            while (DevReadBackData.AutoNext == true)
+            while (DevReadBackData.AutoNext == true && Thread.CurrentThread == threadForSequence)
             {
                 if(DevReadBackData.SelectedIndex < DevReadBackData.MeasurementTable.Rows.Count-1)
                 {
