@@ -58,6 +58,7 @@ namespace JalraRen
             public static byte bRxMessageBufHead = 0;
             public static byte bTxMessageBufTail = 0;
             public static byte bTxMessageBufHead = 0;
+            private static readonly object oTxBufLock = new object();
 
             //Message Transmit/Received Data for 2nd COM port
             public static Protocol_TCP4000_H090.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP4000_H090.TxMessage[TX_MSG_BUF_SIZE];
@@ -490,9 +491,9 @@ namespace JalraRen
                 // length, byte 7 is control, and data starts at byte 8. The array must hold at
                 // least eight bytes before the length test.
                 bCtrlStatus = baRxMsgData[7];
-                // Frames with a length byte of 9 or less return 0xFFFF, which cannot be told apart
+                // Frames with a length byte of 10 or less return 0xFFFF, which cannot be told apart
                 // from a real 0xFFFF value.
-                if ((baRxMsgData[1] > 9))
+                if ((baRxMsgData[1] > 10))
                 {
                     // The value is big-endian, so bytes 0x12, 0x34 give 0x1234.
                     return (ushort)(((UInt16)baRxMsgData[9] & 0xFF) + ((UInt16)baRxMsgData[8] << 8));
@@ -560,7 +561,7 @@ namespace JalraRen
                 bCtrlStatus = baRxMsgData[7];
                 // The pointer is at byte 8 and the value is big-endian at bytes 9 and 10.
                 bCalibrPointer = (byte)(baRxMsgData[8] & 0xFF);
-                if ((baRxMsgData[1] > 9))
+                if ((baRxMsgData[1] > 11))
                 {
                     return (ushort)(((UInt16)baRxMsgData[10] & 0xFF) + ((UInt16)baRxMsgData[9] << 8));
                 }
@@ -570,11 +571,12 @@ namespace JalraRen
             //********************************************************************************************
             // SendMessage Function: - Creates a data in Tx format and puts it to head of Tx buffer
             // Inputs: Transmits message:    Address, Format_Typ, Channel#,Control,  Data1...Data n
-            // Returns: True
+            // Returns: True, or false when the buffer is full
             //********************************************************************************************
             public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)        //Slave Address is part of the data
             {
-                //---Put a new message to the buffer
+                //---Put a new message to the buffer, refuse it if the buffer is full
+                if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail) return false;
                 saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
                 // The frame is copied, so the caller may reuse its array. The slot is filled
                 // completely before the head moves, because the write thread sends as soon as head
@@ -594,7 +596,8 @@ namespace JalraRen
 
             public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)        //Slave Address is part of the data
             {
-                //---Put a new message to the buffer
+                //---Put a new message to the buffer, refuse it if the buffer is full
+                if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM) return false;
                 saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
                 for (int i = 0; i < baTxMessageData.Length; i++)
                 {
@@ -612,7 +615,10 @@ namespace JalraRen
             {
                 // This drops pending main-queue messages by moving the tail up to the head. The
                 // second-port queue and any reply wait in progress are left unchanged.
-                bTxMessageBufTail = bTxMessageBufHead;
+                lock (oTxBufLock)
+                {
+                    bTxMessageBufTail = bTxMessageBufHead;
+                }
             }
             //********************************************************************************************
             // CreateCompleteTxMessage Function: - Creates a complete formatted message out of the Byte Array togheter with ID and Status
@@ -660,7 +666,7 @@ namespace JalraRen
             public static void SendTxData()
             {
                 bRxEnable = false;
-                while (bWriteThreadEnable == true)
+                while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
                 {
                     // When the reply timer has expired, the wait is dropped and the queue moves on
                     // to the next message. The unanswered message is not sent again.
@@ -677,6 +683,7 @@ namespace JalraRen
                     {
                         if (bTxMessageBufHead != bTxMessageBufTail)
                         {
+                            byte bSentTail = bTxMessageBufTail;
                             if (saTxMessageBuf[bTxMessageBufTail].bWaitReply == true)
                             {
                                 // The timer and bRxEnable are set before the write, so a reply
@@ -691,8 +698,14 @@ namespace JalraRen
                             COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
                             ((Utility)DeviceManager.DevList[0]).AddMessage( false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0b_0111_1111), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
                             //---Move it to a new tail position, reset it if over max
-                            bTxMessageBufTail++;
-                            if (bTxMessageBufTail == TX_MSG_BUF_SIZE) bTxMessageBufTail = 0;
+                            lock (oTxBufLock)
+                            {
+                                if (bTxMessageBufTail == bSentTail)
+                                {
+                                    bTxMessageBufTail++;
+                                    if (bTxMessageBufTail == TX_MSG_BUF_SIZE) bTxMessageBufTail = 0;
+                                }
+                            }
                         }
 
                         //---Check the Transmit buffer for new requests
@@ -719,7 +732,7 @@ namespace JalraRen
                 Protocol_TCP4000_H090.RxMessage RxMsg;
 
 
-                while (bReadThreadEnable == true)
+                while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
                 {
                     //-----Check if there are Bytes available in the Rx FIFO-Buffer
                     while (COMport.GetFifoByte(out bRxChar))    // Received any data in the Rx FIFO-Buffer?   
