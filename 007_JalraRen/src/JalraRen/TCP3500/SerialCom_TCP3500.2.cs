@@ -97,6 +97,7 @@ namespace JalraRen.TCP3500
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
         public static Protocol_TCP3500.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP3500.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0;
         public static byte bTxMessageBufHead2ndCOM = 0;
@@ -529,10 +530,14 @@ namespace JalraRen.TCP3500
 
         /// <summary>
         /// Copies the frame into the next transmit slot and advances the head. The write thread
-        /// sends it later, so the caller is never blocked.
+        /// sends it later, so the caller is never blocked. A full ring refuses the frame.
         /// </summary>
         public static Boolean SendMessage(byte[] baTxMessageData, Boolean bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            {
+                return false;
+            }
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -554,6 +559,10 @@ namespace JalraRen.TCP3500
         /// </summary>
         public static Boolean SendMessage2ndCOM(byte[] baTxMessageData, Boolean bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            {
+                return false;
+            }
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -574,7 +583,10 @@ namespace JalraRen.TCP3500
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         /// <summary>
@@ -673,24 +685,28 @@ namespace JalraRen.TCP3500
                 delegate() { tmrMsgReplyTimeOut.IsEnabled = false; }));
             bRxEnable = false;
 
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
-                         if (bTxMessageBufHead != bTxMessageBufTail)
+                         byte bSentTail = bTxMessageBufTail;
+                         if (bTxMessageBufHead != bSentTail)
                          {
-                             COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                             ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                             COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                             ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
                              // Marks that a reply is expected, so received frames are accepted as
                              // replies.
-                             if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                             if (saTxMessageBuf[bSentTail].bWaitReply)
                              {
                                  bRxEnable = true;
+                                 MsgReplyTimeout(TMR_TIMEOUT_EN, 500);
                              }
                              // The transmit ring wraps from 39 back to 0. Head equal to tail means
                              // the ring is empty.
-                             bTxMessageBufTail++;
-                             if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                             lock (oTxTailLock)
                              {
-                                 bTxMessageBufTail = 0;
+                                 if (bTxMessageBufTail == bSentTail)
+                                 {
+                                     bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                                 }
                              }
                          }
                          // Frames for the second port are sent without logging and without reply
@@ -715,7 +731,7 @@ namespace JalraRen.TCP3500
             byte byData2 = 0;
             byte byData1 = 0;
             Protocol_TCP3500.RxMessage rxedMsg = new Protocol_TCP3500.RxMessage();
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 //Always read 2 bytes
                 while (COMport.GetFifoWord(out byData2, out byData1))
