@@ -60,6 +60,7 @@ namespace JalraRen.TCP3500
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         //Test Code for 2nd COM port
         public static Protocol_TCP3500.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP3500.TxMessage[TX_MSG_BUF_SIZE];
@@ -344,8 +345,9 @@ namespace JalraRen.TCP3500
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
             // The data is copied, so the caller may reuse its array. Head equal to tail means
-            // empty, so callers must keep fewer than 40 messages pending, or the queue looks empty
-            // again.
+            // empty; a full queue (39 pending) refuses the message.
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -364,6 +366,8 @@ namespace JalraRen.TCP3500
         //Test Code for 2nd COM port
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -383,7 +387,10 @@ namespace JalraRen.TCP3500
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         //add a 'length' field and compute 16bit CRC for CRC entry
@@ -780,29 +787,33 @@ namespace JalraRen.TCP3500
                }));
             
             bRxEnable = false;
-        while (bWriteThreadEnable)
+        while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
         {
-            if (bTxMessageBufHead != bTxMessageBufTail)
+            byte bSentTail = bTxMessageBufTail;
+            if (bTxMessageBufHead != bSentTail)
             {
                 // The log address is taken from index 2, where the address byte sits when no byte
                 // swap was applied.
-                COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
                 ((Utility)DeviceManager.DevList[0]).AddMessage(
                       false,
-                      (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F ),
-                      saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                      (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F ),
+                      saTxMessageBuf[bSentTail].baTxMessage);
                 // Only messages that expect a reply set bRxEnable. A no-reply message leaves it as
                 // it was.
-                if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                if (saTxMessageBuf[bSentTail].bWaitReply)
                 {
                     bRxEnable = true;
+                    MsgReplyTimeout(true, 500);
                 }
                 // The tail is advanced only after the write, so the slot is not reused while it is
                 // being sent.
-                bTxMessageBufTail++;
-                if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                lock (oTxTailLock)
                 {
-                    bTxMessageBufTail = 0;
+                    if (bTxMessageBufTail == bSentTail)
+                    {
+                        bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                    }
                 }
             }
         //Test Code for 2nd port
@@ -831,7 +842,7 @@ namespace JalraRen.TCP3500
         {
             byte bMXMasterByte = 0;
             byte bMXBroadcastByte = 0;
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoWord(out bMXMasterByte, out bMXBroadcastByte))
                 {
