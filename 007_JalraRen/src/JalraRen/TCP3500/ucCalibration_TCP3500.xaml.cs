@@ -46,15 +46,22 @@ namespace JalraRen.TCP3500
             double gain, offset;
 
             //calculate gain error
+            try
+            {
             gain = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
                     (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
 
             //calculate offset error
-            offset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text)/1000 * gain;
+            offset = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text)/1000 * gain;
 
             //calculate new calibration values
             tbCalibVoutSetGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
             tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
 
         }
 
@@ -114,8 +121,19 @@ namespace JalraRen.TCP3500
 
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
-            ucDevice.device.WriteCalibrationConst((int)CalibrationMenuAnalog.CalibVoutSetOffset, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst((int)CalibrationMenuAnalog.CalibVoutSetGain, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            UInt16 offsetVal, gainVal;
+            try
+            {
+                offsetVal = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                gainVal = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst((int)CalibrationMenuAnalog.CalibVoutSetOffset, offsetVal);
+            ucDevice.device.WriteCalibrationConst((int)CalibrationMenuAnalog.CalibVoutSetGain, gainVal);
 
             ucDevice.saCalibrationVals[(int)CalibrationMenuAnalog.CalibVoutSetOffset].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[(int)CalibrationMenuAnalog.CalibVoutSetGain].tbValue.Text = tbCalibVoutSetGain.Text;
@@ -128,6 +146,8 @@ namespace JalraRen.TCP3500
             double gain, offset;
 
             //calculate gain error
+            try
+            {
             gain = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
                     (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
 
@@ -136,6 +156,11 @@ namespace JalraRen.TCP3500
 
             //calculate new calibration values
             tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
 
         }
 
