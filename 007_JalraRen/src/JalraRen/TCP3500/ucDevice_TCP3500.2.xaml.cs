@@ -320,10 +320,13 @@ namespace JalraRen.TCP3500
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
             // The calibration panel receives this control and is placed in column 1, row 1 of the
             // Calibration grid, beside the constants list.
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500(this);
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
             // The upload address list starts with this unit's own address, stored as a byte.
             lbTabUploadAddresses.Items.Add(device.bDevAddr);
 
@@ -677,10 +680,23 @@ namespace JalraRen.TCP3500
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            // Every box is checked first, so text that does not parse shows a message before any
+            // constant is written.
+            try
+            {
+                for (int x = 0; x < saCalibrationVals.Length; x++)
+                {
+                    Convert.ToUInt16(saCalibrationVals[x].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
+                return;
+            }
             for (int x = 0; x < saCalibrationVals.Length; x++)
             {
-                // Constants are written in index order. Text that does not parse throws partway
-                // through, leaving the earlier indexes already written.
+                // Constants are written in index order.
                 device.WriteCalibrationConst((byte)x, Convert.ToUInt16(saCalibrationVals[x].tbValue.Text));
             }
         }
@@ -915,7 +931,14 @@ namespace JalraRen.TCP3500
 
         private void btnTabMonitorSetVoltage_Click(object sender, RoutedEventArgs e)
         {
-            device.SetOutputVoltage(Convert.ToUInt16(tbSetVoltage.Text));
+            try
+            {
+                device.SetOutputVoltage(Convert.ToUInt16(tbSetVoltage.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Voltage value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+            }
         }
 
         private void btnTabMonitorRead_Click(object sender, RoutedEventArgs e)
@@ -1315,8 +1338,15 @@ namespace JalraRen.TCP3500
             {
                 // An empty file is created, overwriting any existing file of that name, so that
                 // the File.Exists check in Enable Log passes.
-                System.IO.FileStream fs = System.IO.File.Create(dlg.FileName);
-                fs.Close();
+                try
+                {
+                    System.IO.File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (System.IO.File.Exists(dlg.FileName) == false)
                 {
@@ -1403,8 +1433,16 @@ namespace JalraRen.TCP3500
                     if (dialogResult == true)
                     {
                         // Only the decimal text is written back; it must parse as a byte (0 to
-                        // 255). The row index is passed as the byte address.
-                        device.UpdateEepromData(Convert.ToByte(dataWin.tbDec.Text), (byte)iSelectedIndex);
+                        // 255), other text shows a warning. The row index is passed as the byte
+                        // address.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(dataWin.tbDec.Text), (byte)iSelectedIndex);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
 
                 }
@@ -1422,8 +1460,15 @@ namespace JalraRen.TCP3500
             {
                 // The target is created or truncated first, so the file exists before
                 // ExportEepromTable writes to it.
-                System.IO.FileStream fs = System.IO.File.Create(dlg.FileName);
-                fs.Close();
+                try
+                {
+                    System.IO.File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (System.IO.File.Exists(dlg.FileName) == false)
                 {
