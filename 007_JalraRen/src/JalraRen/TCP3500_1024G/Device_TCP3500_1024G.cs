@@ -1053,18 +1053,20 @@ namespace JalraRen.TCP3500_1024G
                 bClearErrorsAllConnectedPS,                
                 bEnable2ndCOM,
                 NO_SAVE_VOUT_TO_EEPROM);
+                i++;
             } while (i == 1);  
 
         }
         #endregion
         
         /// <summary>
-        /// Nothing here compares head with tail. Callers must keep fewer than DEV_RX_BUF_SIZE (20)
-        /// events unconsumed. A full wrap makes head equal tail again, and every pending event then
-        /// reads as empty.
+        /// At most DEV_RX_BUF_SIZE - 1 (19) events wait unconsumed; a new event is dropped when
+        /// the ring is full.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             // Only the array reference is stored, not a copy. The sender must not reuse the same
@@ -1515,12 +1517,13 @@ namespace JalraRen.TCP3500_1024G
                 }
                 else
                 {
-                    // If replies are still expected, bSearchEnabled stays set, so later firmware
-                    // replies still go to the search list.
-                    if (SerialCom_TCP3500_1024G.NoMoreMessagesExpected())
+                    // While replies are still expected the timer keeps ticking, so later firmware
+                    // replies still go to the search list before the search ends.
+                    if (!SerialCom_TCP3500_1024G.NoMoreMessagesExpected())
                     {
-                        bSearchEnabled = false;
+                        return;
                     }
+                    bSearchEnabled = false;
 
                     tmrSearch.IsEnabled = false;
                     ucDeviceTCP.UpdateStatusLog("", 1);
