@@ -25,6 +25,7 @@ namespace JalraRen.TCP3500_1024G
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_TCP3500_1024G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP3500_1024G.TxMessage[TX_MSG_BUF_SIZE]; //Structured message buffer
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -67,8 +68,8 @@ namespace JalraRen.TCP3500_1024G
 
                 bReadThreadEnable = true;
                 // Fresh Thread objects are Unstarted, so both start here. Disabling only clears
-                // the loop flags. A later enable makes new threads, while the old loops may still
-                // be finishing their current pass.
+                // the loop flags. A later enable makes new threads; the old loops end because
+                // they are no longer the current threads.
                 if (readThread.ThreadState != ThreadState.Stopped) readThread.Start();
                 bWriteThreadEnable = true;
                 if (writeThread.ThreadState != ThreadState.Stopped) writeThread.Start();
@@ -310,10 +311,10 @@ namespace JalraRen.TCP3500_1024G
         public static ushort RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {
             bCtrlStatus = baRxMsgData[7];
-            // Byte 1 is the frame length. A frame of 9 bytes or less carries no value, and 0xFFFF
-            // marks that case. Otherwise bytes 8 and 9 form a big-endian value. Byte 7 is read in
-            // every case, so a frame shorter than 8 bytes throws.
-            if (baRxMsgData[1] > 9)
+            // Byte 1 is the frame length. A frame of 10 bytes or less carries no value before the
+            // checksum, and 0xFFFF marks that case. Otherwise bytes 8 and 9 form a big-endian
+            // value. Byte 7 is read in every case, so a frame shorter than 8 bytes throws.
+            if (baRxMsgData[1] > 10)
             {
                 ushort uiRetVal = (ushort)((ushort)(baRxMsgData[9] & 0xFF) + (baRxMsgData[8] << 8));
                 return uiRetVal;
@@ -378,8 +379,8 @@ namespace JalraRen.TCP3500_1024G
             bCtrlStatus = baRxMsgData[7];
             bCalibrPointer = (byte) (baRxMsgData[8] & 0xFF);
             // The calibration frame carries the pointer at byte 8 and the value at bytes 9 and 10.
-            // A frame of 9 bytes or less returns 0xFFFF.
-            if (baRxMsgData[1] > 9)
+            // A frame of 11 bytes or less returns 0xFFFF.
+            if (baRxMsgData[1] > 11)
             {
                 uiReturnValue = (ushort)((ushort)(baRxMsgData[10] & 0xFF) + (baRxMsgData[9] << 8));
                 return uiReturnValue;
@@ -391,12 +392,15 @@ namespace JalraRen.TCP3500_1024G
         }
 
         /// <summary>
-        /// The queue never checks for room. The 41st unsent message moves the head onto the tail,
-        /// so the buffer looks empty and all queued messages are skipped. Head and tail are plain
+        /// The queue holds at most TX_MSG_BUF_SIZE - 1 unsent messages; when it is full the new
+        /// message is not queued and false is returned. Head and tail are plain
         /// statics shared by the UI and the write thread.
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            byte bNextHead = (byte)(bTxMessageBufHead + 1);
+            if (bNextHead == TX_MSG_BUF_SIZE) bNextHead = 0;
+            if (bNextHead == bTxMessageBufTail) return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int ii = 0; ii < baTxMessageData.Length; ii++)
             { saTxMessageBuf[bTxMessageBufHead].baTxMessage[ii] = baTxMessageData[ii]; }
@@ -408,11 +412,14 @@ namespace JalraRen.TCP3500_1024G
         }
 
         /// <summary>
-        /// The second port has its own ring with the same wrap at TX_MSG_BUF_SIZE and the same lack
-        /// of an overflow check. Its entries are written without waiting for a reply.
+        /// The second port has its own ring with the same wrap at TX_MSG_BUF_SIZE and the same
+        /// full check. Its entries are written without waiting for a reply.
         /// </summary>
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            byte bNextHead = (byte)(bTxMessageBufHead2ndCOM + 1);
+            if (bNextHead == TX_MSG_BUF_SIZE) bNextHead = 0;
+            if (bNextHead == bTxMessageBufTail2ndCOM) return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int ii = 0; ii < baTxMessageData.Length; ii++)
             { saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage[ii] = baTxMessageData[ii]; }
@@ -427,7 +434,10 @@ namespace JalraRen.TCP3500_1024G
         {
             // Only the main-port queue is dropped. Entries already sent and any reply wait are not
             // affected.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         public static byte[] CreateCompleteTxMessage(byte bReceiverAddr, byte[] bTxdata, byte bReplyRequest)
@@ -467,7 +477,7 @@ namespace JalraRen.TCP3500_1024G
         {
 
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while (bWriteThreadEnable && Thread.CurrentThread == writeThread)
             {
 
 
@@ -485,17 +495,22 @@ namespace JalraRen.TCP3500_1024G
                 // is served from the same gate, so it also waits for that reply.
                 if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The timer is armed and bRxEnable is set before the bytes go out. A fast
                         // reply then finds the wait already open when ReadRxData clears it.
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         { MsgReplyTimeout(TMR_TIMEOUT_EN, 20); bRxEnable = true; }
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);// send data out.
-                        ((Utility)(object)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
-                        { bTxMessageBufTail = 0; }
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);// send data out.
+                        ((Utility)(object)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
+                        }
 
                     }
 
@@ -516,7 +531,7 @@ namespace JalraRen.TCP3500_1024G
         public static void ReadRxData()
         {
             byte bSerData = 0;
-            while (bReadThreadEnable)
+            while (bReadThreadEnable && Thread.CurrentThread == readThread)
             {
                 while (COMport.GetFifoByte(out bSerData))
                 {
@@ -528,7 +543,7 @@ namespace JalraRen.TCP3500_1024G
                         // frame from a different device than the one asked.
                         bRxEnable = false;
                         MsgReplyTimeout(TMR_TIMEOUT_DIS, 500);
-                        // The receive ring is not checked for room either. It is drained by one
+                        // The receive ring is not checked for room. It is drained by one
                         // message per received frame, right after that frame is stored.
                         RxMessageBuf[bRxMessageBufHead] = rxMessage;      // add message to buffer
                         bRxMessageBufHead++;
