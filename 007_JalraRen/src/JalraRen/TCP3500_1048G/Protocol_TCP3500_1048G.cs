@@ -264,7 +264,7 @@ namespace JalraRen.TCP3500_1048G
                         // begins a fresh frame.
                         if (rxbyte == (byte)(RESPONSE_REQUEST))
                         {
-                            eEvtMng = ((byte)RxMessageEvt.eEvtData);
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? ((byte)RxMessageEvt.eEvtCRCByte) : ((byte)RxMessageEvt.eEvtData);
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = (byte)(rxbyte);
                             sRxedMessage.bRxMessageDataByteCount += 1;
@@ -322,6 +322,7 @@ namespace JalraRen.TCP3500_1048G
                 // Any exception during parsing returns the parser to waiting for a start byte. No
                 // partial frame is reported.
                 eEvtMng = ((byte)RxMessageEvt.eEvtStartByte);
+                sRxedMessage.uiCRC = 0x0;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }
@@ -562,12 +563,13 @@ namespace JalraRen.TCP3500_1048G
         }
 
         /// <summary>
-        /// Sends the parser back to waiting for a start byte. It does not clear the running sum or
-        /// the buffered bytes; the next length byte allocates a new buffer.
+        /// Sends the parser back to waiting for a start byte and clears the running sum. It does
+        /// not clear the buffered bytes; the next length byte allocates a new buffer.
         /// </summary>
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = ((byte)RxMessageEvt.eEvtStartByte);
+            sRxedMessage.uiCRC = 0x0;
         }
     }
 }
