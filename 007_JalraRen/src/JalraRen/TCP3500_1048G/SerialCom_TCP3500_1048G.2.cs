@@ -41,6 +41,7 @@ namespace JalraRen.TCP3500_1048G
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_TCP3500_1048G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP3500_1048G.TxMessage[40];
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -243,8 +244,8 @@ namespace JalraRen.TCP3500_1048G
             byte[] baTxMessage = new byte[0];
             // The last byte carries a CRC8 over everything before it, inside the normal frame and
             // its own checksum. With 4 declared argument bytes and a 64-byte packet, the array is
-            // 69 bytes long and the CRC8 goes at index 69.
-            byte[] baTmp = new byte[Protocol_TCP3500_1048G.saChannels[(byte)Protocol_TCP3500_1048G.CHANNEL_ID.ID_BOOTLOADER].bWriteArgsLengthInBytes + baPacketData.Length + 1];
+            // 70 bytes long and the CRC8 goes at index 69.
+            byte[] baTmp = new byte[Protocol_TCP3500_1048G.saChannels[(byte)Protocol_TCP3500_1048G.CHANNEL_ID.ID_BOOTLOADER].bWriteArgsLengthInBytes + baPacketData.Length + 2];
 
             baTmp[0] = Protocol_TCP3500_1048G.saChannels[(byte)Protocol_TCP3500_1048G.CHANNEL_ID.ID_BOOTLOADER].bChannel_code;
             baTmp[1] = (byte)Protocol_TCP3500_1048G.COMMAND.CMD_WRITE;
@@ -402,8 +403,8 @@ namespace JalraRen.TCP3500_1048G
         {
             bCtrlStatus = baRxMsgData[7];
 
-            //If the lenght is != 9 , there is not data value field
-            if (baRxMsgData[1] > 9)
+            //If the lenght is <= 10 , there is not data value field
+            if (baRxMsgData[1] > 10)
             {
                 // Byte 1 is the frame length. A length of 9 means header and status only, and
                 // 0xFFFF is returned as the no-value marker, so a real reading of 0xFFFF cannot be
@@ -465,8 +466,8 @@ namespace JalraRen.TCP3500_1048G
             bCtrlStatus = baRxMsgData[7];
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xFF);
 
-            //If the lenght is != 9 , there is not data value field
-            if (baRxMsgData[1] > 9)
+            //If the lenght is <= 11 , there is not data value field
+            if (baRxMsgData[1] > 11)
             {
                 uiValue = (ushort)((baRxMsgData[10] & 0xFF) + (baRxMsgData[9] << 8));
                 return uiValue;
@@ -477,12 +478,15 @@ namespace JalraRen.TCP3500_1048G
         #endregion
 
         /// <summary>
-        /// Queues a copy of the frame; the caller's array can be reused. There is no full check, so
-        /// 40 frames not yet sent would make the head catch the tail and the queue would look
-        /// empty.
+        /// Queues a copy of the frame; the caller's array can be reused. A full queue refuses the
+        /// frame.
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
+            {
+                return false;
+            }
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -503,6 +507,10 @@ namespace JalraRen.TCP3500_1048G
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
+            {
+                return false;
+            }
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -530,7 +538,10 @@ namespace JalraRen.TCP3500_1048G
         {
             // Drops every frame that has not been sent by moving the tail to the head; the second
             // COM queue is left alone.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         /// <summary>
@@ -579,7 +590,7 @@ namespace JalraRen.TCP3500_1048G
         {
             bRxEnable = false;
 
-            while (bWriteThreadEnable == true)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A timeout only clears the wait state if a reply was actually being awaited; the
                 // flag set by the timer tick is consumed here.
@@ -592,9 +603,10 @@ namespace JalraRen.TCP3500_1048G
                 if ((bRxEnable == false) && (!tmrMsgReplyTimeOut.IsEnabled))
                 {
                         //Send messages over first COM
-                        if (bTxMessageBufHead != bTxMessageBufTail)
+                        byte bSentTail = bTxMessageBufTail;
+                        if (bTxMessageBufHead != bSentTail)
                         {
-                            if (saTxMessageBuf[bTxMessageBufTail].bWaitReply == true)
+                            if (saTxMessageBuf[bSentTail].bWaitReply == true)
                             {
                                 // 20 ms with the 10 ms timer interval gives 20 / 10 = 2, so the
                                 // wait ends on the third tick, roughly 30 ms after sending.
@@ -605,13 +617,15 @@ namespace JalraRen.TCP3500_1048G
                                 bRxEnable = true;
                             }
 
-                            COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                            (DeviceManager.DevList[0] as Utility).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F),saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                            bTxMessageBufTail++;
-
-                            if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                            COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                            (DeviceManager.DevList[0] as Utility).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F),saTxMessageBuf[bSentTail].baTxMessage);
+                            // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                            lock (oTxTailLock)
                             {
-                                bTxMessageBufTail = 0;
+                                if (bTxMessageBufTail == bSentTail)
+                                {
+                                    bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                                }
                             }
                         }
                         //Send messages over second COM
@@ -642,7 +656,7 @@ namespace JalraRen.TCP3500_1048G
         {
             byte bRxByte = 0;
 
-            while (bReadThreadEnable == true)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while(COMport.GetFifoByte(out bRxByte))
                 {
