@@ -50,6 +50,7 @@ namespace JalraRen.TCP3500_1048G
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
 
         public static Protocol_TCP3500_1048G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP3500_1048G.TxMessage[TX_MSG_BUF_SIZE];
@@ -231,7 +232,8 @@ namespace JalraRen.TCP3500_1048G
 
                 test[4] = (byte)Protocol_TCP3500_1048G.CRC8(test, test.Length - 1);
 
-                // Enqueues the same frame on every pass for as long as the flag stays set.
+                // Enqueues the same frame on every pass for as long as the flag stays set; a full
+                // queue drops it.
                 while (_bsendRepeatedly)
                 {
                     SendMessage2ndCOM(test, NO_REPLY);
@@ -443,9 +445,9 @@ namespace JalraRen.TCP3500_1048G
         {
             bCtrlStatus = baRxMsgData[7];
 
-            // A value is read only when byte 1 is above 9; otherwise 0xFFFF is returned. Bytes
-            // 0x01, 0xF4 at [8],[9] give 500.
-            if (baRxMsgData[1] > 9)
+            // A value is read only when byte 1 is above 10 (the value comes before the checksum);
+            // otherwise 0xFFFF is returned. Bytes 0x01, 0xF4 at [8],[9] give 500.
+            if (baRxMsgData[1] > 10)
                 return (UInt16)((baRxMsgData[8] << 8) + (UInt16)(baRxMsgData[9] & 0x00FF));
             else
                 return 0xFFFF;
@@ -511,10 +513,10 @@ namespace JalraRen.TCP3500_1048G
             bCtrlStatus = baRxMsgData[7];
 
             // The calibration pointer is in byte 8, and the value is in bytes 9–10 big-endian,
-            // read only when byte 1 is above 9.
+            // read only when byte 1 is above 11.
             bCalibrPointer = (byte)(baRxMsgData[8] & 0x00FF);
 
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
                 return (UInt16)((baRxMsgData[9] << 8) + (UInt16)(baRxMsgData[10] & 0x00FF));
             else
                 return 0xFFFF;
@@ -524,7 +526,9 @@ namespace JalraRen.TCP3500_1048G
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
             // The message is copied into the slot at the head, and the head wraps at
-            // TX_MSG_BUF_SIZE. The queue is empty when head equals tail.
+            // TX_MSG_BUF_SIZE. The queue is empty when head equals tail; a full queue refuses the message.
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -542,7 +546,9 @@ namespace JalraRen.TCP3500_1048G
         {
 
             // This is the same ring-buffer rule for the second port, which is drained by
-            // SendTxData without any reply wait of its own.
+            // SendTxData without any reply wait of its own. A full queue refuses the message.
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -560,7 +566,10 @@ namespace JalraRen.TCP3500_1048G
         {
             // This discards every queued message not yet written, and a wait already in progress
             // is unaffected.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
         //________________________________________________________________________
         public static byte[] CreateCompleteTxMessage(byte bReceiverAddr, byte[] bTxdata, byte bReplyRequest)
@@ -599,7 +608,7 @@ namespace JalraRen.TCP3500_1048G
         {
             bRxEnable = false;
 
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A timed-out wait is dropped here, so the next queued message can go out without
                 // a reply.
@@ -615,25 +624,29 @@ namespace JalraRen.TCP3500_1048G
                 if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled)
                 {
                     //Send Mesage
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The reply timer is started and bRxEnable set before the write. A reply
                         // decoded by the read thread right after the write then clears them,
                         // instead of being overwritten and left waiting for the timeout.
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN , 20);
                             bRxEnable = true;
                         }
 
                         // Logged with the receiver address byte masked to its low 7 bits.
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
 
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
 
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
-                            bTxMessageBufTail = 0;
+                        // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                        }
                     }
 
                     //Second OutPort
@@ -664,9 +677,9 @@ namespace JalraRen.TCP3500_1048G
             // the flag must be set before the thread starts or it exits immediately.
             while (_bsendRepeatedly)
             {
-                clockCount = clock - DateTime.Now;
+                clockCount = DateTime.Now - clock;
                 // 50000 ticks of 100 ns each equal 5 ms.
-                if (clockCount.Ticks <= 50000)
+                if (clockCount.Ticks >= 50000)
                 {
                     clock = DateTime.Now;
                     Timer_Tick(null, null);
@@ -697,7 +710,7 @@ namespace JalraRen.TCP3500_1048G
         {
             byte b = 0;
 
-            while(bReadThreadEnable)
+            while((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while(COMport.GetFifoByte(out b))
                 {
