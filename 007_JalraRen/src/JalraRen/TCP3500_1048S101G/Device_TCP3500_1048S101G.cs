@@ -289,15 +289,15 @@ namespace JalraRen.TCP3500_1048S101G
         #endregion
         #region Constructor      
         /// <summary>
-        /// With this constructor ucDeviceTCP stays null, so members that use it (SelectTab,
-        /// ReadAllData, SearchBus, upload logging) need the other constructor.
+        /// Keeps the control it is given (a new one when null) as both ucDevice and ucDeviceTCP.
         /// </summary>
         public Device_TCP3500_1048S101G(ucDevice_TCP3500_1048S101G ucDev, Byte bDeviceAddress)                               //object construction
         {          
             bDevAddr = bDeviceAddress;
 
             DeviceInitialize();
-            this.ucDevice = new ucDevice_TCP3500_1048S101G();   // preset the overlapping member ucDevice of ucDevice_Template        
+            ucDeviceTCP = ucDev ?? new ucDevice_TCP3500_1048S101G();
+            this.ucDevice = ucDeviceTCP;   // preset the overlapping member ucDevice of ucDevice_Template        
         }
         // Constructor for ucDevice_TCP3500_1048S101G
         public Device_TCP3500_1048S101G(string sDeviceName, Byte bDevId, Byte bDeviceAddress)                //object construction
@@ -1227,17 +1227,19 @@ namespace JalraRen.TCP3500_1048S101G
                     uiVoltage = 1024;//24.0V
                 }
                 SerialCom_TCP3500_1048S101G.TxMsg_SetOutputVoltage(uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, false);
+                ulRun = 0;
 
             } while (ulRun == 1);
         }
 
         /// <summary>
-        /// Ring buffer of DEV_RX_BUF_SIZE (20) slots with no full check. At most 19 events can wait
-        /// unexecuted; a 20th makes head equal tail, and ExecuteRxedMessages then reads the buffer
-        /// as empty. baData is stored as the reference passed in.
+        /// Ring buffer of DEV_RX_BUF_SIZE (20) slots. At most 19 events can wait unexecuted; a
+        /// 20th is dropped. baData is stored as the reference passed in.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+             if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                 return;
              saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
              saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
              saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1437,13 +1439,13 @@ namespace JalraRen.TCP3500_1048S101G
                 }
                 else // waiting for remaining replies
                 {
-                    // If replies are still expected, bSearchEnabled stays true after the timer
-                    // stops. Later revision replies are then still listed as found devices, and
-                    // SearchBus does nothing.
-                    if (SerialCom_TCP3500_1048S101G.NoMoreMessagesExpected())
+                    // While replies are still expected the timer keeps ticking and the search
+                    // ends on a later tick.
+                    if (SerialCom_TCP3500_1048S101G.NoMoreMessagesExpected() == false)
                     {
-                        bSearchEnabled = false;
+                        return;
                     }
+                    bSearchEnabled = false;
 
                     tmrSearch.IsEnabled = false;  //stop timer if search is finished
                     ucDeviceTCP.UpdateStatusLog("", 1);
@@ -1535,8 +1537,8 @@ namespace JalraRen.TCP3500_1048S101G
             
         }
         /// <summary>
-        /// Communication stops before the loader is told to break. The broadcast flag is reset, so
-        /// later bootloader replies go to the single-device Bootloader.
+        /// Communication stops before the loader is told to break. The broadcast flag is reset only
+        /// when a single-device Bootloader exists, so the next Upload never selects a missing one.
         /// </summary>
         public void BreakUpload() /* operation during Break Upload  */
         {          
@@ -1550,7 +1552,8 @@ namespace JalraRen.TCP3500_1048S101G
                 StopCommunication();
                 BootloaderBroadcast.BreakUpload();
             }
-            bBroadCastEnabled = false;            
+            if (Bootloader != null)
+                bBroadCastEnabled = false;            
         }
 
         /// <summary>
