@@ -343,6 +343,8 @@ namespace JalraRen.TCP3500_1048S101G
             else if (bEnable == false && bSerialComEnabled == true) // Stop communication
             {
                 bSerialComEnabled = false;
+                bReadThreadEnable = false;
+                bWriteThreadEnable = false;
                 tmrMsgReplyTimeOut.IsEnabled = false;
                 tmrMsgReplyTimeOut.Stop();
             }
@@ -605,7 +607,9 @@ namespace JalraRen.TCP3500_1048S101G
         {
             {
                 // The frame is copied, so the caller may reuse its array. Head equal to tail means
-                // the queue is empty.
+                // the queue is empty; a full queue refuses the frame.
+                if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                    return false;
                 saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 
                 for (int i = 0; i < baTxMessageData.Length; i++)
@@ -622,6 +626,8 @@ namespace JalraRen.TCP3500_1048S101G
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
             {
+                if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                    return false;
                 saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
                 for (int i = 0; i < baTxMessageData.Length; i++)
@@ -640,8 +646,13 @@ namespace JalraRen.TCP3500_1048S101G
         {
             // Drops every queued frame not yet written to the main port; the second port's queue
             // is untouched.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
+
+        private static readonly object oTxTailLock = new object();
 
         #endregion
 
@@ -703,7 +714,7 @@ namespace JalraRen.TCP3500_1048S101G
 
         public static void SendTxData()                                     // Exclusive access to serial port!
         {
-            while (bWriteThreadEnable)
+            while (bWriteThreadEnable && Thread.CurrentThread == writeThread)
             {
                 // A reply timeout releases the wait so the queue can move on; the unanswered frame
                 // is not resent.
@@ -717,23 +728,27 @@ namespace JalraRen.TCP3500_1048S101G
                 // so at most one request is ever waiting for an answer.
                 if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The timer is armed and the wait flag set before the write, so a fast
                         // reply cannot arrive before the wait is recorded. 20 ms over the 10 ms
                         // tick gives 2, and the timeout fires on the third tick, about 30 ms.
-                        if(saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if(saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 20);
                             bRxEnable = true;
                         }
                         
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)(DeviceManager.DevList[0])).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);       // 2 is to point lower multiple message offset
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)(DeviceManager.DevList[0])).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);       // 2 is to point lower multiple message offset
+                        // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
                     }
                     // Frames for the second port never wait for a reply and go out in the same
@@ -760,7 +775,7 @@ namespace JalraRen.TCP3500_1048S101G
             byte bBLSearch = 0;
             
 
-            while (bReadThreadEnable)
+            while (bReadThreadEnable && Thread.CurrentThread == readThread)
             {
                 Protocol_TCP3500_1048S101G.RxMessage sRxMessage;
                 // Each FIFO read yields two candidate bytes; the bootloader candidate is tried
