@@ -416,12 +416,15 @@ namespace JalraRen.TCP3500_1048S101G
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
             //Calibration tab
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500_1048S101G(this);
             // The calibration control takes the second column and row of the calibration grid,
             // beside the fixed table.
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
         }
 
         public void UpdateDebugStatusWords(byte[] baStatus)
@@ -501,8 +504,15 @@ namespace JalraRen.TCP3500_1048S101G
             if (result == true)
             {
                 // Creates file sice it doesn't exist
-                System.IO.FileStream fstTemp = System.IO.File.Create(dlg.FileName);
-                fstTemp.Close();
+                try
+                {
+                    System.IO.File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!System.IO.File.Exists(dlg.FileName))
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1065,7 +1075,15 @@ namespace JalraRen.TCP3500_1048S101G
                     Nullable<bool> dialogResult = newWin.ShowDialog();
                     if (dialogResult == true)
                     {
-                        device.UpdateEepromData(Convert.ToByte(newWin.tbDec.Text), (byte)iSelectedIdx);
+                        // Text that is not 0 to 255 shows a warning.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(newWin.tbDec.Text), (byte)iSelectedIdx);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -1084,8 +1102,15 @@ namespace JalraRen.TCP3500_1048S101G
             if (result == true)
             {
                 // Creates file sice it doesn't exist
-                System.IO.FileStream fstTemp = System.IO.File.Create(dlg.FileName);
-                fstTemp.Close();
+                try
+                {
+                    System.IO.File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (!System.IO.File.Exists(dlg.FileName))
                 {
@@ -1148,18 +1173,22 @@ namespace JalraRen.TCP3500_1048S101G
         {
             try
             {
-                // Writing stops at the first value that fails to parse. Constants with lower
-                // indices have already been sent at that point.
+                // Every value is checked before any constant is sent.
                 for (int idx = 0; idx < saCalibrationVals.Length; idx++)
                 {
-                    // The array index is the constant index on the device, so saCalibrationVals
-                    // order must match it.
-                    device.WriteCalibrationConst((ushort)idx, Convert.ToUInt16(saCalibrationVals[idx].tbValue.Text));
+                    Convert.ToUInt16(saCalibrationVals[idx].tbValue.Text);
                 }
             }
             catch
             {
                 MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            for (int idx = 0; idx < saCalibrationVals.Length; idx++)
+            {
+                // The array index is the constant index on the device, so saCalibrationVals
+                // order must match it.
+                device.WriteCalibrationConst((ushort)idx, Convert.ToUInt16(saCalibrationVals[idx].tbValue.Text));
             }
         }
 
