@@ -1167,16 +1167,17 @@ namespace JalraRen.TCP3500_1048S368G
                 else
                     uiVoltage = 1024;
                 SerialCom_TCP3500_1048S368G.TxMsg_SetOutputVoltage(uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, false);
-            } while (i == 1);
+            } while (--i > 0);
         }
 
         /// <summary>
         /// Ring buffer producer. Head equal to tail means empty, so at most 19 events can wait
-        /// between two drains. There is no full check, so a twentieth event makes head equal to
-        /// tail and the queue reads as empty.
+        /// between two drains; a twentieth event is dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1361,15 +1362,17 @@ namespace JalraRen.TCP3500_1048S368G
                 }
                 else
                 {
-                    // The timer stops either way. bSearchEnabled stays set while replies are still
-                    // expected, so later firmware replies are still added to the device list.
+                    // The timer keeps ticking while replies are still expected, so late firmware
+                    // replies are still added to the device list before the search ends.
                     if (SerialCom_TCP3500_1048S368G.NoMoreMessagesExpected())                // wait for possibilities the thread is still working
+                    {
                         bSearchEnabled = false;
-                    tmrSearch.IsEnabled = false;
+                        tmrSearch.IsEnabled = false;
 
-                    ucDeviceTCP.UpdateStatusLog("", 1);
-                    ucDeviceTCP.UpdateStatusLog("Search Results :" + this.DevReadBackData.DevicesConnectedList.Count, 1);
-                    ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                        ucDeviceTCP.UpdateStatusLog("", 1);
+                        ucDeviceTCP.UpdateStatusLog("Search Results :" + this.DevReadBackData.DevicesConnectedList.Count, 1);
+                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                    }
 
                 }
             }
@@ -1455,8 +1458,8 @@ namespace JalraRen.TCP3500_1048S368G
         }
 
         /// <summary>
-        /// Communication stops before the bootloader is told to break. Clearing the flag sends
-        /// later bootloader replies to the single-device bootloader.
+        /// Communication stops before the bootloader is told to break. The flag is cleared only
+        /// when a single-device bootloader exists, so the next Upload never selects a missing one.
         /// </summary>
         public void BreakUpload()
         {
@@ -1471,7 +1474,8 @@ namespace JalraRen.TCP3500_1048S368G
                 BootloaderBroadcast.BreakUpload();
             }
 
-            bBroadCastEnabled = false;
+            if (Bootloader != null)
+                bBroadCastEnabled = false;
         }
 
         /// <summary>
