@@ -315,11 +315,14 @@ namespace JalraRen.TCP3500_1048S368G
 
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500_1048S368G(this);
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
 
             gTabCalibration.Children.Add(calib);
+            }
         }
 
         public void UpdateDebugStatusWords(byte[] baStatus)
@@ -348,8 +351,8 @@ namespace JalraRen.TCP3500_1048S368G
                 device.SetAddress(Convert.ToUInt16(tbtabInfoNewAddr.Text));
                 tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
                 // After a successful set, the upload list is replaced by the new address alone.
-                lbTabUploadAddresses.Items.Clear();
-                lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+                device.ClearDeviceToUploadList();
+                device.AddDeviceToUploadList(Convert.ToByte(tbtabInfoAddr.Text));
             }
             catch
             {
@@ -392,8 +395,15 @@ namespace JalraRen.TCP3500_1048S368G
             {
                 // Creating the file here (which empties any existing file of that name) lets the
                 // File.Exists check in Enable Log pass.
-                FileStream file = File.Create(sfd.FileName);
-                file.Close();
+                try
+                {
+                    File.Create(sfd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (File.Exists(sfd.FileName) == false)
                 {
@@ -958,8 +968,16 @@ namespace JalraRen.TCP3500_1048S368G
                     Nullable<bool> result = win.ShowDialog();
                     if (result == true)
                     {
-                        // The edited decimal value is stored as one byte at the row index.
-                        device.UpdateEepromData(Convert.ToByte(win.tbDec.Text), (byte)i);
+                        // The edited decimal value is stored as one byte at the row index; other
+                        // text shows a warning.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(win.tbDec.Text), (byte)i);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
 
@@ -978,8 +996,15 @@ namespace JalraRen.TCP3500_1048S368G
             {
                 // The file is created first (emptying any existing file) so that the export writes
                 // into an existing path.
-                FileStream file = File.Create(sfd.FileName);
-                file.Close();
+                try
+                {
+                    File.Create(sfd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (File.Exists(sfd.FileName) == false)
                 {
@@ -1049,10 +1074,21 @@ namespace JalraRen.TCP3500_1048S368G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                // Every box is checked before any constant is written.
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
-                // Write All converts each text box in order. The first value that is not a ushort
-                // throws out of the loop, and any constants before it have already been written.
                 device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
             }
         }
