@@ -39,6 +39,7 @@ namespace JalraRen.TCP3500_1048S545G
         static public byte bRxMessageBufHead = 0;
         static public byte bTxMessageBufTail = 0;
         static public byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         static public Protocol_TCP3500_1048S545G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP3500_1048S545G.TxMessage[40];
         static public byte bTxMessageBufTail2ndCOM = 0;
@@ -333,9 +334,11 @@ namespace JalraRen.TCP3500_1048S545G
             }
             else if (!bEnable && bSerialComEnabled)
             {
-                // Disabling clears the flag and stops the timer. The thread enable flags are left
-                // as they are.
+                // Disabling clears the flag, stops the timer and clears the thread enable flags so
+                // the read and send threads end.
                 bSerialComEnabled = false;
+                bReadThreadEnable = false;
+                bWriteThreadEnable = false;
                 tmrMsgReplyTimeOut.IsEnabled = false;
                 tmrMsgReplyTimeOut.Stop();
                 return (true);
@@ -577,9 +580,10 @@ namespace JalraRen.TCP3500_1048S545G
         //**** Transmitter functions
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
-            // The queue is a ring of TX_MSG_BUF_SIZE entries with no full check. With 40 unsent
-            // messages the head reaches the tail and the queue reads as empty, so at most 39 may
-            // be pending.
+            // The queue is a ring of TX_MSG_BUF_SIZE entries; a full queue (39 pending) refuses
+            // the message.
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return (false);
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -595,6 +599,8 @@ namespace JalraRen.TCP3500_1048S545G
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return (false);
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -612,7 +618,10 @@ namespace JalraRen.TCP3500_1048S545G
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         public static byte[] CreateCompleteTxMessage(sCommand sCmd, byte[] bTxdata)
@@ -679,7 +688,7 @@ namespace JalraRen.TCP3500_1048S545G
 
         public static void SendTxData()
         {
-            while (bWriteThreadEnable)
+            while (bWriteThreadEnable && Thread.CurrentThread == writeThread)
             {
                 // A timed-out reply releases the link here, before the gate below, so the next
                 // queued message can go out in this same pass.
@@ -693,12 +702,13 @@ namespace JalraRen.TCP3500_1048S545G
                 // either queue while a reply is expected or the timeout timer runs.
                 if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled)
                 {                    
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The timer is armed and bRxEnable set before the write. If they were set
                         // after it, a fast reply could be cleared by the read thread first and
                         // then overwritten, leaving the link waiting for the timeout.
-                        if(saTxMessageBuf[bTxMessageBufTail].bWaitReply) 
+                        if(saTxMessageBuf[bSentTail].bWaitReply) 
                         { 
                             // With the 10 ms tick this is 2 ticks, expiring on the third, roughly
                             // 30 ms.
@@ -708,10 +718,15 @@ namespace JalraRen.TCP3500_1048S545G
                       
                         // Index 0 of DevList holds the message log. Byte 2 is the first payload
                         // byte, and its low seven bits are logged as the address.
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE) { bTxMessageBufTail = 0; }
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
+                        }
                     }
                     // The second port never waits for a reply and is served only while the primary
                     // link is idle.
@@ -738,7 +753,7 @@ namespace JalraRen.TCP3500_1048S545G
 
             // The port is polled every millisecond. After a complete frame the inner loop breaks,
             // and further words wait for the next pass.
-            while (bReadThreadEnable)
+            while (bReadThreadEnable && Thread.CurrentThread == readThread)
             {
                 // Each FIFO word yields two bytes, which are fed to the frame parser one at a
                 // time, bAddress first.
