@@ -73,7 +73,7 @@ namespace JalraRen.TCP3500_24S590
         public bool bEnable2ndCOM;
         public bool bCalibrationModeEnabled;
         public const bool SAVE_VOUT_TO_EEPROM = true;
-        public const bool NOT_SAVE_VOUT_TO_EEPROM = true;
+        public const bool NOT_SAVE_VOUT_TO_EEPROM = false;
         public ushort uiExtendedCANMsgEnabled;
         public ushort uiCANBusSpeedSelection;
         public ushort uiEuUsNetwork;
@@ -911,13 +911,14 @@ namespace JalraRen.TCP3500_24S590
                 }
                 else
                 {
-                    // The timer stops either way, but the flags clear only when no messages are
-                    // pending. SearchBus will not start again while bSearchEnabled stays true.
-                    if (SerialComMessages_TCP3500_24S590.NoMoreMessagesExpected() == true)
+                    // The timer keeps ticking while messages are pending. Once none are pending,
+                    // the flags clear and the timer stops.
+                    if (SerialComMessages_TCP3500_24S590.NoMoreMessagesExpected() == false)
                     {
-                        bSearchEnabled = false;
-                        DevReadBackData.SearchConnectedDevices = false;
+                        return;
                     }
+                    bSearchEnabled = false;
+                    DevReadBackData.SearchConnectedDevices = false;
                     tmrSearch.IsEnabled = false;
                     ucDeviceTLP.UpdateStatusLog("");
                     ucDeviceTLP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString());
