@@ -141,8 +141,11 @@ namespace JalraRen.TCP3500_24S590
                     // read sequence
                     sRead += swCsvFileRead.ReadLine();
                     // calculate number of occurances of ";"
-                    lastigen += (ushort)sRead.Count(f => f == ';');
-                } while (lastigen < saFileEepromLineValues.Length - 1);    // read until number of occurances is equal with expected
+                    lastigen = (ushort)sRead.Count(f => f == ';');
+                } while (lastigen < saFileEepromLineValues.Length - 1 && !swCsvFileRead.EndOfStream);    // read until number of occurances is equal with expected
+                // an incomplete record at the end of the file ends reading
+                if (lastigen < saFileEepromLineValues.Length - 1)
+                    break;
                 // get address
                 saAddress[x] = sRead.Substring(0, sRead.IndexOf(";"));
                 // get value
