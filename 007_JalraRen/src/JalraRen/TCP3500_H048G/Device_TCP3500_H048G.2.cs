@@ -22,7 +22,7 @@ namespace JalraRen.TCP3500_H048G
         public const ushort DEV_EEPROM_PAGE_LENGTH_IN_BYTES = 32;
 
         public static Protocol_TCP3500_H048G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_H048G.RxMessage[DEV_TX_BUF_SIZE];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         private const bool SAVE_VOUT_TO_EEPROM = true;
         private const bool NO_SAVE_VOUT_TO_EEPROM = false;
@@ -286,7 +286,8 @@ namespace JalraRen.TCP3500_H048G
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_TCP3500_H048G();
+            ucDevice = ucDev ?? new ucDevice_TCP3500_H048G();
+            ucDeviceTCP = (ucDevice_TCP3500_H048G)ucDevice;
         }
 
         public Device_TCP3500_H048G(string sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -1064,17 +1065,17 @@ namespace JalraRen.TCP3500_H048G
             UInt32 uiEnd=1;
             do 
             {
-                // Alternates between 1024 and 200 with no exit condition, blocking the calling
-                // thread.
+                // Sends once, alternating between 1024 and 200.
                 if (uiVoltage == 1024) uiVoltage = 200; else uiVoltage = 1024;
                 SerialCom_TCP3500_H048G.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, false);
-            } while (uiEnd == 1);
+            } while (--uiEnd > 0);
         }
 
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // A full buffer is not detected; the twenty-first unhandled event overwrites the
-            // oldest.
+            // A new event is dropped when the ring is full.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1472,15 +1473,15 @@ namespace JalraRen.TCP3500_H048G
                 }
                 else
                 {
-                    // The search stays marked as running if messages are still expected, but the
-                    // timer stops anyway, so SearchBus will not start again until bSearchEnabled
-                    // is cleared.
+                    // The timer keeps ticking while messages are still expected.
                     if (SerialCom_TCP3500_H048G.NoMoreMessagesExpected())
+                    {
                         bSearchEnabled = false;
-                    tmrSearch.IsEnabled = false;
-                    ucDeviceTCP.UpdateStatusLog("", 1);   
-                    ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count, 1);                    
-                    ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);  
+                        tmrSearch.IsEnabled = false;
+                        ucDeviceTCP.UpdateStatusLog("", 1);   
+                        ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count, 1);                    
+                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);  
+                    }
                 }
             }
         }
