@@ -404,6 +404,10 @@ namespace JalraRen.TCP3500_H048G
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;
+                            if (sRxedMessage.bRxMessageDataByteCount == sRxedMessage.bLength - 1)
+                            {
+                                eEvtMng = (byte)RxMessageEvt.eEvtCRCByte;
+                            }
                         }
                         else
                         {
@@ -458,17 +462,19 @@ namespace JalraRen.TCP3500_H048G
                 // Any exception, such as an index running past the buffer, abandons the frame in
                 // progress.
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }
         }
         /// <summary>
-        /// This forces the parser back to waiting for a start byte. Any partial frame is thrown
-        /// away on the next 0xFF.
+        /// This forces the parser back to waiting for a start byte and clears the running sum. Any
+        /// partial frame is thrown away on the next 0xFF.
         /// </summary>
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0;
         }
         static public int CRC8(byte[] data, int datalength)
         {
