@@ -43,6 +43,7 @@ namespace JalraRen.TCP3500_H048G
         public static Byte bRxMessageBufHead = 0;
         public static Byte bTxMessageBufTail = 0;
         public static Byte bTxMessageBufHead = 0;
+        private static readonly object oTxBufLock = new object();
 
         public static Protocol_TCP3500_H048G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP3500_H048G.TxMessage[TX_MSG_BUF_SIZE];
         public static Byte bTxMessageBufTail2ndCOM = 0;
@@ -412,9 +413,9 @@ namespace JalraRen.TCP3500_H048G
             // first.
             bCtrlStatus = baRxMsgData[7];
 
-            // Byte 1 is the frame length. Frames of 9 bytes or fewer carry no value and return
-            // 0xFFFF, so 0xFFFF cannot be told apart from a real reading.
-            if (baRxMsgData[1] > 9)
+            // Byte 1 is the frame length. Frames of 10 bytes or fewer carry no value before the
+            // checksum and return 0xFFFF, so 0xFFFF cannot be told apart from a real reading.
+            if (baRxMsgData[1] > 10)
             {
                 UInt16 uiVotage = (UInt16)((((UInt16)(baRxMsgData[9] & 0xFF)) + (baRxMsgData[8] << 8)));
                 return uiVotage;
@@ -481,7 +482,7 @@ namespace JalraRen.TCP3500_H048G
             bCalibrPointer = (Byte)(baRxMsgData[8] & 0xFF);
             // The pointer is at byte 8 and the value is high byte first at bytes 9 and 10. A short
             // frame returns 0xFFFF.
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
             {
                 uiData = (UInt16)(((UInt16)(baRxMsgData[10] & 0xFF)) + (baRxMsgData[9] << 8));
                 return uiData;
@@ -498,12 +499,14 @@ namespace JalraRen.TCP3500_H048G
 
 #region Create Protocol Messages
         /// <summary>
-        /// Queues a copy of the frame for SendTxData. There is no full-queue check, so more than 40
-        /// unsent frames overwrite unsent ones and make head equal tail, which reads as empty. Head
-        /// and tail are plain static bytes shared with the writer thread.
+        /// Queues a copy of the frame for SendTxData. When 39 frames are unsent the queue is full
+        /// and the new frame is refused with false. Head and tail are plain static bytes shared
+        /// with the writer thread.
         /// </summary>
         public static bool SendMessage(Byte[] baTxMessageData, Boolean bWaitReply)
         {
+            if ((Byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new Byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -521,6 +524,8 @@ namespace JalraRen.TCP3500_H048G
 
         public static bool SendMessage2ndCOM(Byte[] baTxMessageData, Boolean bWaitReply)
         {
+            if ((Byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new Byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -542,7 +547,10 @@ namespace JalraRen.TCP3500_H048G
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxBufLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
 
@@ -592,7 +600,7 @@ namespace JalraRen.TCP3500_H048G
             // Starts with no reply pending, so the first queued frame can go out at once.
             bRxEnable = false;
 
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
 
                 // A reply wait ends in one of two ways: a decoded frame clears bRxEnable in
@@ -609,26 +617,33 @@ namespace JalraRen.TCP3500_H048G
                 // finished.
                 if ((bRxEnable == false) && (tmrMsgReplyTimeOut.IsEnabled == false))
                 {
-                    if ((bTxMessageBufHead != bTxMessageBufTail))
+                    Byte bSentTail = bTxMessageBufTail;
+                    if ((bTxMessageBufHead != bSentTail))
                     {
                         // The timer starts before the write so a fast reply cannot arrive before
                         // the wait begins. With a 10 ms interval, 20 ms gives 20 / 10 = 2, and the
                         // tick flags a timeout on its third tick.
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply == true)
+                        if (saTxMessageBuf[bSentTail].bWaitReply == true)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 20);
                             bRxEnable = true;
                         }
 
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
 
                         // Add Msg to Raw Message Window
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (Byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (Byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
 
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        lock (oTxBufLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail++;
+                                if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                                {
+                                    bTxMessageBufTail = 0;
+                                }
+                            }
                         }
 
                     }
@@ -664,7 +679,7 @@ namespace JalraRen.TCP3500_H048G
             //The while-block that polls the received bytes of the FIFO.
             Byte byEv = 0;
 
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out byEv))         // Is rxd data in the FIFO?
                 {
