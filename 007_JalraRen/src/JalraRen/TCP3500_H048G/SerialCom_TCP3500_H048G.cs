@@ -40,6 +40,7 @@ namespace JalraRen.TCP3500_H048G
 		public static byte bRxMessageBufHead = 0;
 		public static byte bTxMessageBufTail = 0;
 		public static byte bTxMessageBufHead = 0;
+		private static readonly object oTxBufLock = new object();
 		public static Protocol_TCP3500_H048G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP3500_H048G.TxMessage[40];
 		public static byte bTxMessageBufTail2ndCOM = 0;
 		public static byte bTxMessageBufHead2ndCOM = 0;
@@ -329,13 +330,13 @@ namespace JalraRen.TCP3500_H048G
 			return true;
 		}
 		/// <summary>
-		/// Byte 1 is the frame length. Above 9, a value is present in bytes 8–9, high byte first:
+		/// Byte 1 is the frame length. Above 10, a value is present in bytes 8–9, high byte first:
 		/// 0x01, 0x2C gives 300. Otherwise 0xFFFF means no value.
 		/// </summary>
 		public static ushort RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
 		{
 			bCtrlStatus = baRxMsgData[7];
-			if (baRxMsgData[1] > 9)
+			if (baRxMsgData[1] > 10)
 			{
 				return (ushort)((baRxMsgData[9] & 0xFF) + (baRxMsgData[8] << 8));
 			}
@@ -382,9 +383,9 @@ namespace JalraRen.TCP3500_H048G
 			bCalibrPointer = 0;
 			bCtrlStatus = baRxMsgData[7];
 			// The pointer at offset 8 is read whatever the length. The value needs a length above
-			// 9, else 0xFFFF.
+			// 11, else 0xFFFF.
 			bCalibrPointer = (byte)(baRxMsgData[8] & 0xFF);
-			if (baRxMsgData[1] > 9)
+			if (baRxMsgData[1] > 11)
 			{
 				return (ushort)((baRxMsgData[10] & 0xFF) + (baRxMsgData[9] << 8));
 			}
@@ -396,6 +397,10 @@ namespace JalraRen.TCP3500_H048G
 		/// </summary>
 		public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
 		{
+			if ((bTxMessageBufHead + 1) % 40 == bTxMessageBufTail)
+			{
+				return false;
+			}
 			saTxMessageBuf[(int)bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 			for (int i = 0; i < baTxMessageData.Length; i++)
 			{
@@ -411,6 +416,10 @@ namespace JalraRen.TCP3500_H048G
 		}
 		public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
 		{
+			if ((bTxMessageBufHead2ndCOM + 1) % 40 == bTxMessageBufTail2ndCOM)
+			{
+				return false;
+			}
 			saTxMessageBuf2ndCOM[(int)bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 			for (int i = 0; i < baTxMessageData.Length; i++)
 			{
@@ -429,7 +438,10 @@ namespace JalraRen.TCP3500_H048G
 		/// </summary>
 		public static void ResetTxBuffer()
 		{
-			bTxMessageBufTail = bTxMessageBufHead;
+			lock (oTxBufLock)
+			{
+				bTxMessageBufTail = bTxMessageBufHead;
+			}
 		}
 		/// <summary>
 		/// Frame layout: 0xFF, total length, receiver, sender, reply request, 1, payload, checksum.
@@ -466,7 +478,7 @@ namespace JalraRen.TCP3500_H048G
 		public static void SendTxData()
 		{
 			bRxEnable = false;
-			while (bWriteThreadEnable)
+			while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
 			{
 				// A timeout clears the pending reply so the queue moves on without one. Without
 				// this, one lost reply would stall every later message.
@@ -477,9 +489,10 @@ namespace JalraRen.TCP3500_H048G
 				}
 				if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled)
 				{
-					if (bTxMessageBufHead != bTxMessageBufTail)
+					byte bSentTail = bTxMessageBufTail;
+					if (bTxMessageBufHead != bSentTail)
 					{
-						if (saTxMessageBuf[(int)bTxMessageBufTail].bWaitReply)
+						if (saTxMessageBuf[(int)bSentTail].bWaitReply)
 						{
 							// The pending flag and timer are set before the write, so a reply
 							// arriving right after the write is already expected. 20 ms is 2 ticks
@@ -488,12 +501,18 @@ namespace JalraRen.TCP3500_H048G
 							MsgReplyTimeout(true, 20);
 							bRxEnable = true;
 						}
-						COMport.Write(saTxMessageBuf[(int)bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[(int)bTxMessageBufTail].baTxMessage);
-						((Utility)(object)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[(int)bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[(int)bTxMessageBufTail].baTxMessage);
-						bTxMessageBufTail++;
-						if (bTxMessageBufTail == 40)
+						COMport.Write(saTxMessageBuf[(int)bSentTail].baTxMessage.Length, saTxMessageBuf[(int)bSentTail].baTxMessage);
+						((Utility)(object)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[(int)bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[(int)bSentTail].baTxMessage);
+						lock (oTxBufLock)
 						{
-							bTxMessageBufTail = 0;
+							if (bTxMessageBufTail == bSentTail)
+							{
+								bTxMessageBufTail++;
+								if (bTxMessageBufTail == 40)
+								{
+									bTxMessageBufTail = 0;
+								}
+							}
 						}
 					}
 					if (bTxMessageBufHead2ndCOM != bTxMessageBufTail2ndCOM)
@@ -514,7 +533,7 @@ namespace JalraRen.TCP3500_H048G
 		}
 		public static void ReadRxData()
 		{
-			while (bReadThreadEnable)
+			while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
 			{
 				while (COMport.GetFifoByte(out var bRxedByte))
 				{
