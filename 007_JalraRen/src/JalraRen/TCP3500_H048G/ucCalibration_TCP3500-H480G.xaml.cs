@@ -19,18 +19,25 @@ namespace JalraRen.TCP3500_H048G
 
         private void btnCalibVoutSetCalculate_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
             // Scale is set span over measured span; the mV-to-V /1000 factors cancel. Example: set
             // 1000 and 5000, measured 1010 and 5030, gives 4000/4020 ≈ 0.995. Equal measured
             // values give an infinite or NaN scale.
             double dScale = (((double)(Convert.ToDouble(tbCalibVoutSetSetVout2.Text) - Convert.ToDouble(tbCalibVoutSetSetVout1.Text)) / 1000.0) / ((double)(Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text)) / 1000.0));
-            // Offset in volts at point 2: 5.030 - 5.000 * 0.995 ≈ 0.0549.
-            double dOffset = (double)Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000.0 - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000.0) * dScale;
+            // Offset in volts at point 2: 5.000 - 5.030 * 0.995 ≈ -0.0049.
+            double dOffset = (double)Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000.0 - (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000.0) * dScale;
             // Gain is the scale times the default 4096, truncated: 0.995 * 4096 ≈ 4075.6 gives
             // 4075.
             tbCalibVoutSetGain.Text = (((ushort)(dScale * Convert.ToUInt16(lCalibVoutSetGainDefault.Content)))).ToString();
             // Offset volts times the scale label (100) are truncated to a short and added to the
-            // default: 0.0549 * 100 = 5.49 gives 5.
+            // default: -0.0049 * 100 = -0.49 gives 0.
             tbCalibVoutSetOffset.Text = ((Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (short)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content)))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         #region FEEDBACK_VOLTAGE
@@ -92,25 +99,41 @@ namespace JalraRen.TCP3500_H048G
 
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+            // Both values are converted before either is written.
+            ushort uiOffset = (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+            ushort uiGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
             // The signed offset is sent as its 16-bit pattern, so -5 goes to the device as 65531.
-            ucDevice.device.WriteCalibrationConst((int)DCL.cfVoutSetOffset, (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst((int)DCL.cfVoutSetGain, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            ucDevice.device.WriteCalibrationConst((int)DCL.cfVoutSetOffset, uiOffset);
+            ucDevice.device.WriteCalibrationConst((int)DCL.cfVoutSetGain, uiGain);
             // Keeps the device panel's constant list in step with what was just written.
             ucDevice.saCalibrationVals[(int)DCL.cfVoutSetOffset].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[(int)DCL.cfVoutSetGain].tbValue.Text = tbCalibVoutSetGain.Text;
 
             System.Windows.MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Information); 
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
         #endregion
 
         #region VOUT
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-
+            try
+            {
             // Read-back span over measured span; only gain is computed here, no offset.
             double dScale = (((double)(Convert.ToDouble(tbCalibVoutReadVout2.Text) - Convert.ToDouble(tbCalibVoutReadVout1.Text)) / 1000.0) / ((double)(Convert.ToDouble(tbCalibVoutMeasVout2.Text) - Convert.ToDouble(tbCalibVoutMeasVout1.Text)) / 1000.0));
 
             tbCalibVoutGain.Text = (((ushort)(dScale * Convert.ToUInt16(lCalibVoutGainDefault.Content)))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
         {
