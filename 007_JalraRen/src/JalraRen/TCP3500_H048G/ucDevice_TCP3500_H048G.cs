@@ -438,12 +438,15 @@ namespace JalraRen.TCP3500_H048G
 			tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
 			///Calibration
+			if (calib == null)
+			{
 			calib = new ucCalibration_TCP3500_H048G(this);
 			// The calibration panel goes into column 1, row 1 of the calibration grid, to the
 			// right of the constant list and below the button row.
 			Grid.SetColumn(calib, 1);
 			Grid.SetRow(calib, 1);
 			gTabCalibration.Children.Add(calib);
+			}
 		}
 
 		public void UpdateDebugStatusWords(Byte[] baStatus)
@@ -473,8 +476,8 @@ namespace JalraRen.TCP3500_H048G
 				// tbtabInfoAddr_TextChanged.
 				tbtabInfoAddr.Text = tbtabInfoNewAddr.Text;
 
-				lbTabUploadAddresses.Items.Clear();
-				lbTabUploadAddresses.Items.Add(tbtabInfoAddr.Text);
+				device.ClearDeviceToUploadList();
+				device.AddDeviceToUploadList(Convert.ToByte(tbtabInfoAddr.Text));
 			}
 			catch
 			{
@@ -515,7 +518,15 @@ namespace JalraRen.TCP3500_H048G
 			{
 				// File.Create makes an empty file, emptying an existing one, so the log starts
 				// empty. Enable Log later requires that this file exists.
-				File.Create(dlg.FileName).Close();
+				try
+				{
+					File.Create(dlg.FileName).Close();
+				}
+				catch
+				{
+					MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+					return;
+				}
 
 				if (!File.Exists(dlg.FileName))
 				{
@@ -966,8 +977,10 @@ namespace JalraRen.TCP3500_H048G
 			{
 				device.BootloaderBroadcast.BreakUpload();
 			}
-			// After a break, the control is back in addressed mode.
-			device.bBroadCastEnabled = false;
+			// After a break, the control is back in addressed mode if a single-unit bootloader
+			// exists, so the next Upload never selects one that was not created.
+			if (device.Bootloader != null)
+				device.bBroadCastEnabled = false;
 		}
 
 		private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
@@ -1128,8 +1141,15 @@ namespace JalraRen.TCP3500_H048G
 				if (msg.ShowDialog() == true)
 				{
 					// The dialog's decimal field must parse as a byte (0 to 255); it is written to
-					// the clicked row's index.
-					device.UpdateEepromData(Convert.ToByte(msg.tbDec.Text), (Byte)siAddrIdx);
+					// the clicked row's index. Other text shows a warning.
+					try
+					{
+						device.UpdateEepromData(Convert.ToByte(msg.tbDec.Text), (Byte)siAddrIdx);
+					}
+					catch
+					{
+						MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+					}
 				}
 			}
 		}
@@ -1144,7 +1164,15 @@ namespace JalraRen.TCP3500_H048G
 			if (result == true)
 			{
 				// File.Create empties an existing file before the table is written into it.
-				File.Create(dlg.FileName).Close();
+				try
+				{
+					File.Create(dlg.FileName).Close();
+				}
+				catch
+				{
+					MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+					return;
+				}
 
 				if (!File.Exists(dlg.FileName))
 				{
@@ -1229,9 +1257,24 @@ namespace JalraRen.TCP3500_H048G
 		private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
 		{
 			// Constants are sent one at a time in index order; index i is constant i.
+			UInt16[] uiaVals = new UInt16[saCalibrationVals.Length];
+			try
+			{
+				for (int i = 0; i < saCalibrationVals.Length; i++)
+				{
+					uiaVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+				}
+			}
+			catch
+			{
+				MessageBox.Show("Incorrect calibration value! ",
+					"Error",
+					MessageBoxButton.OK, MessageBoxImage.Error);
+				return;
+			}
 			for (int i = 0; i < saCalibrationVals.Length; i++)
 			{
-				device.WriteCalibrationConst((UInt16)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+				device.WriteCalibrationConst((UInt16)i, uiaVals[i]);
 			}
 		}
 
