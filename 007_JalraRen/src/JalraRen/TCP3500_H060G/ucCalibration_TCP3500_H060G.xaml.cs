@@ -24,13 +24,16 @@ namespace JalraRen.TCP3500_H060G
         {
             double dGain, dOffset;
 
+            try
+            {
+
             // Gain is (set2 - set1) / (meas2 - meas1). The /1000 cancels in the ratio. Example:
             // set 5000 and 10000, measured 4900 and 9900, gives 5/5 = 1.0. Equal measured values
             // divide by zero in double, giving Infinity or NaN rather than an exception.
             dGain = (((((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000))) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000))));
-            // Offset is meas2 - set2 * gain in the /1000 unit. Example above: 9.9 - 10 * 1.0 =
-            // -0.1.
-            dOffset = ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000)) - ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000)) * dGain;
+            // Offset is set2 - meas2 * gain in the /1000 unit. Example above: 10 - 9.9 * 1.0 =
+            // 0.1.
+            dOffset = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000)) - ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000)) * dGain;
 
             // The gain is scaled by the default gain label and truncated toward zero into a
             // ushort, so it is displayed as a raw constant.
@@ -38,6 +41,11 @@ namespace JalraRen.TCP3500_H060G
             // The offset is scaled by the scale label, truncated to short and added to the default
             // offset label value.
             tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (short)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -97,27 +105,43 @@ namespace JalraRen.TCP3500_H060G
 
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
-            // The signed offset is sent as its 16-bit two's-complement pattern, so -5 is written
-            // as 65531.
-            ucDevice.device.WriteCalibrationConst(9, (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            try
+            {
+            // Both values are converted before either is written. The signed offset is sent as
+            // its 16-bit two's-complement pattern, so -5 is written as 65531.
+            ushort uiOffset = (ushort)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+            ushort uiGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            ucDevice.device.WriteCalibrationConst(9, uiOffset);
+            ucDevice.device.WriteCalibrationConst(8, uiGain);
             // Mirror the written constants into the device's list, so that list shows what the
             // unit now holds.
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
 
             MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double dGain, dOffset;
 
+            try
+            {
             // Gain here compares the values the unit reports with the externally measured ones.
             dGain = (((((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000))) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000))));
             dOffset = ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000)) - ((Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000)) * dGain;
 
             tbCalibVoutGain.Text = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
