@@ -329,10 +329,13 @@ namespace JalraRen.TCP3500_H060G
             
             // The calibration sub-control is created here, after saCalibrationVals exists, so that
             // it can reach that array through this control.
+            if (this.calib == null)
+            {
             this.calib = new ucCalibration_TCP3500_H060G(this);
             Grid.SetColumn(this.calib, 1);
             Grid.SetRow(this.calib, 1);
             this.gTabCalibration.Children.Add(this.calib);
+            }
         }
         #region Evemts
 
@@ -363,8 +366,8 @@ namespace JalraRen.TCP3500_H060G
 
                 this.tbtabInfoAddr.Text = this.tbtabInfoNewAddr.Text;
 
-                this.lbTabUploadAddresses.Items.Clear();
-                this.lbTabUploadAddresses.Items.Add(this.tbtabInfoAddr.Text);
+                this.device.ClearDeviceToUploadList();
+                this.device.AddDeviceToUploadList(Convert.ToByte(this.tbtabInfoAddr.Text));
             }
             catch
             {
@@ -402,7 +405,16 @@ namespace JalraRen.TCP3500_H060G
             if (userClickedOK == true)
             {
                 // Choosing a file truncates it or creates it empty before it is used for logging.
-                FileStream fs = File.Create(sfd.FileName);
+                FileStream fs;
+                try
+                {
+                    fs = File.Create(sfd.FileName);
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 fs.Close();
 
                 if (!File.Exists(sfd.FileName))
@@ -832,9 +844,10 @@ namespace JalraRen.TCP3500_H060G
                 this.device.BootloaderBroadcast.BreakUpload();
             }
 
-            // After a break the flag is reset to false, so the next Upload selects the single-unit
-            // bootloader. That holds until Browse runs again and sets the flag back to true.
-            device.bBroadCastEnabled = false;
+            // After a break the flag is reset to false only when a single-unit bootloader exists,
+            // so the next Upload never selects a bootloader that was not created.
+            if (this.device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
 
         private void btnTabUploadAddAddress_Click(object sender, RoutedEventArgs e)
@@ -967,9 +980,16 @@ namespace JalraRen.TCP3500_H060G
 
                     if (winEepromChange.ShowDialog() == true)
                     {
-                        // Convert.ToByte throws on text outside 0 to 255. No try block guards this
-                        // call.
-                        this.device.UpdateEepromData(Convert.ToByte(winEepromChange.tbDec.Text), (byte)(sSelected));
+                        // Convert.ToByte throws on text outside 0 to 255, and the catch shows a
+                        // warning.
+                        try
+                        {
+                            this.device.UpdateEepromData(Convert.ToByte(winEepromChange.tbDec.Text), (byte)(sSelected));
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -988,8 +1008,15 @@ namespace JalraRen.TCP3500_H060G
             {
                 // The target file is created empty first. ExportEepromTable then fills it, and a
                 // failure leaves an empty file behind.
-                FileStream fs = File.Create(sfd.FileName);
-                fs.Close();
+                try
+                {
+                    File.Create(sfd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (!File.Exists(sfd.FileName))
                 {
@@ -1058,12 +1085,23 @@ namespace JalraRen.TCP3500_H060G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            ushort[] uiaVals = new ushort[this.saCalibrationVals.Length];
+            try
+            {
+                for (int i = 0; i < this.saCalibrationVals.Length; i++)
+                    uiaVals[i] = Convert.ToUInt16(this.saCalibrationVals[i].tbValue.Text);
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < this.saCalibrationVals.Length; i++)
             {
                 // Each write uses the position in saCalibrationVals as the constant index, so the
-                // array order must match the device's constant numbering. A non-numeric field
-                // throws partway through and leaves the earlier constants already written.
-                this.device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(this.saCalibrationVals[i].tbValue.Text));              
+                // array order must match the device's constant numbering. All fields are parsed
+                // before any constant is written.
+                this.device.WriteCalibrationConst((ushort)i, uiaVals[i]);              
             }
         }
 
