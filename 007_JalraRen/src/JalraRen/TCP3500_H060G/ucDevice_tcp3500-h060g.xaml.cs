@@ -474,12 +474,15 @@ namespace JalraRen.TCP3500_H060G
 
             // The calibration control gets this instance and sits in row 1, column 1 of the
             // Calibration grid, beside the constant list that spans column 0.
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500_H060G(this);
 
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
 
             gTabCalibration.Children.Add(calib);
+            }
         }
 
         public void UpdateDebugStatusWords(byte[] baStatus)
@@ -558,7 +561,15 @@ namespace JalraRen.TCP3500_H060G
             {
                 // File.Create makes a new empty file or truncates an existing one to zero length.
                 // Any earlier content of the chosen file is lost before logging starts.
-                System.IO.File.Create(fd.FileName).Close();
+                try
+                {
+                    System.IO.File.Create(fd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!System.IO.File.Exists(fd.FileName))
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1012,7 +1023,10 @@ namespace JalraRen.TCP3500_H060G
             {
                 device.BootloaderBroadcast.BreakUpload();
             }
-            device.bBroadCastEnabled = false;
+            // Cleared only when a single-unit bootloader exists, so the next Upload never
+            // selects one that was not created.
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
 
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
@@ -1164,8 +1178,15 @@ namespace JalraRen.TCP3500_H060G
                     if (w.ShowDialog() == true)
                     {
                         // Only the dialog's decimal box is written back, and it must parse as a
-                        // byte (0 to 255).
-                        device.UpdateEepromData(Convert.ToByte(w.tbDec.Text), (byte)idx);
+                        // byte (0 to 255); other text shows a warning.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(w.tbDec.Text), (byte)idx);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -1186,7 +1207,15 @@ namespace JalraRen.TCP3500_H060G
             if (result == true)
             {
                 // Truncates or creates the target so the export starts from an empty file.
-                System.IO.File.Create(fd.FileName).Close();
+                try
+                {
+                    System.IO.File.Create(fd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!System.IO.File.Exists(fd.FileName))
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1262,13 +1291,18 @@ namespace JalraRen.TCP3500_H060G
             {
                 for (int i = 0; i < saCalibrationVals.Length; i++)
                 {
-                    // Constants are written in array order, and the index is the array position.
-                    device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                    Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
                 }
             }
             catch
             {
                 MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            for (int i = 0; i < saCalibrationVals.Length; i++)
+            {
+                // Constants are written in array order, and the index is the array position.
+                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
             }
         }
 
