@@ -81,7 +81,7 @@ namespace JalraRen.TCP4000_H090
         /// <summary>
         /// datatype used by the rx buffer
         /// </summary>
-        static public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
         /// <summary>
         /// Device event message buffer tail, points to the last received event message
         /// </summary>
@@ -350,7 +350,8 @@ namespace JalraRen.TCP4000_H090
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_TCP4000_H090();
+            ucDevice = ucDev;
+            ucDeviceTCP = ucDev;
         }
         public Device_TCP4000_H090(string sDeviceName, byte bDevId, byte bDeviceAddress)
         {
@@ -616,9 +617,9 @@ namespace JalraRen.TCP4000_H090
             // The reference is resent while the clear-errors flag is set, so the flag travels with
             // this message. The flag is reset right after so that later voltage writes do not
             // clear errors.
-            SetOutputVoltage(Convert.ToDouble(ulVref), false);
+            bool bSent = SetOutputVoltage(Convert.ToDouble(ulVref), false);
             this.bClearErrorsAllConnectedPS = false;
-            return true;
+            return bSent;
         }
         /// <summary>
         /// This function updated all the Bool vars of the Control and Status words
@@ -1231,8 +1232,7 @@ namespace JalraRen.TCP4000_H090
         public void Read(ushort uiVoltage)
         {
             UInt32 uiTake0 = 0x1;
-            // The loop condition never changes, so this call never returns. It keeps alternating
-            // 1024 and 200 as the output value.
+            // Sends the alternated output value once.
             do
             {
                 if (uiVoltage == 1024)
@@ -1242,7 +1242,7 @@ namespace JalraRen.TCP4000_H090
 
                 SerialCom_TCP4000_H090.TxMsg_SetOutputVoltage(bDevAddr, (Double)uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, false);
                 
-            } while (uiTake0 == 0x1);
+            } while (--uiTake0 > 0);
         }
         
         /// <summary>
@@ -1253,6 +1253,9 @@ namespace JalraRen.TCP4000_H090
         /// <param name="baData">data</param>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            //buffer full: drop the new event
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             //event type(ID)
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
@@ -1629,15 +1632,16 @@ namespace JalraRen.TCP4000_H090
                 }
                 else
                 {
-                    // The timer stops in any case, but the search flag is only cleared when no
-                    // more replies are expected. Later revision replies are therefore still added
-                    // to the list.
+                    // The timer keeps ticking while replies are still expected, so later revision
+                    // replies are still added to the list before the search ends.
                     if (SerialCom_TCP4000_H090.NoMoreMessagesExpected() == true)
+                    {
                         bSearchEnabled = false;
-                    tmrSearch.IsEnabled = false;
-                    ucDeviceTCP.UpdateStatusLog("", 1);
-                    ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count, 1);
-                    ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                        tmrSearch.IsEnabled = false;
+                        ucDeviceTCP.UpdateStatusLog("", 1);
+                        ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count, 1);
+                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                    }
                 }
             }
         }
@@ -1737,11 +1741,12 @@ namespace JalraRen.TCP4000_H090
             else
             {
                 // Communication is stopped before breaking the upload. Broadcast is cleared
-                // afterwards in both branches.
+                // afterwards only when a single-device Bootloader exists.
                 this.StopCommunication();
                 BootloaderBroadcast.BreakUpload();
             }
-            bBroadCastEnabled = false;
+            if (Bootloader != null)
+                bBroadCastEnabled = false;
         }
 
         /// <summary>
