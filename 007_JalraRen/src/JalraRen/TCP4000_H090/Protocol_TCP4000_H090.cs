@@ -495,6 +495,7 @@ namespace JalraRen.TCP4000_H090
                                 sRxedMessage.uiCRC += rxbyte;
                                 sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                                 sRxedMessage.bRxMessageDataByteCount += 1;
+                                if (sRxedMessage.bRxMessageDataByteCount == (sRxedMessage.bLength - 1)) eEvtMng = (byte)RxMessageEvt.eEvtCRCByte;
                             }
                             else
                             {
@@ -552,6 +553,7 @@ namespace JalraRen.TCP4000_H090
                 // Any exception, such as an index outside the buffer when the length byte is too
                 // small, drops the frame and restarts at the start-byte state.
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0x00;
                 sFinalRxMsg = sRxedMessage;
                 return false;
 
@@ -559,11 +561,12 @@ namespace JalraRen.TCP4000_H090
         }
         /// <summary>
         /// Forces the parser back to waiting for a start byte, for example before a new request.
-        /// Only the state changes here.
+        /// The state and the running checksum are reset here.
         /// </summary>
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0x00;
         }
 
         /// <summary>
