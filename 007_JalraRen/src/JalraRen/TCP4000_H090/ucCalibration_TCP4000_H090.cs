@@ -40,19 +40,26 @@ namespace JalraRen.TCP4000_H090
 			
 			// Text fields hold thousandths, and dividing by 1000 gives whole units. Set 1000/5000
 			// and measured 1010/5030 give V2s 4 and V2 4.02.
-			V2s = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000;
-			V2 = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
-			// Gain is set span over measured span, about 0.995 in the example above. The two
-			// measurements must differ, or V2 is zero.
-			gain = V2s / V2;
-			// With gain 0.995 and the example figures, the offset is 5.03 - 5 × 0.995 ≈ 0.055.
-			offset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * gain);
+			try
+			{
+				V2s = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000;
+				V2 = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
+				// Gain is set span over measured span, about 0.995 in the example above. The two
+				// measurements must differ, or V2 is zero.
+				gain = V2s / V2;
+				// With gain 0.995 and the example figures, the offset is 5 - 5.03 × 0.995 ≈ -0.005.
+				offset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * gain);
 
-			// The gain is scaled by the device default and truncated toward zero to UInt16.
-			tbCalibVoutSetGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-			// The offset is scaled, truncated toward zero to Int16 and added to the default, so
-			// the result may be negative.
-			tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(offset * (Convert.ToDouble(lCalibVoutSetVoutSetScale.Content)))).ToString();
+				// The gain is scaled by the device default and truncated toward zero to UInt16.
+				tbCalibVoutSetGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+				// The offset is scaled, truncated toward zero to Int16 and added to the default, so
+				// the result may be negative.
+				tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(offset * (Convert.ToDouble(lCalibVoutSetVoutSetScale.Content)))).ToString();
+			}
+			catch
+			{
+				Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+			}
 		}
 
 		private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -113,15 +120,24 @@ namespace JalraRen.TCP4000_H090
 
 		private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
 		{
-			// The signed offset is sent as its 16-bit pattern, so -5 goes out as 65531. An
-			// exception from either write skips the table update below.
-			ucDevice.device.WriteCalibrationConst(Cal_Index.Vout_set_offset, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-			ucDevice.device.WriteCalibrationConst(Cal_Index.Vout_set_gain, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+			// The signed offset is sent as its 16-bit pattern, so -5 goes out as 65531. Both values
+			// are converted before either is written; an exception skips the table update below.
+			try
+			{
+				UInt16 uiOffset = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+				UInt16 uiGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+				ucDevice.device.WriteCalibrationConst(Cal_Index.Vout_set_offset, uiOffset);
+				ucDevice.device.WriteCalibrationConst(Cal_Index.Vout_set_gain, uiGain);
 
-			ucDevice.saCalibrationVals[(int)(Cal_Index.Vout_set_offset)].tbValue.Text = tbCalibVoutSetOffset.Text;
-			ucDevice.saCalibrationVals[(int)(Cal_Index.Vout_set_gain)].tbValue.Text = tbCalibVoutSetGain.Text;
+				ucDevice.saCalibrationVals[(int)(Cal_Index.Vout_set_offset)].tbValue.Text = tbCalibVoutSetOffset.Text;
+				ucDevice.saCalibrationVals[(int)(Cal_Index.Vout_set_gain)].tbValue.Text = tbCalibVoutSetGain.Text;
 
-			MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Information);
+				MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Information);
+			}
+			catch
+			{
+				Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+			}
 		}
 
 		private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
@@ -130,17 +146,24 @@ namespace JalraRen.TCP4000_H090
 			double offset;
 			Double V1, V2, V1s, V2s;
 
-			V1s = Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000;
-			V2s = Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000; 
-			V2s = V2s - V1s;
-			V1 = Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000;
-			V2 = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000;
-			V2 = V2 - V1;
-			// Here the gain is readback span over measured span.
-			gain = V2s / V2;
-			offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * gain);
+			try
+			{
+				V1s = Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000;
+				V2s = Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000; 
+				V2s = V2s - V1s;
+				V1 = Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000;
+				V2 = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000;
+				V2 = V2 - V1;
+				// Here the gain is readback span over measured span.
+				gain = V2s / V2;
+				offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * gain);
 
-			tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+				tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+			}
+			catch
+			{
+				Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+			}
 		}
 
 		private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
