@@ -212,8 +212,8 @@ namespace JalraRen.TCP4000_H090
 
         #region INITIALIZATION OF TABS
         /// <summary>
-        /// Runs on each Loaded. The combo boxes below are filled only while empty, so a repeated
-        /// Loaded does not add duplicate entries.
+        /// Runs on each Loaded. The combo boxes below are filled only while empty and the
+        /// calibration panel is added once, so a repeated Loaded does not add duplicates.
         /// </summary>
         private void ucDeviceControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -468,10 +468,13 @@ namespace JalraRen.TCP4000_H090
             #region Add calibration tab
             // The calibration control is placed in row 1, column 1 of the calibration grid, beside
             // the canvas with the constants.
-            calib = new ucCalibration_TCP4000_H090(this);
-            calib.SetValue(Grid.ColumnProperty, (int)1);
-            calib.SetValue(Grid.RowProperty, (int)1);
-            gTabCalibration.Children.Add(calib);
+            if (calib == null)
+            {
+                calib = new ucCalibration_TCP4000_H090(this);
+                calib.SetValue(Grid.ColumnProperty, (int)1);
+                calib.SetValue(Grid.RowProperty, (int)1);
+                gTabCalibration.Children.Add(calib);
+            }
             #endregion
         }
         #endregion
@@ -558,8 +561,15 @@ namespace JalraRen.TCP4000_H090
             {
                 // File.Create truncates an existing file, so picking an existing log empties it.
                 // The handle is closed at once so logging can open the file later.
-                System.IO.FileStream file = System.IO.File.Create(dlg.FileName);
-                file.Close();
+                try
+                {
+                    System.IO.File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (System.IO.File.Exists(dlg.FileName) == false)
                 {
@@ -995,9 +1005,10 @@ namespace JalraRen.TCP4000_H090
             {
                 device.BootloaderBroadcast.BreakUpload();
             }
-            // After a break the broadcast flag is always cleared, so the next upload runs unless
-            // broadcast is enabled again.
-            device.bBroadCastEnabled = false;
+            // After a break the broadcast flag is cleared only when a single-unit bootloader
+            // exists, so the next Upload never selects one that was not created.
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
 
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
@@ -1151,9 +1162,16 @@ namespace JalraRen.TCP4000_H090
 
                             if (winEepromData.ShowDialog() == true)
                             {
-                                // The edited value must fit a byte, and the row index is passed as
-                                // a byte.
-                                device.UpdateEepromData(Convert.ToByte(winEepromData.tbDec.Text), (byte)MyVar);
+                                // The edited value must fit a byte (other text shows a warning),
+                                // and the row index is passed as a byte.
+                                try
+                                {
+                                    device.UpdateEepromData(Convert.ToByte(winEepromData.tbDec.Text), (byte)MyVar);
+                                }
+                                catch
+                                {
+                                    MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                                }
                             }
                         }
                     }
@@ -1176,8 +1194,15 @@ namespace JalraRen.TCP4000_H090
             {
                 // The target file is created (or emptied) before export, so a failed export leaves
                 // an empty file behind.
-                System.IO.FileStream file = System.IO.File.Create(dlg.FileName);
-                file.Close();
+                try
+                {
+                    System.IO.File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (System.IO.File.Exists(dlg.FileName) == false)
                 {
@@ -1244,11 +1269,23 @@ namespace JalraRen.TCP4000_H090
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // Writes constants 0–15 in array order. A box whose text is not a number throws here,
-            // with no message.
-            for (int i = 0; i < saCalibrationVals.Length; i++)
+            // Writes constants 0–15 in array order. All boxes are parsed first; if any text is not
+            // a number, nothing is written and an error is shown.
+            try
             {
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                ushort[] uiaVals = new ushort[saCalibrationVals.Length];
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    uiaVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    device.WriteCalibrationConst((ushort)i, uiaVals[i]);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
