@@ -464,6 +464,7 @@ namespace JalraRen.TXP3500_1048G
                         if (!WriteDataToFlash(uiPacketIdx, (byte[])baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             uiRepeatPacketCnt++;
                             // A packet is retried at most twice, so a third consecutive failure
                             // ends the upload. The same counter is shared by send errors, timeouts
@@ -492,14 +493,15 @@ namespace JalraRen.TXP3500_1048G
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index is advanced first and then stepped back on CRC_FAIL, which
-                        // resends the same packet. Any other non-READY status is logged as a
-                        // failure but still moves on.
+                        // resends the same packet. Any other non-READY status ends the upload.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
 
                         if (uiBldStatus == (BLD_STATUS_READY))
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
+                        }
                         else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
                         {
                             uiPacketIdx--;
@@ -509,7 +511,10 @@ namespace JalraRen.TXP3500_1048G
                                 return false;
                         }
                         else
+                        {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
 
                         // Example: with base 20, 51 packets and index 25, the bar shows 20 +
                         // 25*80/50 = 60. A total of exactly one packet divides by zero, which
@@ -533,14 +538,23 @@ namespace JalraRen.TXP3500_1048G
                     break;
 
                 case eStateUpload.eStateJumpToApp:
-                    // The state has no eWaitForReply branch, so BldCommand's repeat calls perform
-                    // the polling. No timeout check happens here.
+                    // The reply is polled on later ticks, and the timeout is checked while the
+                    // reply is awaited.
                     Thread.Sleep(100);
                     if (eReplyStatus == eBldMsgStatus.eNoReply)
                     {
                         UpdateStatusLog("Jumping to application...", 0);
                         if (!JumpToApp())
                         {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
@@ -554,6 +568,11 @@ namespace JalraRen.TXP3500_1048G
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;
