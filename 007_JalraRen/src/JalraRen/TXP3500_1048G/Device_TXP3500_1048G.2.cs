@@ -161,11 +161,11 @@ namespace JalraRen.TXP3500_1048G
         #region Receive Buffer for Rx messages (TCP part)
 
         /// <summary>
-        /// Both static buffers are shared by every instance of this class.
+        /// saTxMessageBuf is static and shared by every instance of this class.
         /// </summary>
         public static Protocol_TXP3500_1048G.RxMessage[] saTxMessageBuf = new Protocol_TXP3500_1048G.RxMessage[20];
 
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[20];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[20];
         /// <summary>
         /// Ring buffer indices: AddRxedEvent only advances the head and ExecuteRxedMessages only
         /// advances the tail. The buffer is empty when head equals tail, and both wrap at
@@ -330,7 +330,8 @@ namespace JalraRen.TXP3500_1048G
             bDevAddr = bDeviceAddress;
             
             DeviceInitialize();
-            ucDevice = new ucDevice_TXP3500_1048G();
+            ucDevice = ucDev;
+            ucDeviceTCP = ucDev;
         }
 
         ucDevice_TXP3500_1048G ucDeviceTCP;
@@ -1224,15 +1225,17 @@ namespace JalraRen.TXP3500_1048G
             {
                 if (uiVoltage == 1024) uiVoltage = 200; else uiVoltage = 1024;
                 SerialCom_TXP3500_1048G.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS,bEnable2ndCOM, false);
-            } while (x == 1);
+            } while (--x > 0);
         }
 
         /// <summary>
-        /// Stores a reply for ExecuteRxedMessages. The head wraps at 20 and is never checked
-        /// against the tail.
+        /// Stores a reply for ExecuteRxedMessages. The head wraps at 20; a new event is dropped
+        /// when the ring is full.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
