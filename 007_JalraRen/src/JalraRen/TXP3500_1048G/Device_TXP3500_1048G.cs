@@ -343,7 +343,8 @@ namespace JalraRen.TXP3500_1048G
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_TXP3500_1048G();
+            ucDevice = ucDev;
+            ucDeviceTCP = ucDev;
         }
 
         public Device_TXP3500_1048G(string sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -352,7 +353,7 @@ namespace JalraRen.TXP3500_1048G
             sDevName = sDeviceName;
             DeviceInitialize();
             ucDevice = new ucDevice_TXP3500_1048G(this, sDeviceName, bDevId, bDeviceAddress);
-            // Only this constructor sets ucDeviceTCP, which SelectTab, GetSelectedTab,
+            // Both constructors set ucDeviceTCP, which SelectTab, GetSelectedTab,
             // ReadAllData, DoEvents, StopCommunication and UpdateReadInterval dereference.
             ucDeviceTCP = (ucDevice_TXP3500_1048G)ucDevice;
 
@@ -1062,15 +1063,16 @@ namespace JalraRen.TXP3500_1048G
             {
                 if (uiVoltage == 1024) uiVoltage = 200; else uiVoltage = 1024;
                 SerialCom_TXP3500_1048G.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, false);
-            } while (xx == 1);
+            } while (--xx > 0);
         }
 
         #region Message handling
 
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // Slots are overwritten without looking at the tail, so ExecuteRxedMessages has to
-            // drain events faster than replies arrive.
+            // A new event is dropped when the ring is full.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
