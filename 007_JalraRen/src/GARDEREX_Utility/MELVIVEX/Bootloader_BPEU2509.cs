@@ -619,13 +619,13 @@ namespace GardeRex_Utility.MELVIVEX
                     }
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed) //packet send successfuly -> increment packet and repeat this uploading process until whole hex data is uploaded
                     {
-                        // A reply with any status other than CRC_FAIL still moves on to the next
-                        // packet. Only READY is logged as success.
+                        // READY moves on to the next packet, CRC_FAIL resends it, and any other
+                        // status ends the upload.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY) 
                         {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -644,6 +644,7 @@ namespace GardeRex_Utility.MELVIVEX
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
 
                         // Spreads the rest of the progress bar over the packets. uiProgressVal is

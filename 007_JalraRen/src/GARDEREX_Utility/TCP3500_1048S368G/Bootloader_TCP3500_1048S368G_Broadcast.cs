@@ -301,8 +301,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                         eReplyStatus = eBldMsgStatus.eNoReply;
                         for (int idx = 0; idx < saDevData.Length; idx++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = BLD_READ_BOOT_STATUS;
+                            saDevData[idx].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[idx].uiBldStatus = BLD_READ_BOOT_STATUS;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -343,8 +343,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                                 uiDevIdx = 0;
                                 for (int idx = 0; idx < saDevData.Length; idx++)
                                 {
-                                    saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                    saDevData[uiDevIdx].uiBldStatus = BLD_READ_BOOT_STATUS;
+                                    saDevData[idx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                    saDevData[idx].uiBldStatus = BLD_READ_BOOT_STATUS;
                                 }
                             }
                         }
@@ -413,8 +413,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                             eReplyStatus = eBldMsgStatus.eNoReply;
                             for (int idx = 0; idx < saDevData.Length; idx++)
                             {
-                                saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                                saDevData[uiDevIdx].uiBldStatus = BLD_READ_BOOT_STATUS;
+                                saDevData[idx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                saDevData[idx].uiBldStatus = BLD_READ_BOOT_STATUS;
                             }
                         }
                         else
@@ -496,7 +496,7 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                                 UpdateStatusLog(Messages.sStatusSucces, 1);
                                 eState = eStateUpload.eStateWriteFlash;
                                 eReplyStatus = eBldMsgStatus.eNoReply;
-                                for (int idx = 0; idx < saDevData.Length; idx++) saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                for (int idx = 0; idx < saDevData.Length; idx++) saDevData[idx].eReplyStatus = eBldMsgStatus.eNoReply;
                                 btnBreakUpload.IsEnabled = true;
                                 // The progress reached by the end of the erase becomes the base
                                 // that packet progress is added to.
@@ -580,12 +580,15 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index moves on first. A CRC failure steps it back so the same packet
-                        // is resent. Any other non-READY status logs a failure but still moves on.
+                        // is resent. Any other non-READY status ends the upload.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
-                        if (uiBldStatus == BLD_STATUS_READY) UpdateStatusLog(Messages.sStatusSucces, 1);
-                        else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
+                        if (uiBldStatus == BLD_STATUS_READY)
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
+                            UpdateStatusLog(Messages.sStatusSucces, 1);
+                        }
+                        else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
                         {
                             uiPacketIdx--;
                             uiRepeatPacketCnt++;
@@ -595,7 +598,11 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                                 return false;
                             }
                         }
-                        else UpdateStatusLog(Messages.sStatusFail, 1);
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
                         //for Progress Bar
                         pbarLog.Value = uiProgressVal + (double)uiPacketIdx * (100 - uiProgressVal) / (uiTotalPacketCount - 1d);
                         eReplyStatus = eBldMsgStatus.eNoReply;
@@ -619,8 +626,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                         eState = eStateUpload.eStateJumpToApp;
                         for (int idx = 0; idx < saDevData.Length; idx++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = BLD_READ_BOOT_STATUS;
+                            saDevData[idx].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[idx].uiBldStatus = BLD_READ_BOOT_STATUS;
                         }
 
                     }
@@ -638,8 +645,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                         eReplyStatus = eBldMsgStatus.eNoReply;
                         for (int idx = 0; idx < saDevData.Length; idx++)
                         {
-                            saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
-                            saDevData[uiDevIdx].uiBldStatus = BLD_READ_BOOT_STATUS;
+                            saDevData[idx].eReplyStatus = eBldMsgStatus.eNoReply;
+                            saDevData[idx].uiBldStatus = BLD_READ_BOOT_STATUS;
                         }
                         BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                         bStatusOnlyReply = false;
@@ -676,7 +683,7 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                                 btnBreakUpload.IsEnabled = true;
                                 eReplyStatus = eBldMsgStatus.eNoReply;
                                 uiDevIdx = 0;
-                                for (int idx = 0; idx < saDevData.Length; idx++) saDevData[uiDevIdx].eReplyStatus = eBldMsgStatus.eNoReply;
+                                for (int idx = 0; idx < saDevData.Length; idx++) saDevData[idx].eReplyStatus = eBldMsgStatus.eNoReply;
                             }
                         }
                         else

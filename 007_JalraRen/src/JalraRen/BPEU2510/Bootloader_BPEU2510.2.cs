@@ -655,8 +655,11 @@ namespace JalraRen.BPEU2510
                         // resend, and any other non-READY status is logged and aborts the
                         // upload.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
+                        {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
+                        }
 
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
@@ -708,14 +711,22 @@ namespace JalraRen.BPEU2510
                     // command is sent.
                     Thread.Sleep(100);      // Solution for crc fail
 
-                    // There is no timeout branch here, so if the device never replies the process
-                    // waits indefinitely.
                     if (eReplyStatus == eBldMsgStatus.eNoReply)
                     {
                         UpdateStatusLog("Jumping to application...", 0);
 
                         if (!JumpToApp())
                         {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
+
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (bBldCmdTimeOuted)
+                        {
+                            BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
@@ -732,6 +743,11 @@ namespace JalraRen.BPEU2510
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
 

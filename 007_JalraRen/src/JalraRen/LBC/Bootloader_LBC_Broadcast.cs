@@ -720,7 +720,7 @@ namespace JalraRen.LBC
                         {
                             UpdateStatusLog( Messages.sStatusSucces, 1);
                         }
-                        else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
+                        else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
                         {
                             uiPacketIdx--;
                             uiRepeatPacketCnt++;

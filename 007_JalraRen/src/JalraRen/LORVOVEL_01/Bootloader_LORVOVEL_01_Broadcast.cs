@@ -535,16 +535,13 @@ namespace JalraRen.LORVOVEL_01
                             }
                         }
                         eBldMsgStatus eAllAnswered = eBldMsgStatus.eReplyRxed;
+                        uiBldStatus = 0;
                         for (int i = 0; i < saDevData.Length; i++)
                         {
-                            // Only devices still waiting are AND-ed in. eWaitForReply (1) AND 2
-                            // clears the result, so the stage waits until no device is left
-                            // waiting.
-                            if (saDevData[i].eReplyStatus == eBldMsgStatus.eWaitForReply)
-                            {
-                                eAllAnswered &= saDevData[i].eReplyStatus;
-                                uiBldStatus |= saDevData[i].uiBldStatus;
-                            }
+                            // Every device is AND-ed in. One still waiting (1) or reset (0) clears
+                            // the result, so the stage waits until every device has replied.
+                            eAllAnswered &= saDevData[i].eReplyStatus;
+                            uiBldStatus |= saDevData[i].uiBldStatus;
                         }
                         if (eAllAnswered == eBldMsgStatus.eReplyRxed)
                         {
@@ -556,16 +553,13 @@ namespace JalraRen.LORVOVEL_01
                         // The index is advanced before the status check. The CRC_FAIL branch
                         // undoes this so the same packet is sent again.
                         uiPacketIdx++;
-                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
+                        if (uiBldStatus == BLD_STATUS_READY)
                         {
                             uiRepeatedPacketSum += uiRepeatPacketCnt;
                             uiRepeatPacketCnt = 0;
-                        }
-                        if (uiBldStatus == BLD_STATUS_READY)
-                        {
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
-                        else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
+                        else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
                         {
                             uiPacketIdx--;
                             uiRepeatPacketCnt++;
@@ -578,8 +572,7 @@ namespace JalraRen.LORVOVEL_01
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
-                            if ((uiBldStatus & (BLD_STATUS_WRITE_FAIL | BLD_STATUS_ERASE_FAIL)) != 0)
-                                return false;
+                            return false;
                         }
                         // The bar is scaled from the post-erase base to 100 over the packets. For
                         // example, with a base of 5 and 101 packets, packet 50 gives 5 + 50 * 95 /

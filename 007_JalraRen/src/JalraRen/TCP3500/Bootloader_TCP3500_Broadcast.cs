@@ -565,7 +565,7 @@ namespace JalraRen.TCP3500
                             uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
-                        else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
+                        else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
                         {
                             // A CRC-fail reply undoes the increment above, so the same packet
                             // index is sent again on the next tick.

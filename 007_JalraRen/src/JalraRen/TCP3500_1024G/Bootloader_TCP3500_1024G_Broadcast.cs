@@ -597,7 +597,7 @@ namespace JalraRen.TCP3500_1024G
                             uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
-                        else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
+                        else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0)
                         {
                             uiPacketIdx--;
                             uiRepeatPacketCnt++;

@@ -534,7 +534,7 @@ namespace JalraRen.TCP3500_1048G {
                 uiRepeatPacketCnt = 0;
                 UpdateStatusLog(Messages.sStatusSucces, 1);
               }
-              else if (uiBldStatus == BLD_STATUS_CRC_FAIL) {
+              else if ((uiBldStatus & BLD_STATUS_CRC_FAIL) != 0) {
                 // Write flash failed, do the same packet again
                 uiPacketIdx--;
                 uiRepeatPacketCnt++;

@@ -516,8 +516,9 @@ namespace JalraRen.TXP4000_1060G
                         if (!WriteDataToFlash(uiPacketIdx, baHexFileAsString[uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            eReplyStatus = eBldMsgStatus.eNoReply;
                             // Three consecutive failures of one packet (count above 2) abort the
-                            // upload. The counter resets once a reply is accepted.
+                            // upload. The counter resets once a packet is written.
                             this.uiRepeatPacketCnt++;
                             if (uiRepeatPacketCnt > 2)
                             {
@@ -542,12 +543,12 @@ namespace JalraRen.TXP4000_1060G
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index advances before the status check; CRC fail steps it back so
-                        // the same packet is resent.
+                        // the same packet is resent; any other non-ready status ends the upload.
                         uiPacketIdx++;
-                        uiRepeatedPacketSum += uiRepeatPacketCnt;
-                        uiRepeatPacketCnt = 0;
                         if (uiBldStatus == BLD_STATUS_READY)
                         {
+                            uiRepeatedPacketSum += uiRepeatPacketCnt;
+                            uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
                         }
                         else if (uiBldStatus == BLD_STATUS_CRC_FAIL)
@@ -563,6 +564,7 @@ namespace JalraRen.TXP4000_1060G
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                         // Example: base 10, 101 packets, index 50 gives 10 + 50*90/100 = 55. With
                         // one packet the divisor is 0.
@@ -590,14 +592,21 @@ namespace JalraRen.TXP4000_1060G
                 #endregion
                 #region eStateJumpToApp
                 case eStateUpload.eStateJumpToApp:
-                    // No timeout branch here: without a reply the state keeps resending or
-                    // waiting.
                     System.Threading.Thread.Sleep(100);
                     if (eReplyStatus == eBldMsgStatus.eNoReply)
                     {
                         UpdateStatusLog("Jumping to application...", 0);
                         if (!JumpToApp())
                         {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
+                    else if (eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (this.bBldCmdTimeOuted)
+                        {
+                            this.BldTimeout(false, 0);
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
@@ -611,6 +620,11 @@ namespace JalraRen.TXP4000_1060G
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             this.btnBreakUpload.IsEnabled = true;
                             eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
                     break;

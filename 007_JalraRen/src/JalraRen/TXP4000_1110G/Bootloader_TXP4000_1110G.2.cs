@@ -562,6 +562,7 @@ namespace JalraRen.TXP4000_1110G
                         if (!this.WriteDataToFlash(this.uiPacketIdx, this.baHexFileAsString[this.uiPacketIdx]))
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            this.eReplyStatus = eBldMsgStatus.eNoReply;
                             this.uiRepeatPacketCnt++;
                             // A packet fails the upload on its third consecutive failure, counting
                             // send failures, timeouts and CRC rejects together.
@@ -594,13 +595,13 @@ namespace JalraRen.TXP4000_1110G
                     }
                     else if (this.eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
-                        // The index advances first so that any status except CRC fail counts as
-                        // delivered. A CRC fail undoes the step so the same packet is resent.
+                        // The index advances first. A CRC fail undoes the step so the same
+                        // packet is resent; any other status except ready ends the upload.
                         this.uiPacketIdx++;
-                        this.uiRepeatedPacketSum += this.uiRepeatPacketCnt;
-                        this.uiRepeatPacketCnt = 0;
                         if (this.uiBldStatus == 0x0001)
                         {
+                            this.uiRepeatedPacketSum += this.uiRepeatPacketCnt;
+                            this.uiRepeatPacketCnt = 0;
                             UpdateStatusLog(Messages.sStatusSucces, 1);
 
 
@@ -620,6 +621,7 @@ namespace JalraRen.TXP4000_1110G
                         {
 
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
 
                         // Example: a baseline of 10 with 300 packets gives, at index 150, 10 +
@@ -652,12 +654,20 @@ namespace JalraRen.TXP4000_1110G
 
                     // A short pause between polls while waiting for the jump-to-application reply.
                     Thread.Sleep(100);
-                    // This state has no timeout branch; if no reply arrives, it keeps polling.
                     if (this.eReplyStatus == eBldMsgStatus.eNoReply)
                     {
                         UpdateStatusLog("Jumping to application...", 0);
                         if (!this.JumpToApp())
                         {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
+                        }
+                    }
+                    else if (this.eReplyStatus == eBldMsgStatus.eWaitForReply)
+                    {
+                        if (this.bBldCmdTimeOuted == true)
+                        {
+                            this.BldTimeout(TMR_BLD_TIMEOUT_DIS, 0);
                             UpdateStatusLog(Messages.sStatusFail, 1);
                             return false;
                         }
@@ -671,6 +681,11 @@ namespace JalraRen.TXP4000_1110G
                             UpdateStatusLog("Uploading has been done succesfully!", 1);
                             this.btnBreakUpload.IsEnabled = true;
                             this.eReplyStatus = eBldMsgStatus.eNoReply;
+                        }
+                        else
+                        {
+                            UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
                     }
 
