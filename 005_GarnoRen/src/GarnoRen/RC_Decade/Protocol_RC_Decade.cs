@@ -64,7 +64,7 @@ namespace GardeRex_Devices.RC_Decade
                     case (byte)RxMessageEvt.eEvtLength:
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         // bLength is the whole frame size, from start byte through checksum byte.
-                        // A value under 8 makes a later write run past the buffer, and the catch
+                        // A value under 7 makes a later write run past the buffer, and the catch
                         // below then returns the parser to waiting for 0xFF.
                         sRxedMessage.bLength = rxbyte;
                         eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
@@ -109,7 +109,7 @@ namespace GardeRex_Devices.RC_Decade
                         // value drops the frame and clears the sum.
                         if (rxbyte == (byte)RESPONSE_REQUEST)
                         {
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                             sRxedMessage.uiCRC += (byte)rxbyte;
 
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
@@ -198,8 +198,10 @@ namespace GardeRex_Devices.RC_Decade
             }
             catch
             {
-                // Any exception, such as a write past a short buffer, drops the partial frame.
+                // Any exception, such as a write past a short buffer, drops the partial frame
+                // and its running sum.
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0x00;
                 sFinalRxMsg = sRxedMessage;
                 retbool = false;
             }

@@ -529,11 +529,12 @@ namespace GardeRex_Devices.TCP3500_24S590
         }
 
         /// <summary>
-        /// Only the state goes back to the start byte. The running sum in uiCRC is left as it is.
+        /// The state goes back to the start byte and the running sum in uiCRC is cleared.
         /// </summary>
         static public void ResetRxedMessageFrame()
         {
             eEvtMng = 0;
+            sRxedMessage.uiCRC = 0;
         }
 
 
@@ -627,7 +628,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                             // byte.
                             if (rxbyte == TOKEN)
                             {
-                                eEvtMng = ((byte)RxMessageEvt.eEvtData);
+                                eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? ((byte)RxMessageEvt.eEvtCRCByte) : ((byte)RxMessageEvt.eEvtData);
                                 sRxedMessage.uiCRC += rxbyte;
                                 sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                                 sRxedMessage.bRxMessageDataByteCount++;
@@ -708,8 +709,9 @@ namespace GardeRex_Devices.TCP3500_24S590
             catch
             {
                 // Any exception, such as an index past the buffer, drops the frame and restarts
-                // the search at the start byte.
+                // the search at the start byte and clears the running sum.
                 eEvtMng = ((byte)RxMessageEvt.eEvtStartByte);
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 bReturn = false;
             }

@@ -878,7 +878,7 @@ namespace GardeRex_Devices.TLP7000_H048
                         // byte, so a 0xFF here does not begin a new frame.
                         if (rxbyte == TOKEN)
                         {
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = (byte)rxbyte;
                         }
@@ -889,9 +889,9 @@ namespace GardeRex_Devices.TLP7000_H048
                         }
 
                         break;
-                    // This state is entered even when the header has already filled Length-1
-                    // slots. A frame therefore needs a Length of at least 8; a shorter one runs
-                    // past the buffer and the catch restarts the parser.
+                    // A frame of Length 7 (no data bytes) skips this state and goes to the
+                    // checksum; a shorter one runs past the buffer and the catch restarts the
+                    // parser.
                     case (byte)RxMessageEvt.eEvtData:
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = (byte)rxbyte;
 
@@ -945,8 +945,9 @@ namespace GardeRex_Devices.TLP7000_H048
             catch
             {
                 // Any exception, such as an index past the buffer sized by the length byte,
-                // restarts at the start-byte state and reports no frame.
+                // restarts at the start-byte state, clears the running sum and reports no frame.
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 bFinishedReceiving = false;
             }

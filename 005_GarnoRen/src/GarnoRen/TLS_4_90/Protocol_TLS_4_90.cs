@@ -527,8 +527,8 @@ namespace GardeRex_Devices.TLS_4_90
 
                         // The buffer is sized to bLength and also receives the start and length
                         // bytes, so bLength counts the whole frame up to and including the
-                        // checksum. A frame completes only when bLength is at least 8, which is
-                        // one data byte after the token. Smaller lengths run past the buffer and
+                        // checksum. A bLength of 7 (no data bytes) goes from the token straight to
+                        // the checksum. Smaller lengths run past the buffer and
                         // land in the catch, which sends the machine back to waiting for a start
                         // byte.
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
@@ -568,7 +568,7 @@ namespace GardeRex_Devices.TLS_4_90
                     case (byte)RxMessageEvt.eEvtToken:
                         if (rxbyte == TOKEN)
                         {
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte; //Token
                         }
@@ -634,8 +634,9 @@ namespace GardeRex_Devices.TLS_4_90
             }
             catch
             {
-                // uiCRC is not cleared here, only the state.
+                // The state and the running sum are cleared.
                 eEvtMng = 0;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 bRetBool = false;
             }

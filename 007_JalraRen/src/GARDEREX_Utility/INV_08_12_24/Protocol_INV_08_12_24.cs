@@ -424,7 +424,7 @@ namespace JalraRen.INV_08_12_24
                             // byte.
                             if (rxbyte == 0x01)
                             {
-                                eEvtMng = (byte)(RxMessageEvt.eEvtData);
+                                eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)(RxMessageEvt.eEvtCRCByte) : (byte)(RxMessageEvt.eEvtData);
                                 sRxedMessage.uiCRC = (ushort)(sRxedMessage.uiCRC + rxbyte);
                                 sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                                 sRxedMessage.bRxMessageDataByteCount++;
@@ -442,10 +442,9 @@ namespace JalraRen.INV_08_12_24
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;
                             sRxedMessage.uiCRC = (ushort)(sRxedMessage.uiCRC + rxbyte);
-                            // The count is tested only after a data byte is stored, so a frame
-                            // needs at least one data byte (length 8 or more). Shorter lengths run
-                            // past the array and end in the catch. Example: with length 11, bytes
-                            // 6 to 9 are data and byte 10 is the checksum.
+                            // A frame with no data byte (length 7) goes from the token straight
+                            // to the checksum. Example: with length 11, bytes 6 to 9 are data and
+                            // byte 10 is the checksum.
                             if (sRxedMessage.bRxMessageDataByteCount == sRxedMessage.bLength - 1)
                             {
                                 eEvtMng = (byte)(RxMessageEvt.eEvtCRCByte);
@@ -489,6 +488,7 @@ namespace JalraRen.INV_08_12_24
                 // An overrun of the data array lands here, and the parser goes back to looking for
                 // a start byte.
                 eEvtMng = (byte)(RxMessageEvt.eEvtStartByte);
+                sRxedMessage.uiCRC = 0x00;
                 sFinalRxMsg = sRxedMessage;
 
                 return false;
@@ -501,6 +501,7 @@ namespace JalraRen.INV_08_12_24
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0x00;
         }
 
         //CRC-8

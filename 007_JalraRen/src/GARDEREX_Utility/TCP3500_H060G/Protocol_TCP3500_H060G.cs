@@ -382,7 +382,7 @@ namespace JalraRen.TCP3500_H060G
                         // the byte is not taken as a possible sync byte.
                         if (rxbyte == 0x01)
                         {
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                             sRxedMessage.uiCRC += rxbyte;           // Include it in the CRC
 							
 							sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte; 						
@@ -399,8 +399,8 @@ namespace JalraRen.TCP3500_H060G
 						sRxedMessage.bRxMessageDataByteCount+=1; 
                         sRxedMessage.uiCRC += rxbyte;           // Include it in the CRC
                         // Data collection stops one byte short of bLength so that the last byte is
-                        // read as the CRC. A frame with no data bytes gets here only after its
-                        // first data byte, so its length must exceed the header plus CRC.
+                        // read as the CRC. A frame with no data bytes goes from the token
+                        // straight to the CRC.
                         if (sRxedMessage.bRxMessageDataByteCount == sRxedMessage.bLength-CRC_LENGTH) //-1 index vs length
                         {               // Last one
                             eEvtMng = (byte)RxMessageEvt.eEvtCRCByte;
@@ -440,11 +440,12 @@ namespace JalraRen.TCP3500_H060G
         }
 
         /// <summary>
-        /// This resets only the state. uiCRC keeps whatever has been added so far.
+        /// This resets the state and the sum added so far.
         /// </summary>
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0;
         }
 
         /// <summary>

@@ -442,6 +442,11 @@ namespace JalraRen.BPEU2510
 
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                         sRxedMessage.bRxMessageDataByteCount++;
+                        // A frame without data bytes goes straight to the checksum.
+                        if (sRxedMessage.bRxMessageDataByteCount == (sRxedMessage.bLength - CRC_LENGTH))
+                        {
+                            eEvtMng = (byte)RxMessageEvt.eEvtCRCByte;
+                        }
                     }
                     else
                     {
@@ -492,10 +497,10 @@ namespace JalraRen.BPEU2510
             return false;
             }catch
             {
-                // Any exception, such as an index past the array, resets to the start state. The
-                // running sum is not cleared here, so the next frame's check starts from the
-                // leftover value.
+                // Any exception, such as an index past the array, resets to the start state and
+                // clears the running sum.
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0x0000;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }
@@ -503,11 +508,12 @@ namespace JalraRen.BPEU2510
 
 
         /// <summary>
-        /// Resets state only, not the running checksum.
+        /// Resets the state and the running checksum.
         /// </summary>
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0x0000;
         }
 
 

@@ -295,12 +295,12 @@ namespace JalraRen.INV_08_12_24
         };
 
         /// <summary>
-        /// Drops any partly received frame. The checksum sum is not cleared here, so bytes already
-        /// added stay in the next frame's sum.
+        /// Drops any partly received frame and clears the checksum sum.
         /// </summary>
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0;
         }
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace JalraRen.INV_08_12_24
                         // sum.
                         if (rxbyte == 1)
                         {
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                             sRxedMessage.uiCRC += (ushort)rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte; sRxedMessage.bRxMessageDataByteCount += 1;
                         }
@@ -417,6 +417,7 @@ namespace JalraRen.INV_08_12_24
             catch
             {
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }

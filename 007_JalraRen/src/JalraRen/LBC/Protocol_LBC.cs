@@ -207,7 +207,7 @@ namespace JalraRen.LBC
                         {
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
                             sRxedMessage.uiCRC += rxbyte;
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            eEvtMng = (sRxedMessage.bLength == MIN_MESSAGE_LENGTH) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                         }
                         else
                             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;

@@ -142,6 +142,11 @@ namespace JalraRen.LORBEBEX_01
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
                             eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            // A frame without data bytes goes straight to the checksum.
+                            if (sRxedMessage.bRxMessageDataByteCount == (sRxedMessage.bLength - 1))
+                            {
+                                eEvtMng = (byte)RxMessageEvt.eEvtCRCByte;
+                            }
                         }
                         else
                         {

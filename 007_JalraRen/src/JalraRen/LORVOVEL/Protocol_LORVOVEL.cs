@@ -384,7 +384,8 @@ namespace JalraRen.LORVOVEL {
                         // frame and waits for a new 0xFF, and that token byte is not added to the
                         // sum.
                         if(rxbyte== 0x01) {
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            // A frame without data bytes goes straight to the checksum.
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                             sRxedMessage.uiCRC += rxbyte;
                             /*reply rx-ing packet for debugging*/
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
@@ -437,10 +438,11 @@ namespace JalraRen.LORVOVEL {
         }
 
         /// <summary>
-        /// Only the state is reset here; the running sum is left as it is.
+        /// Resets the state and the running sum.
         /// </summary>
         public static void ResetRxedMessageFrame() {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0;
         }
 
 

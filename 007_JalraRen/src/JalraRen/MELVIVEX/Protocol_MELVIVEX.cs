@@ -400,6 +400,9 @@ namespace JalraRen.MELVIVEX
                                 sRxedMessage.uiCRC += rxbyte;
                                 sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                                 sRxedMessage.bRxMessageDataByteCount++;
+                                // A frame without data bytes goes straight to the checksum.
+                                if (sRxedMessage.bRxMessageDataByteCount == (sRxedMessage.bLength - 1))
+                                    eEvtMng = (byte)RxMessageEvt.eEvtCRCByte;
                             }
                             else
                             {
@@ -456,19 +459,20 @@ namespace JalraRen.MELVIVEX
             catch (Exception)
             {
                 // Any exception, such as an index out of range from a bad length, resets the state
-                // to the start byte. uiCRC is not cleared here.
+                // to the start byte and clears uiCRC.
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }
         } // RxedMessageFrame
         /// <summary>
-        /// Resets only the state. A checksum sum already partly built is kept and carries into the
-        /// next frame.
+        /// Resets the state and the checksum sum already partly built.
         /// </summary>
         public static void ResetRxedMessageFrame()
         {
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0;
         }
         /// <summary>
         /// CRC-8 with polynomial 0x07, one bit at a time and MSB first. The result is masked to 8

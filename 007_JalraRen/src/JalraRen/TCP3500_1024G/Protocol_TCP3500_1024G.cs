@@ -305,8 +305,8 @@ namespace JalraRen.TCP3500_1024G
                             //check if the response request bit is on
                             if (rxbyte == 0x01)
                             {
-                                // Change to data
-                                eEvtMng = (byte)RxMessageEvt.eEvtData;
+                                // Change to data, or to CRC checking when the frame has no data
+                                eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                                 sRxedMessage.uiCRC += rxbyte;
 
                                 //assign data to baRxMessageData
@@ -378,8 +378,9 @@ namespace JalraRen.TCP3500_1024G
             catch
             {
                 // Any exception, such as an index past the buffer for a bad length byte, drops
-                // back to waiting for a start byte.
+                // back to waiting for a start byte and clears the running sum.
                 eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+                sRxedMessage.uiCRC = 0;
                 sFinalRxMsg = sRxedMessage;
                 return false;
             }
@@ -387,9 +388,9 @@ namespace JalraRen.TCP3500_1024G
                
         public static void ResetRxedMessageFrame()
         {
-            // This resets only the state. The running sum and the buffered data are left as they
-            // are.
+            // This resets the state and the running sum. The buffered data is left as it is.
             eEvtMng = (byte)RxMessageEvt.eEvtStartByte;
+            sRxedMessage.uiCRC = 0;
         }
 
         public struct TxMessage

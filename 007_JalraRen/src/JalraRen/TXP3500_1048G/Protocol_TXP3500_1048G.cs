@@ -720,7 +720,7 @@ namespace JalraRen.TXP3500_1048G
                         // and the next byte is then taken as a possible start byte.
                         if (rxbyte == 0x01)
                         {
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = (byte)rxbyte;
                             sRxedMessage.bRxMessageDataByteCount += 1;

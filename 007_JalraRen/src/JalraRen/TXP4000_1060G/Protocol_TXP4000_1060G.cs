@@ -462,7 +462,8 @@ namespace JalraRen.TXP4000_1060G
                         // token drops the frame and clears the checksum.
                         if (rxbyte == (byte)(RESPONSE_REQUEST))
                         {
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            // A frame without data bytes goes straight to the checksum.
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;

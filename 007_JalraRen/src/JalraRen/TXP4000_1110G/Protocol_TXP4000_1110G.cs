@@ -442,7 +442,8 @@ namespace JalraRen.TXP4000_1110G
                         // receiver waits for a new start byte.
                         if (rxbyte == 0x01) // fix token
                         {
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            // A frame without data bytes goes straight to the checksum.
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                             sRxedMessage.uiCRC += rxbyte;
 
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;

@@ -584,7 +584,8 @@ namespace JalraRen.TestDev
                         // rescanned as a possible start byte.
                         if (rxbyte == 0x01)
                         {
-                            eEvtMng = (byte)RxMessageEvt.eEvtData;
+                            // A frame without data bytes goes straight to the checksum.
+                            eEvtMng = (sRxedMessage.bLength == PACKET_LENGTH_NODATA) ? (byte)RxMessageEvt.eEvtCRCByte : (byte)RxMessageEvt.eEvtData;
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;
