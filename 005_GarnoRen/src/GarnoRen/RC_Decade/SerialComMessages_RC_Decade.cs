@@ -55,9 +55,9 @@ namespace GardeRex_Devices.RC_Decade
         public static UInt16 RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {
             bCtrlStatus = baRxMsgData[(int)eFrameData.PACKET_CONTROL_STAT];
-            if(baRxMsgData[1] > 9) // length should be greater than 9
+            if(baRxMsgData[1] > 10) // length should be greater than 10 (both bytes before the checksum)
             return (UInt16)((baRxMsgData[(int)eFrameData.PACKET_DATABYTE1 + 1] & 0xff) + (baRxMsgData[(int)eFrameData.PACKET_DATABYTE1] << 8));
-            // Returned when the length byte is 9 or less. A real reading of 65535 looks the same.
+            // Returned when the length byte is 10 or less. A real reading of 65535 looks the same.
             return UInt16.MaxValue;
         }
 

@@ -753,7 +753,7 @@ namespace GardeRex_Devices.TCP3500_24S590
             bCtrlStatus = baRxMsgData[7];
             CalibrStatus = baRxMsgData[8];
             bCalibrPointer = CalibrStatus;
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
             {
                 ushort CalibrValue = (ushort)((((ushort)(baRxMsgData[10])) & 0x00ff) + (ushort)(((ushort)(baRxMsgData[9])) << 8));
                 return CalibrValue;

@@ -533,13 +533,13 @@ namespace GardeRex_Devices.TLP7000_H048
 
         /// <summary>
         /// The value at bytes 8 and 9 is read high byte first: 0x12, 0x34 give 0x1234. Byte 1 must
-        /// exceed 9 for those bytes to be read; otherwise 0xFFFF is returned, so 0xFFFF also means
-        /// no value.
+        /// exceed 10 (both bytes before the checksum) for those bytes to be read; otherwise 0xFFFF
+        /// is returned, so 0xFFFF also means no value.
         /// </summary>
         public UInt16 RxMsg_SendChannelValue(Byte[] baRxMsgData, out Byte bCtrlStatus)
         {
             bCtrlStatus = baRxMsgData[7];
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 10)
             {
                 return (UInt16)((baRxMsgData[9] & 0xFF) + (baRxMsgData[8] << 8));
             }

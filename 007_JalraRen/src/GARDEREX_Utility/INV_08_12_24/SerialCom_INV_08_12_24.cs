@@ -317,13 +317,13 @@ namespace JalraRen.INV_08_12_24
         }
 
         /// <summary>
-        /// baRxMsgData is a whole frame from the start byte. A length byte of 9 or less returns
+        /// baRxMsgData is a whole frame from the start byte. A length byte of 10 or less returns
         /// 0xFFFF. Otherwise bytes 8 and 9 form the value high byte first, so 0x01 0x2C gives 300.
         /// </summary>
         public static UInt16 RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {
             bCtrlStatus = baRxMsgData[(int)Protocol_INV_08_12_24.eFrameData.PACKET_CONTROL_STAT];
-            if (baRxMsgData[(int)Protocol_INV_08_12_24.eFrameData.PACKET_LENGTH] > 0x09)
+            if (baRxMsgData[(int)Protocol_INV_08_12_24.eFrameData.PACKET_LENGTH] > 0x0A)
             {
                 return (UInt16)((baRxMsgData[(int)Protocol_INV_08_12_24.eFrameData.PACKET_DATABYTE1 + 1] & 0xFF) + (baRxMsgData[(int)Protocol_INV_08_12_24.eFrameData.PACKET_DATABYTE1] << 8));
             }
@@ -424,7 +424,7 @@ namespace JalraRen.INV_08_12_24
 
         /// <summary>
         /// The calibration index at byte 8 is read before the length check, so the array must reach
-        /// index 8. With a length byte above 9 the value is bytes 9 and 10, high byte first;
+        /// index 8. With a length byte above 11 the value is bytes 9 and 10, high byte first;
         /// otherwise it is 0xFFFF.
         /// </summary>
         public static UInt16 RxMsg_ReadCalibrationData(byte[] baRxMsgData, out byte bCtrlStatus, out byte bCalibrPointer)
@@ -434,7 +434,7 @@ namespace JalraRen.INV_08_12_24
 
             bCalibrPointer = (byte)((baRxMsgData[(int)Protocol_INV_08_12_24.eFrameData.PACKET_DATABYTE1]) & 0xFF);
 
-            if (baRxMsgData[(int)Protocol_INV_08_12_24.eFrameData.PACKET_LENGTH] > 0x09)
+            if (baRxMsgData[(int)Protocol_INV_08_12_24.eFrameData.PACKET_LENGTH] > 0x0B)
             {
                 return (UInt16)((baRxMsgData[(int)Protocol_INV_08_12_24.eFrameData.PACKET_DATABYTE1 + 2] & 0xFF) + (baRxMsgData[(int)Protocol_INV_08_12_24.eFrameData.PACKET_DATABYTE1 + 1] << 8));
             }

@@ -454,9 +454,10 @@ namespace GardeRex_Utility.TCP3500_1048S101G
 
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
-            // Enqueues a copy of the message at the head of the ring. Nothing checks for a full
-            // ring: a 41st unsent message would overwrite the oldest one and make the queue look
-            // empty.
+            // Enqueues a copy of the message at the head of the ring. A full ring refuses the
+            // message.
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -472,6 +473,8 @@ namespace GardeRex_Utility.TCP3500_1048S101G
         }
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -492,8 +495,12 @@ namespace GardeRex_Utility.TCP3500_1048S101G
         {
             // Moving the tail to the head marks every unsent message as sent. The stored arrays
             // stay in place until they are overwritten.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
+        private static readonly object oTxTailLock = new object();
 
         public static byte[] CreateCompleteTxMessage(sCommand sCmd, byte[] bTxdata)
         {
@@ -553,7 +560,7 @@ namespace GardeRex_Utility.TCP3500_1048S101G
 
         public static void SendTxData()
         {
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // After a timeout, dropping bRxEnable here is what lets the next queued message go
                 // out. Without it the write loop would wait for a reply forever.
@@ -568,24 +575,27 @@ namespace GardeRex_Utility.TCP3500_1048S101G
                 // awaited on the first.
                 if (!(bRxEnable || tmrMsgReplyTimeOut.IsEnabled))
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The timer is armed and bRxEnable set before the bytes are written, so a
                         // fast reply read by the other thread cannot arrive before the wait state
                         // exists and then be undone by it.
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 20);
                             bRxEnable = true;
                         }
 
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)((byte)0x7F & saTxMessageBuf[bTxMessageBufTail].baTxMessage[2]), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)((byte)0x7F & saTxMessageBuf[bSentTail].baTxMessage[2]), saTxMessageBuf[bSentTail].baTxMessage);
 
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
                     }
                     if (bTxMessageBufHead2ndCOM != bTxMessageBufTail2ndCOM)
@@ -617,7 +627,7 @@ namespace GardeRex_Utility.TCP3500_1048S101G
         {
             byte bLastRxedByte = 0;
             byte bRxedByte = 0;
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoWord(out bLastRxedByte, out bRxedByte))
                 {

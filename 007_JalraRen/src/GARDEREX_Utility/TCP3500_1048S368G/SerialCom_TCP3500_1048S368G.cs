@@ -644,10 +644,12 @@ namespace GardeRex_Utility.TCP3500_1048S368G
 
         /// <summary>
         /// Enqueue on the first port. The bytes are copied, so the caller may reuse its array. The
-        /// head wraps from 39 to 0. Nothing here checks against the tail.
+        /// head wraps from 39 to 0. A full queue refuses the message.
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int x = 0; x < baTxMessageData.Length; x++)
@@ -668,6 +670,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int x = 0; x < baTxMessageData.Length; x++)
@@ -691,8 +695,12 @@ namespace GardeRex_Utility.TCP3500_1048S368G
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
+        private static readonly object oTxTailLock = new object();
 
         /// <summary>
         /// Frame layout: command code, payload length in 16-bit words, payload, then CRC16. For
@@ -760,7 +768,7 @@ namespace GardeRex_Utility.TCP3500_1048S368G
         /// </summary>
         public static void SendTxData()
         {
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A timeout gives up on the awaited reply, which frees the queue for the next
                 // message.
@@ -772,24 +780,27 @@ namespace GardeRex_Utility.TCP3500_1048S368G
 
                 if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The timer is armed and bRxEnable set before the write. This way a reply
                         // that arrives quickly can still disarm them in ReadRxData and is not
                         // treated as unexpected.
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 20);
                             bRxEnable = true;
                         }
 
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2]&0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2]&0x7F), saTxMessageBuf[bSentTail].baTxMessage);
 
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
                     }
 
@@ -822,7 +833,7 @@ namespace GardeRex_Utility.TCP3500_1048S368G
 
             Protocol_TCP3500_1048S368G.RxMessage rxMessageBuf;
 
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 bool buf_word_available;
                 while ((buf_word_available = COMport.GetFifoWord(out bByteRx, out bByteRx2)) == true)  // Read All Bytes

@@ -27,6 +27,7 @@ namespace JalraRen.BPEU2510
         public static Protocol_BPEU2510.TxMessage[] saTxMessageBuf = new Protocol_BPEU2510.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_BPEU2510.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_BPEU2510.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -445,8 +446,8 @@ namespace JalraRen.BPEU2510
             bCtrlStatus = baRxMsgData[7];
 
             // Provides the response on control
-            // Minimal length is 10 for rx
-            if (baRxMsgData[1] > 9)
+            // Minimal length is 11 for rx, so both value bytes come before the checksum
+            if (baRxMsgData[1] > 10)
             {
                 // Big-endian: byte 8 is high and byte 9 is low. For example, 0x01 and 0x2C give
                 // 300.
@@ -534,8 +535,8 @@ namespace JalraRen.BPEU2510
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xff);
 
             // Provides the response on control
-            // Minimal length is 10 for rx
-            if (baRxMsgData[1] > 9)
+            // Minimal length is 12 for rx, so both value bytes come before the checksum
+            if (baRxMsgData[1] > 11)
             {
                 // Byte 8 is the calibration pointer, and bytes 9-10 are the big-endian value.
                 uiOutputInformation = (ushort)((ushort)(baRxMsgData[10] & 0xff) + (baRxMsgData[9] << 8));
@@ -551,6 +552,10 @@ namespace JalraRen.BPEU2510
         // Prepares the small message by creating a structure for sending over the serial port
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            {
+                return (false);
+            }
             // Copy message buffer into special structure for transmission over serial port
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -574,6 +579,10 @@ namespace JalraRen.BPEU2510
         // Prepares the small message by creating a structure for sending over the serial port
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            {
+                return (false);
+            }
             // Copy message buffer into special structure for transmission over serial port
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -599,7 +608,10 @@ namespace JalraRen.BPEU2510
         {
             // Pending frames are dropped by moving the tail up to the head. The slots themselves
             // are not cleared.
-            bTxMessageBufTail = bTxMessageBufHead; // empties fifo for new transmision
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead; // empties fifo for new transmision
+            }
         }
 
         //*******************************************************************
@@ -648,7 +660,7 @@ namespace JalraRen.BPEU2510
         static public void SendTxData()
         {
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // Check that last Message has been propely transmitted
                 if (bMsgReplyTimeOuted && bRxEnable)
@@ -662,10 +674,11 @@ namespace JalraRen.BPEU2510
                 // timer) or after the reply timeout expires.
                 if ((bRxEnable == false) && !tmrMsgReplyTimeOut.IsEnabled)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // Setup waiting for response from receiver
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             // The timer is armed before bRxEnable is set and before the write, so
                             // the guard above stays closed until this message is answered or times
@@ -675,16 +688,18 @@ namespace JalraRen.BPEU2510
                         }
 
                         // Send message from Message buffer over serial port
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
 
                         // Add Message toLog
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
 
-                        // Increment fifo count
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        // Increment fifo count, unless ResetTxBuffer moved the tail meanwhile
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
                         // This toggles on each sent frame and is only an activity indicator.
                         COMport.ComBinding.bComActivity = !COMport.ComBinding.bComActivity;
@@ -717,7 +732,7 @@ namespace JalraRen.BPEU2510
         {
             byte bReadByte = 0;
 
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out bReadByte))
                 {

@@ -40,6 +40,7 @@ namespace JalraRen.BPEU2510
 
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_BPEU2510.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_BPEU2510.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -443,9 +444,10 @@ namespace JalraRen.BPEU2510
         {
             // Byte 7 is returned as the control status.
             bCtrlStatus = baRxMsgData[7];
-            // The value bytes are read only when byte 1 exceeds 9; otherwise the result is 0xFFFF.
+            // The value bytes are read only when byte 1 exceeds 10, so both come before the
+            // checksum; otherwise the result is 0xFFFF.
             // A real reading of 0xFFFF cannot be told apart from this.
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 10)
             {
                 return (ushort)(((ushort)(baRxMsgData[8] << 8) & 0xFF00) + ((ushort)(0x00FF & baRxMsgData[9])));
             }
@@ -508,10 +510,10 @@ namespace JalraRen.BPEU2510
             bCalibrPointer = 0;
             bCtrlStatus = baRxMsgData[7];
             // The pointer is at byte 8 and the value at bytes 9 and 10, high byte first. The value
-            // is read only when byte 1 exceeds 9.
+            // is read only when byte 1 exceeds 11, so both come before the checksum.
             bCalibrPointer = (byte)(0x00FF & baRxMsgData[8]);
 
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
             {
                 return (ushort)(((ushort)(baRxMsgData[9] << 8) & 0xFF00) + ((ushort)(0x00FF & baRxMsgData[10])));
             }
@@ -552,6 +554,10 @@ namespace JalraRen.BPEU2510
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            {
+                return false;
+            }
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -574,7 +580,10 @@ namespace JalraRen.BPEU2510
         {
             // Moving the tail to the head drops every queued frame for the first port. The second
             // port's queue is kept.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         public static byte[] CreateCompleteTxMessage(byte bReceiverAddr, byte[] bTxdata, byte bReplyRequest)
@@ -614,7 +623,7 @@ namespace JalraRen.BPEU2510
         public static void SendTxData()
         {
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A reply timeout seen while a reply is still awaited ends the wait and clears the
                 // timeout flag.
@@ -630,12 +639,13 @@ namespace JalraRen.BPEU2510
                 // equal to tail means the queue is empty.
                 if ((bRxEnable == false) && (tmrMsgReplyTimeOut.IsEnabled == false))
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The reply timer and bRxEnable are set before the write. A reply that the
                         // read thread decodes at once then clears them after they were set, and
                         // they cannot overwrite its result.
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply == WAIT_REPLY)
+                        if (saTxMessageBuf[bSentTail].bWaitReply == WAIT_REPLY)
                         {
                             // With the 100 ms tick, 20 / 100 gives 0 ticks, so the wait ends on
                             // the first tick, about 100 ms after the send.
@@ -644,13 +654,15 @@ namespace JalraRen.BPEU2510
                         }
 
                         // The receiver address is logged with bit 7 cleared.
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[(byte)Protocol_BPEU2510.MessageRxChar.RECEIVER_ADDRESS] & (0x7F)), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[(byte)Protocol_BPEU2510.MessageRxChar.RECEIVER_ADDRESS] & (0x7F)), saTxMessageBuf[bSentTail].baTxMessage);
 
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
 
                         // indicate comm. activity
@@ -679,7 +691,7 @@ namespace JalraRen.BPEU2510
         {
             byte bRxByte = 0;
 
-            while (bReadThreadEnable == true)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out bRxByte) == true)
                 {

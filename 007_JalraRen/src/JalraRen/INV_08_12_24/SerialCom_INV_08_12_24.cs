@@ -73,7 +73,7 @@ namespace JalraRen.INV_08_12_24
         public static void SendTxData()
         {
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A reply timeout clears the waiting state, so the queue moves on without the
                 // missing reply.
@@ -143,7 +143,7 @@ namespace JalraRen.INV_08_12_24
         public static void ReadRxData()
         {
             byte RxedByte = 0;
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out RxedByte))
                 {
@@ -499,8 +499,8 @@ namespace JalraRen.INV_08_12_24
         public static UInt16 RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {
             bCtrlStatus = baRxMsgData[7];
-            // A length of 9 or less means no value bytes, and 0xFFFF is returned instead.
-            if(baRxMsgData[1]>9)
+            // A length of 10 or less means no value bytes, and 0xFFFF is returned instead.
+            if(baRxMsgData[1]>10)
             {
                 // Value is big-endian: bytes 0x01, 0x2C give 300.
                 UInt16 uiSendValue = (UInt16)((UInt16)(baRxMsgData[9] & 0xff) + (baRxMsgData[8] << 8));
@@ -592,8 +592,8 @@ namespace JalraRen.INV_08_12_24
             // The pointer echoes at index 8 and the value follows big-endian at 9 and 10, one byte
             // later than in channel value replies.
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xff);
-            // A length of 9 or less means no value bytes, and 0xFFFF is returned.
-            if(baRxMsgData[1]>9)
+            // A length of 11 or less means no value bytes, and 0xFFFF is returned.
+            if(baRxMsgData[1]>11)
             {
                 uiRxCalibData = (UInt16)((UInt16)(baRxMsgData[10] & 0xff) + (baRxMsgData[9] << 8));
                 return (uiRxCalibData);
@@ -626,11 +626,12 @@ namespace JalraRen.INV_08_12_24
 
         /// <summary>
         /// The data is copied into the slot, so the caller may reuse its array. Head equal to tail
-        /// means empty, so no more than 39 messages may be pending; the 40th would make the queue
-        /// look empty.
+        /// means empty, so no more than 39 messages may be pending; the 40th is dropped.
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return (false);
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -652,6 +653,8 @@ namespace JalraRen.INV_08_12_24
         /// </summary>
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return (false);
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {

@@ -18,6 +18,7 @@ namespace JalraRen.LBC
         public static Protocol_LBC.TxMessage[] saTxMessageBuf = new Protocol_LBC.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bRxMessageBufTail = 0, bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0, bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
         public static Protocol_LBC.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_LBC.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0, bTxMessageBufHead2ndCOM = 0;
 		public static bool _bLockThread = true;
@@ -368,13 +369,13 @@ namespace JalraRen.LBC
 
         /// <summary>
         /// Byte 1 is the frame length and byte 7 the control status. The value is big-endian at
-        /// bytes 8 and 9; for example, 0x01 0x2C gives 300. Frames with length 9 or less return
+        /// bytes 8 and 9; for example, 0x01 0x2C gives 300. Frames with length 10 or less return
         /// 0xFFFF.
         /// </summary>
         public static UInt16 RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {  
             bCtrlStatus = baRxMsgData[7];
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 10)
                 return (UInt16)((baRxMsgData[9] & 0xFF) + (((UInt16)baRxMsgData[8]) << 8));
             else
                 return 0xFFFF;
@@ -440,7 +441,7 @@ namespace JalraRen.LBC
             bCalibrPointer = 0;
             bCtrlStatus = baRxMsgData[7];
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xFF);
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
                 return (UInt16)((baRxMsgData[10] & 0xFF) + (((UInt16)baRxMsgData[9]) << 8));
             else
                 return 0xFFFF;
@@ -456,6 +457,8 @@ namespace JalraRen.LBC
         {
             int i;
             
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (i = 0; i < baTxMessageData.Length; i++)
                 saTxMessageBuf[bTxMessageBufHead].baTxMessage[i] = baTxMessageData[i];
@@ -472,6 +475,8 @@ namespace JalraRen.LBC
         {
             int i;
             
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (i = 0; i < baTxMessageData.Length; i++)
                 saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage[i] = baTxMessageData[i];
@@ -490,7 +495,10 @@ namespace JalraRen.LBC
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         public static byte[] CreateCompleteTxMessage(byte bReceiverAddr, byte[] bTxdata, byte bReplyRequest)
@@ -532,7 +540,7 @@ namespace JalraRen.LBC
         {
             bRxEnable = false;
 
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // After a timeout the pending reply is abandoned, so the next queued frame may go
                 // out.
@@ -544,9 +552,10 @@ namespace JalraRen.LBC
 
                 if ((bRxEnable == false) && (tmrMsgReplyTimeOut.IsEnabled == false))
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply == true)
+                        if (saTxMessageBuf[bSentTail].bWaitReply == true)
                         {
                             // The timeout is armed before the frame is written so that a fast
                             // reply, which stops the timer in ReadRxData, cannot arrive before the
@@ -556,13 +565,15 @@ namespace JalraRen.LBC
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 20);
                             bRxEnable = true;
                         }
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
                         ((Utility)DeviceManager.DevList[(int)deviceList.DevUtils]).AddMessage(false, 
-                                                            (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[(int)Protocol_LBC.MSG_TX_OFFSETS.TX_RX_ADDR_OFFSET] & 0x7F),
-                                                            saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
-                            bTxMessageBufTail = 0;
+                                                            (byte)(saTxMessageBuf[bSentTail].baTxMessage[(int)Protocol_LBC.MSG_TX_OFFSETS.TX_RX_ADDR_OFFSET] & 0x7F),
+                                                            saTxMessageBuf[bSentTail].baTxMessage);
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                        }
                     }
 
                     // Frames for the second port are never tracked for replies, but they still
@@ -583,7 +594,7 @@ namespace JalraRen.LBC
             Protocol_LBC.RxMessage RxMessageTemp;
             byte bRxByte;
 
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 // Drains the port FIFO byte by byte. RxedMessageFrame returns true once a full
                 // frame has been assembled.

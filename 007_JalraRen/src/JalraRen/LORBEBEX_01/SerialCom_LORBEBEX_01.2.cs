@@ -23,6 +23,7 @@ namespace JalraRen.LORBEBEX_01
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_LORBEBEX_01.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_LORBEBEX_01.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -689,6 +690,8 @@ namespace JalraRen.LORBEBEX_01
         /// </summary>
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
+                return false;
             // Add received data into message data buffer
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
@@ -712,7 +715,10 @@ namespace JalraRen.LORBEBEX_01
         {
             // Drops every pending frame on the first port by moving tail onto head. The queued
             // arrays themselves are left in place.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         public static byte[] CreateCompleteTxMessage(byte bReceiverAddr, byte[] bTxdata, byte bReplyRequest)
@@ -753,7 +759,7 @@ namespace JalraRen.LORBEBEX_01
             // bRxEnable true means a reply is awaited. It is cleared by a complete received frame,
             // by the reply-timeout tick, or here after a timeout.
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // When the Timeout message wait service have a timeup, system will wait one time frame.
                 if (bMsgReplyTimeOuted && bRxEnable) // wait received timeout
@@ -766,12 +772,13 @@ namespace JalraRen.LORBEBEX_01
                 // This keeps at most one WAIT_REPLY frame outstanding on the first port.
                 if (bRxEnable == false && !tmrMsgReplyTimeOut.IsEnabled) 
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
-                        COMport.SetParity(saTxMessageBuf[bTxMessageBufTail].bParity);
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[(int)Protocol_LORBEBEX_01.DeviceMessageBytes.RECEIVER_ADDR] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        COMport.SetParity(saTxMessageBuf[bSentTail].bParity);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[(int)Protocol_LORBEBEX_01.DeviceMessageBytes.RECEIVER_ADDR] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             // 500 ms at the 100 ms timer interval gives a limit of 5 ticks. The
                             // tick fires once the count exceeds that, which is about 600 ms after
@@ -780,11 +787,13 @@ namespace JalraRen.LORBEBEX_01
                             bRxEnable = true; // switch to RX thread
                         }
 
-                        // Move buffer pointer to next Tx message
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        // Move buffer pointer to next Tx message, unless ResetTxBuffer moved it meanwhile
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
 
                         COMport.ComBinding.bComActivity = !COMport.ComBinding.bComActivity;
@@ -822,7 +831,7 @@ namespace JalraRen.LORBEBEX_01
         {
             byte bRxByte = 0x00;
 
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 // Every byte restarts the 200 ms inter-byte timer. If bytes stop arriving
                 // mid-frame, the Rx timeout tick resets the frame parser.

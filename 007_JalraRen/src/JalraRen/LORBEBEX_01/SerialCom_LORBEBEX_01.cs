@@ -22,6 +22,7 @@ namespace JalraRen.LORBEBEX_01
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
         public static Protocol_LORBEBEX_01.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_LORBEBEX_01.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0;
         public static byte bTxMessageBufHead2ndCOM = 0;
@@ -437,9 +438,10 @@ namespace JalraRen.LORBEBEX_01
             // Received frames carry the control status at index 7 and data from index 8.
             int iRxIndex = 7;
             bCtrlStatus = baRxMsgData[iRxIndex++];
-            // A length byte of 9 or less is taken as carrying no value, and 0xFFFF is returned in
-            // its place. A real reading of 0xFFFF looks the same.
-            if (baRxMsgData[1] > 9) 
+            // A length byte of 10 or less is taken as carrying no value (the two value bytes must
+            // come before the checksum), and 0xFFFF is returned in its place. A real reading of
+            // 0xFFFF looks the same.
+            if (baRxMsgData[1] > 10) 
             {
                 return ((UInt16)((baRxMsgData[iRxIndex + 1] & 0xFF) + (baRxMsgData[iRxIndex] << 8)));
             }
@@ -620,9 +622,9 @@ namespace JalraRen.LORBEBEX_01
             UInt16 []uRetVal = new UInt16[2];
             bCtrlStatus = baRxMsgData[7];
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xFF);
-            // Same length rule as RxMsg_SendChannelValue: a length of 9 or less gives 0xFFFF for
-            // both values. The pointer is read either way.
-            if (baRxMsgData[1] > 9)
+            // A length of 13 or less (the four value bytes not all before the checksum) gives
+            // 0xFFFF for both values. The pointer is read either way.
+            if (baRxMsgData[1] > 13)
             {
                 uRetVal[0] = (UInt16)((UInt16)(baRxMsgData[10] & 0xFF) + (baRxMsgData[9] << 8));
                 uRetVal[1] = (UInt16)((UInt16)(baRxMsgData[12] & 0xFF) + (baRxMsgData[11] << 8));
@@ -673,6 +675,8 @@ namespace JalraRen.LORBEBEX_01
         {
             { // Fill the Tx buffer with new message
                 // Same ring rules as SendMessage, using the 2nd COM head and tail.
+                if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
+                    return false;
                 saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
                 for (int i = 0; i < baTxMessageData.Length; i++)
                 {
@@ -692,7 +696,10 @@ namespace JalraRen.LORBEBEX_01
         {
             // Drops every pending frame by moving the tail up to the head. The slots keep their
             // contents until later sends overwrite them.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
         /// <summary>
         /// CreateCompleteTxMessage
@@ -755,23 +762,26 @@ namespace JalraRen.LORBEBEX_01
                     //********************
                     // ***Send any new data to UART
                     //*********************                
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // Parity is applied from each queue entry before its write, so every frame
                         // carries its own setting.
-                        COMport.SetParity(saTxMessageBuf[bTxMessageBufTail].bParity);
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)(DeviceManager.DevList[0])).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F),saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.SetParity(saTxMessageBuf[bSentTail].bParity);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)(DeviceManager.DevList[0])).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F),saTxMessageBuf[bSentTail].baTxMessage);
                         // Only frames queued with bWaitReply start the reply wait. After any other
                         // frame, the next queued frame can follow on the next pass.
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 500);
                             bRxEnable = true;
                         }
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == SerialCom_LORBEBEX_01.TX_MSG_BUF_SIZE)
-                            bTxMessageBufTail = 0;
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % SerialCom_LORBEBEX_01.TX_MSG_BUF_SIZE);
+                        }
                         // Flipped once per frame sent, so each send changes the bound value.
                         COMport.ComBinding.bComActivity = !(COMport.ComBinding.bComActivity);
                     }

@@ -37,6 +37,7 @@ namespace JalraRen.MELVIVEX
 
         public static byte bRxMessageBufTail = 0, bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0, bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_BPEU2509.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_BPEU2509.TxMessage[40];
         public static byte bTxMessageBufTail2ndCOM = 0, bTxMessageBufHead2ndCOM = 0;
@@ -399,9 +400,9 @@ namespace JalraRen.MELVIVEX
             // In replies, byte 7 carries the control status and data starts at byte 8.
             bCtrlStatus = baRxMsgData[7];
 
-            // Byte 1 is the frame length. A length above 9 means at least two data bytes are
-            // present.
-            if (baRxMsgData[1] > 9)
+            // Byte 1 is the frame length. A length above 10 means the two value bytes come
+            // before the checksum.
+            if (baRxMsgData[1] > 10)
             {
                 // process received data bytes
                 ushort uiData = (ushort)(((ushort)((ushort)baRxMsgData[9] & 0x00FF)) |
@@ -503,7 +504,7 @@ namespace JalraRen.MELVIVEX
             // Byte 8 echoes the calibration pointer, and the value follows it big-endian in bytes
             // 9 and 10.
             bCalibrPointer = (byte)(baRxMsgData[8] & 0x00FF);
-            if (baRxMsgData[1] > 9)     
+            if (baRxMsgData[1] > 11)     
             {
                 // process received data bytes
                 uiData = (ushort)(((ushort)((ushort)baRxMsgData[10] & 0x00FF)) | (ushort)(baRxMsgData[9] << 8));
@@ -575,6 +576,10 @@ namespace JalraRen.MELVIVEX
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            {
+                return false;
+            }
             // copy the bytes to tx buffer
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
@@ -597,7 +602,10 @@ namespace JalraRen.MELVIVEX
         {
             // Dropping all unsent messages is done by moving the tail up to the head. Slot
             // contents are left in place.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         public static byte[] CreateCompleteTxMessage(byte bReceiverAddr, byte[] bTxdata, byte bReplyRequest)
@@ -637,7 +645,7 @@ namespace JalraRen.MELVIVEX
         {
             bRxEnable = false;
 
-            while (bWriteThreadEnable)
+            while (bWriteThreadEnable && Thread.CurrentThread == writeThread)
             {
                 // if msg response takes too long, clear rx flag
                 // so the program will not get stuck
@@ -651,28 +659,32 @@ namespace JalraRen.MELVIVEX
                 // reply is pending or the reply timer is still running.
                 if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled) 
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The reply timer is armed and the pending flag is set before writing.
                         // This way a fast reply cannot arrive before the writer is waiting for it.
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 20);
                             bRxEnable = true;
                         }
 
                         // send the packet over COM port
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length,
-                            saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length,
+                            saTxMessageBuf[bSentTail].baTxMessage);
 
                         // Log the Tx message
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 127),
-                            saTxMessageBuf[bTxMessageBufTail].baTxMessage); 
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 127),
+                            saTxMessageBuf[bSentTail].baTxMessage); 
 
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
 
                         // Toggled once per sent message, so it flips rather than holding a level.
@@ -707,7 +719,7 @@ namespace JalraRen.MELVIVEX
         {
             byte bData = 0;
 
-            while (bReadThreadEnable)
+            while (bReadThreadEnable && Thread.CurrentThread == readThread)
             {
                 while (COMport.GetFifoByte(out bData))
                 {

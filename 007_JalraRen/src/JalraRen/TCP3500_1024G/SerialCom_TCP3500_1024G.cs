@@ -378,9 +378,9 @@ namespace JalraRen.TCP3500_1024G
             UInt16 uiMonitorCh = 0xFFFF;
             bCtrlStatus = baRxMsgData[(int)Protocol_TCP3500_1024G.RX_MSG_ORDER.CTRL_OR_STATUS_BYTE];
 
-            // Short replies return 0xFFFF. Otherwise the value is big-endian in bytes 8 and 9. For
-            // example, 0x01, 0x2C gives 300.
-            if (baRxMsgData[1] > 9)
+            // Short replies (10 bytes or less) return 0xFFFF. Otherwise the value is big-endian in
+            // bytes 8 and 9. For example, 0x01, 0x2C gives 300.
+            if (baRxMsgData[1] > 10)
                 uiMonitorCh = (UInt16)(((((UInt16)baRxMsgData[9]) & 0x00FF) + ((baRxMsgData[8]) << 8)));
             else
                 uiMonitorCh = (UInt16)0xFFFF;
@@ -443,8 +443,8 @@ namespace JalraRen.TCP3500_1024G
             // the data word one byte later than in other replies.
             bCalibrPointer = (byte)(((UInt16)baRxMsgData[((int)Protocol_TCP3500_1024G.RX_MSG_ORDER.CTRL_OR_STATUS_BYTE + 1)]) & 0x00FF); //get calibr. pointer back
 
-            // A length byte of 9 or less means there is no data word, and 0xFFFF is returned.
-            if (baRxMsgData[1] > 9) 
+            // A length byte of 11 or less means there is no data word, and 0xFFFF is returned.
+            if (baRxMsgData[1] > 11) 
                 uiMonitorCh = (UInt16)(((((UInt16)baRxMsgData[((int)Protocol_TCP3500_1024G.RX_MSG_ORDER.DATAWORD_LSB + 1)]) & 0x00FF) + ((baRxMsgData[(int)Protocol_TCP3500_1024G.RX_MSG_ORDER.DATAWORD_MSB + 1]) << 8)));
             else
                 uiMonitorCh = 0xFFFF;
@@ -459,7 +459,9 @@ namespace JalraRen.TCP3500_1024G
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
             // Copies the data so the caller may reuse its array. Head equal to tail means the
-            // queue is empty.
+            // queue is empty; a full queue refuses the message.
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -475,6 +477,8 @@ namespace JalraRen.TCP3500_1024G
         
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -532,7 +536,7 @@ namespace JalraRen.TCP3500_1024G
         {
             bRxEnable = false;
 
-            while (bWriteThreadEnable)
+            while (bWriteThreadEnable && Thread.CurrentThread == writeThread)
             {
                 // A timeout only frees the line while a reply is still awaited; if the reply
                 // arrived first, ReadRxData has already stopped the timer and cleared bRxEnable.
@@ -587,7 +591,7 @@ namespace JalraRen.TCP3500_1024G
             byte bRxdByte;
             Protocol_TCP3500_1024G.RxMessage rxEvent;
                   
-            while (bReadThreadEnable)
+            while (bReadThreadEnable && Thread.CurrentThread == readThread)
             {
                 while (SerialCom_TCP3500_1024G.COMport.GetFifoByte(out bRxdByte))
                 {

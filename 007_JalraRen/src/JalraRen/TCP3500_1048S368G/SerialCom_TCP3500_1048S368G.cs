@@ -25,6 +25,7 @@ namespace JalraRen.TCP3500_1048S368G
         public static byte bTxMessageBufTail2ndCOM = 0;
         public static byte bTxMessageBufHead2ndCOM = 0;
         public static bool _bLockThread = true;
+        private static readonly object oTxTailLock = new object();
         public const bool WAIT_REPLY = true;
         public const bool NO_REPLY = false;
         public static bool bRxEnable = false;
@@ -331,7 +332,9 @@ namespace JalraRen.TCP3500_1048S368G
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
             // The bytes are copied, so the caller's array may be reused after return. Head is
-            // written here and tail only by the write thread.
+            // written here and tail only by the write thread. A full queue refuses the message.
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -348,6 +351,8 @@ namespace JalraRen.TCP3500_1048S368G
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -366,7 +371,10 @@ namespace JalraRen.TCP3500_1048S368G
         {
             // Drops every unsent main-port message by moving tail onto head. The second port's
             // queue is untouched.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         /// <summary>
@@ -422,7 +430,7 @@ namespace JalraRen.TCP3500_1048S368G
 
         public static void SendTxData()
         {
-            while (bWriteThreadEnable)
+            while (bWriteThreadEnable && Thread.CurrentThread == writeThread)
             {
                 // A reply that timed out releases the wait so the next queued message can go. The
                 // timer has already disabled itself on expiry.
@@ -435,21 +443,25 @@ namespace JalraRen.TCP3500_1048S368G
                 // at most one reply-awaiting message in flight.
                 if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             // The timeout and bRxEnable are set before the write, so a fast reply
                             // that clears bRxEnable in ReadRxData is not overwritten afterwards.
                             MsgReplyTimeout(enable: true, 20);
                             bRxEnable = true;
                         }
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(bIsRxMsg: false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7f), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        bTxMessageBufTail = (byte)(bTxMessageBufTail + 1);
-                        if (bTxMessageBufTail == 0x28)
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(bIsRxMsg: false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7f), saTxMessageBuf[bSentTail].baTxMessage);
+                        // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
                     }
                     // The second port is served in the same idle window, one message per pass, and
@@ -475,7 +487,7 @@ namespace JalraRen.TCP3500_1048S368G
             byte data;
             Protocol_TCP3500_1048S368G.RxMessage message;
             byte highByteFirstData;
-            while (bReadThreadEnable)
+            while (bReadThreadEnable && Thread.CurrentThread == readThread)
             {
                 while (COMport.GetFifoWord(out data, out highByteFirstData))
                 {

@@ -32,6 +32,7 @@ namespace JalraRen.TCP3500_H060G
 
         public static Byte bTxMessageBufTail = 0;
         public static Byte bTxMessageBufHead = 0;
+        private static readonly object oTxBufLock = new object();
 
         /// <summary>
         /// (No comment)
@@ -420,10 +421,10 @@ namespace JalraRen.TCP3500_H060G
 
 
             // In replies, byte 7 is the control status and byte 1 the frame length. A length above
-            // 9 means a value is present in bytes 8 and 9, high byte first. Otherwise 0xffff is
+            // 10 means a value is present in bytes 8 and 9, high byte first. Otherwise 0xffff is
             // returned.
             bCtrlStatus = baRxMsgData[7];
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 10)
             {
                 UInt16 uiChanVal;
                 uiChanVal = (UInt16)((baRxMsgData[9] & 0xff) + (baRxMsgData[8] << 8));
@@ -498,7 +499,7 @@ namespace JalraRen.TCP3500_H060G
             bCtrlStatus = baRxMsgData[7];
             // Byte 8 echoes the calibration pointer, and the value follows in bytes 9 and 10.
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xff);
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
             {
                 uiChanVal = (UInt16)((baRxMsgData[10] & 0xff) + (baRxMsgData[9] << 8));
                 return uiChanVal;
@@ -520,6 +521,10 @@ namespace JalraRen.TCP3500_H060G
         //REPLY_MODE_NEVER_REPLY need to have bWaitReply set to False
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((bTxMessageBufHead + 1) % SerialCom_TCP3500_H060G.TX_MSG_BUF_SIZE == bTxMessageBufTail)
+            {
+                return false;
+            }
             // The data is copied, so the caller may reuse its array after queuing.
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 
@@ -540,6 +545,10 @@ namespace JalraRen.TCP3500_H060G
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((bTxMessageBufHead2ndCOM + 1) % SerialCom_TCP3500_H060G.TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
+            {
+                return false;
+            }
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int ii = 0; ii < baTxMessageData.Length; ii++)
@@ -561,7 +570,10 @@ namespace JalraRen.TCP3500_H060G
         {
             // This drops every unsent first-port message by moving the tail up to the head. The
             // second port queue is untouched.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxBufLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         /// <summary>
@@ -608,7 +620,7 @@ namespace JalraRen.TCP3500_H060G
         {
 
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A reply that never came releases the wait here, otherwise the queue would stall
                 // for good.
@@ -620,23 +632,30 @@ namespace JalraRen.TCP3500_H060G
 
                 if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    Byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The timer and the wait flag are set before the write. A reply that
                         // arrives quickly would clear bRxEnable in ReadRxData, and setting the
                         // flag after the write would undo that.
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 20);
                             bRxEnable = true;
                         }
 
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == SerialCom_TCP3500_H060G.TX_MSG_BUF_SIZE)
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
+                        lock (oTxBufLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail++;
+                                if (bTxMessageBufTail == SerialCom_TCP3500_H060G.TX_MSG_BUF_SIZE)
+                                {
+                                    bTxMessageBufTail = 0;
+                                }
+                            }
                         }
                     }
                     //for 2ndCom
@@ -665,7 +684,7 @@ namespace JalraRen.TCP3500_H060G
         public static void ReadRxData()
         {
             byte RxedData = 0;
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out RxedData))
                 {

@@ -34,6 +34,7 @@ namespace JalraRen.TCP3500_H060G
 
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxBufLock = new object();
 
         public const byte RX_MSG_BUF_SIZE = 40;
         public const byte TX_MSG_BUF_SIZE = 40;
@@ -420,9 +421,9 @@ namespace JalraRen.TCP3500_H060G
         {
             // In received frames, byte 7 is the control status and data starts at byte 8.
             bCtrlStatus = (byte)baRxMsgData[7];
-            // Frames whose length byte is 9 or less yield 0xFFFF. Otherwise bytes 8 and 9 are read
+            // Frames whose length byte is 10 or less yield 0xFFFF. Otherwise bytes 8 and 9 are read
             // high byte first: 0x01, 0xF4 gives 500.
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 10)
             {
                 return (ushort)((ushort)(baRxMsgData[9] & 0xFF) + (ushort)(baRxMsgData[8] << 8));
             }
@@ -485,9 +486,9 @@ namespace JalraRen.TCP3500_H060G
             bCalibrPointer = 0x00;
             bCtrlStatus = (byte)baRxMsgData[7];
             // Byte 8 is the calibration pointer, and the value is bytes 9 and 10, high byte first.
-            // The value is 0xFFFF when the length byte is 9 or less.
+            // The value is 0xFFFF when the length byte is 11 or less.
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xFF);
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
             {
                 return (ushort)((ushort)(baRxMsgData[8 + 2] & 0xFF) + (ushort)(baRxMsgData[8 + 1] << 8));
             }
@@ -500,6 +501,11 @@ namespace JalraRen.TCP3500_H060G
 
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            // A full queue refuses the message, so the head never catches up with the tail.
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
+            {
+                return false;
+            }
             // The frame is copied, so the caller may reuse its array after queuing.
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int j = 0; j < baTxMessageData.Length; j++)
@@ -507,8 +513,6 @@ namespace JalraRen.TCP3500_H060G
                 saTxMessageBuf[bTxMessageBufHead].baTxMessage[j] = baTxMessageData[j];
             }
             saTxMessageBuf[bTxMessageBufHead].bWaitReply = bWaitReply;
-            // Head is never checked against tail. Fewer than 40 messages may be pending, because
-            // head reaching tail reads as an empty queue.
             bTxMessageBufHead++;
             if (bTxMessageBufHead == TX_MSG_BUF_SIZE)
             {
@@ -519,6 +523,10 @@ namespace JalraRen.TCP3500_H060G
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
+            {
+                return false;
+            }
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int j = 0; j < baTxMessageData.Length; j++)
@@ -543,7 +551,10 @@ namespace JalraRen.TCP3500_H060G
         public static void ResetTxBuffer()
         {
             // flush outstanding data to reset everything
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxBufLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
 
@@ -585,7 +596,7 @@ namespace JalraRen.TCP3500_H060G
         {
 
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A reply that never came ends the wait here, so the queue moves on to the next
                 // message.
@@ -599,24 +610,32 @@ namespace JalraRen.TCP3500_H060G
                 // is held too, so it shares the wait of the first port.
                 if (bRxEnable == false && tmrMsgReplyTimeOut.IsEnabled == false)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // Get the next message to be sent from the queue
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply == true)
+                        if (saTxMessageBuf[bSentTail].bWaitReply == true)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 20);
                             bRxEnable = true;
                         }
 
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
 
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F),saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F),saTxMessageBuf[bSentTail].baTxMessage);
 
-                        // Increment the pointer to the next message to be sent
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        // Increment the pointer to the next message to be sent, unless
+                        // ResetTxBuffer moved the tail meanwhile
+                        lock (oTxBufLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail++;
+                                if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                                {
+                                    bTxMessageBufTail = 0;
+                                }
+                            }
                         }
                     }
 
@@ -650,7 +669,7 @@ namespace JalraRen.TCP3500_H060G
         {
             byte bData;
 
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
 
                 Protocol_TCP3500_H060G.RxMessage tempRxMessage;

@@ -27,6 +27,7 @@ namespace JalraRen.TCP4000_H090
         public static Protocol_TCP4000_H090.TxMessage[] saTxMessageBuf = new Protocol_TCP4000_H090.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bRxMessageBufTail = 0, bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0, bTxMessageBufHead = 0;
+        private static readonly object oTxBufLock = new object();
         public static Protocol_TCP4000_H090.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP4000_H090.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0, bTxMessageBufHead2ndCOM = 0;
         public const bool WAIT_REPLY = true;
@@ -81,7 +82,7 @@ namespace JalraRen.TCP4000_H090
             {
                 
                 // Disabling only clears the flags; the loops end on their next pass and are not
-                // joined, so a quick re-enable can briefly run two read and two write threads.
+                // joined. A quick re-enable replaces the thread fields, so old loops end too.
                 bReadThreadEnable = false;
                 bWriteThreadEnable = false;
                 bSerialComEnabled = false;
@@ -333,9 +334,10 @@ namespace JalraRen.TCP4000_H090
         {
             
             // Received frames carry the control status at index 7 and data from index 8; index 1
-            // is the frame length, and a length of 9 or less means no value, returned as 65535.
+            // is the frame length, and a length of 10 or less means no value before the checksum,
+            // returned as 65535.
             bCtrlStatus = baRxMsgData[7];
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 10)
             {
 
                 ushort vn = (ushort)((ushort)(baRxMsgData[9] & 0xff) + (baRxMsgData[8] << 8));
@@ -402,7 +404,7 @@ namespace JalraRen.TCP4000_H090
             // Calibration replies echo the pointer at index 8 and carry the value big-endian at
             // indexes 9 and 10.
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xff);
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
             {
                 vn = (ushort)((ushort)(baRxMsgData[10] & 0xff) + (baRxMsgData[9] << 8));
                 return vn;
@@ -416,8 +418,10 @@ namespace JalraRen.TCP4000_H090
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
 
-            // Head advances with no check against the tail; a 41st unsent message wraps onto the
-            // oldest queued one. The data is copied so the caller may reuse its array.
+            // A full queue (39 pending) refuses the message. The data is copied so the caller may
+            // reuse its array.
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -436,6 +440,8 @@ namespace JalraRen.TCP4000_H090
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -454,7 +460,10 @@ namespace JalraRen.TCP4000_H090
         {
             // Drops all unsent messages by moving the tail to the head; a reply already awaited is
             // not cancelled.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxBufLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         /// <summary>
@@ -496,7 +505,7 @@ namespace JalraRen.TCP4000_H090
         {
             bRxEnable = false;
 
-            while (bWriteThreadEnable == true)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A timed-out reply releases the send gate here; the next queued frame may then go
                 // out even though the late reply can still arrive and be matched.
@@ -512,6 +521,7 @@ namespace JalraRen.TCP4000_H090
                 {
                     if ((bTxMessageBufHead != bTxMessageBufTail))
                     {
+                        byte bSentTail = bTxMessageBufTail;
                         if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
                         {
                             // Timer is armed before the write so a fast reply, which stops the
@@ -526,10 +536,17 @@ namespace JalraRen.TCP4000_H090
                         COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
 
                         ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7f), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        // The tail advances only if ResetTxBuffer did not move it meanwhile.
+                        lock (oTxBufLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail++;
+                                if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                                {
+                                    bTxMessageBufTail = 0;
+                                }
+                            }
                         }
                     }
                     
@@ -558,7 +575,7 @@ namespace JalraRen.TCP4000_H090
             Protocol_TCP4000_H090.RxMessage msgRx;
             byte bReadData;
 
-            while (SerialCom_TCP4000_H090.bReadThreadEnable == true)
+            while ((SerialCom_TCP4000_H090.bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out bReadData) == true)
                 {

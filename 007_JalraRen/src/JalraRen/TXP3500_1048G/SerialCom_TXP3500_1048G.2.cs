@@ -40,6 +40,7 @@ namespace JalraRen.TXP3500_1048G
 
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         /// <summary>
         /// Ring for the second port. These frames are sent without a reply wait.
@@ -553,10 +554,10 @@ namespace JalraRen.TXP3500_1048G
             // In every reply parser, byte 7 is the device control/status byte and the data starts
             // at byte 8.
             bCtrlStatus = baRxMsgData[7];
-            // A length byte above 9 means the frame carries the 2 byte value at bytes 8 and 9.
-            // Otherwise 0xFFFF is returned, which a caller cannot tell apart from a real value of
-            // 0xFFFF.
-            if (baRxMsgData[1] > 9)  // write noreply 시에는 data length는 0xFF(CS)가 된다.
+            // A length byte above 10 means the frame carries the 2 byte value at bytes 8 and 9
+            // before the checksum. Otherwise 0xFFFF is returned, which a caller cannot tell apart
+            // from a real value of 0xFFFF.
+            if (baRxMsgData[1] > 10)  // write noreply 시에는 data length는 0xFF(CS)가 된다.
             {
                 ushort uiValue = (ushort)(baRxMsgData[9] & 0x00FF);
                 uiValue += (ushort)(baRxMsgData[8] << 8);
@@ -642,7 +643,7 @@ namespace JalraRen.TXP3500_1048G
             // first.
             bCalibrPointer = (byte)((byte)baRxMsgData[8] & 0x00FF);
 
-            if (baRxMsgData[1] > 9)  // write noreply 시에는 data length는 0xFF(CS)가 된다.
+            if (baRxMsgData[1] > 11)  // write noreply 시에는 data length는 0xFF(CS)가 된다.
             {
                 uiValue = (ushort)(baRxMsgData[10] & 0x00FF);
                 uiValue += (ushort)(baRxMsgData[9] << 8);
@@ -664,6 +665,8 @@ namespace JalraRen.TXP3500_1048G
         /// <returns></returns>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
+                return false;
             // The frame is copied into its own array, so the caller can reuse its buffer after
             // queuing.
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
@@ -689,6 +692,8 @@ namespace JalraRen.TXP3500_1048G
         /// <returns></returns>
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -712,7 +717,10 @@ namespace JalraRen.TXP3500_1048G
         {
             // Moving the tail to the head drops every queued frame not yet sent. A frame already
             // written to the port is not affected.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         /// <summary>
@@ -763,7 +771,7 @@ namespace JalraRen.TXP3500_1048G
             // No reply is awaited when sending starts.
             bRxEnable = false;
 
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A timeout seen while a reply was awaited clears the wait, so the next frame can
                 // be sent.
@@ -779,27 +787,31 @@ namespace JalraRen.TXP3500_1048G
                     // Frames go out only while no reply is awaited and the reply timer is stopped.
                     // Line 701 starts that timer for every frame, so even a no-reply frame holds
                     // the queue until a frame arrives or the timer runs out.
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         MsgReplyTimeout(TMR_TIMEOUT_EN, 500); 
 
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length
-                                                    , saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length
+                                                    , saTxMessageBuf[bSentTail].baTxMessage);
 
-                        ((Utility)(DeviceManager.DevList[0])).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F),
-                                                    saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        ((Utility)(DeviceManager.DevList[0])).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F),
+                                                    saTxMessageBuf[bSentTail].baTxMessage);
                         // Only frames queued with bWaitReply set block the queue until a reply
                         // arrives. The timer is restarted here so the wait counts from after the
                         // write.
-                        if( saTxMessageBuf[bTxMessageBufTail].bWaitReply )
+                        if( saTxMessageBuf[bSentTail].bWaitReply )
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 500);
                             bRxEnable = true;
                         }
 
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
-                            bTxMessageBufTail = 0;
+                        // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                        }
 
                         //	Tx/Rx Activity LED Control - ON/OFF
                         COMport.ComBinding.bComActivity = !COMport.ComBinding.bComActivity;
@@ -832,7 +844,7 @@ namespace JalraRen.TXP3500_1048G
         {
             byte bData = 0;
 
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out bData))
                 {

@@ -22,6 +22,7 @@ namespace JalraRen.TXP3500_1048G
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_TXP3500_1048G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TXP3500_1048G.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -364,9 +365,9 @@ namespace JalraRen.TXP3500_1048G
         public static UInt16 RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {
             bCtrlStatus = baRxMsgData[7];
-            // Byte 1 is the frame length. Above 9, the value bytes 8 and 9 are present. 65535
-            // marks a short frame. Example: 0x01, 0x2C gives 300.
-            if (baRxMsgData[1] > 9)
+            // Byte 1 is the frame length. Above 10, the value bytes 8 and 9 come before the
+            // checksum. 65535 marks a short frame. Example: 0x01, 0x2C gives 300.
+            if (baRxMsgData[1] > 10)
             {
                 return (UInt16)(((UInt16)(baRxMsgData[9] & 255) + (UInt16)(baRxMsgData[8] << 8)));
             }
@@ -418,7 +419,7 @@ namespace JalraRen.TXP3500_1048G
             bCtrlStatus = baRxMsgData[7];
             // Byte 8 echoes the calibration pointer, and bytes 9 and 10 hold the big-endian value.
             bCalibrPointer = (byte)(baRxMsgData[8] & 255);
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
             {
                 return (UInt16)(((UInt16)(baRxMsgData[10] & 255) + (UInt16)(baRxMsgData[9] << 8)));
             }
@@ -428,10 +429,14 @@ namespace JalraRen.TXP3500_1048G
 
         /// <summary>
         /// Copies the caller's bytes into the slot, so the caller may reuse its array. Head equal
-        /// to tail reads as empty, so callers must keep fewer than 40 messages pending.
+        /// to tail reads as empty; a full queue refuses the message.
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
+            {
+                return false;
+            }
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < (int)baTxMessageData.Length; i++)
             {
@@ -448,6 +453,10 @@ namespace JalraRen.TXP3500_1048G
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
+            {
+                return false;
+            }
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < (int)baTxMessageData.Length; i++)
             {
@@ -468,7 +477,10 @@ namespace JalraRen.TXP3500_1048G
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
 
@@ -507,7 +519,7 @@ namespace JalraRen.TXP3500_1048G
         public static void SendTxData()
         {
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // When the timer expired while a reply was awaited, both flags are cleared here so
                 // the queue moves on to the next message.
@@ -522,22 +534,26 @@ namespace JalraRen.TXP3500_1048G
                 // ReadRxData gets a complete frame.
                 if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The timer is armed before the write, so even a message that expects no
                         // reply holds the queue for one timeout period.
                         MsgReplyTimeout(true,500);   //timeout 500 msec
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F) , saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F) , saTxMessageBuf[bSentTail].baTxMessage);
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             MsgReplyTimeout(true, 500);          //timeout 500 msec
                             bRxEnable = true;
                         }
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        // The tail moves on only if ResetTxBuffer has not moved it meanwhile.
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
                         COMport.ComBinding.bComActivity = !COMport.ComBinding.bComActivity;
                     }
@@ -562,7 +578,7 @@ namespace JalraRen.TXP3500_1048G
         public static void ReadRxData()
         {
             byte bFifoReadByte_r = 0;
-            while (bReadThreadEnable)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out bFifoReadByte_r))
                 {

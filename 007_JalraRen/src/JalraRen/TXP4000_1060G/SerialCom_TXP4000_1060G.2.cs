@@ -24,6 +24,7 @@ namespace JalraRen.TXP4000_1060G
         // Transmiited Buff Status
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
 
         // The Transmission Buffer Object
@@ -383,9 +384,9 @@ namespace JalraRen.TXP4000_1060G
         {
             // Byte 7 is the control/status byte and data starts at byte 8, big-endian.
             bCtrlStatus = baRxMsgData[7];
-            // A frame-length byte of 9 or less carries no value and yields 0xFFFF, so 0xFFFF
-            // cannot be told apart from a real reading of that value.
-            if (baRxMsgData[1] >9)
+            // A frame-length byte of 10 or less carries no value before the checksum and yields
+            // 0xFFFF, so 0xFFFF cannot be told apart from a real reading of that value.
+            if (baRxMsgData[1] >10)
             {
                 ushort uiData = (ushort)((((ushort)(baRxMsgData[9 ] & 0xff)) + (((ushort)(baRxMsgData[8] & 0xff)) << 8)));
                 return (uiData);
@@ -447,7 +448,7 @@ namespace JalraRen.TXP4000_1060G
             bCtrlStatus = baRxMsgData[7];
             bCalibrPointer = (byte)(((ushort)baRxMsgData[8]) & 0xff);
 
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
             {
                 // Byte 8 is the calibration pointer, followed by the big-endian value in bytes 9
                 // and 10.
@@ -468,7 +469,10 @@ namespace JalraRen.TXP4000_1060G
 
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
-
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            {
+                return false;
+            }
 
             // The payload is copied so the caller may reuse its array after queuing.
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
@@ -478,8 +482,8 @@ namespace JalraRen.TXP4000_1060G
             }
             saTxMessageBuf[bTxMessageBufHead].bWaitReply = bWaitReply;
 
-            // No overflow check: a 41st message queued before the write thread drains any
-            // overwrites the oldest and makes head equal tail, so the queue reads as empty.
+            // A message that would make head equal tail (the queue reading as empty) is dropped
+            // above.
             bTxMessageBufHead++;
             if (bTxMessageBufHead == TX_MSG_BUF_SIZE)
             {
@@ -491,7 +495,10 @@ namespace JalraRen.TXP4000_1060G
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
-
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            {
+                return false;
+            }
 
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -514,7 +521,10 @@ namespace JalraRen.TXP4000_1060G
         {
             // Dropping pending messages means moving the tail to the head; only the first-port
             // queue is cleared.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         public static byte[] CreateCompleteTxMessage(byte bReceiverAddr, byte[] bTxdata, byte bReplyRequest)
@@ -555,7 +565,7 @@ namespace JalraRen.TXP4000_1060G
         {
             bRxEnable = false;
 
-            while (bWriteThreadEnable == true)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
 
                 // A timeout seen while still waiting for a reply drops the wait, so the next
@@ -567,12 +577,13 @@ namespace JalraRen.TXP4000_1060G
                 }
                 if (bRxEnable == false && tmrMsgReplyTimeOut.IsEnabled == false)      //Is it the only Tx to send?
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         MsgReplyTimeout(TMR_TIMEOUT_EN, 500);
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                       ((Utility)(DeviceManager.DevList[0])).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] &0x7f), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply == WAIT_REPLY)
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                       ((Utility)(DeviceManager.DevList[0])).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] &0x7f), saTxMessageBuf[bSentTail].baTxMessage);
+                        if (saTxMessageBuf[bSentTail].bWaitReply == WAIT_REPLY)
                         {
                             // Re-arming here restarts the tick count from zero right after the
                             // write, so the 500 ms is measured from the end of the transmission
@@ -580,11 +591,13 @@ namespace JalraRen.TXP4000_1060G
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 500);
                             bRxEnable = true;
                         }
-                        // Adjust the reading pointer
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
+                        // Adjust the reading pointer, unless ResetTxBuffer moved it during the write
+                        lock (oTxTailLock)
                         {
-                            bTxMessageBufTail = 0;
+                            if (bTxMessageBufTail == bSentTail)
+                            {
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                            }
                         }
                         // Toggled once per frame sent, so a binding on this flag changes on every
                         // transmission.
@@ -620,7 +633,7 @@ namespace JalraRen.TXP4000_1060G
         {
             byte bFifoByte = 0;
 
-            while (bReadThreadEnable == true)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out bFifoByte) == true)
                 {

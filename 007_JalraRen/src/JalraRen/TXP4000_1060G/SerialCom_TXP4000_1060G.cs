@@ -26,6 +26,7 @@ namespace JalraRen.TXP4000_1060G
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_TXP4000_1060G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TXP4000_1060G.TxMessage[40];
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -325,16 +326,16 @@ namespace JalraRen.TXP4000_1060G
         }
 
         /// <summary>
-        /// Byte 1 is the frame length, and a value above 9 means data bytes follow. The value is
-        /// big-endian in bytes 8 and 9, so 0x01, 0x2C gives 300. 0xFFFF is returned when there is
-        /// no data, and a real 0xFFFF looks the same.
+        /// Byte 1 is the frame length, and a value above 10 means both value bytes come before the
+        /// checksum. The value is big-endian in bytes 8 and 9, so 0x01, 0x2C gives 300. 0xFFFF is
+        /// returned when there is no data, and a real 0xFFFF looks the same.
         /// </summary>
         public static UInt16 RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {
             UInt16 result;
 
             bCtrlStatus = baRxMsgData[7];
-            if (baRxMsgData[0x01] > 9)
+            if (baRxMsgData[0x01] > 10)
             {//  2+2+5+2
                 result = (UInt16)((baRxMsgData[9] & 0x00FF) + (baRxMsgData[8] << 8));
                 return result;
@@ -393,7 +394,7 @@ namespace JalraRen.TXP4000_1060G
             bCtrlStatus = baRxMsgData[7];
             // Pointer is in byte 8 and the value is big-endian in bytes 9 and 10.
             bCalibrPointer = (byte)(baRxMsgData[8] & 0x00FF);
-            if (baRxMsgData[0x01] > 9)
+            if (baRxMsgData[0x01] > 11)
                 return (UInt16)((baRxMsgData[10] & 0x00FF) + (baRxMsgData[9] << 8));
             return 0xFFFF;
         }
@@ -401,7 +402,10 @@ namespace JalraRen.TXP4000_1060G
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
             // The slot is filled before the head moves, so the send thread, which reads only up to
-            // the head, never sees a half-filled entry. Head == tail means the queue is empty.
+            // the head, never sees a half-filled entry. Head == tail means the queue is empty, so a
+            // message that would make them equal is dropped.
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
                 saTxMessageBuf[bTxMessageBufHead].baTxMessage[i] = baTxMessageData[i];
@@ -415,6 +419,8 @@ namespace JalraRen.TXP4000_1060G
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
                 saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage[i] = baTxMessageData[i];
@@ -432,7 +438,10 @@ namespace JalraRen.TXP4000_1060G
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         // User custom message - tx channel value
@@ -467,7 +476,7 @@ namespace JalraRen.TXP4000_1060G
         public static void SendTxData()
         {
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while (bWriteThreadEnable && (Thread.CurrentThread == writeThread))
             {
                 if (bMsgReplyTimeOuted)
                 {
@@ -483,21 +492,26 @@ namespace JalraRen.TXP4000_1060G
                 // frame arrives or the timer expires (about 600 ms).
                 if (!bRxEnable && !tmrMsgReplyTimeOut.IsEnabled)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The timer is armed before the write, so the timeout also covers the time
                         // spent writing.
                         MsgReplyTimeout(TMR_TIMEOUT_EN, 500); // wait max 500ms
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)(object)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)(object)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 500); // wait max 500ms
                             bRxEnable = true;
                         }
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
-                            bTxMessageBufTail = 0;
+                        // A ResetTxBuffer during the write has already moved the tail; it is then
+                        // left where the reset put it.
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                        }
                         // Toggled once per first-port frame, so activity shows as a change of
                         // state, not a level.
                         COMport.ComBinding.bComActivity = !(COMport.ComBinding.bComActivity);
@@ -523,7 +537,7 @@ namespace JalraRen.TXP4000_1060G
         {
             byte bRxData = 0;
 
-            while (bReadThreadEnable)
+            while (bReadThreadEnable && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out bRxData))
                 {

@@ -317,9 +317,10 @@ namespace JalraRen.TXP4000_1110G
         {
             bCtrlStatus = baRxMsgData[7];
 
-            // byte[1] is the frame byte count. More than 9 means the value bytes 8 and 9 are
-            // present, read big-endian, so 0x01 0x2C gives 300. Otherwise 0xFFFF signals no value.
-            if ( baRxMsgData[1]>9 )
+            // byte[1] is the frame byte count. More than 10 means the value bytes 8 and 9 come
+            // before the checksum, read big-endian, so 0x01 0x2C gives 300. Otherwise 0xFFFF
+            // signals no value.
+            if ( baRxMsgData[1]>10 )
             {
                 ushort uiReturnVal = ( ushort ) ( ( ushort ) ( baRxMsgData[9] & 0xff ) + ( baRxMsgData[8] << 8 ) );
                 return uiReturnVal;
@@ -392,9 +393,9 @@ namespace JalraRen.TXP4000_1110G
             bCtrlStatus = baRxMsgData[7];
             bCalibrPointer = ( byte ) ( baRxMsgData[8] & 0xff );
 
-            // The pointer sits at byte 8 and the value at bytes 9 and 10. The guard only ensures
-            // the count exceeds 9, so byte 10 must exist in the array itself.
-            if ( baRxMsgData[1] > 9 )
+            // The pointer sits at byte 8 and the value at bytes 9 and 10, before the checksum, so
+            // the count must exceed 11.
+            if ( baRxMsgData[1] > 11 )
             {
                 uiReturnVal = ( ushort ) ( ( ushort ) ( baRxMsgData[10] & 0xff ) + ( baRxMsgData[9] << 8 ) );
                 return uiReturnVal;
@@ -420,6 +421,7 @@ namespace JalraRen.TXP4000_1110G
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_TXP4000_1110G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TXP4000_1110G.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -429,7 +431,12 @@ namespace JalraRen.TXP4000_1110G
         public static bool SendMessage( byte[] baTxMessageData, bool bWaitReply )
         {
             // The message is copied, so the caller may reuse its array. Head equal to tail means
-            // the queue is empty, and the head wraps at TX_MSG_BUF_SIZE.
+            // the queue is empty, so a message that would make them equal is dropped. The head
+            // wraps at TX_MSG_BUF_SIZE.
+            if ( ( byte ) ( ( bTxMessageBufHead + 1 ) % TX_MSG_BUF_SIZE ) == bTxMessageBufTail )
+            {
+                return false;
+            }
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for ( int i = 0; i < baTxMessageData.Length; i++ )
             {
@@ -449,6 +456,10 @@ namespace JalraRen.TXP4000_1110G
         //write prepared message to Txmessage buffer
         public static bool SendMessage2ndCOM ( byte[] baTxMessageData, bool bWaitReply )
         {
+            if ( ( byte ) ( ( bTxMessageBufHead2ndCOM + 1 ) % TX_MSG_BUF_SIZE ) == bTxMessageBufTail2ndCOM )
+            {
+                return false;
+            }
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for ( int i = 0; i < baTxMessageData.Length; i++ )
             {
@@ -470,7 +481,10 @@ namespace JalraRen.TXP4000_1110G
         {
             // Moving the tail onto the head drops every pending main-port message. The second-port
             // queue is left as it is.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock ( oTxTailLock )
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
         #endregion
         //create message from tx data
@@ -510,7 +524,7 @@ namespace JalraRen.TXP4000_1110G
         public static void SendTxData() //executed in separate thread
         {
             bRxEnable = false;
-            while ( bWriteThreadEnable )
+            while ( bWriteThreadEnable && ( Thread.CurrentThread == writeThread ) )
             {
                 //check timeout
                 if ( bMsgReplyTimeOuted && bRxEnable )
@@ -523,23 +537,26 @@ namespace JalraRen.TXP4000_1110G
                 // received frame or an expired timeout clears both conditions.
                 if ( !bRxEnable && !tmrMsgReplyTimeOut.IsEnabled ) //wait until rx is replied (or if timeout is asserted)
                 {
-                    if ( bTxMessageBufHead != bTxMessageBufTail ) //if buffer is not empty
+                    byte bSentTail = bTxMessageBufTail;
+                    if ( bTxMessageBufHead != bSentTail ) //if buffer is not empty
                     {
                         MsgReplyTimeout( true, 500 );
                         //send
-                        COMport.Write( saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage );
-                        ( (Utility) DeviceManager.DevList[0]).AddMessage( false, (byte) (saTxMessageBuf[bTxMessageBufTail].baTxMessage[2]&0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage );
-                        if ( saTxMessageBuf[bTxMessageBufTail].bWaitReply )
+                        COMport.Write( saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage );
+                        ( (Utility) DeviceManager.DevList[0]).AddMessage( false, (byte) (saTxMessageBuf[bSentTail].baTxMessage[2]&0x7F), saTxMessageBuf[bSentTail].baTxMessage );
+                        if ( saTxMessageBuf[bSentTail].bWaitReply )
                         {
                             MsgReplyTimeout( true, 500);
                             bRxEnable = true;
                         }
 
-                        //move buffer pointer
-                        bTxMessageBufTail++;
-                        if ( bTxMessageBufTail == TX_MSG_BUF_SIZE )
+                        //move buffer pointer, unless ResetTxBuffer moved it during the write
+                        lock ( oTxTailLock )
                         {
-                            bTxMessageBufTail = 0;
+                            if ( bTxMessageBufTail == bSentTail )
+                            {
+                                bTxMessageBufTail = ( byte ) ( ( bSentTail + 1 ) % TX_MSG_BUF_SIZE );
+                            }
                         }
 
                         //com activity
@@ -592,7 +609,7 @@ namespace JalraRen.TXP4000_1110G
         {
             byte bRxByte = 0;
             
-            while ( bReadThreadEnable )
+            while ( bReadThreadEnable && ( Thread.CurrentThread == readThread ) )
             {
                 //read com data
                 while ( COMport.GetFifoByte( out bRxByte ) )

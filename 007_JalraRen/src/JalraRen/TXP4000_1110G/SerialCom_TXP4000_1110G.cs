@@ -28,6 +28,7 @@ namespace JalraRen.TXP4000_1110G
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         public static Protocol_TXP4000_1110G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TXP4000_1110G.TxMessage[40];
         public static byte bTxMessageBufTail2ndCOM = 0;
@@ -355,9 +356,9 @@ namespace JalraRen.TXP4000_1110G
         public static ushort RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {
             bCtrlStatus = baRxMsgData[(int)(Protocol_TXP4000_1110G.ControlStatusAddress)];
-            // Byte 1 must exceed 9 for a value to be read. Otherwise 0xffff means no value. Bytes
-            // 0x12 and 0x34 give 0x1234.
-            if (baRxMsgData[1] > 9)
+            // Byte 1 must exceed 10 for a value to be read before the checksum. Otherwise 0xffff
+            // means no value. Bytes 0x12 and 0x34 give 0x1234.
+            if (baRxMsgData[1] > 10)
                 return (ushort)((ushort)(baRxMsgData[(int)(Protocol_TXP4000_1110G.DeviceDataStartAddress + 1)] & 0x00ff) + (baRxMsgData[(int)(Protocol_TXP4000_1110G.DeviceDataStartAddress + 0)] << 8));
             else
                 return 0xffff;
@@ -430,7 +431,7 @@ namespace JalraRen.TXP4000_1110G
             // The reply carries the pointer first, then the value high byte before low byte.
             bCalibrPointer = (byte)(baRxMsgData[(int)(Protocol_TXP4000_1110G.DeviceDataStartAddress + 0)] & 0x00ff);
 
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
                 return (ushort)((ushort)(baRxMsgData[(int)(Protocol_TXP4000_1110G.DeviceDataStartAddress + 2)] & 0x00ff) + (baRxMsgData[(int)(Protocol_TXP4000_1110G.DeviceDataStartAddress + 1)] << 8));
             else
                 return 0xffff;
@@ -445,7 +446,9 @@ namespace JalraRen.TXP4000_1110G
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
             // The data is copied, so the caller may reuse its array. Head equal to tail reads as
-            // empty, so no more than 39 frames may be waiting in the 40-slot ring.
+            // empty, so no more than 39 frames may be waiting in the 40-slot ring; a 40th is dropped.
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -462,6 +465,8 @@ namespace JalraRen.TXP4000_1110G
         {
             // Same ring rules as the main queue, but these frames are written raw, with no header
             // and no reply wait.
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -478,7 +483,10 @@ namespace JalraRen.TXP4000_1110G
         {
             // This drops the pending main-port frames only. The second-port queue keeps its
             // entries.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         /// <summary>
@@ -526,7 +534,7 @@ namespace JalraRen.TXP4000_1110G
         public static void SendTxData()
         {
             bRxEnable = false;
-            while (bWriteThreadEnable == true)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 if ((bMsgReplyTimeOuted == true) && (bRxEnable == true))
                 {
@@ -538,23 +546,28 @@ namespace JalraRen.TXP4000_1110G
                 // port's queue.
                 if ((bRxEnable == false) && (tmrMsgReplyTimeOut.IsEnabled == false))
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // Every frame starts the reply timer, even one sent with NO_REPLY, so the
                         // next frame waits until a reply arrives or the timer runs out.
                         MsgReplyTimeout(TMR_TIMEOUT_EN, 500);
-                        SerialCom_TXP4000_1110G.COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)(DeviceManager.DevList[0])).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        SerialCom_TXP4000_1110G.COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)(DeviceManager.DevList[0])).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & 0x7F), saTxMessageBuf[bSentTail].baTxMessage);
 
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply == true)
+                        if (saTxMessageBuf[bSentTail].bWaitReply == true)
                         {
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 500);
                             bRxEnable = true;
                         }
 
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
-                            bTxMessageBufTail = 0;
+                        // A ResetTxBuffer during the write has already moved the tail; it is then
+                        // left where the reset put it.
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                        }
 
                         COMport.ComBinding.bComActivity = !COMport.ComBinding.bComActivity;
                     }
@@ -581,7 +594,7 @@ namespace JalraRen.TXP4000_1110G
         public static void ReadRxData()
         {
             byte Data;
-            while (bReadThreadEnable == true)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
 
                 while (SerialCom_TXP4000_1110G.COMport.GetFifoByte(out Data))

@@ -39,6 +39,7 @@ namespace JalraRen.TestDev
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
         // Tx 2nd com port FIFO buffer
         public static Protocol_TestDev.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TestDev.TxMessage[TX_MSG_BUF_SIZE];
         // Buffer indexes
@@ -367,14 +368,14 @@ namespace JalraRen.TestDev
             return true;
         }
         /// <summary>
-        /// The status byte sits at offset 7. When the length byte is above 9 the value is read
+        /// The status byte sits at offset 7. When the length byte is above 10 the value is read
         /// big-endian from offsets 8 and 9, otherwise 0xFFFF is returned.
         /// </summary>
         public static UInt16 RxMsg_SendChannelValue(byte[] baRxMsgData, out byte bCtrlStatus)
         {
             bCtrlStatus = baRxMsgData[7];
 
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 10)
             {
                 UInt16 rxSttVal = (UInt16)((((UInt16)(baRxMsgData[9] & 0xFF)) + (baRxMsgData[8] << 8)));
 
@@ -438,7 +439,7 @@ namespace JalraRen.TestDev
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xFF);
             // The pointer is read at offset 8 and the value big-endian from offsets 9 and 10. A
             // short frame returns 0xFFFF.
-            if (baRxMsgData[1] > 9)
+            if (baRxMsgData[1] > 11)
             {
                 rxCalibVal = (UInt16)((((UInt16)(baRxMsgData[10] & 0xFF)) + (baRxMsgData[9] << 8)));
                 return rxCalibVal;
@@ -451,11 +452,12 @@ namespace JalraRen.TestDev
 
         /// <summary>
         /// Copies the frame into the next ring slot and moves the head on. Head and tail are bytes
-        /// that wrap at 40; the head is never compared with the tail, so a 41st unsent frame makes
-        /// the queue look empty again.
+        /// that wrap at 40; a frame that would make the head equal the tail (the queue looking
+        /// empty) is dropped.
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail) { return false; }
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -471,6 +473,7 @@ namespace JalraRen.TestDev
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM) { return false; }
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
             {
@@ -488,7 +491,10 @@ namespace JalraRen.TestDev
         /// </summary>
         public static void ResetTxBuffer()
         {
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         // Create complete Tx message from byte array payload
@@ -519,7 +525,7 @@ namespace JalraRen.TestDev
         public static void SendTxData()
         {
             bRxEnable = false;
-            while (bWriteThreadEnable == true)
+            while ((bWriteThreadEnable == true) && (Thread.CurrentThread == writeThread))
             {
                 // A reply timeout while waiting drops the wait, so the next queued frame can go
                 // out instead of the sender blocking for good.
@@ -533,18 +539,20 @@ namespace JalraRen.TestDev
                 // awaited or the reply timer still runs.
                 if ((bRxEnable == false) && (tmrMsgReplyTimeOut.IsEnabled == false))
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // The timer is armed before every write, even with no reply wanted, so
                         // frames sent without a reply are still spaced by one full timeout.
                         MsgReplyTimeout(TMR_TIMEOUT_EN, 500);
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & ~(byte)0x80), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & ~(byte)0x80), saTxMessageBuf[bSentTail].baTxMessage);
                         // Re-arming here restarts the count after the write, so the reply window
                         // is measured from when the frame left.
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply) { MsgReplyTimeout(TMR_TIMEOUT_EN, 500); bRxEnable = true; }
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE) { bTxMessageBufTail = 0; }
+                        if (saTxMessageBuf[bSentTail].bWaitReply) { MsgReplyTimeout(TMR_TIMEOUT_EN, 500); bRxEnable = true; }
+                        // A ResetTxBuffer during the write has already moved the tail; it is then
+                        // left where the reset put it.
+                        lock (oTxTailLock) { if (bTxMessageBufTail == bSentTail) { bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE); } }
                         COMport.ComBinding.bComActivity = !COMport.ComBinding.bComActivity;
                     }
                     // The second port has its own queue and is sent whenever the first port is
@@ -565,7 +573,7 @@ namespace JalraRen.TestDev
         {
             byte fifo_out = 0;
 
-            while (bReadThreadEnable == true)
+            while ((bReadThreadEnable == true) && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out fifo_out))
                 {

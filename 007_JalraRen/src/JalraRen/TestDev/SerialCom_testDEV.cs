@@ -40,6 +40,7 @@ namespace JalraRen.TestDev
 
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
+        private static readonly object oTxTailLock = new object();
 
         private static winMainWindow _winMain;
         public static bool _bLockThread = true;
@@ -332,8 +333,9 @@ namespace JalraRen.TestDev
         {
             // In a received frame byte 7 is the control status and data starts at byte 8.
             bCtrlStatus = baRxMsgData[7];
-            // Byte 1 is the frame length. At 9 or less, 0xFFFF is returned instead of a value.
-            if (baRxMsgData[1] > 9)
+            // Byte 1 is the frame length. At 10 or less the checksum follows fewer than two value
+            // bytes, and 0xFFFF is returned instead of a value.
+            if (baRxMsgData[1] > 10)
                 return (ushort)((baRxMsgData[9] & 0xff) + (ushort)(baRxMsgData[8] << 8));
             else
                 return 0xFFFF;
@@ -392,20 +394,22 @@ namespace JalraRen.TestDev
             bCtrlStatus = baRxMsgData[7];
             bCalibrPointer = (byte)(baRxMsgData[8] & 0xff);
 
-            // Pointer at byte 8 and value big-endian at bytes 9 and 10. 0xFFFF comes back when the
-            // length byte is 9 or less.
-            if (baRxMsgData[1] > 9)
+            // Pointer at byte 8 and value big-endian at bytes 9 and 10, before the checksum. 0xFFFF
+            // comes back when the length byte is 11 or less.
+            if (baRxMsgData[1] > 11)
                 return (ushort)((baRxMsgData[10] & 0xff) + (ushort)(baRxMsgData[9] << 8));
             else
                 return 0xFFFF;
         }
 
         /// <summary>
-        /// Queues a copy at head, which wraps at TX_MSG_BUF_SIZE. Head == tail means empty, and
-        /// SendTxData consumes from tail.
+        /// Queues a copy at head, which wraps at TX_MSG_BUF_SIZE. Head == tail means empty, so a
+        /// message that would make them equal is dropped, and SendTxData consumes from tail.
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+                return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -421,6 +425,8 @@ namespace JalraRen.TestDev
         }
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
+            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+                return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -439,7 +445,10 @@ namespace JalraRen.TestDev
         {
             // Drops every pending main-port frame by moving the tail up to the head. The
             // second-port queue is left as it is.
-            bTxMessageBufTail = bTxMessageBufHead;
+            lock (oTxTailLock)
+            {
+                bTxMessageBufTail = bTxMessageBufHead;
+            }
         }
 
         public static byte[] CreateCompleteTxMessage(byte bReceiverAddr, byte[] bTxdata, byte bReplyRequest)
@@ -473,7 +482,7 @@ namespace JalraRen.TestDev
         public static void SendTxData()
         {
             bRxEnable = false;
-            while (bWriteThreadEnable)
+            while (bWriteThreadEnable && (Thread.CurrentThread == writeThread))
             {
                 if (bMsgReplyTimeOuted == true && bRxEnable == true)
                 {
@@ -486,23 +495,28 @@ namespace JalraRen.TestDev
                 // the next one until the timeout runs out or a frame is received.
                 if (bRxEnable == false && !tmrMsgReplyTimeOut.IsEnabled)
                 {
-                    if (bTxMessageBufHead != bTxMessageBufTail)
+                    byte bSentTail = bTxMessageBufTail;
+                    if (bTxMessageBufHead != bSentTail)
                     {
                         // Armed before the write so the gate above stays closed while the write
                         // runs.
                         MsgReplyTimeout(TMR_TIMEOUT_EN, 500);
-                        COMport.Write(saTxMessageBuf[bTxMessageBufTail].baTxMessage.Length, saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bTxMessageBufTail].baTxMessage[2] & ~0x80), saTxMessageBuf[bTxMessageBufTail].baTxMessage);
-                        if (saTxMessageBuf[bTxMessageBufTail].bWaitReply)
+                        COMport.Write(saTxMessageBuf[bSentTail].baTxMessage.Length, saTxMessageBuf[bSentTail].baTxMessage);
+                        ((Utility)DeviceManager.DevList[0]).AddMessage(false, (byte)(saTxMessageBuf[bSentTail].baTxMessage[2] & ~0x80), saTxMessageBuf[bSentTail].baTxMessage);
+                        if (saTxMessageBuf[bSentTail].bWaitReply)
                         {
                             // Restarted after the write, so the 500 ms counts from the end of
                             // sending.
                             MsgReplyTimeout(TMR_TIMEOUT_EN, 500);
                             bRxEnable = true;
                         }
-                        bTxMessageBufTail++;
-                        if (bTxMessageBufTail == TX_MSG_BUF_SIZE)
-                            bTxMessageBufTail = 0;
+                        // A ResetTxBuffer during the write has already moved the tail; it is then
+                        // left where the reset put it.
+                        lock (oTxTailLock)
+                        {
+                            if (bTxMessageBufTail == bSentTail)
+                                bTxMessageBufTail = (byte)((bSentTail + 1) % TX_MSG_BUF_SIZE);
+                        }
                         COMport.ComBinding.bComActivity = !COMport.ComBinding.bComActivity;
                     }
                     // The second port is served only inside the same gate, so its frames wait
@@ -525,7 +539,7 @@ namespace JalraRen.TestDev
             byte bRxByte = 0;
             Protocol_TestDev.RxMessage RxMsg;
 
-            while (bReadThreadEnable)
+            while (bReadThreadEnable && (Thread.CurrentThread == readThread))
             {
                 while (COMport.GetFifoByte(out bRxByte))
                 {
