@@ -956,15 +956,17 @@ namespace JalraRen
                         uiVoltage = 1024;
                     SerialCom_TCP3500_1024G.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, false);
                 }
-                while (uiTemp == 1);
+                while (--uiTemp > 0);
             }
 
             /// <summary>
-            /// No fullness check: after 20 unread events the head wraps onto unread slots. Only the
-            /// array reference is stored, so baData must not be reused by the caller.
+            /// A new event is dropped while 19 unread events fill the ring. Only the array
+            /// reference is stored, so baData must not be reused by the caller.
             /// </summary>
             public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
             {
+                if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                    return;
                 saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
                 saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
                 saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1405,11 +1407,11 @@ namespace JalraRen
                     }
                     else
                     {
-                        // The timer stops either way, but the search flag is cleared only when no
-                        // replies are still pending; otherwise later replies keep being added as
-                        // search hits.
-                        if(SerialCom_TCP3500_1024G.NoMoreMessagesExpected())
-                            bSearchEnabled = false;
+                        // While replies are still expected the timer keeps ticking, so later
+                        // replies still go to the search list before the search ends.
+                        if(!SerialCom_TCP3500_1024G.NoMoreMessagesExpected())
+                            return;
+                        bSearchEnabled = false;
 
                         tmrSearch.IsEnabled = false;
                         ucDeviceTCP.UpdateStatusLog("",1);

@@ -18,8 +18,8 @@ namespace JalraRen
         private ucUtility ucDeviceUtility;
 
         /// <summary>
-        /// Head equal to tail means empty. AddMessage writes even when unread slots remain, so
-        /// twenty unread adds bring head back to tail and those messages read as none.
+        /// Head equal to tail means empty. AddMessage drops a new message while nineteen unread
+        /// ones fill the ring.
         /// </summary>
         public const byte UTIL_BUF_SIZE = 20;
 
@@ -162,6 +162,8 @@ namespace JalraRen
         {
             try
             {
+                if ((bUtilityMsgBufHead + 1) % UTIL_BUF_SIZE == bUtilityMsgBufTail)
+                    return;
                 if (bIsRxMsg)
                 {
                     saUtilityMessages[bUtilityMsgBufHead].sIsRxMsg = "Rx";

@@ -1301,8 +1301,7 @@ namespace GardeRex_Utility.TCP3500
         }
 
         /// <summary>
-        /// The loop condition never changes, so this method does not return; it alternates the set
-        /// point between 1024 and 200 as fast as messages are queued.
+        /// Sends one set point, 200 when given 1024 and 1024 otherwise.
         /// </summary>
         public void Read(UInt16 uiVoltage)
         {
@@ -1317,19 +1316,20 @@ namespace GardeRex_Utility.TCP3500
                     uiVoltage = 1024;
                 SerialCom_TCP3500.TxMsg_SetOutputVoltage(uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM);
 
-            } while (u == 1);
+            } while (--u > 0);
            
         }
 
 
         /// <summary>
         /// Single-producer ring buffer of DEV_RX_BUF_SIZE (20) slots, drained one entry per 10 ms
-        /// tick by ExecuteRxedMessages. The head is never compared with the tail here, so a 21st
-        /// unread event overwrites the oldest one, and the queue then looks empty because head
-        /// equals tail again.
+        /// tick by ExecuteRxedMessages. Head equal to tail means empty, so a new event is dropped
+        /// when the ring is full.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             // Fill  Event-Structure
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;             

@@ -1336,7 +1336,7 @@ namespace GardeRex_Utility.TCP3500_1048S368G
         #endregion
 
         /// <summary>
-        /// Alternates the setpoint between 1024 and 0xC8 on each pass, sent without saving to
+        /// Sends one setpoint, 0xC8 when given 1024 and 1024 otherwise, without saving to
         /// EEPROM.
         /// </summary>
         public void Read(UInt16 uiVoltage)
@@ -1356,17 +1356,19 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                 }
                 SerialCom_TCP3500_1048S368G.TxMsg_SetOutputVoltage(uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, NO_SAVE_VOUT_TO_EEPROM);
                 
-            } while (uiCnt == 1);
+            } while (--uiCnt > 0);
   
         }
 
         /// <summary>
         /// Called by the receive side to queue a reply for the UI-thread timer. The 20 slots are
         /// shared by all instances because the array is static. The head wraps to 0 at
-        /// DEV_RX_BUF_SIZE.
+        /// DEV_RX_BUF_SIZE; when the ring is full the new event is dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1563,14 +1565,16 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                 }
                 else if (bAddressToSearch >= 150)
                 {
-                    // The timer stops regardless. bSearchEnabled stays set while replies are still
-                    // expected, so late firmware replies are still counted as found devices.
+                    // The timer keeps ticking while replies are still expected, so late firmware
+                    // replies are still counted as found devices before the search ends.
                     if (SerialCom_TCP3500_1048S368G.NoMoreMessagesExpected() == true)
+                    {
                         bSearchEnabled = false;
-                    tmrSearch.IsEnabled = false;
-                    ucDeviceTCP.UpdateStatusLog("", 1);
-                    ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count, 1);
-                    ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                        tmrSearch.IsEnabled = false;
+                        ucDeviceTCP.UpdateStatusLog("", 1);
+                        ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count, 1);
+                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                    }
                 }
             }
         }

@@ -156,7 +156,7 @@ namespace JalraRen.BPEU2510
         private byte bPwmDuty = 0;
 
         public const bool SAVE_VOUT_TO_EEPROM = true;
-        public const bool NOT_SAVE_VOUT_TO_EEPROM = true;
+        public const bool NOT_SAVE_VOUT_TO_EEPROM = false;
         //enabled only one consumer
         private bool _bCustomerOnly = false;
         //
@@ -1175,9 +1175,10 @@ namespace JalraRen.BPEU2510
         /// <param name="baData">Received message data</param>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // Writes at the head slot without checking the tail. If 20 events arrive before
-            // ExecuteRxedMessages consumes them, head reaches tail and the buffer looks empty
-            // again.
+            // Writes at the head slot. If 20 events arrive before ExecuteRxedMessages consumes
+            // them, the new event is dropped.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;

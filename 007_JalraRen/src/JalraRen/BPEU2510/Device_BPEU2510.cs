@@ -190,7 +190,7 @@ namespace JalraRen.BPEU2510
         public bool bEnable2ndCOM;
         public bool bCalibrationModeEnabled;
         public const bool SAVE_VOUT_TO_EEPROM = true;
-        public const bool NOT_SAVE_VOUT_TO_EEPROM = true;
+        public const bool NOT_SAVE_VOUT_TO_EEPROM = false;
 
         public ushort uiInputInterfaceSelection;
         public ushort uiExtendedCANMsgEnabled;
@@ -934,8 +934,9 @@ namespace JalraRen.BPEU2510
 
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // The ring has 20 slots and no full check. At most 19 events can be pending, because a
-            // 20th moves head onto tail, and ExecuteRxedMessages reads that as empty.
+            // The ring has 20 slots. At most 19 events can be pending; a 20th is dropped.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             // The array reference is stored, not copied, so the caller must not reuse that array

@@ -795,7 +795,7 @@ namespace JalraRen.INV_08_12_24
         public const UInt16 DEV_EEPROM_LENGTH_IN_BYTES_RENVILIN_PART = 128;  // real length for this device
         public const UInt16 DEV_EEPROM_PAGE_LENGTH_IN_BYTES = 32; // real length for this device
         public const bool SAVE_VOUT_TO_EEPROM = true;
-        public const bool NOT_SAVE_VOUT_TO_EEPROM = true;
+        public const bool NOT_SAVE_VOUT_TO_EEPROM = false;
         /**************************************/
         /******* DEVICE EVENT BUFFERS *********/
         /**************************************/
@@ -961,10 +961,13 @@ namespace JalraRen.INV_08_12_24
 
         /// <summary>
         /// Single-producer ring of DEV_RX_BUF_SIZE (20) slots. The head wraps to 0 after slot 19.
-        /// The data array is stored by reference, not copied.
+        /// The data array is stored by reference, not copied. An event that finds the ring full is
+        /// dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1633,7 +1636,7 @@ namespace JalraRen.INV_08_12_24
                 else
                     uiVoltage = 0x400;
                 SerialCom_INV_08_12_24.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, true);
-            } while (uiRepeat == 1);
+            } while (--uiRepeat > 0);
         }
     }
 }

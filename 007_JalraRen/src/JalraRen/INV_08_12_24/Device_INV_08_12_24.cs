@@ -177,7 +177,7 @@ namespace JalraRen.INV_08_12_24
         public bool bCalibrationModeEnabled;
 
         public const bool SAVE_VOUT_TO_EEPROM = true;
-        public const bool NOT_SAVE_VOUT_TO_EEPROM = true;
+        public const bool NOT_SAVE_VOUT_TO_EEPROM = false;
 
         /// <summary>
         /// Control word
@@ -1438,7 +1438,7 @@ namespace JalraRen.INV_08_12_24
                 SerialCom_INV_08_12_24.TxMsg_SetOutputVoltage((byte)bDevAddr, uiVoltage, bStandByEn,
                     bClearErrorsAllConnectedPS, this.bEnable2ndCOM, true);
             }
-            while (_i == 1);
+            while (--_i > 0);
         }
 
 

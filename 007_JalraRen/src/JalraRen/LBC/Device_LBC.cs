@@ -198,15 +198,12 @@ namespace JalraRen.LBC
         private const bool NO_SAVE_VOUT_TO_EEPROM = false;
 
         ucDevice_LBC ucDeviceTCP;
-        /// <summary>
-        /// This constructor leaves ucDeviceTCP null; every member that calls into it needs the
-        /// other constructor.
-        /// </summary>
         public Device_LBC(ucDevice_LBC ucDev, byte bDeviceAddress)
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_LBC();
+            ucDevice = ucDev ?? new ucDevice_LBC();
+            ucDeviceTCP = (ucDevice_LBC)ucDevice;
         }
         public Device_LBC(string sDeviceName, byte bDevId, byte bDeviceAddress)
         {
@@ -956,10 +953,12 @@ namespace JalraRen.LBC
 
         /// <summary>
         /// Head equal to tail means empty, so at most 19 unread events can be told apart; a 20th
-        /// wraps head onto tail and the queue reads as empty.
+        /// is dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1331,15 +1330,16 @@ namespace JalraRen.LBC
                     }
                     else
                     {
-                        // The timer stops regardless. If replies are still expected,
-                        // bSearchEnabled stays true: late firmware replies are still added to the
-                        // list, and SearchBus will not start again while it is set.
+                        // The timer keeps ticking while replies are still expected, so late firmware
+                        // replies are still added to the list before the search ends.
                         if (SerialCom_LBC.NoMoreMessagesExpected())
+                        {
                             bSearchEnabled = false;
-                        this.tmrSearch.IsEnabled = false;
-                        ucDeviceTCP.UpdateStatusLog("", 1);
-                        ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), 1);
-                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                            this.tmrSearch.IsEnabled = false;
+                            ucDeviceTCP.UpdateStatusLog("", 1);
+                            ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), 1);
+                            ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                        }
                     }
             }
         }

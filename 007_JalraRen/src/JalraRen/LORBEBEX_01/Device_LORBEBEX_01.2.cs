@@ -388,7 +388,8 @@ namespace JalraRen.LORBEBEX_01
             bDevAddr = bDeviceAddress;
            
             DeviceInitialize();
-            ucDevice = new ucDevice_LORBEBEX_01();               
+            ucDevice = ucDev ?? new ucDevice_LORBEBEX_01();
+            ucDeviceLORBEBEX = (ucDevice_LORBEBEX_01)ucDevice;
         }
 
         private ucDevice_LORBEBEX_01 ucDeviceLORBEBEX;
@@ -1289,9 +1290,11 @@ namespace JalraRen.LORBEBEX_01
 
         public override void AddRxedEvent( byte bAddr, byte bEvent, byte[] baData)
         {
-            // The head index wraps at DEV_TX_BUF_SIZE, and nothing here checks against the tail.
+            // The head index wraps at DEV_TX_BUF_SIZE; an event that finds the ring full is dropped.
             // The ring buffer is static and shared by every device instance, while the head and
             // tail indices belong to each instance.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_TX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1351,9 +1354,8 @@ namespace JalraRen.LORBEBEX_01
             ushort[] WordsArr = new ushort[4];
             
             // Head equal to tail means the ring is empty. Only one event is taken per call, so
-            // with the 10 ms timer at most about 100 replies a second are handled; a burst larger
-            // than DEV_TX_BUF_SIZE (20) before draining lets the head lap the tail and drop queued
-            // events.
+            // with the 10 ms timer at most about 100 replies a second are handled; events of a
+            // burst that finds the ring full are dropped.
             if (bDeviceRxMsgEventsBufHead != bDeviceRxMsgEventsBufTail)
             {
                 // Replies with a channel code below 230 carry measurement, firmware,

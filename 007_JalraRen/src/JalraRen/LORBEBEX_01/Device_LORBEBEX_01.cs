@@ -340,14 +340,15 @@ namespace JalraRen.LORBEBEX_01
         public Bootloader_LORBEBEX_01 Bootloader;
         public Bootloader_LORBEBEX_01_PowerModule BootloaderPowerModule;
         /// <summary>
-        /// Only the other constructor sets ucDeviceLORBEBEX. Members that call into it, such as
-        /// SelectTab or ReadAllData, need an object built that way.
+        /// This constructor keeps ucDev, or builds a new control when none is passed, and sets
+        /// ucDeviceLORBEBEX to it.
         /// </summary>
         public Device_LORBEBEX_01(ucDevice_LORBEBEX_01 ucDev, byte bDeviceAddress)
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_LORBEBEX_01();
+            ucDevice = ucDev ?? new ucDevice_LORBEBEX_01();
+            ucDeviceLORBEBEX = (ucDevice_LORBEBEX_01)ucDevice;
         }
 
         public Device_LORBEBEX_01(String sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -1460,10 +1461,13 @@ namespace JalraRen.LORBEBEX_01
 
         /// <summary>
         /// The slot keeps the caller's array reference, not a copy, so the caller must not refill
-        /// that array for a later message. The head wraps from 19 to 0.
+        /// that array for a later message. The head wraps from 19 to 0; an event that finds the
+        /// ring full is dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % Device_LORBEBEX_01.DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;

@@ -368,21 +368,16 @@ namespace JalraRen.LORVOVEL_01
         /// Vref of device, used to calculate a vout from adc counts
         private UInt32 ulVref = 0;
 
-        /// <summary>
-        /// Assigned only by the name and id constructor. After the other constructor it stays null,
-        /// and every method here that calls into the control needs the first one.
-        /// </summary>
         private ucDevice_LORVOVEL_01 ucDeviceTCP = null;
         /// Declarations area-end
         /// 
         /// Constructor and Init Area-Begin
         public Device_LORVOVEL_01(ucDevice_LORVOVEL_01 ucDev, byte bDeviceAddress)
         {
-            // ucDev is not kept; a new control without a back reference is created, and
-            // ucDeviceTCP stays null.
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_LORVOVEL_01();
+            ucDevice = ucDev ?? new ucDevice_LORVOVEL_01();
+            ucDeviceTCP = (ucDevice_LORVOVEL_01)ucDevice;
         }
 
         public Device_LORVOVEL_01(string sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -1315,9 +1310,10 @@ namespace JalraRen.LORVOVEL_01
         /// threading of RxMsgExecuteThread
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // Stores the caller's array reference, not a copy, at this instance's head. Nothing
-            // checks for a full buffer: when the head wraps onto the tail, head equals tail and
-            // the pending events read as none.
+            // Stores the caller's array reference, not a copy, at this instance's head. When the
+            // buffer is full the new event is dropped.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1796,17 +1792,16 @@ namespace JalraRen.LORVOVEL_01
                 }
                 else
                 {
-                    // If replies are still expected, bSearchEnabled stays true though the timer
-                    // stops. Later firmware replies still join the list, and SearchBus will not
-                    // restart until the flag clears.
+                    // The timer keeps ticking while replies are still expected, so late firmware
+                    // replies still join the list before the search ends.
                     if (SerialCom_LORVOVEL_01.NoMoreMessagesExpected() == true)
                     {
                         bSearchEnabled = false;
+                        tmrSearch.IsEnabled = false;
+                        ucDeviceTCP.UpdateStatusLog("", (ushort)upLabelLog.eConsole);
+                        ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), (ushort)upLabelLog.eConsole);
+                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", (ushort)upLabelLog.eConsole);
                     }
-                    tmrSearch.IsEnabled = false;
-                    ucDeviceTCP.UpdateStatusLog("", (ushort)upLabelLog.eConsole);
-                    ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), (ushort)upLabelLog.eConsole);
-                    ucDeviceTCP.UpdateStatusLog("Searching Finished.", (ushort)upLabelLog.eConsole);
                 }
 
             }
@@ -1909,8 +1904,10 @@ namespace JalraRen.LORVOVEL_01
                 StopCommunication();
                 BootloaderBroadcast.BreakUpload();
             }
-            // Cleared so later bootloader replies route to the single-device loader.
-            bBroadCastEnabled = false;
+            // Cleared so later bootloader replies route to the single-device loader, only when
+            // one exists, so the next Upload never selects a missing one.
+            if (Bootloader != null)
+                bBroadCastEnabled = false;
         }
         /// Out of Broadcast
         public void SetMonitorReadInterval(UInt32 ulSetReadInterval)

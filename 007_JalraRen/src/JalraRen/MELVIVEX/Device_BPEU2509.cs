@@ -231,7 +231,7 @@ namespace JalraRen.MELVIVEX
         public bool bCalibrationModeEnabled = false;
 
         public const bool SAVE_VOUT_TO_EEPROM = true;
-        public const bool NOT_SAVE_VOUT_TO_EEPROM = true;
+        public const bool NOT_SAVE_VOUT_TO_EEPROM = false;
 
         public ushort uiInputInterfaceSelection = 0;
         public ushort uiExtendedCANMsgEnabled = 0;
@@ -552,10 +552,10 @@ namespace JalraRen.MELVIVEX
 
         public string ReadVout()
         {
-            // Sends nothing. It returns the cached DevReadBackData.uiVin after a fixed 200 ms
+            // Sends nothing. It returns the cached DevReadBackData.uiVout after a fixed 200 ms
             // pause.
             Thread.Sleep(200);
-            return DevReadBackData.uiVin;
+            return DevReadBackData.uiVout;
         }
 
         public void LogDataToFile()
@@ -1091,7 +1091,10 @@ namespace JalraRen.MELVIVEX
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
             // Producer side of the 20-slot ring drained by ExecuteRxedMessages. The array
-            // reference is stored as given. The head wraps from 19 back to 0.
+            // reference is stored as given. The head wraps from 19 back to 0; when full the new
+            // event is dropped.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;

@@ -539,7 +539,8 @@ namespace JalraRen.PULSE_LOAD
         {
             this.bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            this.ucDevice = new ucDevice_PULSE_LOAD();
+            this.ucDevice = ucDev ?? new ucDevice_PULSE_LOAD();
+            this.ucDeviceTCP = (ucDevice_PULSE_LOAD)this.ucDevice;
         }
 
         /// <summary>
@@ -1332,17 +1333,18 @@ namespace JalraRen.PULSE_LOAD
                 if (uiVoltage == 1024) uiVoltage = 200; else uiVoltage = 1024;
 
                 SerialCom_PULSE_LOAD.TxMsg_SetOutputVoltage(this.bDevAddr, uiVoltage, bStandByEn, this.bClearErrorsAllConnectedPS, this.bEnable2ndCOM, false);
-            } while (x == 1);
+            } while (--x > 0);
         }
 
         /// <summary>
         /// Producer side of the receive ring. The array reference is stored as is, so the caller
-        /// must not reuse baData for a later message. There is no full check: with 19 events
-        /// unread, one more makes head equal tail and all pending events are then treated as
-        /// already consumed.
+        /// must not reuse baData for a later message. With 19 events unread, a new one is
+        /// dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((this.bDeviceRxMsgEventsBufHead + 1) % Device_PULSE_LOAD.DEV_RX_BUF_SIZE == this.bDeviceRxMsgEventsBufTail)
+                return;
             this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1592,8 +1594,8 @@ namespace JalraRen.PULSE_LOAD
         /// <summary>
         /// Sends only while SerialCom_PULSE_LOAD.bRxEnable is false. Sends one FW revision request
         /// per tick to addresses 1 to 127, then idles 22 ticks (128 to 149, about 220 ms) for late
-        /// replies. At 150 the timer stops, and the search flag clears only when no more messages
-        /// are expected.
+        /// replies. From 150 the timer keeps ticking until no more messages are expected, then
+        /// the search flag clears and the timer stops.
         /// </summary>
         private void tmrSearch_Tick(object sender, EventArgs e)
         {
@@ -1615,8 +1617,8 @@ namespace JalraRen.PULSE_LOAD
                         if (SerialCom_PULSE_LOAD.NoMoreMessagesExpected() == true)
                         {
                             this.bSearchEnabled = false;
+                            this.tmrSearch.IsEnabled = false;
                         }
-                        this.tmrSearch.IsEnabled = false;
                     }
                 }
             }

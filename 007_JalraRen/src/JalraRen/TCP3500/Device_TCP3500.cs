@@ -1183,6 +1183,7 @@ namespace JalraRen.TCP3500
                     uiVoltage = 1024;
 
                 SerialCom_TCP3500.TxMsg_SetOutputVoltage(uiVoltage,bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM);
+                i++;
             }
             while (i == 1);
 
@@ -1192,11 +1193,13 @@ namespace JalraRen.TCP3500
 
         /// <summary>
         /// Stores one received event at the head and wraps the head at DEV_RX_BUF_SIZE.
-        /// ExecuteRxedMessages reads head == tail as empty, and this method does not look at the
-        /// tail.
+        /// ExecuteRxedMessages reads head == tail as empty, so a new event is dropped when the
+        /// ring is full.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;

@@ -726,10 +726,13 @@ namespace JalraRen.TCP3500_1048G
         }
 
         /// <summary>
-        /// Called from the serial read thread: queues a reply for ExecuteRxedMessages.
+        /// Called from the serial read thread: queues a reply for ExecuteRxedMessages. A new
+        /// event is dropped when the ring is full.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((this.bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == this.bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1035,14 +1038,15 @@ namespace JalraRen.TCP3500_1048G
                 }
                 else
                 {
+                    // The timer keeps ticking while replies are still expected.
                     if (SerialCom_TCP3500_1048G.NoMoreMessagesExpected())
                     {
                         this.bSearchEnabled = false;
+                        this.tmrSearch.IsEnabled = false;
+                        ucDeviceTCP.UpdateStatusLog("", 1);
+                        ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), 1);
+                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
                     }
-                    this.tmrSearch.IsEnabled = false;
-                    ucDeviceTCP.UpdateStatusLog("", 1);
-                    ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), 1);
-                    ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
                 }
             }
         }

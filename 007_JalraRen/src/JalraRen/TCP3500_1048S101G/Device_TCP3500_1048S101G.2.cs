@@ -1280,8 +1280,7 @@ namespace JalraRen.TCP3500_1048S101G
         }
 
         /// <summary>
-        /// The loop condition never changes, so this never returns. It keeps sending output voltage
-        /// alternating between 1024 and 200.
+        /// Sends the output voltage once, toggled between 1024 and 200.
         /// </summary>
         public void Read(UInt16 uiVoltage)
         {
@@ -1295,6 +1294,7 @@ namespace JalraRen.TCP3500_1048S101G
                     uiVoltage = 1024;
 
                 SerialCom_TCP3500_1048S101G.TxMsg_SetOutputVoltage(uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM,false);
+                ulTime = 0;
             }
             while (ulTime == 1);
         }
@@ -1302,12 +1302,13 @@ namespace JalraRen.TCP3500_1048S101G
         #endregion
         #region Threading
         /// <summary>
-        /// Writes at head and advances it, wrapping at DEV_RX_BUF_SIZE (20). Nothing checks head
-        /// against tail, so if more than 20 events arrive before they are executed, older unread
-        /// slots are overwritten and the ring looks empty again once head catches tail.
+        /// Writes at head and advances it, wrapping at DEV_RX_BUF_SIZE (20). When the ring is full
+        /// (19 events waiting) the new event is dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1491,10 +1492,10 @@ namespace JalraRen.TCP3500_1048S101G
                     }
                     else
                     {
-                        // The timer stops here even when messages are still expected; the search
-                        // flag then stays set, and later firmware replies keep being treated as
-                        // search results.
-                        if (SerialCom_TCP3500_1048S101G.NoMoreMessagesExpected()) bSearchEnabled = false;
+                        // While messages are still expected the timer keeps ticking and the
+                        // search ends on a later tick.
+                        if (!SerialCom_TCP3500_1048S101G.NoMoreMessagesExpected()) return;
+                        bSearchEnabled = false;
                     tmrSearch.IsEnabled = false;
                     ucDeviceTCP.UpdateStatusLog(String.Format(""), 1);
                     ucDeviceTCP.UpdateStatusLog(String.Format("Search Results :"+ DevReadBackData.DevicesConnectedList.Count), 1);
@@ -1592,8 +1593,8 @@ namespace JalraRen.TCP3500_1048S101G
 
 
         /// <summary>
-        /// Always leaves broadcast mode off afterwards, so the next reply routing goes to the
-        /// single-unit bootloader.
+        /// Leaves broadcast mode off afterwards only when a single-unit bootloader exists, so the
+        /// next Upload never selects one that was not created.
         /// </summary>
         public void BreakUpload()
         {
@@ -1607,7 +1608,8 @@ namespace JalraRen.TCP3500_1048S101G
                 StopCommunication();
                 BootloaderBroadcast.BreakUpload();
             }
-            bBroadCastEnabled = false;
+            if (Bootloader != null)
+                bBroadCastEnabled = false;
         }
         #endregion
 

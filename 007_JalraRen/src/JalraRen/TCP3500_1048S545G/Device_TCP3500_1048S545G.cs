@@ -1255,14 +1255,17 @@ namespace JalraRen.TCP3500_1048S545G
                 }
 
                 SerialCom_TCP3500_1048S545G.TxMsg_SetOutputVoltage(uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, false);
+                uiX++;
             } while (uiX == 1);
         }
         /// <summary>
         /// Producer side of the ring buffer. Only the head moves here and only the tail moves in
-        /// ExecuteRxedMessages; the index wraps from 19 back to 0.
+        /// ExecuteRxedMessages; the index wraps from 19 back to 0. A full ring drops the new event.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1482,12 +1485,13 @@ namespace JalraRen.TCP3500_1048S545G
                 }
                 else
                 {
-                    // The timer stops either way. When replies are still expected, bSearchEnabled
-                    // stays true, so later eFwRev replies are still added as search results.
-                    if (SerialCom_TCP3500_1048S545G.NoMoreMessagesExpected())
+                    // While replies are still expected the timer keeps ticking, so later eFwRev
+                    // replies are still added as search results before the search ends.
+                    if (SerialCom_TCP3500_1048S545G.NoMoreMessagesExpected() == false)
                     {
-                        bSearchEnabled = false;
+                        return;
                     }
+                    bSearchEnabled = false;
                     tmrSearch.IsEnabled = false;
 
                     ucDeviceTCP.UpdateStatusLog("", 1);

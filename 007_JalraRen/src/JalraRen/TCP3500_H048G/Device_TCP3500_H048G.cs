@@ -259,15 +259,12 @@ namespace JalraRen.TCP3500_H048G
 
         public Eeprom EepromData = new Eeprom();
 
-        /// <summary>
-        /// This constructor leaves ucDeviceTCP unset, so members that use it need the other
-        /// constructor.
-        /// </summary>
         public Device_TCP3500_H048G(ucDevice_TCP3500_H048G ucDev, byte bDeviceAddress)
         {
             this.bDevAddr = bDeviceAddress;
             this.DeviceInitialize();
-            this.ucDevice = new ucDevice_TCP3500_H048G();
+            this.ucDeviceTCP = ucDev ?? new ucDevice_TCP3500_H048G();
+            this.ucDevice = this.ucDeviceTCP;
         }
 
         /// <summary>
@@ -1169,7 +1166,7 @@ namespace JalraRen.TCP3500_H048G
                     uiVoltage = 1024;
                 }
                 SerialCom_TCP3500_H048G.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, NO_SAVE_VOUT_TO_EEPROM);  // Eeprom save ignored - 0
-            } while (1 == 1);
+            } while (false);
         }
 
         #region RXED_EVENTS
@@ -1183,7 +1180,9 @@ namespace JalraRen.TCP3500_H048G
         /// <param name="baData">Data received with request replay</param>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // Load data for later execution
+            // Load data for later execution; a new event is dropped when the ring is full
+            if ((this.bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == this.bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bEventID    = bEvent;
             saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].baData      = baData;
@@ -1618,17 +1617,16 @@ namespace JalraRen.TCP3500_H048G
                 }
                 else
                 {
-                    // The timer stops here in any case. bSearchEnabled is cleared only when no
-                    // more replies are expected. If it stays true, late firmware-revision replies
-                    // are still added to the list, and SearchBus will not start another search.
+                    // The timer keeps ticking while replies are still expected, so late
+                    // firmware-revision replies are still added to the list before the search ends.
                     if (SerialCom_TCP3500_H048G.NoMoreMessagesExpected())
                     {
                         this.bSearchEnabled = false;
+                        this.tmrSearch.IsEnabled = false;
+                        ucDeviceTCP.UpdateStatusLog("", 1);
+                        ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), 1);
+                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
                     }
-                    this.tmrSearch.IsEnabled = false;
-                    ucDeviceTCP.UpdateStatusLog("", 1);
-                    ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), 1);
-                    ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
                 }
                 
             }

@@ -428,9 +428,8 @@ namespace JalraRen.TCP3500_H060G
             {
                 bDevAddr = bDeviceAddress;
                 DeviceInitialize();
-                // This constructor builds a control without the device reference and never sets
-                // ucDeviceTCP, so members that use ucDeviceTCP need the other constructor.
-                ucDevice = new ucDevice_TCP3500_H060G();
+                ucDeviceTCP = ucDev ?? new ucDevice_TCP3500_H060G();
+                ucDevice = ucDeviceTCP;
 
             }
             public Device_TCP3500_H060G(string sDeviceName, Byte bDevId, Byte bDeviceAddress)
@@ -1369,10 +1368,10 @@ namespace JalraRen.TCP3500_H060G
             {
                 while (true)
                 {
-                    // Alternates the set-point between 0x400 and 200 with no exit, so the calling
-                    // thread never returns.
+                    // Alternates the set-point between 0x400 and 200 and sends it once.
                     if (uiVoltage == 0x400) { uiVoltage = 200; } else { uiVoltage = 0x400; }
                     SerialCom_TCP3500_H060G.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, false);
+                    break;
                 }
             }
         #endregion
@@ -1388,7 +1387,9 @@ namespace JalraRen.TCP3500_H060G
             {
                 // Producer side of the ring buffer. The slot at head is filled and head advances,
                 // wrapping from 19 to 0. baData is stored by reference, so the caller must not
-                // reuse that array for a later reply.
+                // reuse that array for a later reply. A new event is dropped when the ring is full.
+                if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                    return;
                 saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
                 saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
                 saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1839,15 +1840,15 @@ namespace JalraRen.TCP3500_H060G
                         }
                         else
                         {
-                            // The timer stops either way. bSearchEnabled is cleared only when no
-                            // replies are still expected; otherwise revision replies keep being
-                            // treated as search results.
+                            // The timer keeps ticking while replies are still expected.
                             if (SerialCom_TCP3500_H060G.NoMoreMessagesExpected())
+                            {
                                 bSearchEnabled = false;
-                            tmrSearch.IsEnabled = false;
-                            ucDeviceTCP.UpdateStatusLog("", 1);
-                            ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count, 1);
-                            ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                                tmrSearch.IsEnabled = false;
+                                ucDeviceTCP.UpdateStatusLog("", 1);
+                                ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count, 1);
+                                ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                            }
                         }
                     }
                 }

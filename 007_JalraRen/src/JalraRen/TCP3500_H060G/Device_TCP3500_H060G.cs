@@ -1209,7 +1209,7 @@ namespace JalraRen.TCP3500_H060G
                     uiVoltage = 1024;
                 }
                 SerialCom_TCP3500_H060G.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, NO_SAVE_VOUT_TO_EEPROM);
-            } while (uiWhile == 1);
+            } while (--uiWhile > 0);
         }
 
 
@@ -1220,7 +1220,9 @@ namespace JalraRen.TCP3500_H060G
         {
             // Producer side of the ring: fill the slot at head, then advance head and wrap it at
             // DEV_RX_BUF_SIZE. ExecuteRxedMessages treats head == tail as empty and reads from
-            // tail towards head, in arrival order.
+            // tail towards head, in arrival order. A new event is dropped when the ring is full.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1637,15 +1639,16 @@ namespace JalraRen.TCP3500_H060G
                 }
                 else
                 {
-                    // Ticks 128 to 149 send nothing. bSearchEnabled is cleared only when no more
-                    // replies are expected, but the timer stops either way. While the flag stays
-                    // true, FwRev replies keep being listed and SearchBus does nothing.
+                    // Ticks 128 to 149 send nothing. The timer keeps ticking while replies are still
+                    // expected, so late FwRev replies are still listed before the search ends.
                     if (SerialCom_TCP3500_H060G.NoMoreMessagesExpected())
+                    {
                         bSearchEnabled = false;
-                    tmrSearch.IsEnabled = false;
-                    ucDeviceTCP.UpdateStatusLog("", 1);
-                    ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), 1);
-                    ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                        tmrSearch.IsEnabled = false;
+                        ucDeviceTCP.UpdateStatusLog("", 1);
+                        ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), 1);
+                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                    }
                 }
 #endregion SearchUART_BUS
             }

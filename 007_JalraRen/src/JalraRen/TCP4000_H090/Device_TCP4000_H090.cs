@@ -300,10 +300,11 @@ namespace JalraRen.TCP4000_H090
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_TCP4000_H090();
+            ucDevice = ucDev;
+            ucDeviceTCP = ucDev;
         }
         /// <summary>
-        /// Only this constructor assigns ucDeviceTCP. Methods that call into the control
+        /// Both constructors assign ucDeviceTCP. Methods that call into the control
         /// (SelectTab, ReadAllData, SearchBus, the search tick and others) depend on it.
         /// </summary>
         public Device_TCP4000_H090(string sDeviceName, Byte bDevId, Byte bDeviceAddress)
@@ -551,11 +552,11 @@ namespace JalraRen.TCP4000_H090
                 System.Threading.Thread.Sleep(200);
             }
             /* Reset Output Values */
-            SetOutputVoltage(Convert.ToDouble(ulVref),false);
+            Boolean bSent = SetOutputVoltage(Convert.ToDouble(ulVref),false);
 
             bClearErrorsAllConnectedPS = false;
 
-            return true;
+            return bSent;
         }
 
         /// <summary>
@@ -1242,14 +1243,17 @@ namespace JalraRen.TCP4000_H090
                 
 
                 SerialCom_TCP4000_H090.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM,false);
-            } while (a==1);
+            } while (--a > 0);
         }
         #endregion TimerballEvents
 
         public override void AddRxedEvent(Byte bAddr, Byte bEvent, Byte[] baData)
         {
             // Stores the caller's array reference, not a copy. The array must not be reused by the
-            // caller until ExecuteRxedMessages has consumed this slot.
+            // caller until ExecuteRxedMessages has consumed this slot. When the buffer is full the
+            // new event is dropped.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
@@ -1686,15 +1690,16 @@ namespace JalraRen.TCP4000_H090
                 }
                 else
                 {
-                    // If replies are still expected, bSearchEnabled stays true even though the
-                    // timer stops. Later ch16 replies are then still added to
-                    // DevicesConnectedList, and SearchBus will not start a new search.
+                    // The timer keeps ticking while replies are still expected, so later ch16
+                    // replies are still added to DevicesConnectedList before the search ends.
                     if(SerialCom_TCP4000_H090.NoMoreMessagesExpected())
+                    {
                         bSearchEnabled = false;
-                    tmrSearch.IsEnabled = false;
-                    ucDeviceTCP.UpdateStatusLog("", 1);
-                    ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), 1);
-                    ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                        tmrSearch.IsEnabled = false;
+                        ucDeviceTCP.UpdateStatusLog("", 1);
+                        ucDeviceTCP.UpdateStatusLog("Search Results :" + DevReadBackData.DevicesConnectedList.Count.ToString(), 1);
+                        ucDeviceTCP.UpdateStatusLog("Searching Finished.", 1);
+                    }
                 }
             }
         }
@@ -1784,8 +1789,9 @@ namespace JalraRen.TCP4000_H090
                 
         }
         /// <summary>
-        /// Communication is stopped before the bootloader is told to break. Clearing the flag
-        /// afterwards routes later ch26 replies back to Bootloader.
+        /// Communication is stopped before the bootloader is told to break. The flag is cleared
+        /// afterwards only when a single-device Bootloader exists, so the next Upload never
+        /// selects a missing one.
         /// </summary>
         public void BreakUpload()
         {
@@ -1799,7 +1805,8 @@ namespace JalraRen.TCP4000_H090
                 StopCommunication();
                 BootloaderBroadcast.BreakUpload();
             }
-            bBroadCastEnabled = false;
+            if (Bootloader != null)
+                bBroadCastEnabled = false;
         }
         /// <summary>
         /// An interval of 0 also ends endless mode, so ReadDeviceData then performs a single read.

@@ -116,7 +116,7 @@ namespace JalraRen.TLP7000_H048
         public bool bEnable2ndCOM = false;
         public bool bCalibrationModeEnabled = false;
         public const bool SAVE_VOUT_TO_EEPROM = true;
-        public const bool NOT_SAVE_VOUT_TO_EEPROM = true;
+        public const bool NOT_SAVE_VOUT_TO_EEPROM = false;
         public bool bReadEndless
         {
             set { _bReadEndless = value; }
@@ -256,7 +256,8 @@ namespace JalraRen.TLP7000_H048
 
             DeviceInitialize();
 
-            ucDevice = new ucDevice_TLP7000_H048();
+            ucDevice = ucDev;
+            ucDeviceTLP = ucDev;
         }
 
         public Device_TLP7000_H048(string sDeviceName, byte bDevId, byte bDeviceAddress)

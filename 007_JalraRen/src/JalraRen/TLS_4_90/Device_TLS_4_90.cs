@@ -181,7 +181,7 @@ namespace JalraRen.TLS_4_90
 
         #region Sequences
         public const bool SAVE_VOUT_TO_EEPROM = true;
-        public const bool NOT_SAVE_VOUT_TO_EEPROM = true;
+        public const bool NOT_SAVE_VOUT_TO_EEPROM = false;
         #endregion
 
         #region Drop-down menu items

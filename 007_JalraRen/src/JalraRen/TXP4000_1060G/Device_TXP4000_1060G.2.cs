@@ -234,7 +234,8 @@ namespace JalraRen.TXP4000_1060G
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
 
-            ucDevice = new ucDevice_TXP4000_1060G();
+            ucDevice = ucDev ?? new ucDevice_TXP4000_1060G();
+            ucDeviceTCP = (ucDevice_TXP4000_1060G)ucDevice;
         }
 
 
@@ -1186,8 +1187,7 @@ namespace JalraRen.TXP4000_1060G
 
 
         /// <summary>
-        /// Alternates the setpoint between 1024 and 200 on every pass. ui is never changed, so the
-        /// loop keeps sending until the thread ends.
+        /// Sends the setpoint once, 200 when 1024 is given and 1024 otherwise.
         /// </summary>
         public void Read(ushort uiVoltage)
         {
@@ -1201,7 +1201,7 @@ namespace JalraRen.TXP4000_1060G
                     uiVoltage = 1024;
                 SerialCom_TXP4000_1060G.TxMsg_SetOutputVoltage(bDevAddr, uiVoltage, bStandByEn, bClearErrorsAllConnectedPS, bEnable2ndCOM, false);
 
-            } while (ui == 1) ;
+            } while (--ui > 0) ;
         }
 
 
@@ -1211,11 +1211,13 @@ namespace JalraRen.TXP4000_1060G
         #endregion
 
         /// <summary>
-        /// Writes at the head and advances it with wrap at DEV_RX_BUF_SIZE (20). The head is not
-        /// compared with the tail, so more than 19 pending events overwrite unprocessed ones.
+        /// Writes at the head and advances it with wrap at DEV_RX_BUF_SIZE (20). At most 19
+        /// events wait; a twentieth is dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % Device_TXP4000_1060G.DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             // The event buffer is static, while head and tail are per instance. All
             // Device_TXP4000_1060G objects share the same 20 slots.
             Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;

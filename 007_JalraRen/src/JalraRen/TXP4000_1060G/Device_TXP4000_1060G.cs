@@ -260,7 +260,8 @@ namespace JalraRen.TXP4000_1060G
         {
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            ucDevice = new ucDevice_TXP4000_1060G();
+            ucDevice = ucDev ?? new ucDevice_TXP4000_1060G();
+            ucDeviceTCP = (ucDevice_TXP4000_1060G)ucDevice;
         }
 
         public Device_TXP4000_1060G(string sDeviceName, byte bDevId, byte bDeviceAddress)
@@ -1150,17 +1151,19 @@ namespace JalraRen.TXP4000_1060G
                                                                this.bClearErrorsAllConnectedPS,
                                                                this.bEnable2ndCOM,
                                                                NOT_SAVE_VOUT_TO_EEPROM);
-            }while(uiRepeat == 1);
+            }while(--uiRepeat > 0);
         }
 
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
             // The payload array is kept by reference, so it must stay unchanged until the event is
-            // executed.
+            // executed. When the ring is full the new event is dropped.
+            if ((this.bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == this.bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufHead].baData = baData;
-            // Head wraps at DEV_RX_BUF_SIZE and moves on without looking at the tail.
+            // Head wraps at DEV_RX_BUF_SIZE.
             this.bDeviceRxMsgEventsBufHead++;
 
             if (this.bDeviceRxMsgEventsBufHead == DEV_RX_BUF_SIZE)

@@ -351,7 +351,8 @@ namespace JalraRen.TXP4000_1110G
             bDevAddr = bDeviceAddress;
             
             DeviceInitialize();
-            ucDevice = new ucDevice_TXP4000_1110G();
+            ucDevice = ucDev ?? new ucDevice_TXP4000_1110G();
+            ucDeviceTCP = (ucDevice_TXP4000_1110G)ucDevice;
             
         }
 
@@ -1137,12 +1138,13 @@ namespace JalraRen.TXP4000_1110G
             }
         }
         /// <summary>
-        /// Producer side of the ring of DEV_RX_BUF_SIZE entries. Nothing checks against the tail,
-        /// so the 21st entry not yet consumed overwrites the oldest one and the ring then looks
-        /// empty.
+        /// Producer side of the ring of DEV_RX_BUF_SIZE entries. At most 19 events wait between
+        /// two drains; a twentieth event is dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             // The data array is stored by reference. ExecuteRxedMessages later reads index 6 and
             // beyond, so the frame must hold at least 7 bytes.
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;

@@ -288,15 +288,14 @@ namespace JalraRen.TXP4000_1110G
         #region Constructors
 
         /// <summary>
-        /// This constructor leaves ucDeviceTCP null. SelectTab, GetSelectedTab, ReadAllData,
-        /// DoEvents, UpdateReadInterval, and StopCommunication during endless reading all need the
-        /// constructor below.
+        /// Keeps the given control, or creates one, and sets ucDeviceTCP to it.
         /// </summary>
         public Device_TXP4000_1110G(ucDevice_TXP4000_1110G ucDev, Byte bDeviceAddress)
         {
             bDevAddr = bDeviceAddress;     // Just for testing with existing code: assign user set device address from GUI
             DeviceInitialize();
-            ucDevice = new ucDevice_TXP4000_1110G();
+            ucDevice = ucDev ?? new ucDevice_TXP4000_1110G();
+            ucDeviceTCP = (ucDevice_TXP4000_1110G)ucDevice;
         }
    
         public Device_TXP4000_1110G(string sDeviceName, Byte bDevId, Byte bDeviceAddress)
@@ -1115,6 +1114,9 @@ namespace JalraRen.TXP4000_1110G
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            // A twentieth waiting event is dropped, so head never moves onto tail.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;

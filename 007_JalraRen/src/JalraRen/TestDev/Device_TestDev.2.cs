@@ -349,7 +349,8 @@ namespace JalraRen.TestDev
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
 
-            ucDevice = new ucDevice_TestDev();
+            ucDevice = ucDev ?? new ucDevice_TestDev();
+            ucDeviceTCP = (ucDevice_TestDev)ucDevice;
 
         }
         
@@ -1219,6 +1220,9 @@ namespace JalraRen.TestDev
 
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
+            // A twentieth waiting event is dropped, so head never moves onto tail.
+            if ((bDeviceRxMsgEventsBufHead + 1) % DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;

@@ -317,12 +317,11 @@ namespace JalraRen.TestDev
         /// </summary>
         public Device_TestDev(ucDevice_TestDev ucDev, byte bDeviceAddress)
         {
-            // ucDeviceTCP is set only by the other constructor. SelectTab, ReadAllData and the
-            // other members that use it need that one.
             bDevAddr = bDeviceAddress;
             DeviceInitialize();
-            // create device gui control
-            ucDevice = new ucDevice_TestDev();
+            // keep the given device gui control, or create one
+            ucDevice = ucDev ?? new ucDevice_TestDev();
+            ucDeviceTCP = (ucDevice_TestDev)ucDevice;
 
         }
 
@@ -1312,9 +1311,9 @@ namespace JalraRen.TestDev
 
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
-            // The head moves without looking at the tail: after 20 events
-            // that were not executed, head equals tail again and the queue reads as empty until
-            // more arrive.
+            // At most 19 events wait between two drains; a twentieth event is dropped.
+            if ((bDeviceRxMsgEventsBufHead + 1) % Device_TestDev.DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
+                return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
