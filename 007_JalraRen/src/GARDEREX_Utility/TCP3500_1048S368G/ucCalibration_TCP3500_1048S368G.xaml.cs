@@ -32,8 +32,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
                     Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
                     return;
                 }
-                //OFF = yn - xn. a
-                dOffset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * dGain);
+                //OFF = xn - yn. a
+                dOffset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) * dGain);
 
                 // The ratio scales the default gain constant and the cast truncates; for example, a
                 // ratio of 1.0249 with a default of 1000 gives 1024.9, stored as 1024.

@@ -30,8 +30,8 @@ namespace GardeRex_Utility.TXP4000_1110G
             try
             {
                 VoutSetGainError = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
-                // Offset in volts at the second point: 5.030 − 5.000 × 0.995 ≈ 0.055.
-                VoutSetOffsetError = ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * VoutSetGainError);
+                // Offset in volts at the second point: 5.000 − 5.030 × 0.995 ≈ −0.005.
+                VoutSetOffsetError = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) * VoutSetGainError);
                 // The gain ratio scales the default gain constant. The cast drops the fraction.
                 tbCalibVoutSetGain.Text = ((UInt16)(VoutSetGainError * (Convert.ToUInt16(lCalibVoutSetGainDefault.Content)))).ToString();
                 // The offset error is converted by the scale label and added to the default offset, so
@@ -129,11 +129,18 @@ namespace GardeRex_Utility.TXP4000_1110G
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
             double VoutGainError;
             VoutGainError = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
             double VoutOffsetError;
             VoutOffsetError = ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * VoutGainError);
             tbCalibVoutGain.Text = ((UInt16)(VoutGainError * (Convert.ToUInt16(lCalibVoutGainDefault.Content)))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)

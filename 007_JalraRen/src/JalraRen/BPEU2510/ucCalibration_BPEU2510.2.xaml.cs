@@ -31,9 +31,9 @@ namespace JalraRen.BPEU2510
                                             - (Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000)) /
                                             ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) 
                                             - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000)));
-            // Offset uses point 2 only: measured minus set times gain, in the divided units. With
-            // the example, 5.03 - 5*0.995 ≈ 0.055.
-            double offset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * gain;
+            // Offset uses point 2 only: set minus measured times gain, in the divided units. With
+            // the example, 5 - 5.03*0.995 ≈ -0.005.
+            double offset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * gain;
             // Gain is stored as a ushort multiple of the default shown in the label; the cast
             // truncates, and a negative or oversized product does not fit the range.
             tbCalibVoutSetGain.Text = ((ushort)(gain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();

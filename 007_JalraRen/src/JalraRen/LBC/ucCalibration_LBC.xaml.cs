@@ -23,10 +23,10 @@ namespace JalraRen.LBC
             {
             tbCalibVoutSetGain.Text = ((UInt16)(((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000)) * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
 
-            // Offset in volts is Meas2 - Set2 * ratio. With the numbers above, 5.030 - 4.9751 =
-            // 0.0549.
-            double offset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
-            // Scaling by 100 and casting to short truncates toward zero, so 0.0549 V becomes 5.
+            // Offset in volts is Set2 - Meas2 * ratio. With the numbers above, 5.000 - 5.0050 =
+            // -0.0050.
+            double offset = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
+            // Scaling by 100 and casting to short truncates toward zero, so -0.0050 V becomes 0.
             tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (short)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
             }
             catch

@@ -23,22 +23,29 @@ namespace JalraRen.TCP3500_1048S101G
         }
 
         /// <summary>
-        /// Gain is (set2 - set1) / (meas2 - meas1) and offset is meas2 - set2 * gain, both in
+        /// Gain is (set2 - set1) / (meas2 - meas1) and offset is set2 - meas2 * gain, both in
         /// volts. For example, set 1000 and 5000 mV with measured 1010 and 5030 mV gives a gain of
-        /// 4 / 4.02 ≈ 0.995 and an offset of 5.030 - 5.000 * 0.995 ≈ 0.055 V.
+        /// 4 / 4.02 ≈ 0.995 and an offset of 5.000 - 5.030 * 0.995 ≈ -0.005 V.
         /// </summary>
         private void btnCalibVoutSetCalculate_Click(object sender, RoutedEventArgs e)
         {
             double temp;
+            try
+            {
             //calculate gain
             temp = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text)/1000) - (Convert.ToDouble(tbCalibVoutSetSetVout1.Text)/1000)) / ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text)/1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text)/1000)); 
             //calculate offset
-            double offset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * temp;
+            double offset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) * temp;
             
             //calculate gain constant
             tbCalibVoutSetGain.Text = ((UInt16)(temp * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
             //calculate offset constant
             tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -104,8 +111,19 @@ namespace JalraRen.TCP3500_1048S101G
             // The offset is signed, so its Int16 bit pattern is sent as UInt16; -5 goes out as
             // 65531. Slot 9 holds the offset and slot 8 holds the gain, matching
             // saCalibrationVals.
-            ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            ushort uOffset, uGain;
+            try
+            {
+                uOffset = unchecked((UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
+                uGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst(9, uOffset);
+            ucDevice.device.WriteCalibrationConst(8, uGain);
 
             // Mirror the written values into the device page so both views show what the device
             // now holds.
@@ -123,6 +141,8 @@ namespace JalraRen.TCP3500_1048S101G
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double temp;
+            try
+            {
             //calculate gain
             temp = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000)) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
             //calculate offset
@@ -130,6 +150,11 @@ namespace JalraRen.TCP3500_1048S101G
 
             //calculate gain constant
             tbCalibVoutGain.Text = ((UInt16)(temp * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)

@@ -36,11 +36,11 @@ namespace JalraRen.TCP3500_1048S368G
                         Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
                         (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 -
                         Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
-                // Offset is the measured minus the set value times gain at point 2. For example set 10
-                // and 20, measured 10.2 and 20.4 (after /1000): gain = 10/10.2 ≈ 0.980, offset = 20.4
-                // − 20·0.980 ≈ 0.79.
-                fOffset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) -
-                    ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) * fGain);
+                // Offset is the set minus the measured value times gain at point 2. For example set 10
+                // and 20, measured 10.2 and 20.4 (after /1000): gain = 10/10.2 ≈ 0.980, offset = 20
+                // − 20.4·0.980 ≈ 0.
+                fOffset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000) -
+                    ((Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000) * fGain);
 
                 if (double.IsNaN(fGain) || double.IsInfinity(fGain))
                 {

@@ -24,9 +24,9 @@ namespace JalraRen.TXP3500_1048G
                 // 1000/5000 and measured 1010/5030 give 4/4.02 ≈ 0.99502.
                 double Scale = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) /
                          (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000);
-                // Offset in volts at the second point: 5.030 - 5.0 × 0.99502 ≈ 0.05488.
-                double Offset = Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 -
-                            Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * Scale;
+                // Offset in volts at the second point: 5.0 - 5.030 × 0.99502 ≈ -0.00495.
+                double Offset = Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 -
+                            Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * Scale;
 
                 if (double.IsNaN(Scale) || double.IsInfinity(Scale))
                 {
@@ -36,8 +36,8 @@ namespace JalraRen.TXP3500_1048G
                 // A gain of 32768 stands for a scale of 1. The cast truncates, so 0.99502 × 32768 ≈
                 // 32604.97 becomes 32604.
                 tbCalibVoutSetGain.Text = ((UInt16)(Scale * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-                // The offset times 100 LSB/V is about 5.49, which truncates to 5 and is added to the
-                // default offset 0.
+                // The offset times 100 LSB/V is about -0.495, which truncates to 0 and is added to
+                // the default offset 0.
                 tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(Offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
             }
             catch

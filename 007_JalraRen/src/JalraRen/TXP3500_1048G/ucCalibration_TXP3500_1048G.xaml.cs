@@ -24,19 +24,26 @@ namespace JalraRen.TXP3500_1048G
         {
             double gain, offset;
 
-            // Gain is the ratio of set span to measured span, with mV converted to V. Example: set
-            // 1000/5000 mV and measured 1010/5030 mV give gain 4/4.02 ≈ 0.99502.
-            gain = ((double)(Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
-            // Offset is the measured point 2 minus the gain-corrected set point 2, in volts.
-            // Example: 5.030 − 5.000 × 0.99502 ≈ 0.0549 V.
-            offset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 * gain);
+            try
+            {
+                // Gain is the ratio of set span to measured span, with mV converted to V. Example: set
+                // 1000/5000 mV and measured 1010/5030 mV give gain 4/4.02 ≈ 0.99502.
+                gain = ((double)(Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000));
+                // Offset is the set point 2 minus the gain-corrected measured point 2, in volts.
+                // Example: 5.000 − 5.030 × 0.99502 ≈ −0.0050 V.
+                offset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000 * gain);
 
-            // Gain is scaled by the default shown on screen, and the cast truncates. Example:
-            // default 10000 × 0.99502 gives 9950.
-            tbCalibVoutSetGain.Text = ((ushort)(gain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
-            // The offset in volts is scaled by the displayed scale and truncated toward zero by
-            // the short cast, then added to the signed default.
-            tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (short)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+                // Gain is scaled by the default shown on screen, and the cast truncates. Example:
+                // default 10000 × 0.99502 gives 9950.
+                tbCalibVoutSetGain.Text = ((ushort)(gain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
+                // The offset in volts is scaled by the displayed scale and truncated toward zero by
+                // the short cast, then added to the signed default.
+                tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (short)(offset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -98,8 +105,19 @@ namespace JalraRen.TXP3500_1048G
         {
             // The offset is parsed as signed and its bit pattern is passed as UInt16, so −5 is
             // sent as 65531. Indices 9 and 8 must match the saCalibrationVals slots updated below.
-            ucDevice.device.WriteCalibrationConst((byte)9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst((byte)8, (UInt16)Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            UInt16 uiOffset, uiGain;
+            try
+            {
+                uiOffset = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                uiGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+                return;
+            }
+            ucDevice.device.WriteCalibrationConst((byte)9, uiOffset);
+            ucDevice.device.WriteCalibrationConst((byte)8, uiGain);
 
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
@@ -115,10 +133,17 @@ namespace JalraRen.TXP3500_1048G
         {
             double gain, offset;
 
-            gain = ((double)(Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
-            offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * gain);
+            try
+            {
+                gain = ((double)(Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
+                offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * gain);
 
-            tbCalibVoutGain.Text = ((ushort)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+                tbCalibVoutGain.Text = ((ushort)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)

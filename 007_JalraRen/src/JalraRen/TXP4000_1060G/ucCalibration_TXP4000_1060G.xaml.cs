@@ -23,18 +23,25 @@ namespace JalraRen.TXP4000_1060G
             // Text box values are divided by 1000 before use. Equal measured values make the gain
             // divisor zero.
             double dOffset;
+            try
+            {
             //Gain_V = (Voltage_1 - Voltage_2) / (ADC_V_1 - ADC_V_2)  
             //Offset_V = Voltage_2 - Gain_V * ADC_V_2
             double dGain = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000d - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1000d) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000d - Convert.ToDouble(tbCalibVoutSetMeasVout1.Text) / 1000d));
             // Example: set 1000 and 5000, measured 1010 and 5030 give gain 4/4.02 ≈ 0.995 and
-            // offset 5.03 − 5 × 0.995 ≈ 0.055.
-            dOffset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000d - Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000d * dGain);
+            // offset 5 − 5.03 × 0.995 ≈ −0.005.
+            dOffset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1000d - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1000d * dGain);
             // Gain is scaled by the default-gain label and truncated to UInt16, so a default of
             // 1000 turns the example into 995.
             tbCalibVoutSetGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
             // The scaled offset is truncated toward zero to Int16 and then added to the default
             // offset, so the result can be negative.
             tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -96,11 +103,21 @@ namespace JalraRen.TXP4000_1060G
         {
             // The signed offset is sent as its 16-bit pattern, so −5 goes out as 65531. Indexes 9
             // and 8 must match the saCalibrationVals entries below.
-            ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            try
+            {
+            // Both values are converted before either is written.
+            UInt16 uiOffset = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+            UInt16 uiGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            ucDevice.device.WriteCalibrationConst(9, uiOffset);
+            ucDevice.device.WriteCalibrationConst(8, uiGain);
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
             ucDevice.saCalibrationVals[8].tbValue.Text = tbCalibVoutSetGain.Text;
             MessageBox.Show("Calibration values has been written to RAM only!!", "Calibration", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
 
@@ -115,10 +132,16 @@ namespace JalraRen.TXP4000_1060G
         /// </summary>
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-
+            try
+            {
             //Gain_V = (Voltage_1 - Voltage_2) / (ADC_V_1 - ADC_V_2)  
             double dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000d - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000d) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000d - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000d));
             tbCalibVoutGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch
+            {
+                Messages.ShowErrorMessage(Messages.sMessageIncorrectValue);
+            }
         }
 
         

@@ -24,14 +24,18 @@ namespace JalraRen.TestDev
             // Gain is the set-value span over the measured-value span, both scaled by 1/1000. The
             // two measured values must differ. Example: set 1000 and 5000, measured 1010 and 5030
             // gives 4 / 4.02 = 0.995.
+            try
+            {
             dGain = ((Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1E3 - Convert.ToDouble(tbCalibVoutSetSetVout1.Text) / 1E3) / (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1E3 - (Convert.ToDouble(tbCalibVoutSetMeasVout1.Text)/1E3)));
-            dOffset = (Convert.ToDouble(tbCalibVoutSetMeasVout2.Text) / 1E3 - Convert.ToDouble(tbCalibVoutSetSetVout2.Text)/1E3 * dGain);
+            dOffset = (Convert.ToDouble(tbCalibVoutSetSetVout2.Text) / 1E3 - Convert.ToDouble(tbCalibVoutSetMeasVout2.Text)/1E3 * dGain);
             // Gain is stored relative to the default constant and truncated to UInt16. With a
             // default of 10000 and a gain of 0.995, the result is 9950.
             tbCalibVoutSetGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutSetGainDefault.Content))).ToString();
             // The offset is scaled by the set-scale label, truncated to Int16, and then added to
             // the default offset.
             tbCalibVoutSetOffset.Text = (Convert.ToInt16(lCalibVoutSetOffsetDefault.Content) + (Int16)(dOffset * Convert.ToDouble(lCalibVoutSetVoutSetScale.Content))).ToString();
+            }
+            catch { Messages.ShowErrorMessage(Messages.sMessageIncorrectValue); }
         }
 
         private void ucCalibration_Loaded(object sender, RoutedEventArgs e)
@@ -95,10 +99,17 @@ namespace JalraRen.TestDev
         private void btnCalibVoutSetWriteToRAM_Click(object sender, RoutedEventArgs e)
         {
             // Unchecked cast, so a negative offset keeps its bit pattern: -5 is sent as 65531.
-            // Constant 9 is the offset and 8 is the gain. If the gain text fails to parse, the
-            // offset has already been written.
-            ucDevice.device.WriteCalibrationConst(9, (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text));
-            ucDevice.device.WriteCalibrationConst(8, Convert.ToUInt16(tbCalibVoutSetGain.Text));
+            // Constant 9 is the offset and 8 is the gain. Both values are converted before either
+            // is written.
+            UInt16 uiOffset, uiGain;
+            try
+            {
+                uiOffset = (UInt16)Convert.ToInt16(tbCalibVoutSetOffset.Text);
+                uiGain = Convert.ToUInt16(tbCalibVoutSetGain.Text);
+            }
+            catch { Messages.ShowErrorMessage(Messages.sMessageIncorrectValue); return; }
+            ucDevice.device.WriteCalibrationConst(9, uiOffset);
+            ucDevice.device.WriteCalibrationConst(8, uiGain);
 
             // The shown constants are updated only after both writes return.
             ucDevice.saCalibrationVals[9].tbValue.Text = tbCalibVoutSetOffset.Text;
@@ -109,10 +120,14 @@ namespace JalraRen.TestDev
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double dGain, dMeasVout2, dSetVout2;
+            try
+            {
             dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1E3 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1E3) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1E3 - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1E3)));
             dMeasVout2 = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1E3;
             dSetVout2 = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1E3;
             tbCalibVoutGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
+            }
+            catch { Messages.ShowErrorMessage(Messages.sMessageIncorrectValue); }
         }
 
         private void btnCalibVoutReadVout1_Click(object sender, RoutedEventArgs e)
