@@ -341,9 +341,12 @@ public partial class ucDevice_TCP3500_1048S101G : UserControl
 
         // The calibration control receives this instance and sits in row 1, column 1, to the right
         // of the 360-wide value column.
-        calib = new ucCalibration_TCP3500_1048S101G(this); //Creating calibration control
-        Grid.SetColumn(calib, 1); Grid.SetRow(calib, 1);
-        gTabCalibration.Children.Add(calib);
+        if (calib == null)
+        {
+            calib = new ucCalibration_TCP3500_1048S101G(this); //Creating calibration control
+            Grid.SetColumn(calib, 1); Grid.SetRow(calib, 1);
+            gTabCalibration.Children.Add(calib);
+        }
 
     }
     public void UpdateDebugStatusWords(byte[] baStatus)
@@ -399,7 +402,15 @@ public partial class ucDevice_TCP3500_1048S101G : UserControl
         {
             // Creating and closing the file makes it exist, so the File.Exists check in Enable Log
             // passes. An existing file is truncated to zero length.
-            File.Create(saveFileDialog.FileName).Close();
+            try
+            {
+                File.Create(saveFileDialog.FileName).Close();
+            }
+            catch
+            {
+                MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             if (File.Exists(saveFileDialog.FileName) == false)
             {
                 MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -881,8 +892,13 @@ public partial class ucDevice_TCP3500_1048S101G : UserControl
 
                 winEepromDataChange eepromDataChangeWin = new winEepromDataChange(device.EepromData.EepromContent[iIndex].sAddress, device.EepromData.EepromContent[iIndex].sValDec, device.EepromData.EepromContent[iIndex].sValHex, device.EepromData.EepromContent[iIndex].sValAscii);
                 eepromDataChangeWin.Left = Mouse.GetPosition(Application.Current.MainWindow).X; eepromDataChangeWin.Top = Mouse.GetPosition(Application.Current.MainWindow).Y;
-                // Convert.ToByte accepts only 0 to 255 from the dialog's decimal box.
-                if (eepromDataChangeWin.ShowDialog() == true) { device.UpdateEepromData(Convert.ToByte(eepromDataChangeWin.tbDec.Text), (byte)iIndex); }
+                // Convert.ToByte accepts only 0 to 255 from the dialog's decimal box; other text
+                // shows a warning.
+                if (eepromDataChangeWin.ShowDialog() == true)
+                {
+                    try { device.UpdateEepromData(Convert.ToByte(eepromDataChangeWin.tbDec.Text), (byte)iIndex); }
+                    catch { MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error); }
+                }
             }
         }
     }
@@ -900,7 +916,15 @@ public partial class ucDevice_TCP3500_1048S101G : UserControl
         if (saveFileDialog.ShowDialog() == true)
         {
             // The export target is truncated to zero length before ExportEepromTable writes it.
-            File.Create(saveFileDialog.FileName).Close();
+            try
+            {
+                File.Create(saveFileDialog.FileName).Close();
+            }
+            catch
+            {
+                MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             if (File.Exists(saveFileDialog.FileName) == false)
             {
                 MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -947,11 +971,21 @@ public partial class ucDevice_TCP3500_1048S101G : UserControl
     }
     private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
     {
+        // Every box is checked first: empty, non-numeric or above-65535 text shows a message
+        // before any constant is sent.
+        try
+        {
+            for (byte i = 0; i < saCalibrationVals.Length; i++)
+                Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+        }
+        catch
+        {
+            MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
+            return;
+        }
         for (byte i = 0; i < saCalibrationVals.Length; i++)
         {
-            // Constants are written in index order. Convert.ToUInt16 throws on empty, non-numeric
-            // or above-65535 text. That ends the loop after the earlier constants have already
-            // been sent.
+            // Constants are written in index order.
             device.WriteCalibrationConst(i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
         }
     }

@@ -19,12 +19,15 @@ namespace GardeRex_Utility.LORVOVEL_01
             // Initialize returns.
             Initialize();
 
-            // Fill in combobox items
-            for (int i = 0; i < 42; i++) cbGpioPin.Items.Add(i);
-            // The value combo box holds only 0 and 1, the two levels a pin can be driven to. Both
-            // selections are set after the items are added, so index 0 always exists.
-            cbGpioValue.Items.Add(0);
-            cbGpioValue.Items.Add(1);
+            // Fill in combobox items (only while empty, so a repeated Loaded does not duplicate them)
+            if (cbGpioPin.Items.Count == 0)
+            {
+                for (int i = 0; i < 42; i++) cbGpioPin.Items.Add(i);
+                // The value combo box holds only 0 and 1, the two levels a pin can be driven to. Both
+                // selections are set after the items are added, so index 0 always exists.
+                cbGpioValue.Items.Add(0);
+                cbGpioValue.Items.Add(1);
+            }
             cbGpioValue.SelectedIndex = 0;
             cbGpioPin.SelectedIndex = 0;
 

@@ -132,6 +132,7 @@ namespace GardeRex_Utility.MELVIVEX
 			imgTabInfoDeviceImage.Source = BipmapDevice;
 
 			//UPDATE READ INTERVAL
+			if (cbTabMonitorReadInterval.Items.Count == 0)
 			for (int i = 0; i < device.GetReadIntervals.Length; i++)
 			{
 				// Setting SelectedIndex on the first pass raises SelectionChanged, which applies
@@ -140,6 +141,7 @@ namespace GardeRex_Utility.MELVIVEX
 				cbTabMonitorReadInterval.SelectedIndex = 0;
 			}
 
+			if (cbTabDebugReadInterval.Items.Count == 0)
 			for (int i = 0; i < device.GetReadIntervals.Length; i++)
 			{
 				cbTabDebugReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -420,7 +422,15 @@ namespace GardeRex_Utility.MELVIVEX
 			{
 				// Creates the file, or empties an existing one, and closes the handle at once so
 				// the logger can open it later.
-				File.Create(dlg.FileName).Close();
+				try
+				{
+					File.Create(dlg.FileName).Close();
+				}
+				catch
+				{
+					MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+					return;
+				}
 
 				if (!File.Exists(dlg.FileName))
 				{

@@ -580,9 +580,15 @@ namespace JalraRen.PULSE_LOAD
 
                 if (winEepromDataChange.ShowDialog() == true)
                 {
-                    // Convert.ToByte accepts 0 to 255, and the dialog's text is converted here
-                    // without a catch.
-                    device.UpdateEepromData(Convert.ToByte(winEepromDataChange.tbDec.Text), (byte)sIdx);
+                    // Convert.ToByte accepts 0 to 255; other text shows a warning.
+                    try
+                    {
+                        device.UpdateEepromData(Convert.ToByte(winEepromDataChange.tbDec.Text), (byte)sIdx);
+                    }
+                    catch
+                    {
+                        MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
             }
         }

@@ -432,12 +432,15 @@ namespace GardeRex_Utility.TCP3500_1024G
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
             //Calibration switching
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500_1024G(this);
             // The calibration control sits in column 1, row 1 of gTabCalibration. That places it
             // right of the fixed 560-wide canvas and below the 40 px first row.
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
         }
 
         public void UpdateDebugStatusWords(byte[] baStatus)
@@ -513,7 +516,15 @@ namespace GardeRex_Utility.TCP3500_1024G
             {
                 // File.Create creates the file, or truncates an existing one to zero length. Close
                 // releases the handle. Enable Log later requires the file to exist.
-                File.Create(openFileDialog.FileName).Close();
+                try
+                {
+                    File.Create(openFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 if (File.Exists(openFileDialog.FileName) == false)
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -933,8 +944,9 @@ namespace GardeRex_Utility.TCP3500_1024G
             }
 
             // Clearing the flag means later Break or Upload clicks use the single-device
-            // bootloader until the flag is set again.
-            device.bBroadCastEnabled = false;
+            // bootloader until the flag is set again, so it is cleared only when one exists.
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
 
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
@@ -1080,11 +1092,18 @@ namespace GardeRex_Utility.TCP3500_1024G
                 msg.Top = Mouse.GetPosition(Application.Current.MainWindow).Y;
 
                 // Only a true DialogResult writes. The dialog's decimal text is stored as one
-                // byte, so it must be 0–255.
+                // byte; text that is not 0–255 shows a warning.
                 if (msg.ShowDialog() == true)
                 {
                     //user clicked YES
-                    device.UpdateEepromData(Convert.ToByte(msg.tbDec.Text), (byte)sSelectedIndex);
+                    try
+                    {
+                        device.UpdateEepromData(Convert.ToByte(msg.tbDec.Text), (byte)sSelectedIndex);
+                    }
+                    catch
+                    {
+                        MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
             }
         }
@@ -1097,7 +1116,15 @@ namespace GardeRex_Utility.TCP3500_1024G
             if (saveFileDialog.ShowDialog() == true)
             {
                 // The chosen file is emptied first, and ExportEepromTable then writes into it.
-                File.Create(saveFileDialog.FileName).Close();
+                try
+                {
+                    File.Create(saveFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 if (File.Exists(saveFileDialog.FileName) == false)
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -1139,15 +1166,20 @@ namespace GardeRex_Utility.TCP3500_1024G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            // Every box is checked first; a bad box shows a message and nothing is written.
+            ushort[] uiaVals = new ushort[saCalibrationVals.Length];
             try
             {
                 for (int i = 0; i < saCalibrationVals.Length; ++i)
-                    device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                    uiaVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
             }
             catch
             {
                 MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
             }
+            for (int i = 0; i < saCalibrationVals.Length; ++i)
+                device.WriteCalibrationConst((ushort)i, uiaVals[i]);
         }
 
         private void btnTabCalibrationWriteToEeprom_Click(object sender, RoutedEventArgs e)

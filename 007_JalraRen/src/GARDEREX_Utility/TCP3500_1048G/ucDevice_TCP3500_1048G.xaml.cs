@@ -341,10 +341,13 @@ namespace GardeRex_Utility.TCP3500_1048G
 
             // The calibration panel sits beside the canvas, in column 1 and row 1 of the
             // calibration grid.
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500_1048G(this);
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
 
         }
 
@@ -429,7 +432,15 @@ namespace GardeRex_Utility.TCP3500_1048G
                 // Creating and closing the file leaves an empty file on disk, so the later
                 // File.Exists check in btnTabInfoEnableLog_Click passes. An existing file chosen
                 // here is truncated.
-                File.Create(OFD.FileName).Close();
+                try
+                {
+                    File.Create(OFD.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 if (File.Exists(OFD.FileName))
                 {
                     tbTabInfoLogFile.Text = OFD.FileName;
@@ -880,8 +891,10 @@ namespace GardeRex_Utility.TCP3500_1048G
                 device.Bootloader.BreakUpload();
             else
                 device.BootloaderBroadcast.BreakUpload();
-            // Breaking an upload always turns broadcast mode off again.
-            device.bBroadCastEnabled = false;
+            // Breaking an upload turns broadcast mode off again, but only when a single-unit
+            // bootloader exists, so the next Upload never selects one not created.
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
 
         #region upload devices list
@@ -1039,8 +1052,15 @@ namespace GardeRex_Utility.TCP3500_1048G
                     if (winEeprom.ShowDialog() == true)
                     {
                         // The value written is the decimal field of the dialog, and only when the
-                        // dialog returns true.
-                        device.UpdateEepromData(Convert.ToByte(winEeprom.tbDec.Text), (byte)sAddress);
+                        // dialog returns true; text that is not 0 to 255 shows a warning.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(winEeprom.tbDec.Text), (byte)sAddress);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
 
@@ -1057,7 +1077,15 @@ namespace GardeRex_Utility.TCP3500_1048G
             {
                 // The file is created empty first, so ExportEepromTable writes into a file that
                 // exists. A chosen file that already exists is truncated.
-                File.Create(OFD.FileName).Close();
+                try
+                {
+                    File.Create(OFD.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 if (File.Exists(OFD.FileName))
                 {
                     if (device.ExportEepromTable(OFD.FileName))

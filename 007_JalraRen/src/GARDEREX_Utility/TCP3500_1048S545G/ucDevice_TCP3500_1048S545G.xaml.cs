@@ -490,6 +490,8 @@ namespace JalraRen.TCP3500_1048S545G
 
             // The calibration control receives this instance, so it can reach public members such
             // as saCalibrationVals and device.
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500_1048S545G(this);
             // The calibration control goes into column 1, row 1 of the calibration grid: beside
             // the value table, which spans both rows of column 0, and below the button bar in row
@@ -497,6 +499,7 @@ namespace JalraRen.TCP3500_1048S545G
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
 
 
 
@@ -580,7 +583,15 @@ namespace JalraRen.TCP3500_1048S545G
             if (result == true)
             {
                 // Show file in textbox
-                File.Create(dlg.FileName).Close();
+                try
+                {
+                    File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!File.Exists(dlg.FileName))
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1155,8 +1166,15 @@ namespace JalraRen.TCP3500_1048S545G
                     if ((bool)eedCh.ShowDialog())
                     {
                         // The edited decimal value is sent as one byte (0 to 255), and the row
-                        // index serves as the EEPROM address byte.
-                        device.UpdateEepromData(Convert.ToByte(eedCh.tbDec.Text), (byte)sSelectedIndex);
+                        // index serves as the EEPROM address byte; other text shows a warning.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(eedCh.tbDec.Text), (byte)sSelectedIndex);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
 
@@ -1183,7 +1201,15 @@ namespace JalraRen.TCP3500_1048S545G
 
 
                 // An existing file is emptied here before the table is written to it.
-                File.Create(dlg.FileName).Close();
+                try
+                {
+                    File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!File.Exists(dlg.FileName))
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1259,6 +1285,11 @@ namespace JalraRen.TCP3500_1048S545G
         {
             try
             {
+                // Every box is checked first, so a bad box stops the write before anything is sent.
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
                 for (int i = 0; i < saCalibrationVals.Length; i++)
                 {                
                         // Sends every value box, with array index i as the constant number.

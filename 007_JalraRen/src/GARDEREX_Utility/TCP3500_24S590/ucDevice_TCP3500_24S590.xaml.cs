@@ -430,7 +430,15 @@ namespace JalraRen.TCP3500_24S590
             if (dialogresult == true)
             {
                 //Does a file exist?
-                System.IO.File.Create(ofd.FileName).Close();
+                try
+                {
+                    System.IO.File.Create(ofd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 // File.Create above creates the file or truncates an existing one to zero length,
                 // so picking an existing log empties it.
@@ -971,9 +979,16 @@ namespace JalraRen.TCP3500_24S590
 
                     if ((bool)winData.ShowDialog())
                     {
-                        // The new value must parse as a byte (0..255). The row index is sent as a
-                        // byte, which covers rows 0..255.
-                        device.API_TCP3500_24S590.SerialComRef.UpdateEepromData(Convert.ToByte(winData.tbDec.Text), (byte)sIdx);
+                        // The new value must parse as a byte (0..255); other text shows a
+                        // warning. The row index is sent as a byte, which covers rows 0..255.
+                        try
+                        {
+                            device.API_TCP3500_24S590.SerialComRef.UpdateEepromData(Convert.ToByte(winData.tbDec.Text), (byte)sIdx);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -988,7 +1003,15 @@ namespace JalraRen.TCP3500_24S590
             {
                 //Does a file exist?
 
-                System.IO.File.Create(ofd.FileName).Close();
+                try
+                {
+                    System.IO.File.Create(ofd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
 
                 // The file has just been created or truncated, and the export writes into it.

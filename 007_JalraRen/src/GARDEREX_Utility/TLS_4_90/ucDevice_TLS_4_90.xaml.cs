@@ -317,12 +317,15 @@ namespace GardeRex_Utility.TLS_4_90
             // device info
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
-            // The calibration panel is created on each Loaded event and placed in column 1, row 1
-            // of the calibration grid.
+            // The calibration panel is created on the first Loaded event and placed in column 1,
+            // row 1 of the calibration grid.
+            if (calib == null)
+            {
             calib = new ucCalibration_TLS_4_90(this);
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
 
             device.UpdateReadInterval();
         }
@@ -349,9 +352,17 @@ namespace GardeRex_Utility.TLS_4_90
             if (result == true)
             {
                 // Save document
-                File.Create(dlg.FileName).Close(); // Create file
-                                                   //
-                                                   // Check if file was created otherwise display error message
+                try
+                {
+                    File.Create(dlg.FileName).Close(); // Create file
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+                //
+                // Check if file was created otherwise display error message
                 if (!File.Exists(dlg.FileName))
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -842,8 +853,16 @@ namespace GardeRex_Utility.TLS_4_90
             if (result == true)
             {
                 // Save document
-                File.Create(dlg.FileName).Close(); // Create file
-                                                   // Check if file was created otherwise display error message
+                try
+                {
+                    File.Create(dlg.FileName).Close(); // Create file
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+                // Check if file was created otherwise display error message
                 if (File.Exists(dlg.FileName) == false)
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -129,6 +129,7 @@ namespace GardeRex_Utility.TestDev
             imgTabInfoDeviceImage.Source = logo;
             
             //Populate read intervals into comboBox
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabMonitorReadInterval.Items.Add( device.GetReadIntervals[ i ] );
@@ -138,6 +139,7 @@ namespace GardeRex_Utility.TestDev
                 cbTabMonitorReadInterval.SelectedIndex = 0;
             }
 
+            if (cbTabDebugReadInterval.Items.Count == 0)
             for ( int i = 0; i < device.GetReadIntervals.Length; i++ )
             {
                 cbTabDebugReadInterval.Items.Add( device.GetReadIntervals[ i ] );
@@ -355,12 +357,16 @@ namespace GardeRex_Utility.TestDev
             
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
-            calib = new ucCalibration_TestDev( this );
-            Grid.SetColumn( calib , 1 );
-            // gTabCalibration declares no rows, and WPF clamps an out-of-range row to the last
-            // one. Row 1 therefore places the panel in the grid's single row, in column 1.
-            Grid.SetRow( calib , 1 );
-            gTabCalibration.Children.Add( calib );
+            // The calibration panel is created only on the first Loaded.
+            if (calib == null)
+            {
+                calib = new ucCalibration_TestDev( this );
+                Grid.SetColumn( calib , 1 );
+                // gTabCalibration declares no rows, and WPF clamps an out-of-range row to the last
+                // one. Row 1 therefore places the panel in the grid's single row, in column 1.
+                Grid.SetRow( calib , 1 );
+                gTabCalibration.Children.Add( calib );
+            }
 
             // Runs after the interval combo boxes have set device.uiReadInterval through their
             // SelectionChanged handlers.
@@ -1400,7 +1406,15 @@ namespace GardeRex_Utility.TestDev
             if (result == true)
             {
                 //Create new log file
-                File.Create( dlg.FileName ).Close();
+                try
+                {
+                    File.Create( dlg.FileName ).Close();
+                }
+                catch
+                {
+                    MessageBox.Show( "Cannot create log file !" , "Error" , MessageBoxButton.OK , MessageBoxImage.Warning );
+                    return;
+                }
 
                 //Check if file really exists and its name
                 if ( !File.Exists( dlg.FileName ) )
@@ -1480,10 +1494,19 @@ namespace GardeRex_Utility.TestDev
 
                     popup.Left = left;
                     popup.Top = top;
-                    // The new value must parse as 0–255, or Convert.ToByte throws. The row index
+                    // The new value must parse as 0–255; other text shows a warning. The row index
                     // is passed as a byte, so only rows 0–255 map one to one.
                     if (popup.ShowDialog() == true)
-                        device.UpdateEepromData( Convert.ToByte( popup.tbDec.Text ), ( byte )sIdx );
+                    {
+                        try
+                        {
+                            device.UpdateEepromData( Convert.ToByte( popup.tbDec.Text ), ( byte )sIdx );
+                        }
+                        catch
+                        {
+                            MessageBox.Show( "Incorrect eeprom value! " , "Error" , MessageBoxButton.OK , MessageBoxImage.Error );
+                        }
+                    }
 
                 }
             }
@@ -1506,7 +1529,15 @@ namespace GardeRex_Utility.TestDev
             if ( result == true )
             {
                 //Create new eeprom file
-                File.Create( dlg.FileName ).Close();
+                try
+                {
+                    File.Create( dlg.FileName ).Close();
+                }
+                catch
+                {
+                    MessageBox.Show( "Cannot create eeprom file !" , "Error" , MessageBoxButton.OK , MessageBoxImage.Warning );
+                    return;
+                }
 
                 //Check if file really exists and its name
                 if ( !File.Exists( dlg.FileName ) )

@@ -464,8 +464,15 @@ namespace JalraRen.BPEU2510
       {
         // File.Create makes an empty file, or truncates one that already exists. Logging is
         // allowed later only if the path exists.
-        FileStream fs = File.Create(dialog.FileName);
-        fs.Close();
+        try
+        {
+          File.Create(dialog.FileName).Close();
+        }
+        catch
+        {
+          System.Windows.MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+          return;
+        }
         if (File.Exists(dialog.FileName) == false)
         {
           System.Windows.MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -698,11 +705,20 @@ namespace JalraRen.BPEU2510
 
     private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
     {
+      ushort uiVal;
+      // Every box is checked first, so a value that does not parse as 0-65535 is reported before
+      // any constant is written.
       for (int i = 0; i < this.saCalibrationVals.Length;i++ )
       {
-        // Constants are written in index order. A value that does not parse as 0-65535 is reported
-        // and stops the loop, and the earlier constants stay written.
-        if (!WriteCalibrationConstFromText((ushort)i, this.saCalibrationVals[i].tbValue.Text)) break;
+        if (!UInt16.TryParse(this.saCalibrationVals[i].tbValue.Text, out uiVal))
+        {
+          System.Windows.MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+          return;
+        }
+      }
+      for (int i = 0; i < this.saCalibrationVals.Length;i++ )
+      {
+        WriteCalibrationConstFromText((ushort)i, this.saCalibrationVals[i].tbValue.Text);
       }
     }
 
@@ -998,8 +1014,15 @@ namespace JalraRen.BPEU2510
           if (w_EeDataChng.ShowDialog() == true)
           {
             // The row index is the EEPROM address. The dialog's decimal text is written as one
-            // byte.
-            device.UpdateEepromData(System.Convert.ToByte(w_EeDataChng.tbDec.Text),(byte) iSelectedEepromData);
+            // byte; other text shows a warning.
+            try
+            {
+              device.UpdateEepromData(System.Convert.ToByte(w_EeDataChng.tbDec.Text),(byte) iSelectedEepromData);
+            }
+            catch
+            {
+              System.Windows.MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
           }
         }
       }
@@ -1019,8 +1042,15 @@ namespace JalraRen.BPEU2510
       if (result == true)
       {
         // Creating the file first checks the path is writable before the table is written.
-        FileStream fs = File.Create(dialog.FileName);
-        fs.Close();
+        try
+        {
+          File.Create(dialog.FileName).Close();
+        }
+        catch
+        {
+          System.Windows.MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+          return;
+        }
         if (File.Exists(dialog.FileName) == false)
         {
           System.Windows.MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);

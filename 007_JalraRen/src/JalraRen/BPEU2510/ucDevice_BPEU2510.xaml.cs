@@ -570,7 +570,15 @@ namespace JalraRen.BPEU2510
                 // File.Create empties a file that already exists, so choosing an existing log
                 // discards its contents. The Exists check after it only confirms that creation
                 // succeeded.
-                System.IO.File.Create(ofd.FileName).Close();
+                try
+                {
+                    System.IO.File.Create(ofd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (System.IO.File.Exists(ofd.FileName) == false)
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1184,8 +1192,15 @@ namespace JalraRen.BPEU2510
                     if (ed.ShowDialog() == true)
                     {
                         // Both the value and the row go as bytes. The edited value must be 0..255,
-                        // and rows above 255 wrap (260 → 4).
-                        device.UpdateEepromData(Convert.ToByte(ed.tbDec.Text), (byte)l_Index);
+                        // other text shows a warning, and rows above 255 wrap (260 → 4).
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(ed.tbDec.Text), (byte)l_Index);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -1201,7 +1216,15 @@ namespace JalraRen.BPEU2510
             {
                 // As with the log file, File.Create empties an existing file before the table is
                 // written.
-                System.IO.File.Create(ofd.FileName).Close();
+                try
+                {
+                    System.IO.File.Create(ofd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (System.IO.File.Exists(ofd.FileName) == false)
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -177,7 +177,8 @@ namespace JalraRen.INV_08_12_24
             imgTabInfoDeviceImage.Source = bi;
 
             // The same interval list fills both the Monitor and Debug combo boxes. Their handlers
-            // keep the two selections equal.
+            // keep the two selections equal. They are filled on the first Loaded only.
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabMonitorReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -187,6 +188,7 @@ namespace JalraRen.INV_08_12_24
                 cbTabMonitorReadInterval.SelectedIndex = 0;
             }
 
+            if (cbTabDebugReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabDebugReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -363,11 +365,15 @@ namespace JalraRen.INV_08_12_24
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
             // The calibration control is given this control so it can reach saCalibrationVals and
-            // the device. It is placed in column 1, row 1 of the Calibration grid.
+            // the device. It is placed in column 1, row 1 of the Calibration grid, on the first
+            // Loaded only.
+            if (calib == null)
+            {
             calib = new ucCalibration_INV_08_12_24(this);
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
 
             // The read interval is pushed to the device after the interval combo boxes have
             // selected their first entry.
@@ -376,6 +382,7 @@ namespace JalraRen.INV_08_12_24
             cbTabInfoUSEUnetwork.ItemsSource = device.sUsEuNetwrok;
             cbTabInfoUSEUnetwork.SelectedIndex = 0;
 
+            if (cbTabInfoVoltageOutput.Items.Count == 0)
             foreach(Device_INV_08_12_24.Vouts vout in device.saVouts)
             {
                 cbTabInfoVoltageOutput.Items.Add(vout.uiNominalVoltage);
@@ -477,8 +484,15 @@ namespace JalraRen.INV_08_12_24
             {
                 // File.Create makes the file, or truncates an existing one to empty, and the
                 // handle is closed at once. The log is later opened again by path.
-                FileStream myFile = System.IO.File.Create(dlg.FileName);
-                myFile.Close();
+                try
+                {
+                    System.IO.File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if(System.IO.File.Exists(dlg.FileName) == false)
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -716,11 +730,20 @@ namespace JalraRen.INV_08_12_24
         /// </summary>
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            // Every box is checked first, so an invalid text (non-numeric or above 65535) shows a
+            // message before anything is sent.
+            ushort[] uiaCalibVals = new ushort[saCalibrationVals.Length];
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
-                // Values go out one at a time. An invalid text (non-numeric or above 65535) throws
-                // at that row, after the earlier rows have already been sent.
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                if (!ushort.TryParse(saCalibrationVals[i].tbValue.Text, out uiaCalibVals[i]))
+                {
+                    MessageBox.Show("Invalid calibration value: " + saCalibrationVals[i].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
+            }
+            for (int i = 0; i < saCalibrationVals.Length; i++)
+            {
+                device.WriteCalibrationConst((ushort)i, uiaCalibVals[i]);
             }
         }
         private void btnTabCalibrationWriteToEeprom_Click(object sender, RoutedEventArgs e)
@@ -960,8 +983,15 @@ namespace JalraRen.INV_08_12_24
                     {
                         // The new value is read from the dialog's decimal box and must be 0 to
                         // 255. The row index is cast to byte, which limits editing to the first
-                        // 256 rows.
-                        device.UpdateEepromData(Convert.ToByte(oNewWindow.tbDec.Text), (byte)index);
+                        // 256 rows. Other text shows a warning.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(oNewWindow.tbDec.Text), (byte)index);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -978,8 +1008,15 @@ namespace JalraRen.INV_08_12_24
             {
                 // As with the log file, an existing export file is truncated before the table is
                 // written.
-                FileStream myFile = System.IO.File.Create(dlg.FileName);
-                myFile.Close();
+                try
+                {
+                    System.IO.File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (System.IO.File.Exists(dlg.FileName) == false)
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -229,15 +229,17 @@ namespace JalraRen.INV_08_12_24
 
             //Initialize read intervals
             //Monitor
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabMonitorReadInterval.Items.Add(device.GetReadIntervals[i]);
                 // The first pass selects index 0 and raises SelectionChanged, which sends the
                 // first interval to device.uiReadInterval. Later passes re-select 0 and raise
-                // nothing.
+                // nothing. The combos are filled on the first Loaded only.
                 cbTabMonitorReadInterval.SelectedIndex = 0;
             }
             //Debug
+            if (cbTabDebugReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabDebugReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -425,17 +427,21 @@ namespace JalraRen.INV_08_12_24
                 cbTabMonitorChart3Selection.SelectedIndex = 0;
             }
             // Placed in column 1, row 1 of the calibration grid, beside the canvas that spans both
-            // rows in column 0.
+            // rows in column 0. Added on the first Loaded only.
+            if (calib == null)
+            {
             calib = new ucCalibration_INV_08_12_24(this);
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
             // Runs after the interval combos are filled and a first interval has been selected.
             device.UpdateReadInterval();
 
             cbTabInfoUSEUnetwork.ItemsSource = device.sUsEuNetwrok;
             cbTabInfoUSEUnetwork.SelectedIndex = 0;
 
+            if (cbTabInfoVoltageOutput.Items.Count == 0)
             foreach (Device_INV_08_12_24.Vouts v in device.saVouts)
             {
                 // The combo lists the nominal voltages in saVouts order. The settings write sends
@@ -496,7 +502,15 @@ namespace JalraRen.INV_08_12_24
             {
                 // File.Create makes the file, or truncates it to zero length if it exists. Close
                 // releases the handle so the logger can open it later.
-                File.Create(openFileDlg.FileName).Close();
+                try
+                {
+                    File.Create(openFileDlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 if (!File.Exists(openFileDlg.FileName))
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -1125,8 +1139,16 @@ namespace JalraRen.INV_08_12_24
                     window.Top = Mouse.GetPosition(Application.Current.MainWindow).Y;
                     if (window.ShowDialog()==true)
                     {
-                        // Convert.ToByte accepts only 0–255 decimal text; anything else throws.
-                        device.UpdateEepromData(Convert.ToByte(window.tbDec.Text), (byte)index);
+                        // Convert.ToByte accepts only 0–255 decimal text; anything else shows a
+                        // warning.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(window.tbDec.Text), (byte)index);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -1142,7 +1164,15 @@ namespace JalraRen.INV_08_12_24
             if ((bool)openFileDlg.ShowDialog())
             {
                 // An existing file is truncated to zero length before the export writes it.
-                File.Create(openFileDlg.FileName).Close();
+                try
+                {
+                    File.Create(openFileDlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!File.Exists(openFileDlg.FileName))
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);

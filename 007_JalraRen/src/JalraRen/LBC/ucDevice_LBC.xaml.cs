@@ -945,7 +945,8 @@ namespace JalraRen.LBC
         {
             // The same flag that chose the bootloader object in Browse chooses which one to stop.
             // The broadcast package counter is zeroed so a later upload counts from the start. The
-            // flag is cleared afterwards.
+            // flag is cleared afterwards only when a single-unit bootloader exists, so a later
+            // Break never selects one that was not created.
             if (device.bBroadCastEnabled == false)
             {
                 device.Bootloader.BreakUpload();
@@ -956,7 +957,8 @@ namespace JalraRen.LBC
                 device.BootloaderBroadcast.packageCounter = 0;
             }
 
-            device.bBroadCastEnabled = false;
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
 
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
@@ -1092,8 +1094,16 @@ namespace JalraRen.LBC
                 wEeprom.Top = Mouse.GetPosition(Application.Current.MainWindow).Y;
                 if (wEeprom.ShowDialog() == true)
                 {
-                    // The new value and the row index are both passed as bytes.
-                    device.UpdateEepromData(Convert.ToByte(wEeprom.tbDec.Text), (byte)siIdx);
+                    // The new value and the row index are both passed as bytes; other text shows
+                    // a warning.
+                    try
+                    {
+                        device.UpdateEepromData(Convert.ToByte(wEeprom.tbDec.Text), (byte)siIdx);
+                    }
+                    catch
+                    {
+                        MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
             }
         }
@@ -1170,6 +1180,11 @@ namespace JalraRen.LBC
         {
             try
             {
+                // Every box is checked first, so a bad one shows the message before anything is sent.
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
                 for (int i = 0; i < saCalibrationVals.Length; i++)
                 {
                     // Constant i goes to device index i, taken from that row's Value box.

@@ -61,8 +61,15 @@ namespace JalraRen.LORBEBEX_01
             {
                 // The file is created empty, or truncated if it already exists, and then closed at
                 // once. This confirms the path is writable before it is used as the log target.
-                FileStream fs = File.Create(l_DlgSave.FileName);
-                fs.Close();
+                try
+                {
+                    File.Create(l_DlgSave.FileName).Close();
+                }
+                catch
+                {
+                    System.Windows.MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 // Selecting an existing file here empties it, because File.Create overwrites it.
                 if (!File.Exists(l_DlgSave.FileName))

@@ -155,7 +155,15 @@ namespace JalraRen.LORBEBEX_01
             {
                 // File.Create makes the file or truncates an existing one to zero length. Close
                 // releases the handle so the logger can open the file later.
-                File.Create(openFile.FileName).Close();
+                try
+                {
+                    File.Create(openFile.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
 
                 // The log file path is only accepted once the file exists on disk.
                 if (!File.Exists(openFile.FileName))

@@ -82,8 +82,15 @@ namespace JalraRen.LORVOVEL_01
             {
                 // File.Create followed by Close leaves an empty file. The existence check after it
                 // decides whether the path is accepted.
-                FileStream logFileStream = File.Create(dlg.FileName);
-                logFileStream.Close();
+                try
+                {
+                    File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!File.Exists(dlg.FileName))
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -496,8 +503,8 @@ namespace JalraRen.LORVOVEL_01
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
             // The break request goes to whichever bootloader matches the current broadcast flag.
-            // The flag is then cleared, so later uploads default to the single-device path until
-            // broadcast is checked again.
+            // The flag is then cleared only when a single-device bootloader exists, so a later
+            // upload never selects a missing one.
             if (!device.bBroadCastEnabled)
             {
                 device.Bootloader.BreakUpload();
@@ -506,7 +513,8 @@ namespace JalraRen.LORVOVEL_01
             {
                 device.BootloaderBroadcast.BreakUpload();
             }
-            device.bBroadCastEnabled = false;
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
 
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
@@ -584,9 +592,16 @@ namespace JalraRen.LORVOVEL_01
                     winDataChange.Top = Mouse.GetPosition(Application.Current.MainWindow).Y;
                     if (winDataChange.ShowDialog() == true)
                     {
-                        // The edited decimal text must fit in a byte. Values outside 0..255 or
-                        // non-numeric text throw here. The row index is also narrowed to byte.
-                        device.UpdateEepromData(Convert.ToByte(winDataChange.tbDec.Text), (byte)sIndex);
+                        // The edited decimal text must fit in a byte; values outside 0..255 or
+                        // non-numeric text show a warning. The row index is also narrowed to byte.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(winDataChange.tbDec.Text), (byte)sIndex);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -602,8 +617,15 @@ namespace JalraRen.LORVOVEL_01
             {
                 // The target file is created empty before export. A failed export therefore leaves
                 // an empty file behind.
-                FileStream logFileStream = File.Create(dlg.FileName);
-                logFileStream.Close();
+                try
+                {
+                    File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!File.Exists(dlg.FileName))
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -670,11 +692,24 @@ namespace JalraRen.LORVOVEL_01
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // Each text box is written as constant index i. Empty or non-numeric text, or a value
-            // above 65535, throws and stops the loop, so constants before it are already written.
+            // Each text box is written as constant index i. All boxes are converted first; if one
+            // fails, the error is shown and nothing is sent.
+            ushort[] uiaVals = new ushort[saCalibrationVals.Length];
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    uiaVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
-                device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                device.WriteCalibrationConst((ushort)i, uiaVals[i]);
             }
         }
 

@@ -269,20 +269,23 @@ namespace JalraRen.LORVOVEL_01
         }
 
         /// <summary>
-        /// Loaded can run again when the control is re-attached to a visual tree. The chart combos
-        /// below are filled only while empty.
+        /// Loaded can run again when the control is re-attached to a visual tree. The GPIO and
+        /// chart combos below are filled only while empty.
         /// </summary>
         private void ucDeviceControl_Loaded(object sender, RoutedEventArgs e)
         {
             Initialize();
-            for (int i = 0; i < 42; i++)
+            if (cbGpioPin.Items.Count == 0)
             {
-                // The items are ints; btnGPIOsSet_Click converts them back with Convert.ToUInt16.
-                cbGpioPin.Items.Add(i);
+                for (int i = 0; i < 42; i++)
+                {
+                    // The items are ints; btnGPIOsSet_Click converts them back with Convert.ToUInt16.
+                    cbGpioPin.Items.Add(i);
 
+                }
+                cbGpioValue.Items.Add(0);
+                cbGpioValue.Items.Add(1);
             }
-            cbGpioValue.Items.Add(0);
-            cbGpioValue.Items.Add(1);
             cbGpioValue.SelectedIndex = 0;
             cbGpioPin.SelectedIndex = 0;
 
@@ -1040,7 +1043,8 @@ namespace JalraRen.LORVOVEL_01
         }
 
         /// <summary>
-        /// Breaks the bootloader that matches the current mode, then returns to single-device mode.
+        /// Breaks the bootloader that matches the current mode, then returns to single-device mode
+        /// only when a single-device bootloader exists.
         /// </summary>
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
@@ -1052,7 +1056,8 @@ namespace JalraRen.LORVOVEL_01
             {
                 device.BootloaderBroadcast.BreakUpload();
             }
-            device.bBroadCastEnabled = false;
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
 
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
@@ -1133,8 +1138,15 @@ namespace JalraRen.LORVOVEL_01
                 winChangeVal.Top = Mouse.GetPosition((Window)Application.Current.MainWindow).Y;
                 if (winChangeVal.ShowDialog() == true)
                 {
-                    // tbDec must hold 0 to 255 for Convert.ToByte.
-                    device.UpdateEepromData(Convert.ToByte(winChangeVal.tbDec.Text), (byte)sEepromAddr);
+                    // tbDec must hold 0 to 255 for Convert.ToByte; other text shows a warning.
+                    try
+                    {
+                        device.UpdateEepromData(Convert.ToByte(winChangeVal.tbDec.Text), (byte)sEepromAddr);
+                    }
+                    catch
+                    {
+                        MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
             }
         }

@@ -463,8 +463,15 @@ namespace JalraRen.MELVIVEX
                 // File.Create truncates an existing file, so choosing an existing log erases its
                 // contents. The stream is closed at once so that EnableLog can open the file
                 // later.
-                FileStream fs = File.Create(dlg.FileName);
-                fs.Close();
+                try
+                {
+                    File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    System.Windows.MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (!File.Exists(dlg.FileName))
                 {

@@ -353,11 +353,14 @@ namespace JalraRen.TCP3500
 
             // The calibration control takes column 1, row 1 of the Calibration grid, next to the
             // value rows.
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500(this);
             // Grid placement is set before the control is added to the grid.
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
 
             // The upload list starts with this device's own address, stored as a byte.
             lbTabUploadAddresses.Items.Add(device.bDevAddr);
@@ -934,11 +937,14 @@ namespace JalraRen.TCP3500
         /// <param name="e"></param>
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // Constants are written in index order 0 to 15. A box that is empty, non-numeric or
-            // over 65535 stops the loop with a message after the lower indices have already been
-            // sent.
+            // Constants are written in index order 0 to 15. Every box is checked first, so a box
+            // that is empty, non-numeric or over 65535 shows a message before anything is sent.
             try
             {
+                for (Int32 i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
                 for (Int32 i = 0; i < saCalibrationVals.Length; i++)
                 {
                     device.WriteCalibrationConst((UInt16)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
@@ -1797,7 +1803,15 @@ namespace JalraRen.TCP3500
             if (result == true)
             {
                 // Create file 
-                File.Create(dlg.FileName).Close();
+                try
+                {
+                    File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 // File.Exists confirms that the create above succeeded before the path is
                 // accepted.
@@ -1895,9 +1909,16 @@ namespace JalraRen.TCP3500
 
                 if (win.ShowDialog() == true)
                 {
-                    // The Dec text is parsed as a byte, 0 to 255. The row index is passed as the
-                    // EEPROM position.
-                    device.UpdateEepromData(Convert.ToByte(win.tbDec.Text), (byte)sSelectedIndex );
+                    // The Dec text is parsed as a byte, 0 to 255; other text shows a warning. The
+                    // row index is passed as the EEPROM position.
+                    try
+                    {
+                        device.UpdateEepromData(Convert.ToByte(win.tbDec.Text), (byte)sSelectedIndex );
+                    }
+                    catch
+                    {
+                        MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
             }
         }
@@ -1921,7 +1942,15 @@ namespace JalraRen.TCP3500
             if (result == true)
             {
                 // Create file 
-                File.Create(dlg.FileName).Close();
+                try
+                {
+                    File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 // Export runs only if the file exists after the create above.
                 if (File.Exists(dlg.FileName))

@@ -353,6 +353,8 @@ namespace JalraRen.TCP3500_1024G
             //
             // Control Calibration control init
             //
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500_1024G(this);
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
@@ -360,6 +362,7 @@ namespace JalraRen.TCP3500_1024G
             // constants list. It gets this control so it can reach saCalibrationVals and the
             // device.
             gTabCalibration.Children.Add(calib);
+            }
         }
 
         //------------------------------------------------------------------------------------
@@ -446,8 +449,15 @@ namespace JalraRen.TCP3500_1024G
 
                 // File.Create truncates an existing file of that name, so choosing an old log
                 // wipes it.
-                FileStream fs = File.Create(ofd.FileName);
-                fs.Close();
+                try
+                {
+                    File.Create(ofd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (!File.Exists(ofd.FileName))
                 {
@@ -863,8 +873,9 @@ namespace JalraRen.TCP3500_1024G
 
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
-            // Break goes to the bootloader that matches the current broadcast flag, and afterwards
-            // broadcast mode is always cleared.
+            // Break goes to the bootloader that matches the current broadcast flag. Broadcast mode
+            // is cleared afterwards only when a single-unit bootloader exists, so the next Upload
+            // never selects one that was not created.
             if (device.bBroadCastEnabled != true)
             {
                 device.Bootloader.BreakUpload();
@@ -873,7 +884,8 @@ namespace JalraRen.TCP3500_1024G
             {
                 device.BootloaderBroadcast.BreakUpload();
             }
-            device.bBroadCastEnabled = false;
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
 
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
@@ -1027,9 +1039,16 @@ namespace JalraRen.TCP3500_1024G
 
                     if (winEEPROM.ShowDialog() == true)
                     {
-                        // The edited decimal text must fit a byte, and the row index is passed as
-                        // the EEPROM position.
-                        device.UpdateEepromData(Convert.ToByte(winEEPROM.tbDec.Text), (byte)siSelectedIndex);
+                        // The edited decimal text must fit a byte (other text shows a warning), and
+                        // the row index is passed as the EEPROM position.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(winEEPROM.tbDec.Text), (byte)siSelectedIndex);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -1046,8 +1065,15 @@ namespace JalraRen.TCP3500_1024G
 
                 // The empty file is created first to test that the path is writable before
                 // exporting.
-                FileStream fs = File.Create(ofd.FileName);
-                fs.Close();
+                try
+                {
+                    File.Create(ofd.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (!File.Exists(ofd.FileName))
                 {
@@ -1114,18 +1140,24 @@ namespace JalraRen.TCP3500_1024G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // A non-numeric or out-of-range box stops the loop with a message partway through,
-            // after the earlier constants have already been sent.
+            // Every box is checked first; a non-numeric or out-of-range box shows a message and
+            // nothing is written.
+            ushort[] uiaVals = new ushort[saCalibrationVals.Length];
             try
             {
                 for (int i = 0; i < saCalibrationVals.Length; i++)
                 {
-                    device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
+                    uiaVals[i] = Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
                 }
             }
             catch
             {
                 MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            for (int i = 0; i < saCalibrationVals.Length; i++)
+            {
+                device.WriteCalibrationConst((ushort)i, uiaVals[i]);
             }
         }
 

@@ -480,11 +480,14 @@ namespace JalraRen.TCP3500_1048G
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
             //Create Calibration user control and activate it inside one grid..
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500_1048G(this);
             // Places the calibration control in the second row and column of the calibration grid.
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
             
         }
 
@@ -557,8 +560,15 @@ namespace JalraRen.TCP3500_1048G
             {
                 // Creating the file here makes it exist, which Enable Log requires before logging
                 // can start.
-                FileStream fileStream = File.Create(saveFileDialog.FileName);
-                fileStream.Close();
+                try
+                {
+                    File.Create(saveFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!File.Exists(saveFileDialog.FileName))
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -953,8 +963,10 @@ namespace JalraRen.TCP3500_1048G
                 device.BootloaderBroadcast.BreakUpload();
             }
 
-            // After a break the non-broadcast path becomes the default again.
-            device.bBroadCastEnabled = false;
+            // After a break the non-broadcast path becomes the default again, but only when a
+            // single-unit bootloader exists, so the next Upload never selects one not created.
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
 
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
@@ -1103,8 +1115,16 @@ namespace JalraRen.TCP3500_1048G
                       eeprmData.Top = Mouse.GetPosition(Application.Current.MainWindow).Y;
                       if (eeprmData.ShowDialog() == true)
                       {
-                          // Writes the edited decimal value back to the selected EEPROM row index.
-                          device.UpdateEepromData(Convert.ToByte(eeprmData.tbDec.Text), (byte)bSelIndex);
+                          // Writes the edited decimal value back to the selected EEPROM row index;
+                          // text that is not 0 to 255 shows a warning.
+                          try
+                          {
+                              device.UpdateEepromData(Convert.ToByte(eeprmData.tbDec.Text), (byte)bSelIndex);
+                          }
+                          catch
+                          {
+                              MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                          }
                       }
 
                   }
@@ -1123,8 +1143,15 @@ namespace JalraRen.TCP3500_1048G
             {
                 // Creates or truncates the target file, so the existence check that follows
                 // confirms that it can be written.
-                FileStream fileStream = File.Create(saveFileDialog.FileName);
-                fileStream.Close();
+                try
+                {
+                    File.Create(saveFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (!File.Exists(saveFileDialog.FileName))
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1196,18 +1223,22 @@ namespace JalraRen.TCP3500_1048G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
-            // A non-numeric box ends the loop with a message; constants at lower indexes have
-            // already been written.
+            // Every box is checked first; a non-numeric box shows a message and nothing is written.
             try
             {
                 for (int x = 0; x < saCalibrationVals.Length; x++)
                 {
-                    device.WriteCalibrationConst((UInt16)x, Convert.ToUInt16(saCalibrationVals[x].tbValue.Text));
+                    Convert.ToUInt16(saCalibrationVals[x].tbValue.Text);
                 }
             }
             catch
             {
                 MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            for (int x = 0; x < saCalibrationVals.Length; x++)
+            {
+                device.WriteCalibrationConst((UInt16)x, Convert.ToUInt16(saCalibrationVals[x].tbValue.Text));
             }
         }
 

@@ -445,10 +445,13 @@ namespace JalraRen.TCP3500_1048S368G
 
             // Placed in row 1, column 1 of the Calibration grid, beside the canvas that spans
             // column 0.
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500_1048S368G(this);
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
         }
         #endregion
 
@@ -515,7 +518,15 @@ namespace JalraRen.TCP3500_1048S368G
             {
                 // File.Create makes the chosen file, or empties an existing one, so Enable Log's
                 // existence check accepts it.
-                File.Create(dialog.FileName).Close();
+                try
+                {
+                    File.Create(dialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
 
                 if (!File.Exists(dialog.FileName))
                 {
@@ -1058,7 +1069,15 @@ namespace JalraRen.TCP3500_1048S368G
 
                 if (winFlag.ShowDialog().GetValueOrDefault())
                 {
-                    device.UpdateEepromData(Convert.ToByte(winFlag.tbDec.Text), (byte)iSelectedIndex);
+                    // Text that is not 0 to 255 shows a warning.
+                    try
+                    {
+                        device.UpdateEepromData(Convert.ToByte(winFlag.tbDec.Text), (byte)iSelectedIndex);
+                    }
+                    catch
+                    {
+                        MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
             }
         }
@@ -1073,7 +1092,15 @@ namespace JalraRen.TCP3500_1048S368G
             {
                 // Creates the target, or empties an existing one, before ExportEepromTable writes
                 // it.
-                File.Create(dialog.FileName).Close();
+                try
+                {
+                    File.Create(dialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
 
                 if (!File.Exists(dialog.FileName))
                 {

@@ -650,12 +650,15 @@ namespace JalraRen.TCP3500_H048G
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
             //***** Calibration Tab *****
+            if (calib == null)
+            {
             calib = new ucCalibration_TCP3500_H048G(this);
             // The calibration user control goes into column 1, row 1 of the Calibration grid,
             // beside the fixed constant list in column 0.
             calib.SetValue(Grid.ColumnProperty, 1);
             calib.SetValue(Grid.RowProperty, 1);
             this.gTabCalibration.Children.Add(calib);
+            }
 
 
         }
@@ -748,8 +751,15 @@ namespace JalraRen.TCP3500_H048G
             {
                 // File.Create makes the file, or truncates an existing one to zero length.
                 // Enabling the log later requires the file to exist.
-                FileStream stream = File.Create(frmOpenFile.FileName);
-                stream.Close();
+                try
+                {
+                    File.Create(frmOpenFile.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (File.Exists(frmOpenFile.FileName) == false)
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1201,8 +1211,10 @@ namespace JalraRen.TCP3500_H048G
                 device.BootloaderBroadcast.BreakUpload();
             }    
 
-            // After any break the broadcast flag is cleared, whatever the checkbox shows.
-            device.bBroadCastEnabled = false;  
+            // After a break the broadcast flag is cleared only when a single-unit bootloader
+            // exists, so the next Upload never selects one that was not created.
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;  
 
         }
 
@@ -1358,8 +1370,15 @@ namespace JalraRen.TCP3500_H048G
                     if (dialogResult == true)
                     {
                         // The decimal text is written as one byte, 0 to 255, into the row at the
-                        // same index.
-                        device.UpdateEepromData(Convert.ToByte(frmDevvalue.tbDec.Text), (byte)sRowIdx);
+                        // same index; other text shows a warning.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(frmDevvalue.tbDec.Text), (byte)sRowIdx);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
 
                 }
@@ -1378,8 +1397,15 @@ namespace JalraRen.TCP3500_H048G
             {
                 // File.Create truncates any existing file to zero length before the table is
                 // written.
-                FileStream stream = File.Create(frmOpenFile.FileName);
-                stream.Close();
+                try
+                {
+                    File.Create(frmOpenFile.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (File.Exists(frmOpenFile.FileName) == false)
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);

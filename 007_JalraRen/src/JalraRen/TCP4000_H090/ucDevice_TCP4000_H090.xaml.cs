@@ -138,8 +138,8 @@ namespace JalraRen.TCP4000_H090
         }
         /// <summary>
         /// Loaded can run again whenever the control re-enters the visual tree. The combobox fills
-        /// below are guarded by Items.Count == 0 and happen only once. Initialize, the bit and
-        /// value arrays with their bindings, and the creation of calib run again on every pass.
+        /// below are guarded by Items.Count == 0 and calib is created only once. Initialize and the
+        /// bit and value arrays with their bindings run again on every pass.
         /// </summary>
         private void ucDeviceControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -390,12 +390,15 @@ namespace JalraRen.TCP4000_H090
             this.tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
             //Create Calibration tab UI element and insert it at location 1,1 in Grid in Calibration tab
-            calib = new ucCalibration_TCP4000_H090(this);
-            // Row 1, column 1 of gTabCalibration is to the right of the constants grid and below
-            // the button bar.
-            Grid.SetColumn(calib, 1);
-            Grid.SetRow(calib, 1);
-            gTabCalibration.Children.Add(calib);
+            if (calib == null)
+            {
+                calib = new ucCalibration_TCP4000_H090(this);
+                // Row 1, column 1 of gTabCalibration is to the right of the constants grid and below
+                // the button bar.
+                Grid.SetColumn(calib, 1);
+                Grid.SetRow(calib, 1);
+                gTabCalibration.Children.Add(calib);
+            }
 
 
 
@@ -472,7 +475,15 @@ namespace JalraRen.TCP4000_H090
             {
                 // File.Create truncates an existing file to zero length, so picking an existing
                 // file clears it. Closing it at once releases the handle.
-                File.Create(saveFileDlg.FileName).Close();
+                try
+                {
+                    File.Create(saveFileDlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (!System.IO.File.Exists(saveFileDlg.FileName))
                 {
@@ -905,8 +916,8 @@ namespace JalraRen.TCP4000_H090
 
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
-            // The loader to stop is chosen by the flag, which is then cleared. A later Upload
-            // without a new Browse goes to device.Bootloader.
+            // The loader to stop is chosen by the flag, which is then cleared only when a
+            // single-unit loader exists, so a later Upload never selects a missing one.
             if (device.bBroadCastEnabled == false)
             {
                 device.Bootloader.BreakUpload();
@@ -916,7 +927,8 @@ namespace JalraRen.TCP4000_H090
                 device.BootloaderBroadcast.BreakUpload();
             }
             //DISABLE BROADCAST UPLOAD
-            device.bBroadCastEnabled = false;
+            if (device.Bootloader != null)
+                device.bBroadCastEnabled = false;
         }
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
         {
@@ -1055,10 +1067,16 @@ namespace JalraRen.TCP4000_H090
                 inputWin.Top = Mouse.GetPosition(Application.Current.MainWindow).Y;
                 if ((bool)inputWin.ShowDialog() == true)
                 {
-                    // inputWin.tbDec must hold 0 to 255, or Convert.ToByte throws out of this
-                    // handler. The row index is passed as a byte, so rows from 256 upward wrap
-                    // (256 becomes 0).
-                    device.UpdateEepromData((byte)Convert.ToByte(inputWin.tbDec.Text), (byte)(sIndex));
+                    // inputWin.tbDec must hold 0 to 255; other text shows a warning. The row index
+                    // is passed as a byte, so rows from 256 upward wrap (256 becomes 0).
+                    try
+                    {
+                        device.UpdateEepromData((byte)Convert.ToByte(inputWin.tbDec.Text), (byte)(sIndex));
+                    }
+                    catch
+                    {
+                        MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
 
 
@@ -1080,7 +1098,15 @@ namespace JalraRen.TCP4000_H090
             if (_result == true)
             {
                 // An existing file is truncated before ExportEepromTable writes to it.
-                File.Create(saveFileDlg.FileName).Close();
+                try
+                {
+                    File.Create(saveFileDlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (!System.IO.File.Exists(saveFileDlg.FileName))
                 {

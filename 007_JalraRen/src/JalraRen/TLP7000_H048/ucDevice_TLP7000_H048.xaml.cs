@@ -263,6 +263,7 @@ namespace JalraRen.TLP7000_H048
             imgTabInfoDeviceImage.Source = imgNorm;
             // Setting SelectedIndex inside the loop raises SelectionChanged only on the first
             // pass, from -1 to 0. Later passes assign the same value.
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabMonitorReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -377,7 +378,15 @@ namespace JalraRen.TLP7000_H048
             {
                 // File.Create makes an empty file, or truncates an existing one to zero length,
                 // before anything is written.
-                File.Create(openFileDialog.FileName).Close();
+                try
+                {
+                    File.Create(openFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 if (File.Exists(openFileDialog.FileName) == false)
                 {
                     MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -664,12 +673,18 @@ namespace JalraRen.TLP7000_H048
                     winDataChange.Top = Mouse.GetPosition(Application.Current.MainWindow).Y;
 
                     Nullable<bool> result = winDataChange.ShowDialog();
-                    // The decimal field must parse as 0 to 255; otherwise Convert.ToByte throws
-                    // from this handler.
+                    // The decimal field must parse as 0 to 255; otherwise a warning is shown.
                     if (result == true)
                     {
                         // Write to Eeprom
-                        device.API_TLP7000_H048.SerialComRef.UpdateEepromData(Convert.ToByte(winDataChange.tbDec.Text), (byte)sSelectedIdx);
+                        try
+                        {
+                            device.API_TLP7000_H048.SerialComRef.UpdateEepromData(Convert.ToByte(winDataChange.tbDec.Text), (byte)sSelectedIdx);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -685,7 +700,15 @@ namespace JalraRen.TLP7000_H048
             {
                 // The target is truncated before export, so if ExportEepromTable fails the file is
                 // left empty.
-                File.Create(saveFileDialog.FileName).Close();
+                try
+                {
+                    File.Create(saveFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 if (File.Exists(saveFileDialog.FileName) == false)
                 {
                     MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);

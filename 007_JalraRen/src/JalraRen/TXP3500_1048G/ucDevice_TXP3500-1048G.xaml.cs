@@ -238,6 +238,7 @@ namespace JalraRen.TXP3500_1048G
 
             //----------------------
 
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 // SelectedIndex is reset to 0 on every pass. Only the first assignment changes the
@@ -249,6 +250,7 @@ namespace JalraRen.TXP3500_1048G
             // The debug combo box gets the same intervals in the same order. Its SelectionChanged
             // handler and the monitor one copy the selected item to each other, and this relies on
             // both lists holding equal items.
+            if (cbTabDebugReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabDebugReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -497,12 +499,15 @@ namespace JalraRen.TXP3500_1048G
             //----------------------
 
             //calibration ucontrol
+            if (calib == null)
+            {
             calib = new ucCalibration_TXP3500_1048G(this);
             // The calibration user control goes into column 1, row 1 of the calibration grid, to
             // the right of the constants list that spans both rows of column 0.
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);
+            }
 
             //----------------------
             device.UpdateReadInterval();
@@ -831,12 +836,24 @@ namespace JalraRen.TXP3500_1048G
         }
 
         /// <summary>
-        /// Constants are sent in index order, 0 to 17, one WriteCalibrationConst call per entry. A
-        /// box that does not parse as a ushort throws and stops the loop, and the constants after
-        /// it are not sent.
+        /// Constants are sent in index order, 0 to 17, one WriteCalibrationConst call per entry. Every
+        /// box is checked first; a box that does not parse as a ushort shows a message and nothing
+        /// is sent.
         /// </summary>
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
                 device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
@@ -1508,8 +1525,15 @@ namespace JalraRen.TXP3500_1048G
 
             if (dialogOk == true)
             {
-                FileStream fs = File.Create(saveFileDialog1.FileName);
-                fs.Close();
+                try
+                {
+                    File.Create(saveFileDialog1.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (!File.Exists(saveFileDialog1.FileName))
                 {
@@ -1595,9 +1619,15 @@ namespace JalraRen.TXP3500_1048G
                     if (dialogOk == true)
                     {
                         // The new value is parsed from the dialog's decimal box as a byte, 0 to
-                        // 255; the row index is cast to byte as well. Text that does not parse
-                        // throws from this handler.
-                        device.UpdateEepromData(Convert.ToByte(winEdit.tbDec.Text), (Byte)i);
+                        // 255; the row index is cast to byte as well. Other text shows a warning.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(winEdit.tbDec.Text), (Byte)i);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
 
                     }
 
@@ -1616,8 +1646,15 @@ namespace JalraRen.TXP3500_1048G
             {
                 // The target file is created, or emptied, before ExportEepromTable writes to it. A
                 // failed export can therefore leave an empty file behind.
-                FileStream fs = File.Create(saveFileDialog1.FileName);
-                fs.Close();
+                try
+                {
+                    File.Create(saveFileDialog1.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (!File.Exists(saveFileDialog1.FileName))
                 {

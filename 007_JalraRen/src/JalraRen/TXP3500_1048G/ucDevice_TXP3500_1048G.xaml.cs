@@ -127,6 +127,7 @@ namespace JalraRen.TXP3500_1048G
 			this.imgTabInfoDeviceImage.Source = bi;
 
 			//Combo filling
+			if (this.cbTabMonitorReadInterval.Items.Count == 0)
 			for (int i = 0; i < this.device.GetReadIntervals.Length; i++)
 			{
 				this.cbTabMonitorReadInterval.Items.Add(this.device.GetReadIntervals[i]);
@@ -137,6 +138,7 @@ namespace JalraRen.TXP3500_1048G
 			}
 
 			//Combo filling
+			if (this.cbTabDebugReadInterval.Items.Count == 0)
 			for (int i = 0; i < this.device.GetReadIntervals.Length; i++)
 			{
 				this.cbTabDebugReadInterval.Items.Add(this.device.GetReadIntervals[i]);
@@ -400,11 +402,14 @@ namespace JalraRen.TXP3500_1048G
 
 			// The calibration control goes to column 1, row 1 of the calibration grid. Column 0 is
 			// taken by the canvas that spans both rows.
+			if (this.calib == null)
+			{
 			this.calib = new ucCalibration_TXP3500_1048G(this);
 			Grid.SetColumn(this.calib, 1);
 			Grid.SetRow(this.calib, 1);
 
 			this.gTabCalibration.Children.Add(this.calib);
+			}
 			// Runs last, after both interval combos have a selection.
 			this.device.UpdateReadInterval();
 
@@ -1471,7 +1476,16 @@ namespace JalraRen.TXP3500_1048G
 
 				// File.Create truncates an existing file to zero length, so choosing an existing
 				// log file empties it now, before logging is enabled.
-				File.Create(saveFileDialog.FileName).Close();
+				try
+				{
+					File.Create(saveFileDialog.FileName).Close();
+				}
+				catch
+				{
+					MessageBox.Show("Cannot create log file !", "Error",
+						MessageBoxButton.OK, MessageBoxImage.Warning);
+					return;
+				}
 				if (File.Exists(saveFileDialog.FileName) == false)
 				{
 					MessageBox.Show("Cannot create log file !", "Error",
@@ -1566,8 +1580,15 @@ namespace JalraRen.TXP3500_1048G
 
 					if (winChngEepromData.ShowDialog() == true)
 					{
-						// The new value must convert to a byte, 0 to 255.
-						this.device.UpdateEepromData(Convert.ToByte(winChngEepromData.tbDec.Text), (byte)row);
+						// The new value must convert to a byte, 0 to 255; other text shows a warning.
+						try
+						{
+							this.device.UpdateEepromData(Convert.ToByte(winChngEepromData.tbDec.Text), (byte)row);
+						}
+						catch
+						{
+							MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+						}
 					}
 				}
 			}
@@ -1588,7 +1609,16 @@ namespace JalraRen.TXP3500_1048G
 
 				// The chosen file is emptied here before export, so if the export fails the file
 				// may be left empty.
-				File.Create(saveFileDialog.FileName).Close();
+				try
+				{
+					File.Create(saveFileDialog.FileName).Close();
+				}
+				catch
+				{
+					MessageBox.Show("Cannot create eeprom file !", "Error",
+						MessageBoxButton.OK, MessageBoxImage.Warning);
+					return;
+				}
 				if (File.Exists(saveFileDialog.FileName) == false)
 				{
 					MessageBox.Show("Cannot create eeprom file !", "Error",

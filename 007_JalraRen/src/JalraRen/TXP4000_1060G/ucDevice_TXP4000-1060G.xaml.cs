@@ -206,6 +206,7 @@ namespace JalraRen.TXP4000_1060G
             // point the chart range fields are still 0, because the range combos are filled
             // further down. The range handlers later call SetSeriesLength again with the real
             // values.
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabMonitorReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -213,6 +214,7 @@ namespace JalraRen.TXP4000_1060G
                 cbTabMonitorReadInterval.SelectedIndex = 0;
             }
 
+            if (cbTabDebugReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabDebugReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -464,12 +466,15 @@ namespace JalraRen.TXP4000_1060G
             }
                       
             // The calibration control is built with a reference to this control and placed in row
-            // 1, column 1 of the calibration grid.
+            // 1, column 1 of the calibration grid, on the first Loaded only.
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
-            calib = new ucCalibration_TXP4000_1060G(this);
-            Grid.SetColumn(calib, 1);
-            Grid.SetRow(calib, 1);
-            gTabCalibration.Children.Add(calib);
+            if (calib == null)
+            {
+                calib = new ucCalibration_TXP4000_1060G(this);
+                Grid.SetColumn(calib, 1);
+                Grid.SetRow(calib, 1);
+                gTabCalibration.Children.Add(calib);
+            }
 
             // Runs after both read interval combos have a selection, so the device sees the chosen
             // interval.
@@ -1554,8 +1559,15 @@ namespace JalraRen.TXP4000_1060G
             // Enable Log's File.Exists check pass.
             if (result == true)
             {
-                FileStream s = File.Create(dlg.FileName);
-                s.Close();
+                try
+                {
+                    File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (File.Exists(dlg.FileName) == false)
                 {
@@ -1645,10 +1657,17 @@ namespace JalraRen.TXP4000_1060G
 
                         if (w.ShowDialog() == true)
                         {
-                            // The edited decimal text must fit in a byte, 0 to 255. The row index
-                            // is cast to a byte as the EEPROM cell index, so only the first 256
-                            // rows can be addressed.
-                            device.UpdateEepromData(Convert.ToByte(w.tbDec.Text), (byte)i);
+                            // The edited decimal text must fit in a byte, 0 to 255; other text
+                            // shows a warning. The row index is cast to a byte as the EEPROM cell
+                            // index, so only the first 256 rows can be addressed.
+                            try
+                            {
+                                device.UpdateEepromData(Convert.ToByte(w.tbDec.Text), (byte)i);
+                            }
+                            catch
+                            {
+                                MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                            }
                         }
                     }            
                 }                
@@ -1670,8 +1689,15 @@ namespace JalraRen.TXP4000_1060G
             {
                 // Creates or truncates the target first. ExportEepromTable then writes into the
                 // existing file.
-                FileStream s = File.Create(dlg.FileName);
-                s.Close();
+                try
+                {
+                    File.Create(dlg.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (File.Exists(dlg.FileName) == false)
                 {

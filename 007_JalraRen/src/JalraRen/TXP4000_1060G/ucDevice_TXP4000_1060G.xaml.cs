@@ -215,7 +215,8 @@ namespace JalraRen.TXP4000_1060G
 
         /// <summary>
         /// Loaded can fire again when the control re-enters a visual tree. The empty-list checks on
-        /// the chart boxes below keep those boxes from being filled twice.
+        /// the combo boxes below keep those boxes from being filled twice, and the calibration
+        /// panel is added on the first Loaded only.
         /// </summary>
         private void ucDeviceControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -224,6 +225,7 @@ namespace JalraRen.TXP4000_1060G
             imgTabInfoDeviceImage.Source = bImg;
 
             // Na UI unesi opcije za auto read intervale
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabMonitorReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -234,6 +236,7 @@ namespace JalraRen.TXP4000_1060G
                 cbTabMonitorReadInterval.SelectedIndex = 0;
             }
             // Na UI unesi opcije za auto read intervale
+            if (cbTabDebugReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabDebugReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -477,10 +480,13 @@ namespace JalraRen.TXP4000_1060G
 
             tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
-            calib = new ucCalibration_TXP4000_1060G(this);
-            Grid.SetColumn(calib, 1);
-            Grid.SetRow(calib, 1);
-            gTabCalibration.Children.Add(calib);
+            if (calib == null)
+            {
+                calib = new ucCalibration_TXP4000_1060G(this);
+                Grid.SetColumn(calib, 1);
+                Grid.SetRow(calib, 1);
+                gTabCalibration.Children.Add(calib);
+            }
 
             device.UpdateReadInterval();
         }
@@ -782,6 +788,19 @@ namespace JalraRen.TXP4000_1060G
 
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            // Every box is converted first, so a bad box shows a message and nothing is sent.
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for (int i = 0; i < saCalibrationVals.Length; i++)
             {
                 // i is the constant index; the cast to ushort is exact for the 18 entries.
@@ -1466,7 +1485,15 @@ namespace JalraRen.TXP4000_1060G
             {
 
                 // Create a file if user selected it
-                System.IO.File.Create(saveFileDialog.FileName).Close();
+                try
+                {
+                    System.IO.File.Create(saveFileDialog.FileName).Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 // File.Create has just created the file, or truncated an existing one to zero
                 // length. Choosing an existing log file therefore empties it.
@@ -1555,9 +1582,16 @@ namespace JalraRen.TXP4000_1060G
 
                 if (winChange.ShowDialog() == true)
                 {
-                    // tbDec is parsed as a byte (0 to 255). It is written to the selected row only
-                    // when the dialog returns true.
-                    device.UpdateEepromData(Convert.ToByte(winChange.tbDec.Text), (byte)iSelected);
+                    // tbDec is parsed as a byte (0 to 255); other text shows a warning. It is
+                    // written to the selected row only when the dialog returns true.
+                    try
+                    {
+                        device.UpdateEepromData(Convert.ToByte(winChange.tbDec.Text), (byte)iSelected);
+                    }
+                    catch
+                    {
+                        MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
             }
         }
@@ -1575,7 +1609,15 @@ namespace JalraRen.TXP4000_1060G
             }
 
             // Create a file if user selected it
-            System.IO.File.Create(saveFileDialog.FileName).Close();
+            try
+            {
+                System.IO.File.Create(saveFileDialog.FileName).Close();
+            }
+            catch
+            {
+                MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
 
             // As with the log file, an existing export file is emptied by File.Create before
             // ExportEepromTable runs.

@@ -114,7 +114,9 @@ namespace JalraRen.TXP4000_1110G
             imgTabInfoDeviceImage.Source = btmTabInfoDeviceImage;
 
             // SelectedIndex is set inside the loop. The net effect is index 0 when there is at
-            // least one interval, and no selection when GetReadIntervals is empty.
+            // least one interval, and no selection when GetReadIntervals is empty. The lists are
+            // filled only while empty, so a repeated Loaded does not add the intervals twice.
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabMonitorReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -123,6 +125,7 @@ namespace JalraRen.TXP4000_1110G
                 cbTabMonitorReadInterval.SelectedIndex = 0;
             }
 
+            if (cbTabDebugReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabDebugReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -351,12 +354,15 @@ namespace JalraRen.TXP4000_1110G
 
 
             // The calibration control receives this instance and is placed in cell (1,1) of the
-            // Calibration grid, to the right of the constants canvas.
+            // Calibration grid, to the right of the constants canvas, on the first Loaded only.
+            if (calib == null)
+            {
             calib = new ucCalibration_TXP4000_1110G(this);
 
             Grid.SetColumn(calib, 1);
             Grid.SetRow(calib, 1);
             gTabCalibration.Children.Add(calib);       
+            }
        
 
             // Called last, after the interval combos have been filled and a default selected.
@@ -764,6 +770,19 @@ namespace JalraRen.TXP4000_1110G
         /// </summary>
         private void btnTabCalibrationWriteAll_Click(object sender, RoutedEventArgs e)
         {
+            // Every box is converted first, so a bad box shows a message and nothing is sent.
+            try
+            {
+                for (int i = 0; i < saCalibrationVals.Length; i++)
+                {
+                    Convert.ToUInt16(saCalibrationVals[i].tbValue.Text);
+                }
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             for(int i = 0; i < saCalibrationVals.Length; i++)
             {
                 device.WriteCalibrationConst((ushort)i, Convert.ToUInt16(saCalibrationVals[i].tbValue.Text));
@@ -1471,8 +1490,16 @@ namespace JalraRen.TXP4000_1110G
 
             if (result == true)
             {   
-                System.IO.FileStream sf = System.IO.File.Create(myOpenFileDialog.FileName);
-                sf.Close();
+                try
+                {
+                    System.IO.FileStream sf = System.IO.File.Create(myOpenFileDialog.FileName);
+                    sf.Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 if (!System.IO.File.Exists(myOpenFileDialog.FileName))
                 {
@@ -1561,9 +1588,16 @@ namespace JalraRen.TXP4000_1110G
                     win.Top = Mouse.GetPosition(App.Current.MainWindow).Y;
                     if (win.ShowDialog() == true)
                     {
-                        // The dialog's decimal text is written back as one byte, and the row index
-                        // is passed as the byte address.
-                        device.UpdateEepromData(Convert.ToByte(win.tbDec.Text), (byte)i16Selected);
+                        // The dialog's decimal text is written back as one byte (other text shows a
+                        // warning), and the row index is passed as the byte address.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(win.tbDec.Text), (byte)i16Selected);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                         
                     }
                 }
@@ -1582,8 +1616,16 @@ namespace JalraRen.TXP4000_1110G
             {
                 // The file is created empty first so a path that cannot be written is reported
                 // before ExportEepromTable runs.
-                System.IO.FileStream sf = System.IO.File.Create(myOpenFileDialog.FileName);
-                sf.Close();
+                try
+                {
+                    System.IO.FileStream sf = System.IO.File.Create(myOpenFileDialog.FileName);
+                    sf.Close();
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
 
 

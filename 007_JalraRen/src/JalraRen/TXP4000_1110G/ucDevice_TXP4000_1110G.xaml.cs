@@ -127,12 +127,14 @@ namespace JalraRen.TXP4000_1110G
       // Both interval lists are filled from the same array, so an item selected in one is found by
       // equality in the other. Setting SelectedIndex inside the loop selects the first interval as
       // soon as it is added.
+      if (cbTabMonitorReadInterval.Items.Count == 0)
       for (int i = 0; i < device.GetReadIntervals.Length; i++)
       {
         cbTabMonitorReadInterval.Items.Add(device.GetReadIntervals[i]);
         cbTabMonitorReadInterval.SelectedIndex = 0;
       }
 
+      if (cbTabDebugReadInterval.Items.Count == 0)
       for (int i = 0; i < device.GetReadIntervals.Length; i++)
       {
         cbTabDebugReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -368,11 +370,15 @@ namespace JalraRen.TXP4000_1110G
 
       tbTabInfoDeviceInformation.Text = device.GetDeviceInfo();
 
-      // The calibration control receives this page and is added to the Calibration tab's grid.
-      calib = new ucCalibration_TXP4000_1110G(this);
-      Grid.SetColumn(calib, 1);
-      Grid.SetRow(calib, 1);
-      gTabCalibration.Children.Add(calib);
+      // The calibration control receives this page and is added to the Calibration tab's grid
+      // on the first Loaded only.
+      if (calib == null)
+      {
+        calib = new ucCalibration_TXP4000_1110G(this);
+        Grid.SetColumn(calib, 1);
+        Grid.SetRow(calib, 1);
+        gTabCalibration.Children.Add(calib);
+      }
 
       // Runs after the interval lists are filled and an interval is selected.
       device.UpdateReadInterval();
@@ -1421,7 +1427,15 @@ namespace JalraRen.TXP4000_1110G
       {
         // File.Create makes an empty file, overwriting any existing one, so Enable Log's existence
         // check passes. The stream is closed at once so the file is not held open.
-        File.Create(dlg.FileName).Close();
+        try
+        {
+          File.Create(dlg.FileName).Close();
+        }
+        catch
+        {
+          MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+          return;
+        }
         if (!File.Exists(dlg.FileName))
         {
           MessageBox.Show("Cannot create log file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -1508,8 +1522,16 @@ namespace JalraRen.TXP4000_1110G
         winEep.Top = Mouse.GetPosition(System.Windows.Application.Current.MainWindow).Y;
         if (winEep.ShowDialog() == true)
         {
-          // The new value is read from the dialog's decimal box and must fit a byte.
-          device.UpdateEepromData(Convert.ToByte(winEep.tbDec.Text), (byte)eepromIndex);
+          // The new value is read from the dialog's decimal box and must fit a byte; other text
+          // shows a warning.
+          try
+          {
+            device.UpdateEepromData(Convert.ToByte(winEep.tbDec.Text), (byte)eepromIndex);
+          }
+          catch
+          {
+            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+          }
         }
       }
     }
@@ -1524,7 +1546,15 @@ namespace JalraRen.TXP4000_1110G
       if (saveFileDialog.ShowDialog() == true)
       {
         // Creates the target file empty before the export, overwriting any file of that name.
-        File.Create(saveFileDialog.FileName).Close();
+        try
+        {
+          File.Create(saveFileDialog.FileName).Close();
+        }
+        catch
+        {
+          MessageBox.Show("Cannot create eeprom file !", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+          return;
+        }
 
         if (!File.Exists(saveFileDialog.FileName))
         {

@@ -246,6 +246,7 @@ namespace JalraRen.TestDev
             BitmapImage bimgTestDevice = Device_Template.ReturnImage(Properties.Resources.Device_default);
             imgTabInfoDeviceImage.Source = bimgTestDevice;
 
+            if (cbTabMonitorReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabMonitorReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -254,6 +255,7 @@ namespace JalraRen.TestDev
                 // is empty, the box stays with no selection.
                 cbTabMonitorReadInterval.SelectedIndex = 0;
             }
+            if (cbTabDebugReadInterval.Items.Count == 0)
             for (int i = 0; i < device.GetReadIntervals.Length; i++)
             {
                 cbTabDebugReadInterval.Items.Add(device.GetReadIntervals[i]);
@@ -1676,10 +1678,17 @@ namespace JalraRen.TestDev
                     w.Top = Mouse.GetPosition(App.Current.MainWindow).Y;
                     if (w.ShowDialog() == true)
                     {
-                        // The edit dialog's decimal text must parse as a byte (0..255). The row
-                        // index is cast to byte, which assumes the table has no more than 256
-                        // rows.
-                        device.UpdateEepromData(Convert.ToByte(w.tbDec.Text), (byte)nSelectedIdx);
+                        // The edit dialog's decimal text must parse as a byte (0..255); other
+                        // text shows a warning. The row index is cast to byte, which assumes the
+                        // table has no more than 256 rows.
+                        try
+                        {
+                            device.UpdateEepromData(Convert.ToByte(w.tbDec.Text), (byte)nSelectedIdx);
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Incorrect eeprom value! ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
 
                     }
                 }
