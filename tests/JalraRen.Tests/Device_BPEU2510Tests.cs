@@ -82,6 +82,24 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Parser_takes_a_frame_without_data_and_clears_its_sum_on_reset_and_on_a_bad_length()
+        {
+            byte[] noData = { Protocol_BPEU2510.SYNC, Protocol_BPEU2510.PACKET_LENGTH_NODATA, 0x80, 7, 0, Protocol_BPEU2510.MSG_RESERVED, 0 };
+            int sum = 0;
+            for (int i = 0; i < noData.Length - 1; i++) sum += noData[i];
+            noData[noData.Length - 1] = (byte)sum;
+            Protocol_BPEU2510.ResetRxedMessageFrame();
+
+            Assert.True(Feed(noData, out var msg));
+            Assert.Equal(noData, msg.baRxMessageData);
+            Feed(new byte[] { Protocol_BPEU2510.SYNC, 11, 0x80 }, out _);   // cut off, then reset
+            Protocol_BPEU2510.ResetRxedMessageFrame();
+            Assert.True(Feed(noData, out _));
+            Feed(new byte[] { Protocol_BPEU2510.SYNC, 3, 0x80, 7 }, out _);   // length 3 overruns its buffer
+            Assert.True(Feed(noData, out _));
+        }
+
+        [Fact]
         public void Eeprom_table_written_as_csv_reads_back_address_and_value()
         {
             string path = Path.Combine(Path.GetTempPath(), "eeprom_bpeu2510_" + Guid.NewGuid() + ".csv");

@@ -66,6 +66,32 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Parser_takes_a_frame_without_data_and_clears_its_sum_on_reset_and_on_a_bad_length()
+        {
+            byte[] noData = { 0xFF, 7, 0x80, 5, 0, 1, 0x8C };   // sum 0x18C
+            Protocol_INV_08_12_24.ResetRxedMessageFrame();
+
+            Assert.True(Feed(noData, out var rx));
+            Assert.Equal(noData, rx.baRxMessageData);
+            Feed(new byte[] { 0xFF, 11, 0x80 }, out _);          // cut off, then reset
+            Protocol_INV_08_12_24.ResetRxedMessageFrame();
+            Assert.True(Feed(noData, out _));
+            Feed(new byte[] { 0xFF, 3, 0x80, 5 }, out _);        // length 3 overruns its buffer
+            Assert.True(Feed(noData, out _));
+        }
+
+        [Fact]
+        public void Replies_too_short_for_their_value_give_FFFF_not_the_checksum()
+        {
+            byte code = Code(eRxChannelIndexes.eChI_Vout_ReadBackVal);
+            // one value byte before the checksum; a calibration pointer and one value byte before it
+            Assert.Equal(0xFFFF, SerialCom_INV_08_12_24.RxMsg_SendChannelValue(Reply(code, 0x01), out _));
+            Assert.Equal(0xFFFF, SerialCom_INV_08_12_24.RxMsg_ReadCalibrationData(Reply(code, 3, 0x12), out _, out _));
+            Assert.Equal(0x1234, SerialCom_INV_08_12_24.RxMsg_ReadCalibrationData(Reply(code, 3, 0x12, 0x34), out _, out byte ptr));
+            Assert.Equal(3, ptr);
+        }
+
+        [Fact]
         public void Eeprom_reply_gives_its_address_and_bytes()
         {
             // customer EEPROM page at address 0x20: four bytes

@@ -58,6 +58,19 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Frame_without_data_bytes_parses_and_the_next_frame_too()
+        {
+            // length 7 = header + checksum: the byte after the message type is the checksum
+            byte[] empty = { 0xFF, Protocol_LBC.MIN_MESSAGE_LENGTH, 0x80, 5, 0, 1, 0 };
+            empty[6] = (byte)empty.Take(6).Sum(b => b);
+            Protocol_LBC.ResetRxedMessageFrame();
+
+            Assert.True(Feed(empty, out _));
+            Assert.True(Feed(VinL1Reply(), out var msg));
+            Assert.Equal(5, msg.bReceiverAddress);
+        }
+
+        [Fact]
         public void Eeprom_table_written_as_csv_reads_back_address_and_value()
         {
             string path = Path.Combine(Path.GetTempPath(), "eeprom_lbc_" + Guid.NewGuid() + ".csv");

@@ -58,6 +58,17 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Frame_without_data_bytes_parses_and_the_next_frame_too()
+        {
+            byte[] noData = { 0xFF, 7, 0x80, 5, 0, 1, 0x8C };   // sum 0x18C
+            Protocol_LORBEBEX_01.ResetRxedMessageFrame();
+
+            Assert.True(Feed(noData, out var msg));
+            Assert.Equal(noData, msg.baRxMessageData);
+            Assert.True(Feed(Module1Reply(), out _));
+        }
+
+        [Fact]
         public void End_of_message_ack_of_a_CAN_transfer_of_256_bytes_or_more_is_accepted()
         {
             // TP.CM_EOMAck (0x13) for 300 bytes = 0x012C, low byte first, in 43 packets, PGN 0x00EF00

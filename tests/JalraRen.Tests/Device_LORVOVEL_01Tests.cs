@@ -70,6 +70,21 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Running_sum_starts_again_after_a_reset_or_a_broken_frame()
+        {
+            byte[] frame = Frame(0x80, 5, 0, 0x98, 0, 0x00, 0x04);
+            foreach (byte b in frame.Take(4))
+                Protocol_LORVOVEL_01.RxedMessageFrame(b, out _);
+            Assert.True(Feed(frame, out _));  // Feed resets the parser in the middle of the frame above
+
+            // A length byte of 2 overruns the buffer at the next byte, and the frame is dropped.
+            bool done = false;
+            foreach (byte b in new byte[] { 0xFF, 2, 0x80 }.Concat(frame))
+                done = Protocol_LORVOVEL_01.RxedMessageFrame(b, out _);
+            Assert.True(done);
+        }
+
+        [Fact]
         public void Frame_with_another_token_is_dropped()
         {
             byte[] f = Frame(0x80, 5, 0, 0x98, 0, 0x00, 0x04);

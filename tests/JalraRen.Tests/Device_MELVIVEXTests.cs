@@ -75,6 +75,48 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Parser_takes_a_frame_without_data_and_clears_its_sum_on_reset_and_on_a_bad_length()
+        {
+            byte[] noData = { 0xFF, 7, 0x80, 5, 0, 1, 0x8C };   // sum 0x18C
+            Protocol_BPEU2509.ResetRxedMessageFrame();
+
+            Assert.True(Feed(noData, out var msg));
+            Assert.Equal(noData, msg.baRxMessageData);
+            Feed(new byte[] { 0xFF, 11, 0x80 }, out _);          // cut off, then reset
+            Protocol_BPEU2509.ResetRxedMessageFrame();
+            Assert.True(Feed(noData, out _));
+            Feed(new byte[] { 0xFF, 3, 0x80, 5 }, out _);        // length 3 overruns its buffer
+            Assert.True(Feed(noData, out _));
+        }
+
+        [Fact]
+        public void Replies_too_short_for_their_value_give_FFFF_not_the_checksum()
+        {
+            byte[] chn = Reply(Protocol_BPEU2509.eChannelID.CHNID_VOUT, 500);
+            byte[] shortChn = { 0xFF, 10, 0x80, 5, 0, 1, chn[6], 0, 1, 0 };
+            byte[] cal = { 0xFF, 12, 0x80, 5, 0, 1, 0, 0, 3, 0x12, 0x34, 0 };
+            byte[] shortCal = { 0xFF, 11, 0x80, 5, 0, 1, 0, 0, 3, 0x12, 0 };
+
+            Assert.Equal(0xFFFF, SerialCom_BPEU2509.RxMsg_SendChannelValue(shortChn, out _));
+            Assert.Equal(0x1234, SerialCom_BPEU2509.RxMsg_ReadCalibrationData(cal, out _, out byte ptr));
+            Assert.Equal(3, ptr);
+            Assert.Equal(0xFFFF, SerialCom_BPEU2509.RxMsg_ReadCalibrationData(shortCal, out _, out _));
+        }
+
+        [Fact]
+        public void Reply_event_ring_drops_the_event_that_would_fill_it()
+        {
+            // 20 replies before the timer drains them: the 20th is dropped instead of moving head
+            // onto tail, which would make the 19 waiting events read as none.
+            var dev = (Device_BPEU2509)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Device_BPEU2509));
+            dev.saDeviceRxMsgEventsBuf = new Device_BPEU2509.sRxMsgEvent[Device_BPEU2509.DEV_RX_BUF_SIZE];
+            for (int i = 0; i < 20; i++)
+                dev.AddRxedEvent(5, 1, new byte[8]);
+            Assert.Equal(19, dev.bDeviceRxMsgEventsBufHead);
+            Assert.Equal(0, dev.bDeviceRxMsgEventsBufTail);
+        }
+
+        [Fact]
         public void Eeprom_table_written_as_csv_reads_back_address_and_value()
         {
             string path = Path.Combine(Path.GetTempPath(), "eeprom_melvivex_" + Guid.NewGuid() + ".csv");

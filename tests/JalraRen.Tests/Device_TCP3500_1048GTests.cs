@@ -55,6 +55,30 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Reply_without_data_bytes_is_reported()
+        {
+            byte[] f = { 0xFF, Protocol_TCP3500_1048G.PACKET_LENGTH_NODATA, 0x80, 7, 0, 1, 0 };
+            f[6] = (byte)f.Take(6).Sum(b => b);
+            Protocol_TCP3500_1048G.ResetRxedMessageFrame();
+
+            Assert.True(Feed(f, out var msg));
+            Assert.Equal(7, msg.bReceiverAddress);
+        }
+
+        [Fact]
+        public void Frame_cut_by_a_reset_or_a_too_short_length_does_not_spoil_the_next_checksum()
+        {
+            Protocol_TCP3500_1048G.ResetRxedMessageFrame();
+            Feed(IoutReply().Take(5).ToArray(), out _);
+            Protocol_TCP3500_1048G.ResetRxedMessageFrame();
+            Assert.True(Feed(IoutReply(), out _));
+
+            // length 2 leaves no room for the header: the parser throws inside and starts over
+            Assert.False(Feed(new byte[] { 0xFF, 2, 0x80, 7 }, out _));
+            Assert.True(Feed(IoutReply(), out _));
+        }
+
+        [Fact]
         public void Second_com_port_frame_carries_a_crc8_the_receiver_can_check()
         {
             // The short frame SerialCom_TCP3500_1048G.TxMsg_SetOutputVoltage sends on COMport2:

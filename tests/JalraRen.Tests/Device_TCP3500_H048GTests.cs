@@ -66,6 +66,26 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Frame_without_data_bytes_is_delivered()
+        {
+            // FF, length 7, sender, receiver, status, token; last byte = low byte of 0x18C
+            byte[] f = { 0xFF, 7, 0x80, 5, 0, 1, 0x8C };
+            Protocol_TCP3500_H048G.ResetRxedMessageFrame();
+
+            Assert.True(Feed(f, out var msg));
+            Assert.Equal(5, msg.bReceiverAddress);
+        }
+
+        [Fact]
+        public void Frame_cut_by_a_too_small_length_does_not_spoil_the_next_checksum()
+        {
+            Protocol_TCP3500_H048G.ResetRxedMessageFrame();
+
+            Assert.False(Feed(new byte[] { 0xFF, 3, 0x80, 5 }, out _));
+            Assert.True(Feed(VoutReply(), out _));
+        }
+
+        [Fact]
         public void Crc8_of_the_bootloader_payload_uses_poly_07_from_FF()
         {
             byte[] data = System.Text.Encoding.ASCII.GetBytes("123456789");

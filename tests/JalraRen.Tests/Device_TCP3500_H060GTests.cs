@@ -58,6 +58,19 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Parser_takes_a_frame_without_data_and_clears_its_sum_on_reset()
+        {
+            byte[] noData = { 0xFF, 7, 0x80, 7, 0, 1, 0x8E };   // sum 0x18E
+            Protocol_TCP3500_H060G.ResetRxedMessageFrame();
+
+            Assert.True(Feed(noData, out var msg));
+            Assert.Equal(noData, msg.baRxMessageData);
+            Feed(new byte[] { 0xFF, 11, 0x80 }, out _);          // cut off, then reset
+            Protocol_TCP3500_H060G.ResetRxedMessageFrame();
+            Assert.True(Feed(VoutReply(), out _));
+        }
+
+        [Fact]
         public void Crc8_closing_the_second_port_frame_uses_poly_07_from_FF()
         {
             byte[] data = System.Text.Encoding.ASCII.GetBytes("123456789");

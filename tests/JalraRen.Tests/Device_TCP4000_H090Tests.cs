@@ -57,6 +57,29 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Reply_without_payload_completes_on_its_checksum_byte()
+        {
+            byte[] f = { 0xFF, 7, 0x80, 7, 0, 1, 0x8E };   // checksum: low byte of 0xFF + 7 + 0x80 + 7 + 0 + 1
+            Protocol_TCP4000_H090.ResetRxedMessageFrame();
+
+            Assert.True(Feed(f, out _));
+        }
+
+        // A frame cut off by ResetRxedMessageFrame, or aborted by a length byte too small for its
+        // header (index 3 of a 3-byte buffer), must not leave its checksum sum to the next frame.
+        [Fact]
+        public void Checksum_restarts_after_reset_and_after_an_aborted_frame()
+        {
+            Protocol_TCP4000_H090.ResetRxedMessageFrame();
+            Feed(new byte[] { 0xFF, 11, 0x80 }, out _);
+            Protocol_TCP4000_H090.ResetRxedMessageFrame();
+            Assert.True(Feed(VoutReply(), out _));
+
+            Feed(new byte[] { 0xFF, 3, 0x80, 7 }, out _);
+            Assert.True(Feed(VoutReply(), out _));
+        }
+
+        [Fact]
         public void Eeprom_table_written_as_csv_reads_back_address_and_value()
         {
             string path = Path.Combine(Path.GetTempPath(), "eeprom_h090_" + Guid.NewGuid() + ".csv");

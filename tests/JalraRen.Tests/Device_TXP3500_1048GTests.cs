@@ -72,10 +72,32 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Reply_without_data_bytes_is_reported()
+        {
+            byte[] f = { 0xFF, Protocol_TXP3500_1048G.PACKET_LENGTH_NODATA, 0x80, 5, 0, 1, 0 };
+            f[6] = (byte)f.Take(6).Sum(b => b);
+            Protocol_TXP3500_1048G.ResetRxedMessageFrame();
+
+            Assert.True(Feed(f, out var msg));
+            Assert.Equal(5, msg.bReceiverAddress);
+        }
+
+        [Fact]
         public void Reply_without_value_bytes_reads_as_FFFF()
         {
             byte[] shortReply = { 0xFF, 9, 0x80, 5, 0, 1, 0x96, 0, 0 };
             Assert.Equal(0xFFFF, SerialCom_TXP3500_1048G.RxMsg_SendChannelValue(shortReply, out _));
+        }
+
+        [Fact]
+        public void Reply_one_byte_short_of_its_value_reads_as_FFFF_not_the_checksum()
+        {
+            // channel reply with one byte before the checksum; calibration reply with the pointer
+            // and one byte before the checksum
+            byte[] channel = { 0xFF, 10, 0x80, 5, 0, 1, 0x96, 0, 0x12, 0x34 };
+            byte[] calib = { 0xFF, 11, 0x80, 5, 0, 1, 0xE8, 0, 3, 0x12, 0x34 };
+            Assert.Equal(0xFFFF, SerialCom_TXP3500_1048G.RxMsg_SendChannelValue(channel, out _));
+            Assert.Equal(0xFFFF, SerialCom_TXP3500_1048G.RxMsg_ReadCalibrationData(calib, out _, out _));
         }
 
         [Fact]

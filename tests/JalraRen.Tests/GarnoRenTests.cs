@@ -55,6 +55,31 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void RcDecade_ReplyOneByteShortOfItsValue_ReadsFFFF_NotTheChecksum()
+        {
+            // Length 10: one value byte at 8, the checksum at 9.
+            byte[] shortReply = { 0xFF, 10, 0x05, 0x00, 0x00, 0x01, 110, 0x00, 0x01, 0x7E };
+            Assert.Equal(0xFFFF, SerialComMessages_RC_Decade.RxMsg_SendChannelValue(shortReply, out _));
+        }
+
+        [Fact]
+        public void Parsers_TakeAFrameWithoutData_AndClearTheirSumOnResetAndOnABadLength()
+        {
+            byte[] noData = { 0xFF, 7, 0x05, 0x00, 0x00, 0x01, 0x0C };        // sum 0x10C
+            byte[] withData = { 0xFF, 8, 0x05, 0x00, 0x00, 0x01, 0x81, 0x8E }; // sum 0x18E
+            // TCP3500_24S590 alone has a reset: a frame cut off, then reset.
+            Feed(new Protocol_TCP3500_24S590(), new byte[] { 0xFF, 11, 0x05 });
+            Protocol_TCP3500_24S590.ResetRxedMessageFrame();
+            Assert.NotNull(Feed(new Protocol_TCP3500_24S590(), withData));
+            foreach (Protocol p in new Protocol[] { new Protocol_TCP3500_24S590(), new Protocol_TLP7000_H048(), new Protocol_TLS_4_90(), new Protocol_RC_Decade() })
+            {
+                Assert.Null(Feed(p, new byte[] { 0xFF, 3, 0x05, 0x00 }));  // length 3 overruns its buffer
+                Assert.NotNull(Feed(p, withData));
+                Assert.Equal(noData, Feed(p, noData)?.baRxMessageData);
+            }
+        }
+
+        [Fact]
         public void TimeOut_QueuesPlaceholderSizedToTheChannelsReply()
         {
             // One request a protocol (channel code at byte 6, read/write byte 7) and the data bytes its reply holds.
