@@ -36,6 +36,28 @@ namespace JalraRen.Tests
             File.Delete(path);
         }
 
+        [Fact]
+        public void Reply_event_ring_drops_the_event_that_would_fill_it()
+        {
+            // 20 replies before the device's timer drains them: the 20th is dropped instead of
+            // moving head onto tail, which would make the 19 waiting events read as none.
+            Type[] devices =
+            {
+                typeof(TCP3500_1048S368G.Device_TCP3500_1048S368G), typeof(PULSE_LOAD.Device_PULSE_LOAD), typeof(MELVIVEX.Device_BPEU2509),
+                typeof(TXP4000_1060G.Device_TXP4000_1060G), typeof(TestDev.Device_TestDev),
+            };
+            foreach (Type t in devices)
+            {
+                int size = (byte)t.GetField("DEV_RX_BUF_SIZE").GetValue(null);
+                object dev = RuntimeHelpers.GetUninitializedObject(t);
+                t.GetField("saDeviceRxMsgEventsBuf").SetValue(dev, Array.CreateInstance(t.GetNestedType("sRxMsgEvent"), size));
+                for (int i = 0; i < size; i++)
+                    t.GetMethod("AddRxedEvent").Invoke(dev, new object[] { (byte)5, (byte)1, new byte[8] });
+                Assert.True(size - 1 == (byte)t.GetField("bDeviceRxMsgEventsBufHead").GetValue(dev), t.Name);
+                Assert.True(0 == (byte)t.GetField("bDeviceRxMsgEventsBufTail").GetValue(dev), t.Name);
+            }
+        }
+
         // The EEPROM files of the device folders, each a CsvFile whose ReadData fills saAddress/saValue.
         private static readonly Type[] EepromFiles =
         {

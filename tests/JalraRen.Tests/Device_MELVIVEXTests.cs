@@ -104,19 +104,6 @@ namespace JalraRen.Tests
         }
 
         [Fact]
-        public void Reply_event_ring_drops_the_event_that_would_fill_it()
-        {
-            // 20 replies before the timer drains them: the 20th is dropped instead of moving head
-            // onto tail, which would make the 19 waiting events read as none.
-            var dev = (Device_BPEU2509)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Device_BPEU2509));
-            dev.saDeviceRxMsgEventsBuf = new Device_BPEU2509.sRxMsgEvent[Device_BPEU2509.DEV_RX_BUF_SIZE];
-            for (int i = 0; i < 20; i++)
-                dev.AddRxedEvent(5, 1, new byte[8]);
-            Assert.Equal(19, dev.bDeviceRxMsgEventsBufHead);
-            Assert.Equal(0, dev.bDeviceRxMsgEventsBufTail);
-        }
-
-        [Fact]
         public void Eeprom_table_written_as_csv_reads_back_address_and_value()
         {
             string path = Path.Combine(Path.GetTempPath(), "eeprom_melvivex_" + Guid.NewGuid() + ".csv");

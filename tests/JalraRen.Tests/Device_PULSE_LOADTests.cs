@@ -5,8 +5,7 @@ namespace JalraRen.Tests
 {
     // PULSE_LOAD: the reply parser, channel table and CRC8 of Protocol_PULSE_LOAD and the device's EEPROM/log CSV files.
     // The frame builder (SerialCom_PULSE_LOAD.CreateCompleteTxMessage) and Device_PULSE_LOAD hold DispatcherTimers
-    // in their static/instance init, so they can't run without the WPF runtime (the device's reply event ring
-    // is tested on an uninitialized object).
+    // in their static/instance init, so they can't run without the WPF runtime.
     public class Device_PULSE_LOADTests
     {
         // FW revision reply of device 5 to the host (0x80): channel, status 0, six revision bytes; last byte = low byte of the sum.
@@ -71,19 +70,6 @@ namespace JalraRen.Tests
             Assert.True(Feed(noData, out _));
             Feed(new byte[] { 0xFF, 3, 0x80, 5 }, out _);        // length 3 overruns its buffer
             Assert.True(Feed(noData, out _));
-        }
-
-        [Fact]
-        public void Reply_event_ring_drops_the_event_that_would_fill_it()
-        {
-            // 20 replies before the timer drains them: the 20th is dropped instead of moving head
-            // onto tail, which would make the 19 waiting events read as none.
-            var dev = (Device_PULSE_LOAD)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Device_PULSE_LOAD));
-            dev.saDeviceRxMsgEventsBuf = new Device_PULSE_LOAD.sRxMsgEvent[Device_PULSE_LOAD.DEV_RX_BUF_SIZE];
-            for (int i = 0; i < 20; i++)
-                dev.AddRxedEvent(5, 1, new byte[8]);
-            Assert.Equal(19, dev.bDeviceRxMsgEventsBufHead);
-            Assert.Equal(0, dev.bDeviceRxMsgEventsBufTail);
         }
 
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace JalraRen.Tests
 {
-    // Device TCP3500_1048S368G: reply frame and CRC, reply event ring, hex file read of the upload, EEPROM table file, log file.
+    // Device TCP3500_1048S368G: reply frame and CRC, hex file read of the upload, EEPROM table file, log file.
     // Frames are built by SerialCom_TCP3500_1048S368G, whose static DispatcherTimers need WPF: not runnable here.
     public class Device_TCP3500_1048S368GTests
     {
@@ -55,19 +55,6 @@ namespace JalraRen.Tests
             Protocol_TCP3500_1048S368G.eEvtMng = 1;
             Assert.False(Protocol_TCP3500_1048S368G.RxedMessageFrame(128, out _));
             Assert.Equal(0, Protocol_TCP3500_1048S368G.eEvtMng);
-        }
-
-        [Fact]
-        public void Device_RxEventRingDropsEventWhenFull()
-        {
-            // 20 replies before the screen's timer drains them: the 20th is dropped instead of
-            // moving head onto tail, which would make the 19 waiting events read as none.
-            var dev = (Device_TCP3500_1048S368G)RuntimeHelpers.GetUninitializedObject(typeof(Device_TCP3500_1048S368G));
-            dev.saDeviceRxMsgEventsBuf = new Device_TCP3500_1048S368G.sRxMsgEvent[Device_TCP3500_1048S368G.DEV_RX_BUF_SIZE];
-            for (int i = 0; i < 20; i++)
-                dev.AddRxedEvent(5, 1, new byte[6]);
-            Assert.Equal(19, dev.bDeviceRxMsgEventsBufHead);
-            Assert.Equal(0, dev.bDeviceRxMsgEventsBufTail);
         }
 
         [Fact]

@@ -1,11 +1,10 @@
-using System.Runtime.CompilerServices;
 using System.Text;
 using JalraRen.TXP4000_1060G;
 using Xunit;
 
 namespace JalraRen.Tests
 {
-    // TXP4000_1060G: the reply parser and CRCs of Protocol_TXP4000_1060G, the device's reply event ring and its EEPROM/log CSV files.
+    // TXP4000_1060G: the reply parser and CRCs of Protocol_TXP4000_1060G and the device's EEPROM/log CSV files.
     // The frame builder (SerialCom_TXP4000_1060G.CreateCompleteTxMessage), the bootloader and Device_TXP4000_1060G
     // hold DispatcherTimers in their static/instance init, so they can't run without the WPF runtime.
     public class Device_TXP4000_1060GTests
@@ -70,19 +69,6 @@ namespace JalraRen.Tests
             Assert.True(Feed(noData, out var msg));
             Assert.Equal(noData, msg.baRxMessageData);
             Assert.True(Feed(StatusWordReply(), out _));
-        }
-
-        [Fact]
-        public void Reply_event_ring_drops_the_event_that_would_fill_it()
-        {
-            // 20 replies before the device's timer drains them: the 20th is dropped instead of
-            // moving head onto tail, which would make the 19 waiting events read as none.
-            var dev = (Device_TXP4000_1060G)RuntimeHelpers.GetUninitializedObject(typeof(Device_TXP4000_1060G));
-            dev.saDeviceRxMsgEventsBuf = new Device_TXP4000_1060G.sRxMsgEvent[Device_TXP4000_1060G.DEV_RX_BUF_SIZE];
-            for (int i = 0; i < 20; i++)
-                dev.AddRxedEvent(5, 1, new byte[11]);
-            Assert.Equal(19, dev.bDeviceRxMsgEventsBufHead);
-            Assert.Equal(0, dev.bDeviceRxMsgEventsBufTail);
         }
 
         [Fact]

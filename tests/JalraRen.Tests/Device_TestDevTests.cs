@@ -1,11 +1,10 @@
-using System.Runtime.CompilerServices;
 using System.Text;
 using JalraRen.TestDev;
 using Xunit;
 
 namespace JalraRen.Tests
 {
-    // TestDev: the reply parser and checksums of Protocol_TestDev, the device's reply event ring and its EEPROM/log CSV files.
+    // TestDev: the reply parser and checksums of Protocol_TestDev and the device's EEPROM/log CSV files.
     // The frame builder (SerialCom_TestDev.CreateCompleteTxMessage) and Device_TestDev hold
     // DispatcherTimers in their static/instance init, so they can't run without the WPF runtime.
     public class Device_TestDevTests
@@ -71,19 +70,6 @@ namespace JalraRen.Tests
             Assert.True(Feed(noData, out var msg));
             Assert.Equal(noData, msg.baRxMessageData);
             Assert.True(Feed(VintReply(), out _));
-        }
-
-        [Fact]
-        public void Reply_event_ring_drops_the_event_that_would_fill_it()
-        {
-            // 20 replies before the device's timer drains them: the 20th is dropped instead of
-            // moving head onto tail, which would make the 19 waiting events read as none.
-            var dev = (Device_TestDev)RuntimeHelpers.GetUninitializedObject(typeof(Device_TestDev));
-            dev.saDeviceRxMsgEventsBuf = new Device_TestDev.sRxMsgEvent[Device_TestDev.DEV_RX_BUF_SIZE];
-            for (int i = 0; i < 20; i++)
-                dev.AddRxedEvent(5, 1, new byte[11]);
-            Assert.Equal(19, dev.bDeviceRxMsgEventsBufHead);
-            Assert.Equal(0, dev.bDeviceRxMsgEventsBufTail);
         }
 
         [Fact]
