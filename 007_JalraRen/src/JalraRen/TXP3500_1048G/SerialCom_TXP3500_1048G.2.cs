@@ -229,6 +229,7 @@ namespace JalraRen.TXP3500_1048G
 
                     // tmr init //
                     // Rx Reply Timeout 관련
+                    tmrMsgRxTimeout.Tick -= new EventHandler(tmrMsgRxTimeout_Tick);
                     tmrMsgRxTimeout.Tick += new EventHandler(tmrMsgRxTimeout_Tick);
                     tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);		//설정은 100ms단위로 처리되도록 설정한다.
                     // Start then IsEnabled = false leaves the timer stopped. MsgRxTimeout and
@@ -237,6 +238,7 @@ namespace JalraRen.TXP3500_1048G
                     tmrMsgRxTimeout.IsEnabled = false;
 
                     // Tx Reply Timeout 관련
+                    tmrMsgReplyTimeOut.Tick -= new EventHandler(tmrMsgReplyTimeOut_Tick);
                     tmrMsgReplyTimeOut.Tick += new EventHandler(tmrMsgReplyTimeOut_Tick);
                     tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgReplyTimeOut.Start();
