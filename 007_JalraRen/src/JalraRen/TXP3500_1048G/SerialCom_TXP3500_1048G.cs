@@ -132,6 +132,7 @@ namespace JalraRen.TXP3500_1048G
                     bSerialComEnabled = true;
 
                     // below we need to set Message Timeout GPtimer initialization, for replyTmr
+                    tmrMsgRxTimeout.Tick -= tmrMsgRxTimeout_Tick;
                     tmrMsgRxTimeout.Tick += tmrMsgRxTimeout_Tick;
                     tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     // Start followed by IsEnabled = false leaves both timers idle. They are armed
@@ -139,6 +140,7 @@ namespace JalraRen.TXP3500_1048G
                     tmrMsgRxTimeout.Start();
                     tmrMsgRxTimeout.IsEnabled = false;
 
+                    tmrMsgReplyTimeOut.Tick -= tmrMsgReplyTimeOut_Tick;
                     tmrMsgReplyTimeOut.Tick += tmrMsgReplyTimeOut_Tick;
                     tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgReplyTimeOut.Start();
