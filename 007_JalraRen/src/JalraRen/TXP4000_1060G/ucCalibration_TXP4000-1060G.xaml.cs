@@ -142,14 +142,12 @@ namespace JalraRen.TXP4000_1060G
         // Voltage Out from Sense
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double GAIN, OFFSET;
+            double GAIN;
 
             try
             {
                 // The gain here uses the device's own Vout readbacks as the set span.
                 GAIN = (double)((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000)));
-
-                OFFSET = (double)((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * GAIN);
 
                 tbCalibVoutGain.Text = ((UInt16)(GAIN * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }
