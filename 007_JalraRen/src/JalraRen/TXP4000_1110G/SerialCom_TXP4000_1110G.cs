@@ -106,6 +106,7 @@ namespace JalraRen.TXP4000_1110G
 
                     bSerialComEnabled = true;
 
+                    tmrMsgRxTimeout.Tick -= tmrMsgRxTimeout_Tick;
                     tmrMsgRxTimeout.Tick += tmrMsgRxTimeout_Tick;
                     tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgRxTimeout.Start();
@@ -113,6 +114,7 @@ namespace JalraRen.TXP4000_1110G
                     // MsgReplyTimeout or MsgRxTimeout enables it.
                     tmrMsgRxTimeout.IsEnabled = false;
 
+                    tmrMsgReplyTimeOut.Tick -= tmrMsgReplyTimeOut_Tick;
                     tmrMsgReplyTimeOut.Tick += tmrMsgReplyTimeOut_Tick;
                     tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgReplyTimeOut.Start();
