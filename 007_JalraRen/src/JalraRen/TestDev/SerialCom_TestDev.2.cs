@@ -117,12 +117,14 @@ namespace JalraRen.TestDev
                     readThread.Priority = ThreadPriority.Highest;
                     bSerialComEnabled = true;
 
+                    tmrMsgRxTimeout.Tick -= new EventHandler(tmrMsgRxTimeout_Tick);
                     tmrMsgRxTimeout.Tick += new EventHandler(tmrMsgRxTimeout_Tick);
                     tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100); // 100 mili sec per tick
                     tmrMsgRxTimeout.Start();
                     // Start then disable leaves the timer idle until a timeout call enables it.
                     tmrMsgRxTimeout.IsEnabled = false;
 
+                    tmrMsgReplyTimeOut.Tick -= new EventHandler(tmrMsgReplyTimeOut_Tick);
                     tmrMsgReplyTimeOut.Tick += new EventHandler(tmrMsgReplyTimeOut_Tick);
                     tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100); // 100 mili sec per tick
                     tmrMsgReplyTimeOut.Start();
