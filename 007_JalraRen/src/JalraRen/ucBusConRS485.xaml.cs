@@ -212,7 +212,8 @@ namespace JalraRen
         {
             saDevicesOnBus[bDevIdx].btn.Visibility = Visibility.Collapsed;
             saDevicesOnBus[bDevIdx].enable = false;
-            saDevicesOnBus[bDevIdx].connection.Visibility = Visibility.Collapsed;
+            if (saDevicesOnBus[bDevIdx].connection != null)
+                saDevicesOnBus[bDevIdx].connection.Visibility = Visibility.Collapsed;
         }
 
         /// <summary>
@@ -340,7 +341,8 @@ namespace JalraRen
                 {
                     saDevicesOnBus[i].btn.Visibility = Visibility.Collapsed;
                     saDevicesOnBus[i].enable = false;
-                    saDevicesOnBus[i].connection.Visibility = Visibility.Collapsed;
+                    if (saDevicesOnBus[i].connection != null)
+                        saDevicesOnBus[i].connection.Visibility = Visibility.Collapsed;
                 }
             }
         }
