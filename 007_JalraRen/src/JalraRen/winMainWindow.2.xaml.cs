@@ -555,7 +555,7 @@ namespace JalraRen
                     Version serverVersion = new Version(versionnumber[0], versionnumber[1], versionnumber[2], versionnumber[3]);
 
                     if (version < serverVersion)
-                    { InstallerRun(desturl); }
+                    { InstallerRun(fi[0].FullName); }
 
 
                 }
@@ -574,7 +574,7 @@ namespace JalraRen
             if (result == MessageBoxResult.Yes)
             {
                 string destinationpath = System.Environment.CurrentDirectory + @"\GardeRex_Utility.exe";
-                string arg = string.Format("/c timeout /T 10 &&  xcopy \"{0}\" \"{1}\" /y ", desturl, destinationpath);
+                string arg = string.Format("/c ping -n 11 127.0.0.1 > nul &&  copy /y \"{0}\" \"{1}\" ", address, destinationpath);
 
 
                 Process p = new Process();
