@@ -100,6 +100,10 @@ namespace SydaRel
                 // If the parameter is missing, non-numeric or above 255, TryParse leaves bitIndex
                 // at 0, so bit 0 is shown.
                 byte.TryParse((string)parameter, out bitIndex);
+                if (value == null)
+                {
+                    return null;
+                }
                 if (typeof(UInt16[]) == value.GetType())
                 {
                     UInt16[] status = (UInt16[])value;
@@ -150,6 +154,10 @@ namespace SydaRel
             {
                 byte bitIndex;
                 byte.TryParse((string)parameter, out bitIndex);
+                if (value == null)
+                {
+                    return null;
+                }
                 if (typeof(UInt16[]) == value.GetType())
                 {
                     UInt16[] status = (UInt16[])value;
@@ -192,6 +200,10 @@ namespace SydaRel
             {
                 byte bitIndex;
                 byte.TryParse((string)parameter, out bitIndex);
+                if (value == null)
+                {
+                    return null;
+                }
                 if (typeof(UInt16[]) == value.GetType())
                 {
                     UInt16[] status = (UInt16[])value;
@@ -234,6 +246,10 @@ namespace SydaRel
             {
                 byte bitIndex;
                 byte.TryParse((string)parameter, out bitIndex);
+                if (value == null)
+                {
+                    return null;
+                }
                 if (typeof(UInt16[]) == value.GetType())
                 {
                     UInt16[] status = (UInt16[])value;
