@@ -108,9 +108,9 @@ namespace JalraRen.BPEU2510
                     readThread.Priority = ThreadPriority.Highest;
                     bSerialComEnabled = true;
 
-                    // The handlers are subscribed only on this enable path, which sets
-                    // bSerialComEnabled, so a later call with true returns early and the handler
-                    // does not fire twice per tick.
+                    // The handlers are removed before they are subscribed, so an enable after a
+                    // disable does not make them fire twice per tick.
+                    tmrMsgRxTimeout.Tick -= tmrMsgRxTimeout_Tick;
                     tmrMsgRxTimeout.Tick += tmrMsgRxTimeout_Tick;
                     tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     // Start followed by IsEnabled = false leaves the timer idle. It is armed later
@@ -119,6 +119,7 @@ namespace JalraRen.BPEU2510
                     tmrMsgRxTimeout.IsEnabled = false;
 
                     // Timer for check of Message reply Timeouting 
+                    tmrMsgReplyTimeOut.Tick -= tmrMsgReplyTimeOut_Tick;
                     tmrMsgReplyTimeOut.Tick += tmrMsgReplyTimeOut_Tick;
                     tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgReplyTimeOut.Start();

@@ -231,12 +231,14 @@ namespace JalraRen.INV_08_12_24
                     readThread.Priority = ThreadPriority.Highest;
                     bSerialComEnabled = true;
 
+                    tmrMsgRxTimeout.Tick -= tmrMsgRxTimeout_Tick;
                     tmrMsgRxTimeout.Tick += tmrMsgRxTimeout_Tick;
                     // The timer is started and then disabled, so it is configured but idle until a
                     // timeout call enables it.
                     tmrMsgRxTimeout.Start();
                     tmrMsgRxTimeout.IsEnabled = false;
 
+                    tmrMsgReplyTimeOut.Tick -= tmrMsgReplyTimeOut_Tick;
                     tmrMsgReplyTimeOut.Tick += tmrMsgReplyTimeOut_Tick;
                     tmrMsgReplyTimeOut.Start();
                     tmrMsgReplyTimeOut.IsEnabled = false;

@@ -665,8 +665,8 @@ namespace JalraRen.TCP3500
             winMain.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
                 delegate()
                 {
-                    // The handler is added each time this thread starts, so after a restart the
-                    // tick handler runs once per start.
+                    // The handler is removed before it is added, so after a restart it runs once per tick.
+                    tmrMsgReplyTimeOut.Tick -= new EventHandler(tmrMsgReplyTimeOut_Tick);
                     tmrMsgReplyTimeOut.Tick += new EventHandler(tmrMsgReplyTimeOut_Tick);
                 }));
             winMain.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(

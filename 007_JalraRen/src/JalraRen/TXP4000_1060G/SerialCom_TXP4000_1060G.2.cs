@@ -118,8 +118,9 @@ namespace JalraRen.TXP4000_1060G
 
                         bSerialComEnabled = true;
 
-                        // The handlers are attached each time com is enabled, so enabling again
-                        // after disabling adds a second handler and each tick counts twice.
+                        // Each handler is detached before it is attached, so enabling again
+                        // after disabling leaves a single handler on each timer.
+                        tmrMsgRxTimeout.Tick -= new EventHandler(tmrMsgRxTimeout_Tick);
                         tmrMsgRxTimeout.Tick += new EventHandler(tmrMsgRxTimeout_Tick);
                         tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);
                         tmrMsgRxTimeout.Start();
@@ -128,6 +129,7 @@ namespace JalraRen.TXP4000_1060G
                         tmrMsgRxTimeout.IsEnabled = false;
 
 
+                        tmrMsgReplyTimeOut.Tick -= new EventHandler(tmrMsgReplyTimeOut_Tick);
                         tmrMsgReplyTimeOut.Tick += new EventHandler(tmrMsgReplyTimeOut_Tick);
                         tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100);
                         tmrMsgReplyTimeOut.Start();

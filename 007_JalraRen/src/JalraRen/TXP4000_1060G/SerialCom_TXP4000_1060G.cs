@@ -100,11 +100,13 @@ namespace JalraRen.TXP4000_1060G
                     // MsgReplyTimeout or MsgRxTimeout arms them. Tick handlers run on the
                     // dispatcher thread the timers were created on, not on the send or read
                     // thread.
+                    tmrMsgRxTimeout.Tick -= new EventHandler(tmrMsgRxTimeout_Tick);
                     tmrMsgRxTimeout.Tick += new EventHandler(tmrMsgRxTimeout_Tick);     // +=: add tmrTimeout_Tick to the method
                     tmrMsgRxTimeout.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgRxTimeout.Start();
                     tmrMsgRxTimeout.IsEnabled = false;
 
+                    tmrMsgReplyTimeOut.Tick -= new EventHandler(tmrMsgReplyTimeOut_Tick);
                     tmrMsgReplyTimeOut.Tick += new EventHandler(tmrMsgReplyTimeOut_Tick);     // +=: add tmrTimeout_Tick to the method
                     tmrMsgReplyTimeOut.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     tmrMsgReplyTimeOut.Start();

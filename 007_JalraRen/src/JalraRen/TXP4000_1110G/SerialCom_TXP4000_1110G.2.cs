@@ -33,6 +33,7 @@ namespace JalraRen.TXP4000_1110G
                     // The DispatcherTimers raise Tick on the dispatcher of the thread that created
                     // them. The timeout logic therefore depends on that thread running a message
                     // loop.
+                    tmrMsgRxTimeout.Tick -= new EventHandler( tmrMsgRxTimeout_Tick );
                     tmrMsgRxTimeout.Tick += new EventHandler( tmrMsgRxTimeout_Tick );
                     tmrMsgRxTimeout.Interval = new TimeSpan( 0, 0, 0, 0, 100 );
                     // Start sets IsEnabled to true, and clearing it right away leaves each timer
@@ -40,6 +41,7 @@ namespace JalraRen.TXP4000_1110G
                     tmrMsgRxTimeout.Start();
                     tmrMsgRxTimeout.IsEnabled = false;
 
+                    tmrMsgReplyTimeOut.Tick -= new EventHandler( tmrMsgReplyTimeOut_Tick );
                     tmrMsgReplyTimeOut.Tick += new EventHandler( tmrMsgReplyTimeOut_Tick );
                     tmrMsgReplyTimeOut.Interval = new TimeSpan( 0, 0, 0, 0, 100 );
                     tmrMsgReplyTimeOut.Start();
