@@ -1399,7 +1399,14 @@ namespace JalraRen.PULSE_LOAD
 
             if (result == true)
             {
-                device.ExportSequenceToCSV(fileName);
+                try
+                {
+                    device.ExportSequenceToCSV(fileName);
+                }
+                catch
+                {
+                    MessageBox.Show("Cannot create sequence file !", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
             }
         }
 

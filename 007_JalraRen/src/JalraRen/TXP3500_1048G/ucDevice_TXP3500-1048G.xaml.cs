@@ -208,25 +208,25 @@ namespace JalraRen.TXP3500_1048G
             //----------------------
             BitmapImage imageSource = null;
             // The image resource name is built from this source file's path, which StackTrace gets
-            // from the debug symbols. Without symbols GetFileName returns null, and the Split on
-            // the next line throws outside the try block.
-            String sClassName = new StackTrace(true).GetFrame(0).GetFileName();
-            String[] sClassSplit = sClassName.Split('.');
-            sClassName = sClassSplit[sClassSplit.Length - 3];
-            sClassSplit = sClassName.Split('\\');
-            // Continuing the example: the last path segment is lower-cased to
-            // "ucdevice_txp3500-1048g". The prefix is then removed, "dev_" is added in front, and
-            // '-' is turned into '_'. The result is "dev_txp3500_1048g", which must match the
-            // resource name exactly.
-            sClassName = sClassSplit[sClassSplit.Length - 1].ToLower();
-            sClassName = sClassName.Replace("ucdevice_", "");
-            sClassName = "dev_" + sClassName;
-            sClassName = sClassName.Replace('-', '_');
-            // GetObject returns null when no resource has that name. The cast and conversion
-            // inside the try then fail, and the info tab shows no image.
-            object devpicture = Properties.Resources.ResourceManager.GetObject(sClassName);
+            // from the debug symbols. Without symbols GetFileName returns null, the Split on the
+            // next line throws, and the catch below leaves the info tab without an image.
             try
             {
+                String sClassName = new StackTrace(true).GetFrame(0).GetFileName();
+                String[] sClassSplit = sClassName.Split('.');
+                sClassName = sClassSplit[sClassSplit.Length - 3];
+                sClassSplit = sClassName.Split('\\');
+                // Continuing the example: the last path segment is lower-cased to
+                // "ucdevice_txp3500-1048g". The prefix is then removed, "dev_" is added in front, and
+                // '-' is turned into '_'. The result is "dev_txp3500_1048g", which must match the
+                // resource name exactly.
+                sClassName = sClassSplit[sClassSplit.Length - 1].ToLower();
+                sClassName = sClassName.Replace("ucdevice_", "");
+                sClassName = "dev_" + sClassName;
+                sClassName = sClassName.Replace('-', '_');
+                // GetObject returns null when no resource has that name. The cast and conversion
+                // below then fail, and the info tab shows no image.
+                object devpicture = Properties.Resources.ResourceManager.GetObject(sClassName);
                 imageSource = Device_Template.ReturnImage((System.Drawing.Bitmap)devpicture);
             }
             catch
@@ -815,9 +815,14 @@ namespace JalraRen.TXP3500_1048G
 
         private void btnTabDebugSetFanSpeed_Click(object sender, RoutedEventArgs e)
         {
-            // Not wrapped in try: empty or non-numeric text, or a value above 65535, throws from
-            // this click handler.
-            device.SetFanSpeed(Convert.ToUInt16(tbTabDebugSetFanSpeed.Text));
+            try
+            {
+                device.SetFanSpeed(Convert.ToUInt16(tbTabDebugSetFanSpeed.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Fan speed value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+            }
         }
 
         private void btnTabMonitorDisableFan_Click(object sender, RoutedEventArgs e)

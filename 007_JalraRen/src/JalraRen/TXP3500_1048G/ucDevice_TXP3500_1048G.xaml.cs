@@ -699,7 +699,15 @@ namespace JalraRen.TXP3500_1048G
 
 		private void btnTabDebugSetFanSpeed_Click(object sender, RoutedEventArgs e)
 		{
-			this.device.SetFanSpeed(Convert.ToUInt16(this.tbTabDebugSetFanSpeed.Text));
+			try
+			{
+				this.device.SetFanSpeed(Convert.ToUInt16(this.tbTabDebugSetFanSpeed.Text));
+			}
+			catch
+			{
+				MessageBox.Show("Fan speed value is invalid!", Messages.sMessageBoxCaption,
+					MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		private void btnTabMonitorDisableFan_Click(object sender, RoutedEventArgs e)
 		{

@@ -715,7 +715,14 @@ namespace JalraRen.TXP4000_1110G
 
     private void btnTabDebugSetFanSpeed_Click(object sender, RoutedEventArgs e)
     {
-      device.SetFanSpeed(Convert.ToUInt16(this.tbTabDebugSetFanSpeed.Text));
+      try
+      {
+        device.SetFanSpeed(Convert.ToUInt16(this.tbTabDebugSetFanSpeed.Text));
+      }
+      catch
+      {
+        MessageBox.Show("Fan speed value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+      }
     }
 
     private void btnTabMonitorDisableFan_Click(object sender, RoutedEventArgs e)
