@@ -506,11 +506,10 @@ namespace GardeRex_Utility.TestDev
                         }                            
                         else
                         {
-                            // A write or erase failure aborts; any other status still moves on to
-                            // the next packet.
+                            // Any other non-READY status (write fail, erase fail, ...) fails the
+                            // upload.
                             UpdateStatusLog(Messages.sStatusFail,1);
-                            if ((uiBldStatus & (BLD_STATUS_WRITE_FAIL | BLD_STATUS_ERASE_FAIL)) != 0)
-                                return false;
+                            return false;
                         }
                         // Maps packet progress onto the remaining range. Example: erase ended at 7
                         // with 101 packets; at index 50 the bar reads 7 + 50*93/100 = 53.5. A

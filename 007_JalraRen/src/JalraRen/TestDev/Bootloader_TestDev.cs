@@ -487,8 +487,7 @@ namespace JalraRen.TestDev
                     else if (eReplyStatus == eBldMsgStatus.eReplyRxed)
                     {
                         // The index advances on any reply. Only CRC_FAIL steps it back for a
-                        // resend; a write or erase failure aborts; any other non-READY status
-                        // moves on to the next packet.
+                        // resend; any other non-READY status fails the upload.
                         uiPacketIdx++;
                         // The retries of a packet are added to the total before its counter
                         // resets.
@@ -514,10 +513,7 @@ namespace JalraRen.TestDev
                         else
                         {
                             this.UpdateStatusLog(Messages.sStatusFail, 1);
-                            if ((uiBldStatus & (BLD_STATUS_WRITE_FAIL | BLD_STATUS_ERASE_FAIL)) != 0)
-                            {
-                                return false;
-                            }
+                            return false;
                         }
                         // For example, with a base of 10, 201 packets and index 100, the progress
                         // is 10 + 100 * 90 / 200 = 55. It reaches 100 at index count - 1.
