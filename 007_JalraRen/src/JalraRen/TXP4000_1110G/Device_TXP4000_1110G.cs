@@ -274,7 +274,7 @@ namespace JalraRen.TXP4000_1110G
         }
 
 
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
         public Byte bDeviceRxMsgEventsBufTail = 0;
         public Byte bDeviceRxMsgEventsBufHead = 0;
         public Thread RxMsgExecuteThread;
@@ -1109,8 +1109,7 @@ namespace JalraRen.TXP4000_1110G
         }
         /// <summary>
         /// Stores the reply array by reference and advances the head, wrapping at DEV_RX_BUF_SIZE
-        /// (19 goes to 0). The buffer array is static and shared by every instance, while head and
-        /// tail are fields of each instance.
+        /// (19 goes to 0). The buffer array, head and tail are fields of each instance.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)
         {
