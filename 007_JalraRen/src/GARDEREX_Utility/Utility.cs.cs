@@ -53,6 +53,8 @@ namespace GardeRex_Utility
         public const byte UTIL_BUF_SIZE = 20;
         public TxMessage saTxMessage;
 
+        private readonly object oMsgBufLock = new object();
+
         #endregion
 
         public DispatcherTimer tmrExecuteRxedData = new DispatcherTimer();
@@ -65,7 +67,7 @@ namespace GardeRex_Utility
         public Byte bUtilityMsgBufHead = 0;
 
         /// <summary>
-        /// Slots are reused in place, so a slot is overwritten once the head wraps past it.
+        /// Slots are reused in place; a slot is written again only after the tick has read it.
         /// </summary>
         public sUtilityMsg[] saUtilityMessages = new sUtilityMsg[UTIL_BUF_SIZE];
 
@@ -119,33 +121,37 @@ namespace GardeRex_Utility
         {
             #region Utility message
 
-            if (bUtilityMsgBufHead != bUtilityMsgBufTail)
+            UtilityData uData = new UtilityData();
+            lock (oMsgBufLock)
             {
-                UtilityData uData = new UtilityData();
+                if (bUtilityMsgBufHead == bUtilityMsgBufTail)
+                {
+                    return;
+                }
                 uData.sAddress = saUtilityMessages[bUtilityMsgBufTail].sAddress;
                 uData.sIsRxMsg = saUtilityMessages[bUtilityMsgBufTail].sIsRxMsg;
                 uData.sMsgData = saUtilityMessages[bUtilityMsgBufTail].sMsgData;
 
-                // The coloured item is only built; the plain data object is what goes into the
-                // list.
-                ListViewItem listViewItem = new ListViewItem();
-                listViewItem.DataContext = uData;
-                if (uData.sIsRxMsg == "Rx")
-                    listViewItem.Foreground = (Brush)Brushes.Green;
-                else
-                    listViewItem.Foreground = (Brush)Brushes.Red;
-
-                ucDeviceUtility.lvTabMonitorBus.Items.Add(uData);
-
-                if (!bFreezeMonitor)
-                {
-                    // Items.Count is at least 1 here because a row was just added.
-                    ucDeviceUtility.lvTabMonitorBus.ScrollIntoView(ucDeviceUtility.lvTabMonitorBus.Items[ucDeviceUtility.lvTabMonitorBus.Items.Count - 1]);
-                }
-
                 bUtilityMsgBufTail++;
                 // Wraps the tail; for example, tail 19 becomes 0.
                 if (bUtilityMsgBufTail == UTIL_BUF_SIZE) bUtilityMsgBufTail = 0;
+            }
+
+            // The coloured item is only built; the plain data object is what goes into the
+            // list.
+            ListViewItem listViewItem = new ListViewItem();
+            listViewItem.DataContext = uData;
+            if (uData.sIsRxMsg == "Rx")
+                listViewItem.Foreground = (Brush)Brushes.Green;
+            else
+                listViewItem.Foreground = (Brush)Brushes.Red;
+
+            ucDeviceUtility.lvTabMonitorBus.Items.Add(uData);
+
+            if (!bFreezeMonitor)
+            {
+                // Items.Count is at least 1 here because a row was just added.
+                ucDeviceUtility.lvTabMonitorBus.ScrollIntoView(ucDeviceUtility.lvTabMonitorBus.Items[ucDeviceUtility.lvTabMonitorBus.Items.Count - 1]);
             }
 
             #endregion
@@ -165,8 +171,7 @@ namespace GardeRex_Utility
         #region Utility message Monitor
 
         /// <summary>
-        /// Writes the head slot and advances head; if the timer has not drained, a full buffer
-        /// makes head reach tail, which reads as empty and drops the queued 19.
+        /// Writes the head slot and advances head; a full buffer (19 unread) drops the new message.
         /// </summary>
         public void AddMessage(bool bIsRxMsg, byte bAddress, byte[] baData)
         {
@@ -174,26 +179,31 @@ namespace GardeRex_Utility
             {
                 UtilityData uData = new UtilityData();
 
-                //update monitor buffer
-                if (bIsRxMsg)
+                lock (oMsgBufLock)
                 {
-                    saUtilityMessages[bUtilityMsgBufHead].sIsRxMsg = "Rx";
-                }
-                else
-                {
-                    saUtilityMessages[bUtilityMsgBufHead].sIsRxMsg = "Tx";
-                }
-                saUtilityMessages[bUtilityMsgBufHead].sAddress = bAddress.ToString();
-                saUtilityMessages[bUtilityMsgBufHead].sMsgData = "";
-                for (int i = 0; i < (int)baData.Length; i++)
-                {
-                    // Each byte is hex without padding, so 0x05 shows as "5 " and 0xAB as "AB ".
-                    saUtilityMessages[bUtilityMsgBufHead].sMsgData += baData[i].ToString("X") + " ";
+                    if ((bUtilityMsgBufHead + 1) % UTIL_BUF_SIZE == bUtilityMsgBufTail)
+                        return;
+                    //update monitor buffer
+                    if (bIsRxMsg)
+                    {
+                        saUtilityMessages[bUtilityMsgBufHead].sIsRxMsg = "Rx";
+                    }
+                    else
+                    {
+                        saUtilityMessages[bUtilityMsgBufHead].sIsRxMsg = "Tx";
+                    }
+                    saUtilityMessages[bUtilityMsgBufHead].sAddress = bAddress.ToString();
+                    saUtilityMessages[bUtilityMsgBufHead].sMsgData = "";
+                    for (int i = 0; i < (int)baData.Length; i++)
+                    {
+                        // Each byte is hex without padding, so 0x05 shows as "5 " and 0xAB as "AB ".
+                        saUtilityMessages[bUtilityMsgBufHead].sMsgData += baData[i].ToString("X") + " ";
 
-                }
+                    }
 
-                bUtilityMsgBufHead++;
-                if (bUtilityMsgBufHead == UTIL_BUF_SIZE) bUtilityMsgBufHead = 0;
+                    bUtilityMsgBufHead++;
+                    if (bUtilityMsgBufHead == UTIL_BUF_SIZE) bUtilityMsgBufHead = 0;
+                }
             }
             catch
             {

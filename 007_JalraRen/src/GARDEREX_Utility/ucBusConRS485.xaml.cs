@@ -245,8 +245,9 @@ namespace GardeRex_Utility
         {
             saDevicesOnBus[bDevIdx].btn.Visibility = System.Windows.Visibility.Hidden ;
             saDevicesOnBus[bDevIdx].enable = false;
-            // No try/catch here, so passing the Utility index throws on its null connection.
-            saDevicesOnBus[bDevIdx].connection.Visibility = System.Windows.Visibility.Hidden;
+            // The Utility slot has no connection rectangle.
+            if (saDevicesOnBus[bDevIdx].connection != null)
+                saDevicesOnBus[bDevIdx].connection.Visibility = System.Windows.Visibility.Hidden;
         }
 
         public void EnableBusForUser(bool bEnable)
@@ -373,9 +374,9 @@ namespace GardeRex_Utility
                {
                    saDevicesOnBus[i].btn.Visibility = System.Windows.Visibility.Hidden;
                    saDevicesOnBus[i].enable = false;
-                   // Not guarded, so this throws if the Utility slot (0) is ever left past the end
-                   // of DevList.
-                   saDevicesOnBus[i].connection.Visibility = System.Windows.Visibility.Hidden;
+                   // The Utility slot (0) has no connection rectangle.
+                   if (saDevicesOnBus[i].connection != null)
+                       saDevicesOnBus[i].connection.Visibility = System.Windows.Visibility.Hidden;
                }
             }
         }

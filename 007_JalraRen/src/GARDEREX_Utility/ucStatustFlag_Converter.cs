@@ -39,7 +39,7 @@ namespace GardeRex_Utility
             byte bitIndex;
             // A missing or unparsable parameter leaves bitIndex at 0.
             byte.TryParse((string)parameter, out bitIndex);
-            if (typeof(UInt16[]) == value.GetType())
+            if (typeof(UInt16[]) == value?.GetType())
             {
                 UInt16[] status = (UInt16[])value;
                 UInt16 blockOffset = status[0]; //1st Byte = offset
@@ -54,7 +54,7 @@ namespace GardeRex_Utility
                     return System.Windows.Media.Brushes.Red;
                 }
             }
-            else if (typeof(UInt16) == value.GetType())
+            else if (typeof(UInt16) == value?.GetType())
             {
                 // For a single UInt16, bitIndex 16..31 always gives Red, since the shifted-out
                 // bits are 0.
@@ -89,7 +89,7 @@ namespace GardeRex_Utility
         {
             byte bitIndex;
             byte.TryParse((string)parameter, out bitIndex);
-            if (typeof(UInt16[]) == value.GetType())
+            if (typeof(UInt16[]) == value?.GetType())
             {
                 UInt16[] status = (UInt16[])value;
                 UInt16 blockOffset = status[0]; //1st Byte = offset
@@ -102,7 +102,7 @@ namespace GardeRex_Utility
                     return System.Windows.Media.Brushes.Green;
                 }
             }
-            else if (typeof(UInt16) == value.GetType())
+            else if (typeof(UInt16) == value?.GetType())
             {
                 if (((UInt16)value >> (bitIndex) & 0x01) == 0x01)
                 {
@@ -134,7 +134,7 @@ namespace GardeRex_Utility
         {
             byte bitIndex;
             byte.TryParse((string)parameter, out bitIndex);
-            if (typeof(UInt16[]) == value.GetType())
+            if (typeof(UInt16[]) == value?.GetType())
             {
                 UInt16[] status = (UInt16[])value;
                 UInt16 blockOffset = status[0]; //1st Byte = offset
@@ -147,7 +147,7 @@ namespace GardeRex_Utility
                     return System.Windows.Media.Brushes.Gray;
                 }
             }
-            else if (typeof(UInt16) == value.GetType())
+            else if (typeof(UInt16) == value?.GetType())
             {
                 if (((UInt16)value >> (bitIndex) & 0x01) == 0x01)
                 {
@@ -179,7 +179,7 @@ namespace GardeRex_Utility
         {
             byte bitIndex;
             byte.TryParse((string)parameter, out bitIndex);
-            if (typeof(UInt16[]) == value.GetType())
+            if (typeof(UInt16[]) == value?.GetType())
             {
                 UInt16[] status = (UInt16[])value;
                 UInt16 blockOffset = status[0]; //1st Byte = offset
@@ -192,7 +192,7 @@ namespace GardeRex_Utility
                     return System.Windows.Media.Brushes.Blue;
                 }
             }
-            else if (typeof(UInt16) == value.GetType())
+            else if (typeof(UInt16) == value?.GetType())
             {
                 if (((UInt16)value >> (bitIndex) & 0x01) == 0x01)
                 {
@@ -227,13 +227,13 @@ namespace GardeRex_Utility
             byte bitIndex;
             byte.TryParse((string)parameter, out bitIndex);
 
-            if (typeof(UInt16[]) == value.GetType())
+            if (typeof(UInt16[]) == value?.GetType())
             {
                 return ((UInt16[])value)[bitIndex];
             }
             else
             {
-                // For anything but a UInt16[], the result is int 0.
+                // For null or anything but a UInt16[], the result is int 0.
                 return 0;
             }
         }

@@ -16,7 +16,7 @@ namespace JalraRen
             Byte cnt;
             Byte.TryParse((string)parameter, out Byte j);
             
-            if (typeof(ushort[]) == value.GetType())
+            if (typeof(ushort[]) == value?.GetType())
             {
                 ushort[] data= (ushort[])value;
                 cnt=(Byte) data[0];
@@ -31,7 +31,7 @@ namespace JalraRen
                     return System.Windows.Media.Brushes.Red;//cervena
                 }
             }
-            else if (typeof(ushort) == value.GetType())
+            else if (typeof(ushort) == value?.GetType())
             {
                 ushort val = (ushort)value;
                 // For a single ushort, an index of 16 or more shifts to zero and shows the clear
@@ -45,8 +45,7 @@ namespace JalraRen
                     return System.Windows.Media.Brushes.Red;//cervena
                 }
             }
-                // Values of any other type return 0 rather than a brush. A null value throws at
-                // GetType.
+                // A null value or a value of any other type returns 0 rather than a brush.
                 return 0;
         }
 
@@ -69,7 +68,7 @@ namespace JalraRen
             Byte cnt;
             Byte.TryParse((string)parameter, out Byte j);
             
-            if (typeof(ushort[]) == value.GetType())
+            if (typeof(ushort[]) == value?.GetType())
             {
                 ushort[] data= (ushort[])value;
                 cnt=(Byte) data[0];
@@ -82,7 +81,7 @@ namespace JalraRen
                     return System.Windows.Media.Brushes.Green;//zelena
                 }
             }
-            else if (typeof(ushort) == value.GetType())
+            else if (typeof(ushort) == value?.GetType())
             {
                 ushort val = (ushort)value;
                 if ((val >> j) % 2 == 1)
@@ -114,7 +113,7 @@ namespace JalraRen
             Byte cnt;
             Byte.TryParse((string)parameter, out Byte j);
             
-            if (typeof(ushort[]) == value.GetType())
+            if (typeof(ushort[]) == value?.GetType())
             {
                 ushort[] data= (ushort[])value;
                 cnt=(Byte) data[0];
@@ -127,7 +126,7 @@ namespace JalraRen
                     return System.Windows.Media.Brushes.Gray;
                 }
             }
-            else if (typeof(ushort) == value.GetType())
+            else if (typeof(ushort) == value?.GetType())
             {
                 ushort val = (ushort)value;
                 if ((val >> j) % 2 == 1)
@@ -161,7 +160,7 @@ namespace JalraRen
             Byte cnt;
             Byte.TryParse((string)parameter, out Byte j);
             
-            if (typeof(ushort[]) == value.GetType())
+            if (typeof(ushort[]) == value?.GetType())
             {
                 ushort[] data= (ushort[])value;
                 cnt=(Byte) data[0];
@@ -174,7 +173,7 @@ namespace JalraRen
                     return System.Windows.Media.Brushes.Blue;
                 }
             }
-            else if (typeof(ushort) == value.GetType())
+            else if (typeof(ushort) == value?.GetType())
             {
                 ushort val = (ushort)value;
                 if ((val >> j) % 2 == 1)

@@ -23,6 +23,8 @@ namespace JalraRen
         /// </summary>
         public const byte UTIL_BUF_SIZE = 20;
 
+        private readonly object oMsgBufLock = new object();
+
         public byte bUtilityMsgBufTail;
         public byte bUtilityMsgBufHead;
         public TxMessage saTxMessage;
@@ -109,20 +111,16 @@ namespace JalraRen
 
         private void tmrExecuteRxedData_Tick(object sender, EventArgs e)
         {
-            if (bUtilityMsgBufHead != bUtilityMsgBufTail)
+            UtilityData utilityData = new UtilityData();
+            lock (oMsgBufLock)
             {
-                UtilityData utilityData = new UtilityData();
+                if (bUtilityMsgBufHead == bUtilityMsgBufTail)
+                {
+                    return;
+                }
                 utilityData.sAddress = saUtilityMessages[bUtilityMsgBufTail].sAddress;
                 utilityData.sIsRxMsg = saUtilityMessages[bUtilityMsgBufTail].sIsRxMsg;
                 utilityData.sMsgData = saUtilityMessages[bUtilityMsgBufTail].sMsgData;
-
-                ucDeviceUtility.lvTabMonitorBus.Items.Add(utilityData);
-                ucDeviceUtility.lvTabMonitorBus.Items.Refresh();
-                if (!bFreezeMonitor)
-                {
-                    // When frozen, items are still added; only scrolling to the newest one stops.
-                    ucDeviceUtility.lvTabMonitorBus.ScrollIntoView(ucDeviceUtility.lvTabMonitorBus.Items[ucDeviceUtility.lvTabMonitorBus.Items.Count - 1]);
-                }
 
                 // Tail moves only after the slot is copied, and wraps from 19 to 0.
                 bUtilityMsgBufTail++;
@@ -130,6 +128,14 @@ namespace JalraRen
                 {
                     bUtilityMsgBufTail = 0;
                 }
+            }
+
+            ucDeviceUtility.lvTabMonitorBus.Items.Add(utilityData);
+            ucDeviceUtility.lvTabMonitorBus.Items.Refresh();
+            if (!bFreezeMonitor)
+            {
+                // When frozen, items are still added; only scrolling to the newest one stops.
+                ucDeviceUtility.lvTabMonitorBus.ScrollIntoView(ucDeviceUtility.lvTabMonitorBus.Items[ucDeviceUtility.lvTabMonitorBus.Items.Count - 1]);
             }
         }
 
@@ -162,31 +168,34 @@ namespace JalraRen
         {
             try
             {
-                if ((bUtilityMsgBufHead + 1) % UTIL_BUF_SIZE == bUtilityMsgBufTail)
-                    return;
-                if (bIsRxMsg)
+                lock (oMsgBufLock)
                 {
-                    saUtilityMessages[bUtilityMsgBufHead].sIsRxMsg = "Rx";
-                }
-                else
-                {
-                    saUtilityMessages[bUtilityMsgBufHead].sIsRxMsg = "Tx";
-                }
-                saUtilityMessages[bUtilityMsgBufHead].sAddress = bAddress.ToString();
-                saUtilityMessages[bUtilityMsgBufHead].sMsgData = "";
-                for (int i = 0; i < baData.Length; i++)
-                {
-                    // Hex without a leading zero and with a trailing space: bytes 0x0A and 0x1F
-                    // give "A 1F ".
-                    saUtilityMessages[bUtilityMsgBufHead].sMsgData += baData[i].ToString("X") + " ";
-                }
+                    if ((bUtilityMsgBufHead + 1) % UTIL_BUF_SIZE == bUtilityMsgBufTail)
+                        return;
+                    if (bIsRxMsg)
+                    {
+                        saUtilityMessages[bUtilityMsgBufHead].sIsRxMsg = "Rx";
+                    }
+                    else
+                    {
+                        saUtilityMessages[bUtilityMsgBufHead].sIsRxMsg = "Tx";
+                    }
+                    saUtilityMessages[bUtilityMsgBufHead].sAddress = bAddress.ToString();
+                    saUtilityMessages[bUtilityMsgBufHead].sMsgData = "";
+                    for (int i = 0; i < baData.Length; i++)
+                    {
+                        // Hex without a leading zero and with a trailing space: bytes 0x0A and 0x1F
+                        // give "A 1F ".
+                        saUtilityMessages[bUtilityMsgBufHead].sMsgData += baData[i].ToString("X") + " ";
+                    }
 
-                // Head moves only after the slot is filled. If baData is null, the catch swallows
-                // the exception and the message is dropped with head unchanged.
-                bUtilityMsgBufHead++;
-                if (bUtilityMsgBufHead == UTIL_BUF_SIZE)
-                {
-                    bUtilityMsgBufHead = 0;
+                    // Head moves only after the slot is filled. If baData is null, the catch swallows
+                    // the exception and the message is dropped with head unchanged.
+                    bUtilityMsgBufHead++;
+                    if (bUtilityMsgBufHead == UTIL_BUF_SIZE)
+                    {
+                        bUtilityMsgBufHead = 0;
+                    }
                 }
             }
             catch
