@@ -136,12 +136,10 @@ namespace GardeRex_Utility.INV_08_12_24
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double gain;
-            double offset;
 
             try
             {
                 gain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000)) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
-                offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * gain;
 
                 tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

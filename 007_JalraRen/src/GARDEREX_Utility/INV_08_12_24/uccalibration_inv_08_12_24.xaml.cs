@@ -124,7 +124,6 @@ namespace JalraRen.INV_08_12_24
             try
             {
                 double p = (Convert.ToDouble(this.tbCalibVoutReadVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutReadVout1.Text) / 1000.0) / (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutMeasVout1.Text) / 1000.0);
-                Convert.ToDouble(this.tbCalibVoutMeasVout2.Text); Convert.ToDouble(this.tbCalibVoutSetVout2.Text);
                 this.tbCalibVoutGain.Text = ((UInt16)(p * Convert.ToUInt16(this.lCalibVoutGainDefault.Content))).ToString();
             }
             catch

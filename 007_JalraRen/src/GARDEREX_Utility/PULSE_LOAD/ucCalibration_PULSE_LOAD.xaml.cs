@@ -145,15 +145,10 @@ namespace JalraRen.PULSE_LOAD
     private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
     {
       double gain;
-      double tmp1, tmp2;
 
       try
       {
       gain = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-
-      tmp1 = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000;
-
-      tmp2 = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
 
       tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
       }

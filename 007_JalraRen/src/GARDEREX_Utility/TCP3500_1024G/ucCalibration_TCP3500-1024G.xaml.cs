@@ -125,14 +125,13 @@ namespace GardeRex_Utility.TCP3500_1024G
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double dGain, dOffset;
+            double dGain;
 
             // Unlike the Vout set tab, the target values here are the readings from the unit, not
             // the set values.
             try
             {
                 dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000)) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
-                dOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * dGain;
 
                 tbCalibVoutGain.Text = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

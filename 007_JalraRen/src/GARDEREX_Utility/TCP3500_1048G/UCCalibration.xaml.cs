@@ -130,12 +130,10 @@ namespace GardeRex_Utility.TCP3500_1048G
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double slope;
-            double yintercept;
 
             try
             {
                 slope = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000.0) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000.0));
-                yintercept = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000.0) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000.0) * slope;
                 tbCalibVoutGain.Text = ((UInt16)(slope * (Convert.ToUInt16(lCalibVoutGainDefault.Content)))).ToString();
             }
             catch

@@ -132,14 +132,13 @@ namespace GardeRex_Utility.TCP3500_1048S368G
 
         private void btnCalibVoutCalculate_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            double dGain, dOffset;
+            double dGain;
 
             try
             {
                 //a = (xn+1 - xn) / (yn+1 - yn); xn is read, yn is measured
                 dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
                     (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
-                dOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * dGain);
 
                 tbCalibVoutGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

@@ -159,8 +159,6 @@ namespace GardeRex_Utility.TLS_4_90
                 // calculate potential Vout gain value ([V_La-V_Lb)/(V_Na-V_Nb))
                 double f_Gain = (double) ((Convert.ToDouble (tbCalibVoutReadVout2.Text)/1000 - Convert.ToDouble (tbCalibVoutReadVout1.Text)/1000) / 
                                           (Convert.ToDouble (tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble (tbCalibVoutMeasVout1.Text) / 1000));
-                // calculate Vout offset error (V_La - Gain V_Na)
-                double f_Offset = Convert.ToDouble (tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble (tbCalibVoutSetVout2.Text)/1000*f_Gain;
 
                 // calculate calibration constants for Vout
                 tbCalibVoutGain.Text = ((UInt16)(f_Gain*Convert.ToUInt16 (lCalibVoutGainDefault.Content))).ToString();

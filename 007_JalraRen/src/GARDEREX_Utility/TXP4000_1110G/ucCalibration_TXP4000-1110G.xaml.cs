@@ -133,8 +133,6 @@ namespace GardeRex_Utility.TXP4000_1110G
             {
             double VoutGainError;
             VoutGainError = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
-            double VoutOffsetError;
-            VoutOffsetError = ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * VoutGainError);
             tbCalibVoutGain.Text = ((UInt16)(VoutGainError * (Convert.ToUInt16(lCalibVoutGainDefault.Content)))).ToString();
             }
             catch

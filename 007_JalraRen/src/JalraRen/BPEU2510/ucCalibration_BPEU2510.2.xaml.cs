@@ -128,15 +128,13 @@ namespace JalraRen.BPEU2510
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             // Same fit as the Vout Set tab, but the numerator uses values read back from the unit.
-            // Only the gain box is filled; the offset is computed but not shown.
+            // Only the gain box is filled.
             try
             {
             double gain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000
                 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
                 (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000
                 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
-            double offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000)
-                                        - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * gain;
             tbCalibVoutGain.Text = ((ushort)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }
             catch

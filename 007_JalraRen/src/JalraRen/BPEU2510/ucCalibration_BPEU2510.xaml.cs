@@ -129,12 +129,10 @@ namespace JalraRen.BPEU2510
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             Double GainValue;
-            Double OffsetValue;
 
             try
             {
                 GainValue = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-                OffsetValue = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
                 tbCalibVoutGain.Text = ((UInt16)(GainValue * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }
             catch

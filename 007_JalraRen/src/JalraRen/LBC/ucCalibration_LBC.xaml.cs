@@ -120,7 +120,6 @@ namespace JalraRen.LBC
             // Gain = (Vcv2 - Vcv1) / (Vmv2-Vmv1)
             double gain = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
             /* "New Gain = Gain * current gain value". Calculation of offset is useless*/
-            double offset = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
             // This uses the device readback in place of the set values. Offset is not applied.
             tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

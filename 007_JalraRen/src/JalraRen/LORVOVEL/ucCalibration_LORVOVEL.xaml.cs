@@ -131,11 +131,10 @@ namespace JalraRen.LORVOVEL
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double MeasCorrY, MeasCorrX;
+            double MeasCorrY;
             try
             {
             MeasCorrY = (Convert.ToDouble(this.tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutMeasVout1.Text) / 1000);
-            MeasCorrX = (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutSetVout2.Text) / 1000 * MeasCorrY);
 
             this.tbCalibVoutGain.Text = ((ushort)(MeasCorrY * Convert.ToUInt16(this.lCalibVoutGainDefault.Content))).ToString();
             }

@@ -126,15 +126,13 @@ namespace JalraRen.LORVOVEL_01
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             // Calculate Vout calibration constants
-            double fGain, fVlsb, fVlsbset;
+            double fGain;
 
             // Readback gain from the same two points: (read2 − read1) / (meas2 − meas1).
             try
             {
             fGain = (Convert.ToDouble(this.tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutReadVout1.Text) / 1000) /
                 (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(this.tbCalibVoutMeasVout1.Text) / 1000);
-            fVlsb = Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000; // 2vlsb
-            fVlsbset = Convert.ToDouble(this.tbCalibVoutSetVout2.Text) / 1000; // 2vlsbset
             this.tbCalibVoutGain.Text = ((UInt16)(fGain * Convert.ToUInt16(this.lCalibVoutGainDefault.Content))).ToString();
             }
             catch

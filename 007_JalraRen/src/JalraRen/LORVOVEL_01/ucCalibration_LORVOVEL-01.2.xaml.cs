@@ -128,19 +128,17 @@ namespace JalraRen.LORVOVEL_01
         }
 
         /// <summary>
-        /// The slope here compares the read-back span with the measured span. The offset is
-        /// computed but never shown or written; only the gain reaches the screen.
+        /// The slope here compares the read-back span with the measured span. Only the gain
+        /// reaches the screen.
         /// </summary>
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double dblSetVout2, dblSlope, dblOffset;
+            double dblSlope;
 
             try
             {
             dblSlope = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text)/1000));
 
-            dblSetVout2 = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
-            dblOffset = Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - dblSetVout2 * dblSlope;
             tbCalibVoutGain.Text = ((UInt16)(dblSlope * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }
             catch

@@ -133,15 +133,13 @@ namespace JalraRen.TCP3500
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double  dOffset, dGain;
+            double  dGain;
 
             try
             {
                 // Here the read-back values replace the set points in the numerator.
                 dGain   = (double)((Convert.ToDouble(tbCalibVoutReadVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text)/1000) /
                           (double)      (Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text)/1000));
-
-                dOffset = Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text)/1000 * dGain;
 
                 tbCalibVoutGain.Text    = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

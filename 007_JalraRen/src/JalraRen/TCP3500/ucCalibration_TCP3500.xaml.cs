@@ -143,16 +143,13 @@ namespace JalraRen.TCP3500
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double gain, offset;
+            double gain;
 
             //calculate gain error
             try
             {
             gain = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
                     (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-
-            //calculate offset error
-            offset = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * gain;
 
             //calculate new calibration values
             tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();

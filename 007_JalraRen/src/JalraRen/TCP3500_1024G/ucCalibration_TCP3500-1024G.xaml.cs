@@ -139,13 +139,10 @@ namespace JalraRen.TCP3500_1024G
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double dScale;
-            double dOffset1, dOffset2;
 
             try
             {
                 dScale = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-                dOffset1 = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000;
-                dOffset2 = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
 
                 tbCalibVoutGain.Text = ((UInt16)(dScale * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

@@ -145,8 +145,6 @@ namespace JalraRen.TCP3500_1048S101G
             {
             //calculate gain
             temp = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000)) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
-            //calculate offset
-            double offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * temp;
 
             //calculate gain constant
             tbCalibVoutGain.Text = ((UInt16)(temp * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();

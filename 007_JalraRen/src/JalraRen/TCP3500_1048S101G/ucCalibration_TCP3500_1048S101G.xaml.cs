@@ -132,7 +132,6 @@ namespace JalraRen.TCP3500_1048S101G
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double dScale;
-            double dOffset;
 
             try
             {
@@ -140,8 +139,6 @@ namespace JalraRen.TCP3500_1048S101G
                 // values.
                 dScale = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
                          (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-
-                dOffset = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * dScale;
 
                 tbCalibVoutGain.Text = ((UInt16)(dScale * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

@@ -153,15 +153,12 @@ namespace JalraRen.TCP3500_1048S368G
             {
                 // The read-back values from the device form the numerator here, and the measured
                 // values form the denominator.
-                double fGain, fOffset;
+                double fGain;
 
                 fGain = (double)(Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 -
                         Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
                         (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 -
                         Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-                // This offset is computed but never shown or written.
-                fOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) -
-                    ((Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000) * fGain);
 
                 tbCalibVoutGain.Text = ((ushort)(fGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

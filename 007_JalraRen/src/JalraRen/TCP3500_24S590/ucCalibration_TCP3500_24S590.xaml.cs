@@ -97,12 +97,10 @@ namespace JalraRen.TCP3500_24S590
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double dGain;
-            double dOffset;
 
             try
             {
                 dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000)));
-                dOffset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000);
 
                 // Only the gain is shown on this tab.
                 tbCalibVoutGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();

@@ -138,7 +138,6 @@ namespace JalraRen.TCP3500_H048G
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
             double dM;
-            double dA;
 
             try
             {
@@ -146,8 +145,6 @@ namespace JalraRen.TCP3500_H048G
                 // calibrates the reported voltage.
                 dM = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000.0) /
                      (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000.0 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000.0);
-
-                dA = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000.0) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000.0) * dM;
 
                 tbCalibVoutGain.Text = ((UInt16)(dM * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

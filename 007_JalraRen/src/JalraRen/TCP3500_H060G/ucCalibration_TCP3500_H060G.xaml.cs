@@ -128,13 +128,12 @@ namespace JalraRen.TCP3500_H060G
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double dGain, dOffset;
+            double dGain;
 
             try
             {
             // Gain here compares the values the unit reports with the externally measured ones.
             dGain = (((((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000))) / ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000))));
-            dOffset = ((Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000)) - ((Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000)) * dGain;
 
             tbCalibVoutGain.Text = ((ushort)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

@@ -143,7 +143,6 @@ namespace JalraRen.TCP4000_H090
 		private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
 		{
 			double gain;
-			double offset;
 			Double V1, V2, V1s, V2s;
 
 			try
@@ -156,7 +155,6 @@ namespace JalraRen.TCP4000_H090
 				V2 = V2 - V1;
 				// Here the gain is readback span over measured span.
 				gain = V2s / V2;
-				offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000) - (Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * gain);
 
 				tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
 			}

@@ -134,7 +134,6 @@ namespace JalraRen.TCP4000_H090
                 // Only the gain is filled on this tab. It compares the values read back from the
                 // device with the measured ones.
                 double M = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-                double C = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * M);
 
                 tbCalibVoutGain.Text = ((UInt16)(M * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

@@ -134,8 +134,6 @@ namespace JalraRen.TXP3500_1048G
                 double Scale = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) /
                          (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
 
-                double Meas = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000;
-                double Set = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000;
                 tbCalibVoutGain.Text = ((UInt16)(Scale * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }
             catch

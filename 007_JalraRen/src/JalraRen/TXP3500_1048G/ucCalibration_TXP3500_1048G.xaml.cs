@@ -131,12 +131,11 @@ namespace JalraRen.TXP3500_1048G
         #region Vout calibration
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double gain, offset;
+            double gain;
 
             try
             {
                 gain = ((double)(Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000));
-                offset = (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * gain);
 
                 tbCalibVoutGain.Text = ((ushort)(gain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }

@@ -134,14 +134,11 @@ namespace JalraRen.TXP4000_1110G
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            Double dDz, dDrichtig;
+            Double dDz;
 
             try
             {
                 dDz = (Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1000);
-                // This offset is computed against the set-point box but never shown; only the gain box
-                // is filled.
-                dDrichtig = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1000 * dDz;
                 tbCalibVoutGain.Text = ((UInt16)(dDz * (Convert.ToUInt16(lCalibVoutGainDefault.Content)))).ToString();
             }
             catch

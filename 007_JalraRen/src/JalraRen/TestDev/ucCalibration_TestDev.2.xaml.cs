@@ -93,7 +93,6 @@ namespace JalraRen.TestDev
             try
             {
             double kAdc = (Convert.ToDouble(tbCalibVoutReadVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutReadVout1.Text)/1000) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutMeasVout1.Text)/1000);
-            double qAdc = Convert.ToDouble(tbCalibVoutMeasVout2.Text)/1000 - Convert.ToDouble(tbCalibVoutSetVout2.Text)/1000 * kAdc;
             tbCalibVoutGain.Text = ((UInt16)(kAdc * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }
             catch { Messages.ShowErrorMessage(Messages.sMessageIncorrectValue); }

@@ -119,12 +119,10 @@ namespace JalraRen.TestDev
 
         private void btnCalibVoutCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double dGain, dMeasVout2, dSetVout2;
+            double dGain;
             try
             {
             dGain = ((Convert.ToDouble(tbCalibVoutReadVout2.Text) / 1E3 - Convert.ToDouble(tbCalibVoutReadVout1.Text) / 1E3) / (Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1E3 - (Convert.ToDouble(tbCalibVoutMeasVout1.Text) / 1E3)));
-            dMeasVout2 = Convert.ToDouble(tbCalibVoutMeasVout2.Text) / 1E3;
-            dSetVout2 = Convert.ToDouble(tbCalibVoutSetVout2.Text) / 1E3;
             tbCalibVoutGain.Text = ((UInt16)(dGain * Convert.ToUInt16(lCalibVoutGainDefault.Content))).ToString();
             }
             catch { Messages.ShowErrorMessage(Messages.sMessageIncorrectValue); }
