@@ -250,7 +250,7 @@ namespace GardeRex_Utility.TCP3500_1048S368G
         public System.Windows.Threading.DispatcherTimer tmrSearch = new System.Windows.Threading.DispatcherTimer();
 
         public static Protocol_TCP3500_1048S368G.RxMessage[] saTxMessageBuf = new Protocol_TCP3500_1048S368G.RxMessage[20];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public const byte DEV_RX_BUF_SIZE = 20;
         public const byte DEV_TX_BUF_SIZE = 20;
@@ -1361,8 +1361,8 @@ namespace GardeRex_Utility.TCP3500_1048S368G
         }
 
         /// <summary>
-        /// Called by the receive side to queue a reply for the UI-thread timer. The 20 slots are
-        /// shared by all instances because the array is static. The head wraps to 0 at
+        /// Called by the receive side to queue a reply for the UI-thread timer. Each instance has
+        /// its own 20 slots. The head wraps to 0 at
         /// DEV_RX_BUF_SIZE; when the ring is full the new event is dropped.
         /// </summary>
         public override void AddRxedEvent(byte bAddr, byte bEvent, byte[] baData)

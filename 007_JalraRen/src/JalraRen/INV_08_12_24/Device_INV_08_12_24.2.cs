@@ -951,10 +951,9 @@ namespace JalraRen.INV_08_12_24
             public byte[] baData;
         }
         /// <summary>
-        /// Static, so every instance of this device class shares the same event slots, while the
-        /// head and tail indexes are kept per instance.
+        /// Each instance keeps its own event slots, head and tail.
         /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public byte bDeviceRxMsgEventsBufTail = 0;
         public byte bDeviceRxMsgEventsBufHead = 0;

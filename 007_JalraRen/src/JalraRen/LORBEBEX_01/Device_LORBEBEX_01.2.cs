@@ -373,7 +373,7 @@ namespace JalraRen.LORBEBEX_01
         public const byte DEV_RX_BUF_SIZE = 20;
         public const byte DEV_TX_BUF_SIZE = 20;
         public static Protocol_LORBEBEX_01.RxMessage[] saTxMessageBuf = new Protocol_LORBEBEX_01.RxMessage[DEV_TX_BUF_SIZE];
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_TX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_TX_BUF_SIZE];
         public const ushort DEV_EEPROM_LENGTH_IN_BYTES = 256;
         public const ushort DEV_EEPROM_LENGTH_IN_BYTES_RENVILIN_PART = 128;
         public const ushort DEV_EEPROM_PAGE_LENGTH_IN_BYTES = 32; //bytes     
@@ -1291,8 +1291,7 @@ namespace JalraRen.LORBEBEX_01
         public override void AddRxedEvent( byte bAddr, byte bEvent, byte[] baData)
         {
             // The head index wraps at DEV_TX_BUF_SIZE; an event that finds the ring full is dropped.
-            // The ring buffer is static and shared by every device instance, while the head and
-            // tail indices belong to each instance.
+            // The ring buffer and its head and tail indices belong to each instance.
             if ((bDeviceRxMsgEventsBufHead + 1) % DEV_TX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
                 return;
             saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;

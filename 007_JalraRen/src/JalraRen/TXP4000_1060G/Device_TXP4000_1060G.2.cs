@@ -63,7 +63,7 @@ namespace JalraRen.TXP4000_1060G
         public byte bDeviceRxMsgEventsBufTail = 0;
         public byte bDeviceRxMsgEventsBufHead = 0;
 
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
 
         public string[] sReadIntervals = new string[] { "once", "250", "500", "1000", "2000", "5000" };
         public string[] sChartReadValues = new string[] { "Vin L12", "Vin L23", "Vin L31", "Vout", "Iout", "Vint", "Freq L12", "Freq L23" };
@@ -1218,11 +1218,10 @@ namespace JalraRen.TXP4000_1060G
         {
             if ((bDeviceRxMsgEventsBufHead + 1) % Device_TXP4000_1060G.DEV_RX_BUF_SIZE == bDeviceRxMsgEventsBufTail)
                 return;
-            // The event buffer is static, while head and tail are per instance. All
-            // Device_TXP4000_1060G objects share the same 20 slots.
-            Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
-            Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
-            Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
+            // The event buffer, head and tail are per instance.
+            saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bDevAddress = bAddr;
+            saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].bEventID = bEvent;
+            saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufHead].baData = baData;
             bDeviceRxMsgEventsBufHead++;
             if (bDeviceRxMsgEventsBufHead == Device_TXP4000_1060G.DEV_RX_BUF_SIZE )
                 bDeviceRxMsgEventsBufHead = 0;
@@ -1267,9 +1266,9 @@ namespace JalraRen.TXP4000_1060G
                 {
                     // Byte 6 holds the channel code. Codes below 230 are single-value readbacks,
                     // and higher codes are memory, calibration, debug or bootloader frames.
-                    if (Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[6] < 230)
+                    if (saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[6] < 230)
                     {
-                        bChannelCode = (byte)Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[6];
+                        bChannelCode = (byte)saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[6];
                         // Searches the first 30 entries of saChannels. If no code matches,
                         // bChannelId keeps its previous value, which starts as 0.
                         for (bLoopCount = 0; bLoopCount < 30; bLoopCount++)
@@ -1284,49 +1283,49 @@ namespace JalraRen.TXP4000_1060G
                         switch (bChannelId)
                         {
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eAC_Vin_L1:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eVinL12].uiVal = uiVal;
                                 DevReadBackData.uiVinL1 = uiVal.ToString();
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eVinL12].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eAC_Vin_L2:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eVinL23].uiVal = uiVal;
                                 DevReadBackData.uiVinL2 = uiVal.ToString();
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eVinL23].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eAC_Vin_L3:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eVinL31].uiVal = uiVal;
                                 DevReadBackData.uiVinL3 = uiVal.ToString();
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eVinL31].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eAC_Freq_L1:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eFreqL12].uiVal = uiVal;
                                 DevReadBackData.uiFreqL1 = uiVal.ToString();
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eFreqL12].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eAC_Freq_L2:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eFreqL23].uiVal = uiVal;
                                 DevReadBackData.uiFreqL2 = uiVal.ToString();
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eFreqL23].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eAC_Freq_L3:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eFreqL31].uiVal = uiVal;
                                 DevReadBackData.uiFreqL3 = uiVal.ToString();
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eFreqL31].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eDC_Vdc:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 // Vout is scaled by the channel unit for display and chart, but
                                 // the raw count is what goes to the log.
                                 dVal = (double)uiVal / Protocol_TXP4000_1060G.saChannels[(byte)SerialCom_TXP4000_1060G.eReadbackChannels.eDC_Vdc].uiUnit;
@@ -1336,21 +1335,21 @@ namespace JalraRen.TXP4000_1060G
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eVout].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eDC_Iout:
-                                dVal = ((double)SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount) / (double)Protocol_TXP4000_1060G.saChannels[(byte)SerialCom_TXP4000_1060G.eReadbackChannels.eDC_Iout].uiUnit);
+                                dVal = ((double)SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount) / (double)Protocol_TXP4000_1060G.saChannels[(byte)SerialCom_TXP4000_1060G.eReadbackChannels.eDC_Iout].uiUnit);
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eIout].uiVal = dVal;
                                 DevReadBackData.uiIout = ((double)dVal).ToString();
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eIout].sVal = dVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eDC_Pout:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.ePout].uiVal = uiVal;
                                 DevReadBackData.uiPout = ((double)uiVal).ToString();
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.ePout].sVal = ((double)uiVal).ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eDC_Vint:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 dVal = (double)uiVal / Protocol_TXP4000_1060G.saChannels[(byte)SerialCom_TXP4000_1060G.eReadbackChannels.eDC_Vint].uiUnit;
                                 // The chart gets the raw Vint count, while the display gets the
                                 // value divided by the unit.
@@ -1362,21 +1361,21 @@ namespace JalraRen.TXP4000_1060G
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eSC_Tamb:
                                 // Temperatures are cast to short so readings below zero show as
                                 // negative. For example, 0xFFF6 becomes -10.
-                                iVal = (short)SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                iVal = (short)SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eTamb].uiVal = iVal;
                                 DevReadBackData.uiTamb = iVal.ToString();
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eTamb].sVal = iVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eSC_Tsec:
-                                iVal = (short)SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                iVal = (short)SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eTsec].uiVal = iVal;
                                 DevReadBackData.uiTsec = iVal.ToString();
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eTsec].sVal = iVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eReferenceVoltage:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 // 0xFFFF is treated as no valid reference. The last Vref is kept,
                                 // and ClearErrors then re-sends that kept value.
                                 if (uiVal != 0xFFFF)
@@ -1388,31 +1387,31 @@ namespace JalraRen.TXP4000_1060G
                                 }
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eErrorIndicator1:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 DevReadBackData.uiErrorIndicator1 = (ushort)uiVal;
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eErrorInd1].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eErrorIndicator2:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 DevReadBackData.uiErrorIndicator2 = (ushort)uiVal;
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eErrorInd2].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eWarningIndicator:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 DevReadBackData.uiWarningIndicator = (ushort)uiVal;
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eWarningInd].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eControlWord:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 DevReadBackData.uiControlWord = (UInt16)uiVal;
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eControlWord].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eStatusWord:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 DevReadBackData.uiStatusWord = uiVal;
                                 UInt16 ui = (UInt16)uiVal;
                                 if (bEnableLogToFile == true)
@@ -1422,11 +1421,11 @@ namespace JalraRen.TXP4000_1060G
                                 UpdateStatusWord(ui);
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eFirmwareVersion:
-                                uiVal = (UInt16)((UInt16)(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[6] & 0xFF) + (Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[7] << 8));
-                                DevReadBackData.sFWrev = SerialCom_TXP4000_1060G.RxMsg_SendFwValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);  
+                                uiVal = (UInt16)((UInt16)(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[6] & 0xFF) + (saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[7] << 8));
+                                DevReadBackData.sFWrev = SerialCom_TXP4000_1060G.RxMsg_SendFwValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);  
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eMarginCfg:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 // The address stays the same only when the reply echoes it. Any
                                 // other value resets bDevAddr to 0.
                                 if (bDevAddr == (byte)uiVal)
@@ -1435,14 +1434,14 @@ namespace JalraRen.TXP4000_1060G
                                     bDevAddr = 0x00;
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eFanSpeedRpm:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 DevReadBackData.uiFanSpeedRpm = ((double)uiVal).ToString();
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eFanSpeed].uiVal = uiVal;
                                 if (bEnableLogToFile == true)
                                     LogToFile.saFileLogValues[(byte)LogFile_TXP4000_1060G.eLogValues.eFanSpeedRpm].sVal = uiVal.ToString();
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eFanSpeedDutyControl:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 // 0xFFFF is skipped as for Vref. Otherwise the value is divided by
                                 // the unit, which undoes the *10 applied in SetFanSpeed when the
                                 // unit is 10.
@@ -1455,7 +1454,7 @@ namespace JalraRen.TXP4000_1060G
                                 }
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eMarginVout:
-                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
+                                uiVal = SerialCom_TXP4000_1060G.RxMsg_SendChannelValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bLoopCount);
                                 dVal = (double)uiVal / Protocol_TXP4000_1060G.saChannels[(byte)SerialCom_TXP4000_1060G.eReadbackChannels.eMarginVout].uiUnit;
                                 saMonitorReadBackValues[(byte)Device_TXP4000_1060G.eReadbackValueIdx.eVmargin].uiVal = dVal;
                                 DevReadBackData.uiVmargin = dVal.ToString();
@@ -1468,7 +1467,7 @@ namespace JalraRen.TXP4000_1060G
                     else
                     {
 
-                        bChannelCode = (byte)Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[6];
+                        bChannelCode = (byte)saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData[6];
                         for (bLoopCount = 0; bLoopCount < 30; bLoopCount++)
                         {
                             if (bChannelCode == Protocol_TXP4000_1060G.saChannels[bLoopCount].bChannel_code)
@@ -1486,19 +1485,19 @@ namespace JalraRen.TXP4000_1060G
                                 // Both read channels append to the table at the address carried in
                                 // the frame. Both therefore depend on the ordered replies that
                                 // ReadEeprom requests.
-                                AddEepromData(SerialCom_TXP4000_1060G.RxMsg_ReadEepromData(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bCbl, out uiDebugAddress), uiDebugAddress);
+                                AddEepromData(SerialCom_TXP4000_1060G.RxMsg_ReadEepromData(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bCbl, out uiDebugAddress), uiDebugAddress);
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eEepromRead2:
-                                AddEepromData(SerialCom_TXP4000_1060G.RxMsg_ReadEepromData(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bCbl, out uiDebugAddress), uiDebugAddress);
+                                AddEepromData(SerialCom_TXP4000_1060G.RxMsg_ReadEepromData(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bCbl, out uiDebugAddress), uiDebugAddress);
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eDebugAndCalibrationData:
                                 byte bCalibrPointer;
                                 UInt16 uiCalibrVal;
-                                uiCalibrVal = SerialCom_TXP4000_1060G.RxMsg_ReadCalibrationData(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bCbl, out bCalibrPointer);
+                                uiCalibrVal = SerialCom_TXP4000_1060G.RxMsg_ReadCalibrationData(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bCbl, out bCalibrPointer);
                                 UpdateCalibrationData(uiCalibrVal, bCalibrPointer);
                                 break;
                             case (byte)SerialCom_TXP4000_1060G.eReadbackChannels.eDebugStatusWords:
-                                DevReadBackData.uiaDebugStatusWords = SerialCom_TXP4000_1060G.RxMsg_ReadDebugStatusWordValue(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bCbl);
+                                DevReadBackData.uiaDebugStatusWords = SerialCom_TXP4000_1060G.RxMsg_ReadDebugStatusWordValue(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData, out bCbl);
                                 break;
                             case (byte)Protocol_TXP4000_1060G.eChannels.eBldProtocol:
                                 if (Bootloader != null)
@@ -1508,7 +1507,7 @@ namespace JalraRen.TXP4000_1060G
                                     // though they still consume the slot.
                                     if (bBroadCastEnabled != true)
                                     {
-                                        Bootloader.ReceivedBldReply(Device_TXP4000_1060G.saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData);
+                                        Bootloader.ReceivedBldReply(saDeviceRxMsgEventsBuf[bDeviceRxMsgEventsBufTail].baData);
                                     }
                                 }
                                 break;

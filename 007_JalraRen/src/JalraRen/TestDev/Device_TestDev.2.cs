@@ -322,11 +322,10 @@ namespace JalraRen.TestDev
 
 
         /// <summary>
-        /// This is static and shared by all instances, so replies for every device go into one
-        /// queue. bDevAddress is stored with each entry but is not checked when the entry is
-        /// executed.
+        /// Each instance has its own queue. bDevAddress is stored with each entry but is not
+        /// checked when the entry is executed.
         /// </summary>
-        public static sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
+        public sRxMsgEvent[] saDeviceRxMsgEventsBuf = new sRxMsgEvent[DEV_RX_BUF_SIZE];
         public enum eRxMsgEvents
         {
             eEvtGetVout = 0,
