@@ -644,10 +644,9 @@ namespace JalraRen.LORVOVEL_01
                         }
                         else
                         {
-                            // A write or erase failure ends the upload; any other status counts the packet as written.
+                            // Any other non-READY status (write fail, erase fail, ...) ends the upload.
                             UpdateStatusLog(Messages.sStatusFail, 1);
-                            if ((uiBldStatus & (BLD_STATUS_WRITE_FAIL | BLD_STATUS_ERASE_FAIL)) != 0)
-                                return false;
+                            return false;
                         }
                         // Spreads the remaining progress over the packets; with 10 packets, base 1
                         // and index 9 it gives 1 + 9*99/9 = 100. A single-packet file divides by
