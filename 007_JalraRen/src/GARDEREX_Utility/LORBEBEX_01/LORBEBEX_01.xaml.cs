@@ -25,13 +25,20 @@ namespace JalraRen.LORBEBEX_01
         private void btnTabCalibrationDspWriteProductionDate_Click(object sender, RoutedEventArgs e)
         {
             ushort mask = 0xFF;
-            UInt16 year = Convert.ToByte(tbTabCalibrationDspProductionYear.Text);
-            UInt16 week = Convert.ToByte(tbTabCalibrationDspProductionWeek.Text);
-            // The week goes in the low byte and the year in the high byte, so year 24 and week 15
-            // pack to (24 << 8) + 15 = 6159 (0x180F). Convert.ToByte accepts only 0 to 255; other
-            // text throws before anything is written.
-            UInt16 data = (UInt16)((week & mask) + (year << 8));
-            device.WriteCalibrationConst(4, data,4);
+            try
+            {
+                UInt16 year = Convert.ToByte(tbTabCalibrationDspProductionYear.Text);
+                UInt16 week = Convert.ToByte(tbTabCalibrationDspProductionWeek.Text);
+                // The week goes in the low byte and the year in the high byte, so year 24 and week 15
+                // pack to (24 << 8) + 15 = 6159 (0x180F). Convert.ToByte accepts only 0 to 255; for other
+                // text a message is shown and nothing is written.
+                UInt16 data = (UInt16)((week & mask) + (year << 8));
+                device.WriteCalibrationConst(4, data,4);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect production date value!", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabMonitorRead_Click(object sender, RoutedEventArgs e)

@@ -24,9 +24,15 @@ namespace GardeRex_Utility.LORBEBEX_01
         private void btnTabCalibrationDspWriteProductionDate_Click(object sender, RoutedEventArgs e)
         {
             // Writes the production date as calibration constant 4, using module argument 4. Text
-            // that is empty or not numeric throws FormatException, and numbers outside 0..65535
-            // throw OverflowException, so nothing is sent in those cases.
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationDspProductionDate.Text), 4);
+            // that is empty, not numeric or outside 0..65535 shows a message, and nothing is sent.
+            try
+            {
+                device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationDspProductionDate.Text), 4);
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect production date value!", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabMonitorRead_Click(object sender, RoutedEventArgs e)
@@ -543,32 +549,74 @@ namespace GardeRex_Utility.LORBEBEX_01
         {
             // Constant 33 holds value 16 and constant 34 holds value 17. The last argument is the
             // module number, 1 to 3.
-            device.WriteCalibrationConst(33, Convert.ToUInt16(tbTabCalibrationModule1CalibVal16.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(33, Convert.ToUInt16(tbTabCalibrationModule1CalibVal16.Text), 1);
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule1WriteCalibVal17_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(34, Convert.ToUInt16(tbTabCalibrationModule1CalibVal17.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(34, Convert.ToUInt16(tbTabCalibrationModule1CalibVal17.Text), 1);
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal16_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(33, Convert.ToUInt16(tbTabCalibrationModule2CalibVal16.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(33, Convert.ToUInt16(tbTabCalibrationModule2CalibVal16.Text), 2);
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal17_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(34, Convert.ToUInt16(tbTabCalibrationModule2CalibVal17.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(34, Convert.ToUInt16(tbTabCalibrationModule2CalibVal17.Text), 2);
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal16_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(33, Convert.ToUInt16(tbTabCalibrationModule3CalibVal16.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(33, Convert.ToUInt16(tbTabCalibrationModule3CalibVal16.Text), 3);
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal17_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(34, Convert.ToUInt16(tbTabCalibrationModule3CalibVal17.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(34, Convert.ToUInt16(tbTabCalibrationModule3CalibVal17.Text), 3);
+            }
+            catch
+            {
+                MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
 

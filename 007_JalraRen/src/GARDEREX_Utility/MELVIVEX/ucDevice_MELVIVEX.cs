@@ -791,82 +791,194 @@ namespace GardeRex_Utility.MELVIVEX
 		private void btnTabCalibrationWriteCalibVal0_Click(object sender, RoutedEventArgs e)
 		{
 			// The id is hard-coded and must equal this constant's index in saCalibrationVals.
-			device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationCalibVal0.Text));
+			try
+			{
+				device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationCalibVal0.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal1_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationCalibVal1.Text));
+			try
+			{
+				device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationCalibVal1.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal2_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationCalibVal2.Text));
+			try
+			{
+				device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationCalibVal2.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal3_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationCalibVal3.Text));
+			try
+			{
+				device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationCalibVal3.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal4_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationCalibVal4.Text));
+			try
+			{
+				device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationCalibVal4.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal5_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationCalibVal5.Text));
+			try
+			{
+				device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationCalibVal5.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal6_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationCalibVal6.Text));
+			try
+			{
+				device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationCalibVal6.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal7_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationCalibVal7.Text));
+			try
+			{
+				device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationCalibVal7.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal8_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationCalibVal8.Text));
+			try
+			{
+				device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationCalibVal8.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal9_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationCalibVal9.Text));
+			try
+			{
+				device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationCalibVal9.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal10_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationCalibVal10.Text));
+			try
+			{
+				device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationCalibVal10.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal11_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationCalibVal11.Text));
+			try
+			{
+				device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationCalibVal11.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal12_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationCalibVal12.Text));
+			try
+			{
+				device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationCalibVal12.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal13_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationCalibVal13.Text));
+			try
+			{
+				device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationCalibVal13.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal14_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationCalibVal14.Text));
+			try
+			{
+				device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationCalibVal14.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabCalibrationWriteCalibVal15_Click(object sender, RoutedEventArgs e)
 		{
-			device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationCalibVal15.Text));
+			try
+			{
+				device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationCalibVal15.Text));
+			}
+			catch
+			{
+				MessageBox.Show(" Value is invalid!", Messages.sMessageBoxCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+			}
 		}
 		
 		private void btnTabEepromClear_Click(object sender, RoutedEventArgs e)

@@ -786,81 +786,193 @@ namespace JalraRen.INV_08_12_24
         /// </summary>
         private void btnTabCalibrationWriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationCalibVal0.Text));
+            try
+            {
+                device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationCalibVal0.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[0].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationCalibVal1.Text));
+            try
+            {
+                device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationCalibVal1.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[1].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationCalibVal2.Text));
+            try
+            {
+                device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationCalibVal2.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[2].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationCalibVal3.Text));
+            try
+            {
+                device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationCalibVal3.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[3].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationCalibVal4.Text));
+            try
+            {
+                device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationCalibVal4.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[4].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationCalibVal5.Text));
+            try
+            {
+                device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationCalibVal5.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[5].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationCalibVal6.Text));
+            try
+            {
+                device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationCalibVal6.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[6].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationCalibVal7.Text));
+            try
+            {
+                device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationCalibVal7.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[7].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationCalibVal8.Text));
+            try
+            {
+                device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationCalibVal8.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[8].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationCalibVal9.Text));
+            try
+            {
+                device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationCalibVal9.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[9].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
         private void btnTabCalibrationWriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationCalibVal10.Text));
+            try
+            {
+                device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationCalibVal10.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[10].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationCalibVal11.Text));
+            try
+            {
+                device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationCalibVal11.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[11].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationCalibVal12.Text));
+            try
+            {
+                device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationCalibVal12.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[12].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationCalibVal13.Text));
+            try
+            {
+                device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationCalibVal13.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[13].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationCalibVal14.Text));
+            try
+            {
+                device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationCalibVal14.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[14].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationCalibVal15.Text));
+            try
+            {
+                device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationCalibVal15.Text));
+            }
+            catch
+            {
+                MessageBox.Show("Invalid calibration value: " + saCalibrationVals[15].lValue.Content, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
         }
         #endregion
 

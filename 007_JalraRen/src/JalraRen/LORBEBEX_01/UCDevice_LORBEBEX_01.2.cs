@@ -581,85 +581,197 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabCalibrationWriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
-            // These are single-constant writes for module 1, using constant indices 0 to 15. They
-            // throw if the text is not a value in the 0 to 65535 range.
-            device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationModule1CalibVal0.Text), 1);
+            // These are single-constant writes for module 1, using constant indices 0 to 15. Text
+            // that is not a value in the 0 to 65535 range shows a message, and nothing is written.
+            try
+            {
+                device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationModule1CalibVal0.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationModule1CalibVal1.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationModule1CalibVal1.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationModule1CalibVal2.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationModule1CalibVal2.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationModule1CalibVal3.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationModule1CalibVal3.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationModule1CalibVal4.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationModule1CalibVal4.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationModule1CalibVal5.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationModule1CalibVal5.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
 
         private void btnTabCalibrationWriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationModule1CalibVal6.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationModule1CalibVal6.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationModule1CalibVal7.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationModule1CalibVal7.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationModule1CalibVal8.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationModule1CalibVal8.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationModule1CalibVal9.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationModule1CalibVal9.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationModule1CalibVal10.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationModule1CalibVal10.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationModule1CalibVal11.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationModule1CalibVal11.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationModule1CalibVal12.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationModule1CalibVal12.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationModule1CalibVal13.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationModule1CalibVal13.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationModule1CalibVal14.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationModule1CalibVal14.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationWriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationModule1CalibVal15.Text), 1);
+            try
+            {
+                device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationModule1CalibVal15.Text), 1);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
 
@@ -667,162 +779,386 @@ namespace JalraRen.LORBEBEX_01
 
         private void btnTabCalibrationModule2WriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationModule2CalibVal0.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationModule2CalibVal0.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationModule2CalibVal1.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationModule2CalibVal1.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationModule2CalibVal2.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationModule2CalibVal2.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationModule2CalibVal3.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationModule2CalibVal3.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationModule2CalibVal4.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationModule2CalibVal4.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationModule2CalibVal5.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationModule2CalibVal5.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationModule2CalibVal6.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationModule2CalibVal6.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationModule2CalibVal7.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationModule2CalibVal7.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationModule2CalibVal8.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationModule2CalibVal8.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationModule2CalibVal9.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationModule2CalibVal9.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationModule2CalibVal10.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationModule2CalibVal10.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationModule2CalibVal11.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationModule2CalibVal11.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationModule2CalibVal12.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationModule2CalibVal12.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationModule2CalibVal13.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationModule2CalibVal13.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationModule2CalibVal14.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationModule2CalibVal14.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule2WriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationModule2CalibVal15.Text), 2);
+            try
+            {
+                device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationModule2CalibVal15.Text), 2);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal0_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationModule3CalibVal0.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(0, Convert.ToUInt16(tbTabCalibrationModule3CalibVal0.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal1_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationModule3CalibVal1.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(1, Convert.ToUInt16(tbTabCalibrationModule3CalibVal1.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal2_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationModule3CalibVal2.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(2, Convert.ToUInt16(tbTabCalibrationModule3CalibVal2.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal3_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationModule3CalibVal3.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(3, Convert.ToUInt16(tbTabCalibrationModule3CalibVal3.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal4_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationModule3CalibVal4.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(4, Convert.ToUInt16(tbTabCalibrationModule3CalibVal4.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal5_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationModule3CalibVal5.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationModule3CalibVal5.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationModule3CalibVal6.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationModule3CalibVal6.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal7_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationModule3CalibVal7.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(7, Convert.ToUInt16(tbTabCalibrationModule3CalibVal7.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal8_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationModule3CalibVal8.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(8, Convert.ToUInt16(tbTabCalibrationModule3CalibVal8.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal9_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationModule3CalibVal9.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(9, Convert.ToUInt16(tbTabCalibrationModule3CalibVal9.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal10_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationModule3CalibVal10.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(10, Convert.ToUInt16(tbTabCalibrationModule3CalibVal10.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal11_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationModule3CalibVal11.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(11, Convert.ToUInt16(tbTabCalibrationModule3CalibVal11.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal12_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationModule3CalibVal12.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(12, Convert.ToUInt16(tbTabCalibrationModule3CalibVal12.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal13_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationModule3CalibVal13.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(13, Convert.ToUInt16(tbTabCalibrationModule3CalibVal13.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal14_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationModule3CalibVal14.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(14, Convert.ToUInt16(tbTabCalibrationModule3CalibVal14.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationModule3WriteCalibVal15_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationModule3CalibVal15.Text), 3);
+            try
+            {
+                device.WriteCalibrationConst(15, Convert.ToUInt16(tbTabCalibrationModule3CalibVal15.Text), 3);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
         #endregion
 
@@ -837,12 +1173,26 @@ namespace JalraRen.LORBEBEX_01
         {
             // A single DSP constant is written at index 5, which is the same slot that DSP text
             // box 0 fills in the write-all handler.
-            device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationDspCalibVal5.Text), 4);
+            try
+            {
+                device.WriteCalibrationConst(5, Convert.ToUInt16(tbTabCalibrationDspCalibVal5.Text), 4);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void btnTabCalibrationDspWriteCalibVal6_Click(object sender, RoutedEventArgs e)
         {
-            device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationDspCalibVal6.Text), 4);
+            try
+            {
+                device.WriteCalibrationConst(6, Convert.ToUInt16(tbTabCalibrationDspCalibVal6.Text), 4);
+            }
+            catch
+            {
+                System.Windows.MessageBox.Show("Incorrect calibration value.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
         #endregion
     }
