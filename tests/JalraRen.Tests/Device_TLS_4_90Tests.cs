@@ -6,7 +6,7 @@ namespace JalraRen.Tests
 {
     // TLS_4_90: the PSU-control read frame (Device_TLS_4_90.Read_PSU_Control) and the module's reply parsed by
     // the protocol; the EEPROM table file (EepromFile_TLS_4_90, as
-    // Device_TLS_4_90.Export/ImportEepromTable use it) and the log (005's LogFile_TLS_4_90).
+    // Device_TLS_4_90.Export/ImportEepromTable use it) and the log (the device library's LogFile_TLS_4_90).
     // Device_TLS_4_90 and SerialComMessages_TLS_4_90 hold WPF types, so they can't run here.
     public class Device_TLS_4_90Tests
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace JalraRen.Tests
 {
-    // 005 device library (GardeRex_Devices): frames, transport split, hex info, bootloader messages, log.
+    // Device library (GardeRex_Devices): frames, transport split, hex info, bootloader messages, log.
     // The TCP3500_24S590, TLP7000_H048 and TLS_4_90 frames are built and parsed in their Device_*Tests.
     // The Uploader holds a WPF-typed BindingData and SerialComMessages_* reach WPF while parsing replies,
     // so they cannot run here.

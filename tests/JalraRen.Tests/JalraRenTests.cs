@@ -4,7 +4,7 @@ using ZennoTec;
 
 namespace JalraRen.Tests
 {
-    /// <summary>The program's frame (007_JalraRen): its log file, its serial port and its licence refusal.</summary>
+    /// <summary>The program's frame (JalraRen): its log file, its serial port and its licence refusal.</summary>
     public class JalraRenTests
     {
         [Fact]

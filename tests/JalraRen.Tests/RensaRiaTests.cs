@@ -9,7 +9,7 @@ using Xunit;
 namespace JalraRen.Tests
 {
     /// <summary>
-    /// API library (001_RensaRia, assembly GardeRex_API). On Linux no SerialComMessages_* can be
+    /// API library (GardeRex_API). On Linux no SerialComMessages_* can be
     /// built (its FenriTro.Uploader binds a WPF Visibility) and SerialCom cannot start (static
     /// DispatcherTimer), so the Api's read calls can't run; the reading side runs through the Api.
     /// </summary>

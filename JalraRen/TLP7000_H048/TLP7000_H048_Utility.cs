@@ -182,7 +182,7 @@ namespace JalraRen.TLP7000_H048
         }
     }
 
-#if false // repeat of GardeRex_Devices.TLP7000_H048.LogFile_TLP7000_H048 (005, same members), which is built
+#if false // repeat of GardeRex_Devices.TLP7000_H048.LogFile_TLP7000_H048 (device library, same members), which is built
     public class LogFile_TLP7000_H048 : CsvFile
     {
         public enum eFileLogValueIdx
