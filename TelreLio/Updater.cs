@@ -303,7 +303,7 @@ namespace TelreLio
             {
 
                 ProcessStartInfo sInfo = new ProcessStartInfo();
-                sInfo.UseShellExecute = true;//.NET 10 defaults to false: start the setup through the shell (UAC) as before
+                sInfo.UseShellExecute = true;//.NET 10 defaults to false: start the setup through the shell (UAC)
                 //we look for info
                 if (bIsLocal==true)
                 {

@@ -67,8 +67,8 @@ namespace GardeRex_Devices.TLS_4_90
                 DevReadBackDataTCPArray[i] = new BindingData_TCP4000_H090((byte)(baseDevAddress + i)); // Bus addresses, i.e. 16, 17, ..
             }
 
-            // Uploader set up as for TLP7000_H048 (the code holds no TLS-specific ids); its messages
-            // go out and come back on channel 26 (CHNID_BOOTLOAD_MODE).
+            // Uploader set up with the TLP7000_H048 values; its messages go out and come back on
+            // channel 26 (CHNID_BOOTLOAD_MODE).
             uploadObj.config.ProcesorType = FenriTro.HexFileUtility.eProcesorType.eTexas;
             uploadObj.config.InfoAddressFw = 0x9FD00;
             uploadObj.config.InfoAddressBld = 0x87FE0;

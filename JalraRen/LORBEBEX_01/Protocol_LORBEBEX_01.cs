@@ -3,8 +3,8 @@ using System;
 namespace JalraRen.LORBEBEX_01
 {
     /// <summary>
-    /// Frame layout and channel table of the LORBEBEX-01 serial protocol, written from its callers
-    /// (SerialCom_LORBEBEX_01, Device_LORBEBEX_01) after the sibling LORVOVEL protocol.
+    /// Frame layout and channel table of the LORBEBEX-01 serial protocol, laid out as the sibling
+    /// LORVOVEL protocol.
     /// Frame: 0xFF, length (whole frame), receiver, sender, reply request / status, token 0x01,
     /// channel code, control byte (0x80 write, 0x00 read; control status in replies), data,
     /// checksum (low byte of the sum of all bytes before it).

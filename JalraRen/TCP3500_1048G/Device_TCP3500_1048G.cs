@@ -9,8 +9,7 @@ namespace JalraRen.TCP3500_1048G
 {
     /// <summary>
     /// The TCP3500-1048G power supply (3500 W, 48 V): the device behind ucDevice_TCP3500_1048G.
-    /// Written from its callers (DeviceManager, the screens, SerialCom_TCP3500_1048G) after the
-    /// sibling Device_TCP3500_H048G, whose protocol, channel table and screen this device shares.
+    /// Its protocol, channel table and screen follow those of Device_TCP3500_H048G.
     /// ChartSeries, MonitorReadBackValue, saMonitorReadBackValues and sReadIntervals come from
     /// Device_Template.
     /// </summary>

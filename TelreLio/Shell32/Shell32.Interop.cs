@@ -54,7 +54,7 @@ namespace Shell32
 
         #region Methods from System.Collections.IEnumerable
 
-        // the runtime marshals an IEnumerator from COM as IEnumVARIANT by itself (the named marshaler type is not public on .NET 10)
+        // no MarshalAs: the runtime marshals the COM IEnumVARIANT as an IEnumerator by itself (EnumeratorToEnumVariantMarshaler is not public on .NET 10)
         [global::System.Runtime.InteropServices.DispId(-4)]
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         new global::System.Collections.IEnumerator GetEnumerator();
