@@ -576,7 +576,7 @@ namespace JalraRen
             public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)        //Slave Address is part of the data
             {
                 //---Put a new message to the buffer, refuse it if the buffer is full
-                if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail) return false;
+                if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail) return false;
                 saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
                 // The frame is copied, so the caller may reuse its array. The slot is filled
                 // completely before the head moves, because the write thread sends as soon as head
@@ -597,7 +597,7 @@ namespace JalraRen
             public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)        //Slave Address is part of the data
             {
                 //---Put a new message to the buffer, refuse it if the buffer is full
-                if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM) return false;
+                if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM) return false;
                 saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
                 for (int i = 0; i < baTxMessageData.Length; i++)
                 {

@@ -456,7 +456,7 @@ namespace GardeRex_Utility.TCP3500_1048S101G
         {
             // Enqueues a copy of the message at the head of the ring. A full ring refuses the
             // message.
-            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
                 return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -473,7 +473,7 @@ namespace GardeRex_Utility.TCP3500_1048S101G
         }
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
-            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
                 return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)

@@ -553,7 +553,7 @@ namespace JalraRen.BPEU2510
         // Prepares the small message by creating a structure for sending over the serial port
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
-            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
             {
                 return (false);
             }
@@ -580,7 +580,7 @@ namespace JalraRen.BPEU2510
         // Prepares the small message by creating a structure for sending over the serial port
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
-            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
             {
                 return (false);
             }

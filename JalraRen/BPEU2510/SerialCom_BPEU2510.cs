@@ -532,7 +532,7 @@ namespace JalraRen.BPEU2510
         {
             // The bytes are copied, so the caller may reuse its array. The head moves only here
             // and the tail only in SendTxData.
-            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
             {
                 return false;
             }
@@ -554,7 +554,7 @@ namespace JalraRen.BPEU2510
 
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
-            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
             {
                 return false;
             }

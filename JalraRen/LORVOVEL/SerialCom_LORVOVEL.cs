@@ -722,7 +722,7 @@ namespace JalraRen.LORVOVEL
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
             // save the whole Tx message in the Tx message buffer
-            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
                 return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             // The message is copied into a new array, so the caller may reuse its buffer.
@@ -747,7 +747,7 @@ namespace JalraRen.LORVOVEL
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
             // save the whole Tx message in the 2nd COM Tx message buffer
-            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
                 return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)

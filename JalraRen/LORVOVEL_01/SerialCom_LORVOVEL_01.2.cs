@@ -512,7 +512,7 @@ namespace JalraRen.LORVOVEL_01
         /// </summary>
         public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
         {
-            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
             {
                 return false;
             }
@@ -535,7 +535,7 @@ namespace JalraRen.LORVOVEL_01
         /// </summary>
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
-            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
             {
                 return false;
             }

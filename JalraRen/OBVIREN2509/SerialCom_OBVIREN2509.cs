@@ -338,7 +338,7 @@ namespace JalraRen.OBVIREN2509
 
 		public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)	// call this when you wanna send message from packet buffer
 		{
-			if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+			if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
 				return (false);
 			saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
 			for(int i = 0; i < baTxMessageData.Length; i++)
@@ -355,7 +355,7 @@ namespace JalraRen.OBVIREN2509
 
 		public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)	// call this when you wanna send message from packet buffer
 		{
-			if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+			if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
 				return (false);
 			saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
 			for(int i = 0; i < baTxMessageData.Length; i++)

@@ -534,7 +534,7 @@ namespace JalraRen.TCP3500
         /// </summary>
         public static Boolean SendMessage(byte[] baTxMessageData, Boolean bWaitReply)
         {
-            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
             {
                 return false;
             }
@@ -559,7 +559,7 @@ namespace JalraRen.TCP3500
         /// </summary>
         public static Boolean SendMessage2ndCOM(byte[] baTxMessageData, Boolean bWaitReply)
         {
-            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
             {
                 return false;
             }

@@ -346,7 +346,7 @@ namespace JalraRen.TCP3500
         {
             // The data is copied, so the caller may reuse its array. Head equal to tail means
             // empty; a full queue (39 pending) refuses the message.
-            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
                 return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -366,7 +366,7 @@ namespace JalraRen.TCP3500
         //Test Code for 2nd COM port
         public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
         {
-            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
                 return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)

@@ -261,7 +261,7 @@ namespace JalraRen.TCP3500_1048G
         private ushort CreateControlWord(bool bSave)
         {
             ushort uiControlWordFlags = 0;
-            uiControlWordFlags |= (ushort)Convert.ToUInt16(bStandByEn);
+            uiControlWordFlags |= Convert.ToUInt16(bStandByEn);
             uiControlWordFlags |= (ushort)(Convert.ToUInt16(bInhibitEn) << (int)Protocol_TCP3500_1048G.ePSControlWord.PSCTRL_INHIBIT);
             uiControlWordFlags |= (ushort)(Convert.ToUInt16(b2PhaseEnRequest) << (int)Protocol_TCP3500_1048G.ePSControlWord.PSCTRL_2PHASE_OP);
             uiControlWordFlags |= (ushort)(Convert.ToUInt16(!b2PhaseEnRequest) << (int)Protocol_TCP3500_1048G.ePSControlWord.PSCTRL_3PHASE_OP);
@@ -639,7 +639,7 @@ namespace JalraRen.TCP3500_1048G
         /// </summary>
         public void UpdateChart()
         {
-            double dblTimeBaseS = (double)ulReadInterval / (double)1000;
+            double dblTimeBaseS = (double)ulReadInterval / 1000;
             for (int c = 0; c < saChartSeries.Length; ++c)
             {
                 if (saChartSeries[c].bSeriesEnabled && (saChartSeries[c].iSeriesSourceValIdx >= 0))

@@ -505,7 +505,7 @@ namespace JalraRen.TCP3500_H048G
         /// </summary>
         public static bool SendMessage(Byte[] baTxMessageData, Boolean bWaitReply)
         {
-            if ((Byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
                 return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new Byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -524,7 +524,7 @@ namespace JalraRen.TCP3500_H048G
 
         public static bool SendMessage2ndCOM(Byte[] baTxMessageData, Boolean bWaitReply)
         {
-            if ((Byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
                 return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new Byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)

@@ -435,7 +435,7 @@ namespace JalraRen.TXP4000_1110G
             // The message is copied, so the caller may reuse its array. Head equal to tail means
             // the queue is empty, so a message that would make them equal is dropped. The head
             // wraps at TX_MSG_BUF_SIZE.
-            if ( ( byte ) ( ( bTxMessageBufHead + 1 ) % TX_MSG_BUF_SIZE ) == bTxMessageBufTail )
+            if ( ( bTxMessageBufHead + 1 ) % TX_MSG_BUF_SIZE == bTxMessageBufTail )
             {
                 return false;
             }
@@ -458,7 +458,7 @@ namespace JalraRen.TXP4000_1110G
         //write prepared message to Txmessage buffer
         public static bool SendMessage2ndCOM ( byte[] baTxMessageData, bool bWaitReply )
         {
-            if ( ( byte ) ( ( bTxMessageBufHead2ndCOM + 1 ) % TX_MSG_BUF_SIZE ) == bTxMessageBufTail2ndCOM )
+            if ( ( bTxMessageBufHead2ndCOM + 1 ) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM )
             {
                 return false;
             }

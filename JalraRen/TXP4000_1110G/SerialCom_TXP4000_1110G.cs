@@ -449,7 +449,7 @@ namespace JalraRen.TXP4000_1110G
         {
             // The data is copied, so the caller may reuse its array. Head equal to tail reads as
             // empty, so no more than 39 frames may be waiting in the 40-slot ring; a 40th is dropped.
-            if ((byte)((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail)
+            if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
                 return false;
             saTxMessageBuf[bTxMessageBufHead].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
@@ -467,7 +467,7 @@ namespace JalraRen.TXP4000_1110G
         {
             // Same ring rules as the main queue, but these frames are written raw, with no header
             // and no reply wait.
-            if ((byte)((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE) == bTxMessageBufTail2ndCOM)
+            if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
                 return false;
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].baTxMessage = new byte[baTxMessageData.Length];
             for (int i = 0; i < baTxMessageData.Length; i++)
