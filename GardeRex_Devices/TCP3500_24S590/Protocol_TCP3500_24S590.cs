@@ -727,7 +727,7 @@ namespace GardeRex_Devices.TCP3500_24S590
             if (lastSentMessage == null) { return false; }
 
             // As many data bytes as a reply for the sent channel (byte 6) holds.
-            int dataLength = Array.Find(saChannels, c => c.bChannel_code == lastSentMessage.baTxMessage[6]).bResponseLengthInBytes;
+            int dataLength = Array.Find(saChannels, c => c.bChannel_code == lastSentMessage.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL]).bResponseLengthInBytes;
             RxMessage emptyPacket = new RxMessage_TCP3500_24S590();
 
             // Nine leading bytes, dataLength filler bytes and one checksum slot.
@@ -757,8 +757,8 @@ namespace GardeRex_Devices.TCP3500_24S590
             }
             emptyPacket.baRxMessageData[9 + dataLength] = (byte)(iChecksum >> 8);
 
-            emptyPacket.bChannel_code = lastSentMessage.baTxMessage[6];
-            emptyPacket.bChannel_id = lastSentMessage.baTxMessage[6];
+            emptyPacket.bChannel_code = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL];
+            emptyPacket.bChannel_id = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL];
             // bLength and the byte count hold dataLength, not the length of the buffer.
             emptyPacket.bLength = (byte)dataLength;
             emptyPacket.bRxMessageDataByteCount = (byte)dataLength;

@@ -970,7 +970,7 @@ namespace GardeRex_Devices.TLP7000_H048
                 TxMessage LastTx = lastSentMessage;
 
                 //Bytes a reply for the sent channel holds
-                TxDataLength = Array.Find(saChannels, c => c.bChannel_code == LastTx.baTxMessage[6]).bResponseLengthInBytes;
+                TxDataLength = Array.Find(saChannels, c => c.bChannel_code == LastTx.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL]).bResponseLengthInBytes;
                 //Create Empty USB Message
 
                 //Retype app saved tx msg as Rx msg
@@ -1001,8 +1001,8 @@ namespace GardeRex_Devices.TLP7000_H048
 
                 NoDataRxMsg.baRxMessageData[index++] = (byte)(uiCrc2 >> 8);//Higher Byte of CRC
 
-                NoDataRxMsg.bChannel_code = lastSentMessage.baTxMessage[6];
-                NoDataRxMsg.bChannel_id = lastSentMessage.baTxMessage[6];
+                NoDataRxMsg.bChannel_code = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL];
+                NoDataRxMsg.bChannel_id = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL];
                 NoDataRxMsg.bLength = (byte)TxDataLength;
                 NoDataRxMsg.bRxMessageDataByteCount = (byte)TxDataLength;
                 NoDataRxMsg.bReceiverAddress = lastSentMessage.baTxMessage[2];

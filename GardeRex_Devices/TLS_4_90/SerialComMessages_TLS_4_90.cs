@@ -88,7 +88,7 @@ namespace GardeRex_Devices.TLS_4_90
             byte[] baDataByteArray = new byte[msg.Data.Length + 1];
             baDataByteArray[0] = msg.Cmd;
             Array.Copy(msg.Data, 0, baDataByteArray, 1, msg.Data.Length);
-            TxMsg_WriteChnannelVal(BaseDevAddr, 26, baDataByteArray, Convert.ToByte(msg.WaitForReplay));
+            TxMsg_WriteChnannelVal(BaseDevAddr, (byte)eChannelID.CHNID_BOOTLOAD_MODE, baDataByteArray, Convert.ToByte(msg.WaitForReplay));
         }
         /// <summary>
         /// Both ends of the range are inclusive.

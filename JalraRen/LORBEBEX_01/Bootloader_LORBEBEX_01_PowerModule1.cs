@@ -520,7 +520,7 @@ namespace JalraRen.LORBEBEX_01
                         // The retries for the packet just answered are added to the running total
                         // before the counter is cleared. Retries caused by a status of 2 are
                         // counted in the sum at the next reply with another status.
-                        if (uiBldStatus != 2)
+                        if (uiBldStatus != BLD_STATUS_CRC_FAIL)
                         {
                             this.uiRepeatedPacketSum = (ushort)(this.uiRepeatedPacketSum + this.uiRepeatPacketCnt);
                             this.uiRepeatPacketCnt = 0;

@@ -190,7 +190,7 @@ namespace JalraRen.TCP3500_1048G
         /// </summary>
         public void SetOutputVoltageGlobal(ushort uiVoltage, bool bSaveToEeprom)
         {
-            SerialCom_TCP3500_1048G.TxMsg_SetOutputVoltageGlobal(255, uiVoltage, true, bClearErrorsAllConnectedPS, bSaveToEeprom);
+            SerialCom_TCP3500_1048G.TxMsg_SetOutputVoltageGlobal(Protocol_TCP3500_1048G.GLOBAL_ADDRESS, uiVoltage, true, bClearErrorsAllConnectedPS, bSaveToEeprom);
         }
 
         public void SetStandByAllConnectedPS()

@@ -134,7 +134,7 @@ namespace JalraRen.TCP3500_1048S101G
                         
                     case (int)RxMessageEvt.eEvtLength:                        
                         // A byte counter cannot reach a length of 128 words or more.
-                        if (rxbyte * 2 > byte.MaxValue)
+                        if (rxbyte * WORD_LENGTH > byte.MaxValue)
                         {
                             eEvtMng = (int)RxMessageEvt.eEvtCommandByte;
                             break;

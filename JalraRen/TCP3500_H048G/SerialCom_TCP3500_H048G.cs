@@ -397,7 +397,7 @@ namespace JalraRen.TCP3500_H048G
 		/// </summary>
 		public static bool SendMessage(byte[] baTxMessageData, bool bWaitReply)
 		{
-			if ((bTxMessageBufHead + 1) % 40 == bTxMessageBufTail)
+			if ((bTxMessageBufHead + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail)
 			{
 				return false;
 			}
@@ -416,7 +416,7 @@ namespace JalraRen.TCP3500_H048G
 		}
 		public static bool SendMessage2ndCOM(byte[] baTxMessageData, bool bWaitReply)
 		{
-			if ((bTxMessageBufHead2ndCOM + 1) % 40 == bTxMessageBufTail2ndCOM)
+			if ((bTxMessageBufHead2ndCOM + 1) % TX_MSG_BUF_SIZE == bTxMessageBufTail2ndCOM)
 			{
 				return false;
 			}
