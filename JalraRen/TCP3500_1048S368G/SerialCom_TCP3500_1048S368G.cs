@@ -15,13 +15,13 @@ namespace JalraRen.TCP3500_1048S368G
         public static byte[] baDeviceAddressList;
         public const byte RX_MSG_BUF_SIZE = 40;
         public const byte TX_MSG_BUF_SIZE = 40;
-        public static Protocol_TCP3500_1048S368G.RxMessage[] RxMessageBuf = new Protocol_TCP3500_1048S368G.RxMessage[0x28];
-        public static Protocol_TCP3500_1048S368G.TxMessage[] saTxMessageBuf = new Protocol_TCP3500_1048S368G.TxMessage[0x28];
+        public static Protocol_TCP3500_1048S368G.RxMessage[] RxMessageBuf = new Protocol_TCP3500_1048S368G.RxMessage[RX_MSG_BUF_SIZE];
+        public static Protocol_TCP3500_1048S368G.TxMessage[] saTxMessageBuf = new Protocol_TCP3500_1048S368G.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bRxMessageBufTail = 0;
         public static byte bRxMessageBufHead = 0;
         public static byte bTxMessageBufTail = 0;
         public static byte bTxMessageBufHead = 0;
-        public static Protocol_TCP3500_1048S368G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP3500_1048S368G.TxMessage[0x28];
+        public static Protocol_TCP3500_1048S368G.TxMessage[] saTxMessageBuf2ndCOM = new Protocol_TCP3500_1048S368G.TxMessage[TX_MSG_BUF_SIZE];
         public static byte bTxMessageBufTail2ndCOM = 0;
         public static byte bTxMessageBufHead2ndCOM = 0;
         public static bool _bLockThread = true;
@@ -342,7 +342,7 @@ namespace JalraRen.TCP3500_1048S368G
             }
             saTxMessageBuf[bTxMessageBufHead].bWaitReply = bWaitReply;
             bTxMessageBufHead = (byte)(bTxMessageBufHead + 1);
-            if (bTxMessageBufHead == 0x28)
+            if (bTxMessageBufHead == TX_MSG_BUF_SIZE)
             {
                 bTxMessageBufHead = 0;
             }
@@ -360,7 +360,7 @@ namespace JalraRen.TCP3500_1048S368G
             }
             saTxMessageBuf2ndCOM[bTxMessageBufHead2ndCOM].bWaitReply = bWaitReply;
             bTxMessageBufHead2ndCOM = (byte)(bTxMessageBufHead2ndCOM + 1);
-            if (bTxMessageBufHead2ndCOM == 0x28)
+            if (bTxMessageBufHead2ndCOM == TX_MSG_BUF_SIZE)
             {
                 bTxMessageBufHead2ndCOM = 0;
             }
@@ -470,7 +470,7 @@ namespace JalraRen.TCP3500_1048S368G
                     {
                         COMport2.Write(saTxMessageBuf2ndCOM[bTxMessageBufTail2ndCOM].baTxMessage.Length, saTxMessageBuf2ndCOM[bTxMessageBufTail2ndCOM].baTxMessage);
                         bTxMessageBufTail2ndCOM = (byte)(bTxMessageBufTail2ndCOM + 1);
-                        if (bTxMessageBufTail2ndCOM == 0x28)
+                        if (bTxMessageBufTail2ndCOM == TX_MSG_BUF_SIZE)
                         {
                             bTxMessageBufTail2ndCOM = 0;
                         }
@@ -499,7 +499,7 @@ namespace JalraRen.TCP3500_1048S368G
                         MsgReplyTimeout(enable: false, 500);
                         RxMessageBuf[bRxMessageBufHead] = message;
                         bRxMessageBufHead = (byte)(bRxMessageBufHead + 1);
-                        if (bRxMessageBufHead == 0x28)
+                        if (bRxMessageBufHead == RX_MSG_BUF_SIZE)
                         {
                             bRxMessageBufHead = 0;
                         }
@@ -515,7 +515,7 @@ namespace JalraRen.TCP3500_1048S368G
                         MsgReplyTimeout(enable: false, 20);
                         RxMessageBuf[bRxMessageBufHead] = message;
                         bRxMessageBufHead = (byte)(bRxMessageBufHead + 1);
-                        if (bRxMessageBufHead == 0x28)
+                        if (bRxMessageBufHead == RX_MSG_BUF_SIZE)
                         {
                             bRxMessageBufHead = 0;
                         }
@@ -536,29 +536,29 @@ namespace JalraRen.TCP3500_1048S368G
                 // 0 and null data.
                 switch (RxMessageBuf[bRxMessageBufTail].bCmd_code)
                 {
-                    case 0xe1:
-                        num = 2;
+                    case CMD_CODE_SEND_STATUS_WORD:
+                        num = (byte)Device_TCP3500_1048S368G.eRxMsgEvents.eEvtSendStatusWord;
                         baData = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
                         break;
-                    case 0x84:
-                        num = 1;
+                    case CMD_CODE_SEND_CHANNEL_VAL:
+                        num = (byte)Device_TCP3500_1048S368G.eRxMsgEvents.eEvtSendChannelVal;
                         baData = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
                         break;
-                    case 0xf1:
+                    case CMD_CODE_BLD_REPLY:
                         baData = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
-                        num = 4;
+                        num = (byte)Device_TCP3500_1048S368G.eRxMsgEvents.eEvtBldReply;
                         break;
-                    case 0xe9:
+                    case CMD_CODE_SEND_EEPROM_DATA_INTERNAL:
                         baData = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
-                        num = 5;
+                        num = (byte)Device_TCP3500_1048S368G.eRxMsgEvents.eEvtSendEepromData;
                         break;
-                    case 0xe7:
+                    case CMD_CODE_SEND_EEPROM_DATA_CUSTOMER:
                         baData = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
-                        num = 5;
+                        num = (byte)Device_TCP3500_1048S368G.eRxMsgEvents.eEvtSendEepromData;
                         break;
-                    case 0xe5:
+                    case CMD_CODE_SEND_CALIBRATION_DATA:
                         baData = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
-                        num = 6;
+                        num = (byte)Device_TCP3500_1048S368G.eRxMsgEvents.eEvtSendCalibrationData;
                         break;
                 }
                 // Index 0 is the Utility logger, so devices start at 1, and each must be a
@@ -578,7 +578,7 @@ namespace JalraRen.TCP3500_1048S368G
                 }
                 ((Utility)DeviceManager.DevList[0]).AddMessage(bIsRxMsg: true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baData);
                 bRxMessageBufTail = (byte)(bRxMessageBufTail + 1);
-                if (bRxMessageBufTail == 0x28)
+                if (bRxMessageBufTail == RX_MSG_BUF_SIZE)
                 {
                     bRxMessageBufTail = 0;
                 }
