@@ -17,20 +17,20 @@ namespace JalraRen.INV_08_12_24
 
         private void btnCalibVoutSetCalculate_Click(object sender, RoutedEventArgs e)
         {
-            double k5;
+            double offset;
             try
             {
                 // Gain ratio of set span to measured span. Both measured values must differ. Example:
-                // set 1000/5000, measured 1100/5300 gives p = 4.0 / 4.2 ≈ 0.952.
-                double p = (Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetSetVout1.Text) / 1000.0) / (Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetMeasVout1.Text) / 1000.0);
+                // set 1000/5000, measured 1100/5300 gives gain = 4.0 / 4.2 ≈ 0.952.
+                double gain = (Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetSetVout1.Text) / 1000.0) / (Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetMeasVout1.Text) / 1000.0);
                 // Offset left after applying the gain at the second point. With the example above: 5.0
                 // − 5.3 × 0.952 ≈ −0.048.
-                k5 = Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000.0 * p;
+                offset = Convert.ToDouble(this.tbCalibVoutSetSetVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutSetMeasVout2.Text) / 1000.0 * gain;
                 // Scales the ratio by the default gain, truncating. With a default of 1000, 0.952
                 // becomes 952.
-                this.tbCalibVoutSetGain.Text = ((UInt16)(p * Convert.ToUInt16(this.lCalibVoutSetGainDefault.Content))).ToString();
+                this.tbCalibVoutSetGain.Text = ((UInt16)(gain * Convert.ToUInt16(this.lCalibVoutSetGainDefault.Content))).ToString();
                 // The (Int16) cast truncates toward zero before the default offset is added.
-                this.tbCalibVoutSetOffset.Text = (Convert.ToInt16(this.lCalibVoutSetOffsetDefault.Content) + (Int16)(k5 * Convert.ToDouble(this.lCalibVoutSetVoutSetScale.Content))).ToString();
+                this.tbCalibVoutSetOffset.Text = (Convert.ToInt16(this.lCalibVoutSetOffsetDefault.Content) + (Int16)(offset * Convert.ToDouble(this.lCalibVoutSetVoutSetScale.Content))).ToString();
             }
             catch
             {
@@ -123,8 +123,8 @@ namespace JalraRen.INV_08_12_24
         {
             try
             {
-                double p = (Convert.ToDouble(this.tbCalibVoutReadVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutReadVout1.Text) / 1000.0) / (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutMeasVout1.Text) / 1000.0);
-                this.tbCalibVoutGain.Text = ((UInt16)(p * Convert.ToUInt16(this.lCalibVoutGainDefault.Content))).ToString();
+                double gain = (Convert.ToDouble(this.tbCalibVoutReadVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutReadVout1.Text) / 1000.0) / (Convert.ToDouble(this.tbCalibVoutMeasVout2.Text) / 1000.0 - Convert.ToDouble(this.tbCalibVoutMeasVout1.Text) / 1000.0);
+                this.tbCalibVoutGain.Text = ((UInt16)(gain * Convert.ToUInt16(this.lCalibVoutGainDefault.Content))).ToString();
             }
             catch
             {
