@@ -54,13 +54,13 @@ namespace ChartSeriesFunctionalityTest.Views
             XpsDocumentWriter xpsDocumentWriter = XpsDocument.CreateXpsDocumentWriter(xpsDocument);
             xpsDocumentWriter.Write((FlowDocument as IDocumentPaginatorSource).DocumentPaginator);
 
-            // Taken before Close; this sequence is what the preview window shows.
+            // The viewer reads the pages of this sequence lazily, so the package is closed only after the preview.
             Document = xpsDocument.GetFixedDocumentSequence();
-
-            xpsDocument.Close();
 
             PrintWindow printWindow = new PrintWindow(Document);
             printWindow.ShowDialog();
+
+            xpsDocument.Close();
         }
 
         public int ItemCounter
