@@ -55,6 +55,17 @@ namespace JalraRen.Tests
         }
 
         [Fact]
+        public void Frame_with_too_small_length_is_dropped_and_the_next_frame_parses()
+        {
+            // Length 2 leaves no slot for the sender address: the store throws inside the parser.
+            Protocol_TCP3500_1024G.ResetRxedMessageFrame();
+
+            Assert.False(Feed(new byte[] { 0xFF, 2, 0x80 }, out _));
+            Assert.True(Feed(VinL1Reply(), out var msg));
+            Assert.Equal(5, msg.bReceiverAddress);
+        }
+
+        [Fact]
         public void Eeprom_table_written_as_csv_reads_back_address_and_value()
         {
             string path = Path.Combine(Path.GetTempPath(), "eeprom_1024g_" + Guid.NewGuid() + ".csv");
