@@ -899,6 +899,9 @@ namespace GardeRex_Utility.TCP3500_1024G
                     }
 
                     Thread.Sleep(100);      //needed 100 (or at least 10) ms after monitoring is stopped !!!
+                    // Browse opens the file in the broadcast bootloader and RunUpload uploads
+                    // through it, so broadcast is turned on again in case it was turned off since.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         // The bootloader receives its log box, progress bar and break button
@@ -943,7 +946,7 @@ namespace GardeRex_Utility.TCP3500_1024G
                 device.BootloaderBroadcast.BreakUpload();
             }
 
-            // Clearing the flag means later Break or Upload clicks use the single-device
+            // Clearing the flag means later Break clicks use the single-device
             // bootloader until the flag is set again, so it is cleared only when one exists.
             if (device.Bootloader != null)
                 device.bBroadCastEnabled = false;

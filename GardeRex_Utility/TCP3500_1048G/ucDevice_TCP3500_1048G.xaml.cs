@@ -856,9 +856,11 @@ namespace GardeRex_Utility.TCP3500_1048G
                     // A 100 ms pause separates stopping the monitor traffic from the start of the
                     // upload.
                     Thread.Sleep(100);
-                    // The bootloader object used here is the one Browse created. It must exist,
-                    // and it reports through these three controls, so all three are assigned
-                    // before RunUpload.
+                    // The bootloader object used here is the one Browse created, the broadcast
+                    // one, which RunUpload uploads through; broadcast is turned on again in case
+                    // it was turned off since. It reports through these three controls, so all
+                    // three are assigned before RunUpload.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         device.Bootloader.tbLog = tbTabUploadStatusLog;

@@ -898,8 +898,7 @@ namespace JalraRen.TCP3500_1048S545G
             if (result == true)
             {               // Open document
 
-                // The loader created here is used by Upload as long as broadcast stays off when
-                // Upload is clicked.
+                // Not taken while the line above turns broadcast on, as Upload and RunUpload do.
                 if (!device.bBroadCastEnabled)
                 {
                     device.Bootloader = new Bootloader_TCP3500_1048S545G();
@@ -924,7 +923,7 @@ namespace JalraRen.TCP3500_1048S545G
                 }
                 else
                 {
-                    // The broadcast loader is used by Upload when broadcast is on at that time.
+                    // The broadcast loader is the one Upload uses.
                     device.BootloaderBroadcast = new Bootloader_TCP3500_1048S545G_Broadcast();
                     this.tbTabUploadStatusLog.AppendText(Messages.sStatusSucces + Environment.NewLine);
                     this.tbTabUploadStatusLog.AppendText("  " + dlg.FileName + Environment.NewLine);
@@ -965,9 +964,10 @@ namespace JalraRen.TCP3500_1048S545G
 
                     Thread.Sleep(100); //wait for last bus accesses
 
-                    // The bootloader picked here follows bBroadCastEnabled at click time. It must
-                    // be the one whose hex file was opened in Browse, because that object is only
-                    // created there.
+                    // Browse opens the file in the broadcast bootloader and RunUpload uploads
+                    // through it, so broadcast is turned on again here in case Monitor Read,
+                    // the Broadcast box or a Break turned it off since.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         // The bootloader reports into this tab's log box, progress bar and Break

@@ -511,8 +511,8 @@ namespace JalraRen.TCP3500_24S590
             Nullable<bool> result = ofd.ShowDialog();
             tbTabUploadStatusLog.AppendText("Opening file...");
 
-            // The broadcast flag picks Bootloader or BootloaderBroadcast for loading, upload and
-            // break. The Read buttons clear it.
+            // The broadcast flag picks Bootloader or BootloaderBroadcast for loading and break;
+            // Upload sets it again. The Read buttons clear it.
             device.bBroadCastEnabled = true;
 
             if (result == true)
@@ -607,6 +607,10 @@ namespace JalraRen.TCP3500_24S590
 
                     }
                     System.Threading.Thread.Sleep(100);
+                    // Browse opens the file in the broadcast bootloader and RunUpload uploads
+                    // through it, so broadcast is turned on again in case a Read or a Break
+                    // turned it off since.
+                    device.bBroadCastEnabled = true;
                     if (device.bBroadCastEnabled == false)
                     {
                         // The log box, progress bar and break button are handed to the bootloader
