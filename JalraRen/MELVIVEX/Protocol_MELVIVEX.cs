@@ -281,8 +281,8 @@ namespace JalraRen.MELVIVEX
             CONF_COUNT
         };
         /// <summary>
-        /// The sender state comes before the receiver state, which is the reverse of the address
-        /// order in eFrameData; frames are parsed in the order these cases are reached.
+        /// The receiver state comes before the sender state, as in eFrameData; frames are parsed
+        /// in the order these cases are reached.
         /// </summary>
         private enum RxMessageEvt
         {
@@ -349,7 +349,7 @@ namespace JalraRen.MELVIVEX
                             // byte is written back at index 0.
                             sRxedMessage.baRxMessageData = new byte[rxbyte];
                             sRxedMessage.bLength = rxbyte;
-                            eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                            eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.bRxMessageDataByteCount = 0;
                             sRxedMessage.baRxMessageData = new byte[sRxedMessage.bLength];
@@ -363,7 +363,7 @@ namespace JalraRen.MELVIVEX
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         {
                             sRxedMessage.bSenderAddress = rxbyte;
-                            eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                            eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;
@@ -373,7 +373,7 @@ namespace JalraRen.MELVIVEX
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         {
                             sRxedMessage.bReceiverAddress = rxbyte;
-                            eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                            eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;

@@ -47,7 +47,8 @@ namespace JalraRen.Tests
             Protocol_BPEU2509.ResetRxedMessageFrame();
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
             Assert.Equal(0x81, msg.baRxMessageData[(int)Protocol_BPEU2509.eFrameData.PACKET_DATA_CHANNEL]);
             Assert.Equal(frame, msg.baRxMessageData);
             Assert.Equal(500, SerialCom_BPEU2509.RxMsg_SendChannelValue(msg.baRxMessageData, out byte status));
@@ -63,7 +64,7 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(Reply(Protocol_BPEU2509.eChannelID.CHNID_IOUT, 42), out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]
