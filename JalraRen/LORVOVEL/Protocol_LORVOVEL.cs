@@ -348,9 +348,9 @@ namespace JalraRen.LORVOVEL {
                         // resets the parser.
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         sRxedMessage.bLength = rxbyte;
-                        // After the length byte, the third frame byte is stored as the sender
-                        // address and the fourth as the receiver address.
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        // After the length byte, the third frame byte is stored as the receiver
+                        // address and the fourth as the sender address.
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         /*copy start_byte (0xFF) and length to rxmessage buffer for debugging*/
                         sRxedMessage.bRxMessageDataByteCount = 0;
@@ -360,14 +360,14 @@ namespace JalraRen.LORVOVEL {
                         break;
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += rxbyte;
                         /*reply rx-ing packet for debugging*/
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
                         break;
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         /*reply rx-ing packet for debugging*/
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;

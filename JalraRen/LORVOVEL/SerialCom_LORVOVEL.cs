@@ -914,7 +914,7 @@ namespace JalraRen.LORVOVEL
         /// <summary>
         /// Routes the oldest buffered frame. Index 0 of DevList is the log and is skipped. Devices
         /// with broadcast or search enabled receive every frame; the others receive only frames
-        /// whose receiver address matches theirs. Each call consumes at most one frame.
+        /// whose sender address matches theirs. Each call consumes at most one frame.
         /// </summary>
         public static void SortRxedMessagesByAddress()
         {
@@ -931,21 +931,21 @@ namespace JalraRen.LORVOVEL
                     if (((Device_LORVOVEL)DeviceManager.DevList[i]).bBroadCastEnabled ||
                         ((Device_LORVOVEL)DeviceManager.DevList[i]).bSearchEnabled)
                     {
-                        // add Rx message to each device's message buffer regardless of its receiver address....
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, I, RxMessageTempBuf);
+                        // add Rx message to each device's message buffer regardless of its sender address....
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, I, RxMessageTempBuf);
                     }
                     else
                     {
                         // add Rx message to this specific device's message buffer only...
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                         {
-                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, I, RxMessageTempBuf);
+                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, I, RxMessageTempBuf);
                         }
                     }
                 }
 
                 // add a separate log entry of this message on the custom message log (table) in the Utility for development purposes
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, RxMessageTempBuf);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, RxMessageTempBuf);
 
                 // increment the tail pointer
                 bRxMessageBufTail++;

@@ -672,7 +672,7 @@ namespace JalraRen.LORVOVEL_01
                             // catch below, which drops back to hunting for the start byte.
                             sRxedMessage.baRxMessageData = new byte[rxbyte];
                             sRxedMessage.bLength = rxbyte;
-                            eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                            eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                             sRxedMessage.uiCRC = (ushort)(sRxedMessage.uiCRC + rxbyte);
 
                             // Build RxedMessageData;
@@ -684,13 +684,13 @@ namespace JalraRen.LORVOVEL_01
                         }
                         break;
 
-                    // The byte after the length is stored as the sender address and the next one
-                    // as the receiver address. Follow this order of states, not the numeric order
-                    // of the RxMessageEvt values.
+                    // The byte after the length is stored as the receiver address and the next one
+                    // as the sender address, as in eFrameData. Follow this order of states, not
+                    // the order of the cases below.
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         {
                             sRxedMessage.bSenderAddress = rxbyte;
-                            eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                            eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                             sRxedMessage.uiCRC = (ushort)(sRxedMessage.uiCRC + rxbyte);
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
                         }
@@ -699,7 +699,7 @@ namespace JalraRen.LORVOVEL_01
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         {
                             sRxedMessage.bReceiverAddress = rxbyte;
-                            eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                            eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                             sRxedMessage.uiCRC = (ushort)(sRxedMessage.uiCRC + rxbyte);
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
                         }

@@ -714,7 +714,7 @@ namespace JalraRen.LORVOVEL_01
                 for (int i = 1; i < DeviceManager.DevList.Count; i++)
                 {
                     // A device in broadcast or search mode takes every frame regardless of
-                    // address. Any other device takes only frames whose receiver address equals
+                    // address. Any other device takes only frames whose sender address equals
                     // its own bDevAddr.
                     if (((Device_LORVOVEL_01)DeviceManager.DevList[i]).bBroadCastEnabled ||  ((Device_LORVOVEL_01)DeviceManager.DevList[i]).bSearchEnabled)
                     {
@@ -722,18 +722,18 @@ namespace JalraRen.LORVOVEL_01
                         // For Serach and Broadcast type command only, otherwise will conflict
                         // with each other's sent command devicelist[0] -> Utility is special, no need to do in the case.
                         //
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bChannelId, baRxMessage);
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bChannelId, baRxMessage);
                     }
                     else
                     {
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                         {
                             // for the designated device only
-                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bChannelId, baRxMessage);
+                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bChannelId, baRxMessage);
                         }
                     }
                 }
-                (DeviceManager.DevList[0] as Utility).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxMessage);
+                (DeviceManager.DevList[0] as Utility).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baRxMessage);
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE)
                     bRxMessageBufTail = 0;

@@ -724,16 +724,16 @@ namespace JalraRen.LORVOVEL_01
                     if (((Device_LORVOVEL_01)DeviceManager.DevList[i]).bBroadCastEnabled ||
                         ((Device_LORVOVEL_01)DeviceManager.DevList[i]).bSearchEnabled)
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bSortedReceiverAddr, baBytes);
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bSortedReceiverAddr, baBytes);
 
                     }
-                    else if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                    else if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bSortedReceiverAddr, baBytes);
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bSortedReceiverAddr, baBytes);
                     }
                    
                 }
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baBytes);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baBytes);
 
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE) bRxMessageBufTail = 0; //move pointer

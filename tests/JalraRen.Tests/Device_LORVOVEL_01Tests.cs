@@ -44,8 +44,8 @@ namespace JalraRen.Tests
             byte[] frame = Frame(0x80, 5, 0, code, 0, 0x09, 0x60);
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
-            Assert.Equal(0x80, msg.bSenderAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
             Assert.Equal(frame, msg.baRxMessageData);
 
             // As Device_LORVOVEL_01.ExecuteRxedMessages: the code is looked up in saChannels.
@@ -66,7 +66,22 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(Frame(0x80, 5, 0, 0x98, 0, 0x00, 0x04), out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
+        }
+
+        [Fact]
+        public void LORVOVEL_parser_takes_byte_2_as_receiver_and_byte_3_as_sender()
+        {
+            // The LORVOVEL frame has the same layout (its eFrameData: receiver at 2, sender at 3).
+            bool done = false;
+            JalraRen.LORVOVEL.Protocol_LORVOVEL.RxMessage msg = default;
+            JalraRen.LORVOVEL.Protocol_LORVOVEL.ResetRxedMessageFrame();
+            foreach (byte b in Frame(0x80, 5, 0, 0x98, 0, 0x00, 0x04))
+                done = JalraRen.LORVOVEL.Protocol_LORVOVEL.RxedMessageFrame(b, out msg);
+
+            Assert.True(done);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]
