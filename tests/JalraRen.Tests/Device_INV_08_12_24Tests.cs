@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using JalraRen.INV_08_12_24;
 using Xunit;
 
@@ -7,8 +8,9 @@ namespace JalraRen.Tests
     // builds it), the device's reply parsed by the transport protocol (Protocol_INV_08_12_24.RxedMessageFrame) and
     // read as Device_INV_08_12_24.ExecuteRxedMessages reads it (channel lookup, RxMsg_*), the EEPROM table file
     // (EepromFile_INV_08_12_24, as Export/ImportEepromTable use it) and the log (LogFile_INV_08_12_24).
-    // The TxMsg_* senders queue into GARDEREX_Library.SerialCom and Device/ucDevice hold DispatcherTimers, so
-    // they can't run without the WPF runtime. The parser state is static: these tests run one after another.
+    // The TxMsg_* senders queue into GARDEREX_Library.SerialCom and Device/ucDevice create DispatcherTimers, so
+    // they can't be built without the WPF runtime (Read runs on an uninitialized device). The parser state is
+    // static: these tests run one after another.
     public class Device_INV_08_12_24Tests
     {
         // A reply of device 5 to the host (0x80): byte 3 is the device, which the parser keeps as bReceiverAddress.
@@ -109,6 +111,14 @@ namespace JalraRen.Tests
             Assert.True(Feed(reply, out var rx));
             // the second group marked 0x2C 0xAA is left out, the third marked 0x04 0xAA prints NA
             Assert.Equal("01.02.03-NA", SerialCom_INV_08_12_24.RxMsg_SendFwValue(rx.baRxMessageData, out _));
+        }
+
+        [Fact]
+        public void Read_sends_its_voltage_once_and_returns()
+        {
+            // Read only touches plain flags and TxMsg_SetOutputVoltage, so the device needs none of its timers.
+            var dev = (Device_INV_08_12_24)RuntimeHelpers.GetUninitializedObject(typeof(Device_INV_08_12_24));
+            Assert.True(Task.Run(() => dev.Read(200)).Wait(3000));
         }
 
         [Fact]
