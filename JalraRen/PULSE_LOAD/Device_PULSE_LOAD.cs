@@ -1489,7 +1489,7 @@ namespace JalraRen.PULSE_LOAD
                             break;
 
                         case (byte)Protocol_PULSE_LOAD.RxMsgChannels.eFwRev:
-                            uiRxedValue = (UInt16)((this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[6] & 0xFF) + ((this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[7]) << 8));
+                            uiRxedValue = (UInt16)((this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[8] & 0xFF) + ((this.saDeviceRxMsgEventsBuf[this.bDeviceRxMsgEventsBufTail].baData[9]) << 8));
                             // During a search every FW revision reply adds a row with the sender's
                             // address, so duplicate replies give duplicate rows. Outside a search
                             // it only updates the shown revision.

@@ -156,7 +156,7 @@ namespace JalraRen.PULSE_LOAD
                     case (int)RxMessageEvt.eEvtLength:
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         sRxedMessage.bLength = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += rxbyte;
 
                         sRxedMessage.bRxMessageDataByteCount = 0;
@@ -169,7 +169,7 @@ namespace JalraRen.PULSE_LOAD
                         break;
                     case (int)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += rxbyte;
 
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
@@ -177,7 +177,7 @@ namespace JalraRen.PULSE_LOAD
 
                     case (int)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += rxbyte;
 
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;

@@ -279,11 +279,10 @@ namespace JalraRen.PULSE_LOAD
         {
             ushort uiReadVolts = 0;
             bCtrlStatus = baRxMsgData[7];
-            if (baRxMsgData[1] > 8)
+            if (baRxMsgData[1] > 10)
             {
-                // Here byte 7 is the high byte and byte 6 the low byte of the value, while byte 7
-                // is still returned as the status.
-                uiReadVolts = (ushort)(((ushort)(baRxMsgData[6] & 0xFF)) + (ushort)(baRxMsgData[7] << 8));
+                // Here byte 9 is the high byte and byte 8 the low byte of the value.
+                uiReadVolts = (ushort)(((ushort)(baRxMsgData[8] & 0xFF)) + (ushort)(baRxMsgData[9] << 8));
                 return uiReadVolts;
             }
             else
@@ -545,16 +544,16 @@ namespace JalraRen.PULSE_LOAD
                     if ((DeviceManager.DevList[i] as Device_PULSE_LOAD).bBroadCastEnabled ||
                          (DeviceManager.DevList[i] as Device_PULSE_LOAD).bSearchEnabled)
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress,
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress,
                                                                bChannel, baRxData);
                     }
-                    else if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                    else if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress,
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress,
                                                                bChannel, baRxData);
                     }
                 }
-                (DeviceManager.DevList[0] as Utility).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress,
+                (DeviceManager.DevList[0] as Utility).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress,
                                                               baRxData);
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE)

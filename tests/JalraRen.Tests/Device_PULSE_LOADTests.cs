@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using JalraRen.PULSE_LOAD;
 using Xunit;
 
@@ -35,14 +36,32 @@ namespace JalraRen.Tests
             Protocol_PULSE_LOAD.ResetRxedMessageFrame();
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
-            Assert.Equal(0x80, msg.bSenderAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
             Assert.Equal(frame, msg.baRxMessageData);
             // the lookup Device_PULSE_LOAD.ExecuteRxedMessages does on byte 6
             byte code = msg.baRxMessageData[(int)Protocol_PULSE_LOAD.eFrameData.PACKET_DATA_CHANNEL];
             Assert.Equal(0x95, code);
             var ch = Protocol_PULSE_LOAD.saChannels.First(c => c.bChannel_code == code);
             Assert.Equal((byte)Protocol_PULSE_LOAD.RxMsgChannels.eFwRev, ch.bChannel_id);
+        }
+
+        [Fact]
+        public void Reply_word_is_read_from_the_data_bytes_not_the_channel_and_status()
+        {
+            // FW revision reply: channel 0x95, status 0, data bytes 1, 2 (low byte first: 0x0201).
+            byte[] frame = FwRevReply();
+            Assert.Equal(0x0201, SerialCom_PULSE_LOAD.RxMsg_SendChanelValue_n(frame, out _));
+
+            // During a search the device lists the replying unit with that revision word.
+            var dev = (Device_PULSE_LOAD)RuntimeHelpers.GetUninitializedObject(typeof(Device_PULSE_LOAD));
+            dev.saDeviceRxMsgEventsBuf = new Device_PULSE_LOAD.sRxMsgEvent[Device_PULSE_LOAD.DEV_RX_BUF_SIZE];
+            dev.DevReadBackData = new BindingData();
+            dev.bSearchEnabled = true;
+            dev.AddRxedEvent(5, 1, frame);
+            dev.ExecuteRxedMessages();
+            Assert.Equal("5", dev.DevReadBackData.DevicesConnectedList[0].sAddress);
+            Assert.Equal(0x0201, dev.DevReadBackData.DevicesConnectedList[0].uiFwRevision);
         }
 
         [Fact]
@@ -54,7 +73,7 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(FwRevReply(), out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]
