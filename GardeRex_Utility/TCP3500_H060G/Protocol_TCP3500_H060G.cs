@@ -337,7 +337,7 @@ namespace JalraRen.TCP3500_H060G
                         // data bytes and one CRC byte.
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         sRxedMessage.bLength = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += rxbyte;           // Include it in the CRC
                         // Enter the header
 				
@@ -352,10 +352,10 @@ namespace JalraRen.TCP3500_H060G
                         ++sRxedMessage.bRxMessageDataByteCount; 
                         break;
                     case (byte)RxMessageEvt.eEvtSenderAddress:
-                        // The third frame byte is stored as the sender address and the fourth as
-                        // the receiver address, in the order the state machine steps through them.
+                        // The third frame byte is stored as the receiver address and the fourth as
+                        // the sender address, in the order the state machine steps through them.
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += rxbyte;           // Include it in the CRC
 						
 						sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte; 						
@@ -363,7 +363,7 @@ namespace JalraRen.TCP3500_H060G
                         break;
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += rxbyte;       // Include it in the CRC
 
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;

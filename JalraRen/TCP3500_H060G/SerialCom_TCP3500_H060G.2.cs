@@ -729,18 +729,18 @@ namespace JalraRen.TCP3500_H060G
                 {
                     if (((Device_TCP3500_H060G)DeviceManager.DevList[ii]).bBroadCastEnabled || ((Device_TCP3500_H060G)DeviceManager.DevList[ii]).bSearchEnabled)
                     {
-                        DeviceManager.DevList[ii].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, MessageType, rcvData);
+                        DeviceManager.DevList[ii].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, MessageType, rcvData);
                         
                     }
                     else
                     {
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[ii].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[ii].bDevAddr)
                         {
-                            DeviceManager.DevList[ii].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, MessageType, rcvData);
+                            DeviceManager.DevList[ii].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, MessageType, rcvData);
                         }
                     }
                 }
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, rcvData);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, rcvData);
 
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == SerialCom_TCP3500_H060G.RX_MSG_BUF_SIZE)

@@ -718,15 +718,15 @@ namespace JalraRen.TCP3500_H060G
                     // matches. All of them receive the same array instance.
                     if (((Device_TCP3500_H060G)DeviceManager.DevList[i]).bBroadCastEnabled == true || ((Device_TCP3500_H060G)DeviceManager.DevList[i]).bSearchEnabled == true)
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, msgSrc, baRxMsg);
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, msgSrc, baRxMsg);
                     }
-                    else if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                    else if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, msgSrc, baRxMsg);
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, msgSrc, baRxMsg);
                     }
                 }
 
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, (byte)RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxMsg);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, (byte)RxMessageBuf[bRxMessageBufTail].bSenderAddress, baRxMsg);
 
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE)

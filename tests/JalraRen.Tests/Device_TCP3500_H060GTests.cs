@@ -37,8 +37,8 @@ namespace JalraRen.Tests
             Protocol_TCP3500_H060G.ResetRxedMessageFrame();
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(7, msg.bReceiverAddress);
-            Assert.Equal(0x80, msg.bSenderAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(7, msg.bSenderAddress);
             Assert.Equal(0x81, msg.baRxMessageData[(int)Protocol_TCP3500_H060G.eFrameData.PACKET_DATA_CHANNEL]);
             int raw = (msg.baRxMessageData[8] << 8) + msg.baRxMessageData[9];
             Assert.Equal(48.25, (double)raw / Protocol_TCP3500_H060G.saChannels[0].uiUnit);
@@ -54,7 +54,7 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(VoutReply(), out var msg));
-            Assert.Equal(7, msg.bReceiverAddress);
+            Assert.Equal(7, msg.bSenderAddress);
         }
 
         [Fact]
