@@ -740,8 +740,10 @@ public partial class ucDevice_TCP3500_1048S101G : UserControl
                 // finish before the upload starts.
                 System.Threading.Thread.Sleep(100); //Time for additional thread stop....
 
-                // The bootloader used here follows the broadcast flag at upload time. It must be
-                // the instance Browse created under the same setting.
+                // Browse opens the file in the broadcast bootloader and RunUpload uploads
+                // through it, so broadcast is turned on again here in case Monitor Read or
+                // the Broadcast box turned it off since.
+                device.bBroadCastEnabled = true;
                 if (device.bBroadCastEnabled == false)
                 {
                     device.Bootloader.tbLog = tbTabUploadStatusLog;

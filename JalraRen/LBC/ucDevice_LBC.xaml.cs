@@ -839,8 +839,9 @@ namespace JalraRen.LBC
             bool? result = dlg.ShowDialog();
             tbTabUploadStatusLog.AppendText("Opening file...");
 
-            // Upload and Break read bBroadCastEnabled to choose between Bootloader and
+            // Break reads bBroadCastEnabled to choose between Bootloader and
             // BootloaderBroadcast, so the object created below must match the flag set here.
+            // Upload sets it again.
             device.bBroadCastEnabled = true;
             if (result == true)
             {
@@ -909,8 +910,10 @@ namespace JalraRen.LBC
                     {
                         // The bootloader writes its progress straight into these controls.
                         // bBroadCastEnabled picks which of the two objects gets them, and it must
-                        // be the object Browse created. An exception here is swallowed, and
-                        // RunUpload still runs.
+                        // be the object Browse created, the broadcast one that RunUpload uploads
+                        // through, so it is turned on again in case Monitor Read turned it off
+                        // since. An exception here is swallowed, and RunUpload still runs.
+                        device.bBroadCastEnabled = true;
                         if (device.bBroadCastEnabled == false)
                         {
                             device.Bootloader.tbLog = tbTabUploadStatusLog;

@@ -998,8 +998,9 @@ namespace JalraRen.LORVOVEL_01
         /// <summary>
         /// Upload needs a non-empty upload list. Communication stops on every device in
         /// DeviceManager.DevList and the shared transmit buffer is reset. The thread then sleeps
-        /// 100 ms, which blocks the UI. The log box, progress bar and break button go to the
-        /// bootloader for the current mode before RunUpload.
+        /// 100 ms, which blocks the UI. Broadcast is turned on again, as Browse and RunUpload do,
+        /// in case Monitor Read turned it off since, and the log box, progress bar and break
+        /// button go to the broadcast bootloader Browse created before RunUpload.
         /// </summary>
         private void btnTabUploadUpload_Click(object sender, RoutedEventArgs e)
         {
@@ -1014,6 +1015,7 @@ namespace JalraRen.LORVOVEL_01
                         SerialCom_LORVOVEL_01.ResetTxBuffer();
                     }
                     System.Threading.Thread.Sleep(100);
+                    device.bBroadCastEnabled = true;
                     if (device.bBroadCastEnabled == false)
                     {
                         device.Bootloader.tbLog = tbTabUploadStatusLog;

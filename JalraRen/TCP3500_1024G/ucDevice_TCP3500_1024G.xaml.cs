@@ -843,8 +843,10 @@ namespace JalraRen.TCP3500_1024G
                     // starts.
                     Thread.Sleep(100);
 
-                    // The log box, progress bar and break button are handed to whichever
-                    // bootloader matches the broadcast flag at upload time.
+                    // Browse opens the file in the broadcast bootloader and RunUpload uploads
+                    // through it, so broadcast is turned on again in case Monitor Read turned it
+                    // off since; the log box, progress bar and break button go to that bootloader.
+                    device.bBroadCastEnabled = true;
                     if (device.bBroadCastEnabled != true)
                     {
                         device.Bootloader.tbLog = tbTabUploadStatusLog;
@@ -874,7 +876,7 @@ namespace JalraRen.TCP3500_1024G
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
             // Break goes to the bootloader that matches the current broadcast flag. Broadcast mode
-            // is cleared afterwards only when a single-unit bootloader exists, so the next Upload
+            // is cleared afterwards only when a single-unit bootloader exists, so a later Break
             // never selects one that was not created.
             if (device.bBroadCastEnabled != true)
             {

@@ -923,6 +923,10 @@ namespace JalraRen.TCP3500_1048G
                     // Short pause so traffic already in flight can finish before the upload
                     // starts.
                     Thread.Sleep(100);
+                    // Browse opens the file in the broadcast bootloader and RunUpload uploads
+                    // through it, so broadcast is turned on again in case Monitor Read turned it
+                    // off since.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         // The bootloader reports progress, writes its log and uses the break
@@ -964,7 +968,7 @@ namespace JalraRen.TCP3500_1048G
             }
 
             // After a break the non-broadcast path becomes the default again, but only when a
-            // single-unit bootloader exists, so the next Upload never selects one not created.
+            // single-unit bootloader exists, so a later Break never selects one not created.
             if (device.Bootloader != null)
                 device.bBroadCastEnabled = false;
         }

@@ -886,9 +886,10 @@ namespace JalraRen.TCP3500_1048S101G
                     }
                     System.Threading.Thread.Sleep(100);
 
-                    // The broadcast flag chooses which bootloader instance receives the UI
-                    // references. This must match the instance created when the hex file was
-                    // opened.
+                    // Browse opens the file in the broadcast bootloader and RunUpload uploads
+                    // through it, so broadcast is turned on again here in case Monitor Read or
+                    // the Broadcast box turned it off since.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         // The bootloader gets the log box, progress bar and break button so it can

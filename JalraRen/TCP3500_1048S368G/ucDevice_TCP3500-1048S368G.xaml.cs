@@ -879,8 +879,8 @@ namespace JalraRen.TCP3500_1048S368G
             }
         }
         /// <summary>
-        /// Needs a non-empty upload list and a bootloader object loaded by Browse that matches the
-        /// current broadcast setting.
+        /// Needs a non-empty upload list and the broadcast bootloader loaded by Browse, which
+        /// RunUpload uploads through.
         /// </summary>
         private void btnTabUploadUpload_Click(object sender, RoutedEventArgs e)
         {
@@ -898,6 +898,9 @@ namespace JalraRen.TCP3500_1048S368G
 
                     Thread.Sleep(100);
 
+                    // Browse opens the file in the broadcast bootloader, so broadcast is turned on
+                    // again in case Monitor Read or the Broadcast box turned it off since.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         device.Bootloader.tbLog = tbTabUploadStatusLog;

@@ -1602,8 +1602,10 @@ namespace JalraRen.TCP3500_1048S545G
                 StopCommunication();
                 BootloaderBroadcast.BreakUpload();
             }
-            // Cleared after either path, so later bootloader replies are routed to Bootloader.
-            bBroadCastEnabled = false;
+            // Cleared only when a single-unit bootloader exists, so later bootloader replies are
+            // routed to it and a later Break never selects a missing one.
+            if (Bootloader != null)
+                bBroadCastEnabled = false;
         }
 
         public void SetMonitorReadInterval(UInt32 ulSetReadInterval)

@@ -1169,8 +1169,11 @@ namespace JalraRen.TCP3500_H048G
                     // bootloader takes over the port.
                     Thread.Sleep(100);
 
-                    // Whichever bootloader matches the broadcast setting gets the log box,
-                    // progress bar and Break button, so it can report progress and be interrupted.
+                    // Browse opens the file in the broadcast bootloader and RunUpload uploads
+                    // through it, so broadcast is turned on again in case Monitor Read turned it
+                    // off since. That bootloader gets the log box, progress bar and Break button,
+                    // so it can report progress and be interrupted.
+                    device.bBroadCastEnabled = true;
                     if (device.bBroadCastEnabled == false)
                     {
                         device.Bootloader.tbLog = tbTabUploadStatusLog;
@@ -1212,7 +1215,7 @@ namespace JalraRen.TCP3500_H048G
             }    
 
             // After a break the broadcast flag is cleared only when a single-unit bootloader
-            // exists, so the next Upload never selects one that was not created.
+            // exists, so a later Break never selects one that was not created.
             if (device.Bootloader != null)
                 device.bBroadCastEnabled = false;  
 

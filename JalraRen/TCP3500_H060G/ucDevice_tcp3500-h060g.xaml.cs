@@ -979,8 +979,10 @@ namespace JalraRen.TCP3500_H060G
 
                     // The broadcast flag picks which bootloader gets the log box, progress bar and
                     // break button. In this control each bootloader object is created only when a
-                    // hex file is opened in Browse, so the flag must match the mode the file was
-                    // opened in.
+                    // hex file is opened in Browse, which opens it in the broadcast one that
+                    // RunUpload uploads through, so broadcast is turned on again in case Monitor
+                    // Read turned it off since.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         device.Bootloader.tbLog = tbTabUploadStatusLog;
@@ -1023,7 +1025,7 @@ namespace JalraRen.TCP3500_H060G
             {
                 device.BootloaderBroadcast.BreakUpload();
             }
-            // Cleared only when a single-unit bootloader exists, so the next Upload never
+            // Cleared only when a single-unit bootloader exists, so a later Break never
             // selects one that was not created.
             if (device.Bootloader != null)
                 device.bBroadCastEnabled = false;

@@ -844,8 +844,7 @@ namespace JalraRen.TCP4000_H090
                 else
                 {
                     // Each Browse creates a fresh broadcast loader, which replaces any file parsed
-                    // before. Upload uses this instance only while bBroadCastEnabled is still
-                    // true.
+                    // before. Upload uses this instance.
                     device.BootloaderBroadcast = new Bootloader_TCP4000_H090_Broadcast();
                     tbTabUploadStatusLog.AppendText(Messages.sStatusSucces + Environment.NewLine);
                     tbTabUploadStatusLog.AppendText("  " + openFileDlg.FileName + Environment.NewLine);
@@ -884,10 +883,10 @@ namespace JalraRen.TCP4000_H090
                     // the upload.
                     System.Threading.Thread.Sleep(100);
 
-                    // The log box, progress bar and break button go to the loader that matches the
-                    // flag at this moment, and Browse must have created a loader of that kind.
-                    // Monitor Read and Break Upload both clear the flag, so after either one
-                    // Upload addresses device.Bootloader rather than the broadcast loader.
+                    // The log box, progress bar and break button go to the broadcast loader, the
+                    // one Browse created and RunUpload uploads through. Monitor Read clears the
+                    // flag, so broadcast is turned on again here.
+                    device.bBroadCastEnabled = true;
                     if (device.bBroadCastEnabled == false)
                     {
                         device.Bootloader.tbLog = tbTabUploadStatusLog;
@@ -917,7 +916,7 @@ namespace JalraRen.TCP4000_H090
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
             // The loader to stop is chosen by the flag, which is then cleared only when a
-            // single-unit loader exists, so a later Upload never selects a missing one.
+            // single-unit loader exists, so a later Break never selects a missing one.
             if (device.bBroadCastEnabled == false)
             {
                 device.Bootloader.BreakUpload();
