@@ -894,7 +894,7 @@ namespace GardeRex_Utility.TCP3500_1048G
             else
                 device.BootloaderBroadcast.BreakUpload();
             // Breaking an upload turns broadcast mode off again, but only when a single-unit
-            // bootloader exists, so the next Upload never selects one not created.
+            // bootloader exists, so a later Break never selects one not created.
             if (device.Bootloader != null)
                 device.bBroadCastEnabled = false;
         }

@@ -468,8 +468,11 @@ namespace JalraRen.LORVOVEL
 					System.Threading.Thread.Sleep(100);
 
 					// The bootloader chosen by the broadcast flag must be the one built at browse
-					// time. Each one gets the log box, progress bar and break button so it can
-					// report progress and be cancelled.
+					// time, the broadcast one that RunUpload uploads through, so broadcast is turned
+					// on again in case Monitor Read or the Broadcast box turned it off since. It
+					// gets the log box, progress bar and break button so it can report progress
+					// and be cancelled.
+					device.bBroadCastEnabled=true;
 					if(!device.bBroadCastEnabled)
 					{
 						device.Bootloader.tbLog=tbTabUploadStatusLog;
@@ -510,7 +513,7 @@ namespace JalraRen.LORVOVEL
 			}
 			
 			// After a break, the broadcast flag is cleared only when a single-unit bootloader
-			// exists, so the next Upload never selects one that was not created.
+			// exists, so a later Break never selects one that was not created.
 			if(device.Bootloader!=null)
 				device.bBroadCastEnabled=false;
 		}

@@ -472,8 +472,10 @@ namespace JalraRen.LORVOVEL_01
                     }
                     Thread.Sleep(100);
                     // The bootloader instance that receives the log, progress and break controls
-                    // is picked by bBroadCastEnabled. It has to be the same one that the browse
-                    // step created, or this dereferences an instance that was never built.
+                    // is the broadcast one that the browse step created and RunUpload uploads
+                    // through, so broadcast is turned on again in case Monitor Read or the
+                    // Broadcast box turned it off since.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         device.Bootloader.tbLog = tbTabUploadStatusLog;
@@ -504,7 +506,7 @@ namespace JalraRen.LORVOVEL_01
         {
             // The break request goes to whichever bootloader matches the current broadcast flag.
             // The flag is then cleared only when a single-device bootloader exists, so a later
-            // upload never selects a missing one.
+            // Break never selects a missing one.
             if (!device.bBroadCastEnabled)
             {
                 device.Bootloader.BreakUpload();

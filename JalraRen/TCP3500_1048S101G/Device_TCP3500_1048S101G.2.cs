@@ -1593,8 +1593,8 @@ namespace JalraRen.TCP3500_1048S101G
 
 
         /// <summary>
-        /// Leaves broadcast mode off afterwards only when a single-unit bootloader exists, so the
-        /// next Upload never selects one that was not created.
+        /// Leaves broadcast mode off afterwards only when a single-unit bootloader exists, so a
+        /// later Break never selects one that was not created.
         /// </summary>
         public void BreakUpload()
         {

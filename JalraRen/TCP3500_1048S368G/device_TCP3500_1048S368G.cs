@@ -1459,7 +1459,7 @@ namespace JalraRen.TCP3500_1048S368G
 
         /// <summary>
         /// Communication stops before the bootloader is told to break. The flag is cleared only
-        /// when a single-device bootloader exists, so the next Upload never selects a missing one.
+        /// when a single-device bootloader exists, so a later Break never selects a missing one.
         /// </summary>
         public void BreakUpload()
         {

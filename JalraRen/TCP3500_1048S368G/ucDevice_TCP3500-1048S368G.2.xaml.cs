@@ -782,9 +782,10 @@ namespace JalraRen.TCP3500_1048S368G
                     }
                     Thread.Sleep(100);
 
-                    // The log box, progress bar and break button go to whichever bootloader
-                    // instance matches the broadcast flag when Upload is pressed. That instance
-                    // must have loaded a hex file through Browse first.
+                    // The log box, progress bar and break button go to the broadcast bootloader,
+                    // the one Browse loaded and RunUpload uploads through, so broadcast is turned
+                    // on again in case Monitor Read or the Broadcast box turned it off since.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         device.Bootloader.tbLog = this.tbTabUploadStatusLog;

@@ -934,8 +934,10 @@ namespace JalraRen.TCP3500_H048G
 					//Wait until read is stopped
 					System.Threading.Thread.Sleep(100);
 
-					// The bootloader object used here is the one Browse created under the same
-					// bBroadCastEnabled value.
+					// The bootloader object used here is the broadcast one Browse created, which
+					// RunUpload uploads through, so broadcast is turned on again in case Monitor
+					// Read or the Broadcast box turned it off since.
+					device.bBroadCastEnabled = true;
 					if (device.bBroadCastEnabled == false)
 					{
 						// The bootloader writes its log, progress and break-button state into this
@@ -978,7 +980,7 @@ namespace JalraRen.TCP3500_H048G
 				device.BootloaderBroadcast.BreakUpload();
 			}
 			// After a break, the control is back in addressed mode if a single-unit bootloader
-			// exists, so the next Upload never selects one that was not created.
+			// exists, so a later Break never selects one that was not created.
 			if (device.Bootloader != null)
 				device.bBroadCastEnabled = false;
 		}

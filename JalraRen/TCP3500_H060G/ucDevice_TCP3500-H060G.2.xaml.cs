@@ -732,9 +732,9 @@ namespace JalraRen.TCP3500_H060G
             bool? userClickedOK = ofd.ShowDialog();
 
             this.tbTabUploadStatusLog.AppendText("Opening file...");
-            // This flag decides which bootloader object the Upload and Break handlers use. It has
-            // to agree with the object created below, or those handlers dereference a bootloader
-            // that was never created.
+            // This flag decides which bootloader object the Break handler uses; Upload sets it
+            // again. It has to agree with the object created below, or Break dereferences a
+            // bootloader that was never created.
             device.bBroadCastEnabled = true;
             if (userClickedOK == true)
             {
@@ -803,6 +803,10 @@ namespace JalraRen.TCP3500_H060G
                     }
                     Thread.Sleep(100);
 
+                    // Browse opens the file in the broadcast bootloader and RunUpload uploads
+                    // through it, so broadcast is turned on again in case Monitor Read turned it
+                    // off since.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         // The bootloader reports progress straight into these controls, so they
@@ -845,7 +849,7 @@ namespace JalraRen.TCP3500_H060G
             }
 
             // After a break the flag is reset to false only when a single-unit bootloader exists,
-            // so the next Upload never selects a bootloader that was not created.
+            // so a later Break never selects a bootloader that was not created.
             if (this.device.Bootloader != null)
                 device.bBroadCastEnabled = false;
         }

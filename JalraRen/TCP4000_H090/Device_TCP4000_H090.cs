@@ -1790,7 +1790,7 @@ namespace JalraRen.TCP4000_H090
         }
         /// <summary>
         /// Communication is stopped before the bootloader is told to break. The flag is cleared
-        /// afterwards only when a single-device Bootloader exists, so the next Upload never
+        /// afterwards only when a single-device Bootloader exists, so a later Break never
         /// selects a missing one.
         /// </summary>
         public void BreakUpload()

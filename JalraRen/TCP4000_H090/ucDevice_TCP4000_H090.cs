@@ -880,8 +880,8 @@ namespace JalraRen.TCP4000_H090
 
         /// <summary>
         /// The bootloader object is created here, and which kind depends on bBroadCastEnabled at
-        /// this moment. Upload and Break Upload read the same flag later, so they must see the same
-        /// value to find the object created here.
+        /// this moment. Break Upload reads the same flag later, so it must see the same value to
+        /// find the object created here; Upload sets it again.
         /// </summary>
         private void btnTabUploadBrowse_Click(object sender, RoutedEventArgs e)
         {
@@ -967,6 +967,10 @@ namespace JalraRen.TCP4000_H090
                     // A short pause before the bootloader takes over the bus.
                     Thread.Sleep(100);
 
+                    // Browse opens the file in the broadcast bootloader and RunUpload uploads
+                    // through it, so broadcast is turned on again in case Monitor Read or the
+                    // Broadcast box turned it off since.
+                    device.bBroadCastEnabled = true;
                     if (!device.bBroadCastEnabled)
                     {
                         // The bootloader writes its progress straight into this tab's log,
@@ -1006,7 +1010,7 @@ namespace JalraRen.TCP4000_H090
                 device.BootloaderBroadcast.BreakUpload();
             }
             // After a break the broadcast flag is cleared only when a single-unit bootloader
-            // exists, so the next Upload never selects one that was not created.
+            // exists, so a later Break never selects one that was not created.
             if (device.Bootloader != null)
                 device.bBroadCastEnabled = false;
         }

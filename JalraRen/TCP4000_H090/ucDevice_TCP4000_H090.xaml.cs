@@ -536,7 +536,7 @@ namespace JalraRen.TCP4000_H090
         #region UOB_LSXX_MONITOR_PAGE_FUNCTIONS
         private void btnTabMonitorRead_Click(object sender, RoutedEventArgs e)
         {
-            // Monitor Read turns broadcast off, which also decides which loader Upload will use.
+            // Monitor Read turns broadcast off, which also decides which loader Break will use.
             device.bBroadCastEnabled = false;
             //Enable COM port communication if it was kept disable after search bus function execution
             SerialCom_TCP4000_H090.EnableSerialCom(true);
