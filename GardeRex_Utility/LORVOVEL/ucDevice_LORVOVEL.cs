@@ -45,8 +45,11 @@ namespace GardeRex_Utility.LORVOVEL
         /// references.
         /// </summary>
         private StatusBit[] saDynGpioStatusBits;
+        /// <summary>
+        /// This field is assigned twice in the constructor, and only the second array, built from
+        /// the Debug tab controls, remains once the constructor returns.
+        /// </summary>
         private ReadBackValue[] saReadBackValues;
-        private ReadBackValue[] saDebugReadBackValues;
 
         /// <summary>
         /// Public like the chart ranges, so code outside this control can reach it. No assignment
@@ -229,7 +232,7 @@ namespace GardeRex_Utility.LORVOVEL
 
             //DebugLeft
 
-            this.saDebugReadBackValues = new ReadBackValue[]{ new ReadBackValue(this.label72, this.tbTabDebugVinL1),
+            this.saReadBackValues = new ReadBackValue[]{ new ReadBackValue(this.label72, this.tbTabDebugVinL1),
                                                          new ReadBackValue(this.label73, this.tbTabDebugVinL2),
                                                          new ReadBackValue(this.label74, this.tbTabDebugVinL3),                                                        
                                                          new ReadBackValue(this.label76, this.tbTabDebugVint),
