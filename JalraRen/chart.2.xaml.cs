@@ -653,6 +653,8 @@ namespace JalraRen
                     theChartSeries.bSeriesEnabled = true;
                     theChartSeries.iSeriesSourceValIdx = Convert.ToInt16(cbTabMonitorChart1Selection.SelectedIndex - 1);
 
+                    // The lines of an earlier Read are removed; only the XAML series (index 0) stays.
+                    while (chartTabMonitorChart1.Series.Count > 1) chartTabMonitorChart1.Series.RemoveAt(1);
                     for (int i = 0; i < SelectedDevices.Count(); i++)
                     {
                         // Series are added in list order so that series slot i and colour i match
@@ -661,6 +663,7 @@ namespace JalraRen
                     }
 
                     bReadEndless = true;
+                    tmrRead.Tick -= tmrRead_Tick; // one handler however often Read is pressed
                     tmrRead.Tick += tmrRead_Tick;
                     // The timer ticks every 1 s no matter which refresh interval is chosen. The
                     // interval only sets how far time advances per point.

@@ -587,6 +587,8 @@ namespace JalraRen
                     this.theChartSeries.bSeriesEnabled = true;
                     this.theChartSeries.iSeriesSourceValIdx = Convert.ToInt16(this.cbTabMonitorChart1Selection.SelectedIndex - 1);
 
+                    // The lines of an earlier Read are removed; only the XAML series (index 0) stays.
+                    while (this.chartTabMonitorChart1.Series.Count > 1) this.chartTabMonitorChart1.Series.RemoveAt(1);
                     for (int i = 0; i < Enumerable.Count(SelectedDevices); i++)
                     {
                         this.chartTabMonitorChart1.Series.Add(addNewLineSeries(SelectedDevices[i], i));
