@@ -416,7 +416,7 @@ namespace JalraRen.TXP4000_1060G
                         // copied in below.
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         sRxedMessage.bLength = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += rxbyte;
 
                         sRxedMessage.bRxMessageDataByteCount = 0;
@@ -434,7 +434,7 @@ namespace JalraRen.TXP4000_1060G
 
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                         sRxedMessage.bRxMessageDataByteCount++;
@@ -443,7 +443,7 @@ namespace JalraRen.TXP4000_1060G
 
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                         sRxedMessage.bRxMessageDataByteCount++;

@@ -694,13 +694,13 @@ namespace JalraRen.TXP4000_1060G
                     }
                     else
                     {
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                         {
-                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bMessageType, baData);
+                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bMessageType, baData);
                         }
                     }
                 }
-                ((Utility)(DeviceManager.DevList[0])).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baData);
+                ((Utility)(DeviceManager.DevList[0])).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baData);
 
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE) bRxMessageBufTail = 0;

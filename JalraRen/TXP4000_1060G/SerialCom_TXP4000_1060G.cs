@@ -589,12 +589,12 @@ namespace JalraRen.TXP4000_1060G
                 for (int i = 1; i < DeviceManager.DevList.Count; i++)
                 {
                     // Devices with broadcast enabled are skipped. Others get the frame only when
-                    // the receiver address matches.
+                    // the sender address matches.
                     if (((Device_TXP4000_1060G)(object)DeviceManager.DevList[i]).bBroadCastEnabled == false)
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
-                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bProtocolIndex, baRxedMsgData);
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
+                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bProtocolIndex, baRxedMsgData);
                 }
-                ((Utility)(object)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxedMsgData);
+                ((Utility)(object)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baRxedMsgData);
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE)
                     bRxMessageBufTail = 0;

@@ -37,8 +37,8 @@ namespace JalraRen.Tests
             Protocol_TXP4000_1060G.ResetRxedMessageFrame();
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
-            Assert.Equal(0x80, msg.bSenderAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
             Assert.Equal(frame, msg.baRxMessageData);
             Assert.Equal(0x0044, (msg.baRxMessageData[8] << 8) + msg.baRxMessageData[9]);
 
@@ -57,7 +57,7 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(StatusWordReply(), out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]
