@@ -372,7 +372,7 @@ namespace JalraRen.INV_08_12_24
                             // true only on the checksum byte of a frame whose running sum matches.
                             // The state and the frame in progress are static fields, so every
                             // instance shares one parser.
-                            eEvtMng = (byte)(RxMessageEvt.eEvtSenderAddress);
+                            eEvtMng = (byte)(RxMessageEvt.eEvtReceiverAddress);
                             sRxedMessage.uiCRC = (ushort)(sRxedMessage.uiCRC + rxbyte);
                             sRxedMessage.bRxMessageDataByteCount = 0;
                             // bLength counts the whole frame from the start byte through the
@@ -391,7 +391,7 @@ namespace JalraRen.INV_08_12_24
                     case (byte)(RxMessageEvt.eEvtReceiverAddress):
                         {
                             sRxedMessage.bReceiverAddress = rxbyte;
-                            eEvtMng = (byte)(RxMessageEvt.eEvtStatus);
+                            eEvtMng = (byte)(RxMessageEvt.eEvtSenderAddress);
                             sRxedMessage.uiCRC = (ushort)(sRxedMessage.uiCRC + rxbyte);
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;
@@ -401,7 +401,7 @@ namespace JalraRen.INV_08_12_24
                     case (byte)(RxMessageEvt.eEvtSenderAddress):
                         {
                             sRxedMessage.bSenderAddress = rxbyte;
-                            eEvtMng = (byte)(RxMessageEvt.eEvtReceiverAddress);
+                            eEvtMng = (byte)(RxMessageEvt.eEvtStatus);
                             sRxedMessage.uiCRC = (ushort)(sRxedMessage.uiCRC + rxbyte);
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;

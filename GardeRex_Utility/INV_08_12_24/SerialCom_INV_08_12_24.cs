@@ -485,7 +485,7 @@ namespace JalraRen.INV_08_12_24
 
         /// <summary>
         /// Takes one queued reply per call and hands it to the devices whose address matches
-        /// bReceiverAddress. The parser fills that field from frame byte 3.
+        /// bSenderAddress. The parser fills that field from frame byte 3.
         /// </summary>
         public static void SortRxedMessagesByAddress()
         {
@@ -506,13 +506,13 @@ namespace JalraRen.INV_08_12_24
 
                     // Every entry after the first must be a Device_INV_08_12_24 or this cast
                     // throws. Devices with bBroadCastEnabled set get nothing from this loop.
-                    if ((!((Device_INV_08_12_24)DeviceManager.DevList[i]).bBroadCastEnabled) && (rxmsg.bReceiverAddress == DeviceManager.DevList[i].bDevAddr))
+                    if ((!((Device_INV_08_12_24)DeviceManager.DevList[i]).bBroadCastEnabled) && (rxmsg.bSenderAddress == DeviceManager.DevList[i].bDevAddr))
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(rxmsg.bReceiverAddress, npoll, data);
+                        DeviceManager.DevList[i].AddRxedEvent(rxmsg.bSenderAddress, npoll, data);
                     }
                 }
                 //Sending the message to the serial com device
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, rxmsg.bReceiverAddress, data);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, rxmsg.bSenderAddress, data);
             }
 
         }

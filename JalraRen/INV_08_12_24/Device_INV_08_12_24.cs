@@ -1483,7 +1483,7 @@ namespace JalraRen.INV_08_12_24
             Protocol.RxMessage rxMessage = message;
             // Messages for other addresses are ignored. bDevAddr can change at runtime through
             // SetAddressForGUI.
-            if (message.bReceiverAddress == bDevAddr)
+            if (message.bSenderAddress == bDevAddr)
             {
                 byte bChannelCode = 0;
                 byte bChannelId = 0;

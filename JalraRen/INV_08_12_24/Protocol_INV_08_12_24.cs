@@ -333,7 +333,7 @@ namespace JalraRen.INV_08_12_24
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
 
                         sRxedMessage.bLength = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += (ushort)rxbyte;
                         sRxedMessage.bRxMessageDataByteCount = 0;
 
@@ -343,13 +343,13 @@ namespace JalraRen.INV_08_12_24
                         break;
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += (ushort)rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte; sRxedMessage.bRxMessageDataByteCount += 1;
                         break;
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += (ushort)rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte; sRxedMessage.bRxMessageDataByteCount += 1;
                         break;

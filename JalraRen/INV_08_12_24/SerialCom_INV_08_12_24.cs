@@ -190,18 +190,18 @@ namespace JalraRen.INV_08_12_24
                     }
                     else
                     {
-                        // A frame is delivered to every device whose address equals the receiver
+                        // A frame is delivered to every device whose address equals the sender
                         // address, so duplicate addresses each get a copy.
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                         {
-                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bChannelID, bRxMessageData);
+                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bChannelID, bRxMessageData);
                         }
                     }
                 }
                 //**************Add Rx Event***************//
 
                 ((Utility)DeviceManager.DevList[0]).AddMessage(true,
-                                                                RxMessageBuf[bRxMessageBufTail].bReceiverAddress,
+                                                                RxMessageBuf[bRxMessageBufTail].bSenderAddress,
                                                                 bRxMessageData);
 
                 //**********************************************//

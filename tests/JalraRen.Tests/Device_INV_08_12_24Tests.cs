@@ -13,7 +13,7 @@ namespace JalraRen.Tests
     // static: these tests run one after another.
     public class Device_INV_08_12_24Tests
     {
-        // A reply of device 5 to the host (0x80): byte 3 is the device, which the parser keeps as bReceiverAddress.
+        // A reply of device 5 to the host (0x80): byte 3 is the device, which the parser keeps as bSenderAddress.
         private static byte[] Reply(byte code, params byte[] payload)
         {
             byte[] f = new byte[8 + payload.Length + 1];
@@ -48,7 +48,8 @@ namespace JalraRen.Tests
 
             byte[] reply = Reply(0x99, 0x01, 0x2C);
             Assert.True(Feed(reply, out var rx));
-            Assert.Equal(5, rx.bReceiverAddress);
+            Assert.Equal(0x80, rx.bReceiverAddress);
+            Assert.Equal(5, rx.bSenderAddress);
             Assert.Equal(reply, rx.baRxMessageData);
             // ExecuteRxedMessages: code -> bChannel_id -> eRxChannelIndexes
             byte id = Protocol_INV_08_12_24.saChannels.First(c => c.bChannel_code == rx.baRxMessageData[6]).bChannel_id;
