@@ -767,6 +767,9 @@ public partial class ucDevice_TCP3500_1048S101G : UserControl
     }
     private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
     {
+        // Browse creates only the broadcast bootloader, so broadcast is turned on again before
+        // BreakUpload chooses, in case Monitor Read or the Broadcast box turned it off since.
+        device.bBroadCastEnabled = true;
         device.BreakUpload();
     }
     private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)

@@ -937,6 +937,9 @@ namespace GardeRex_Utility.TCP3500_1024G
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
             //Break bootloader upload, flow break in function FinalizeBlockUpload
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again in
+            // case Monitor Read or the Broadcast box turned it off since.
+            device.bBroadCastEnabled = true;
             if (!device.bBroadCastEnabled)
             {
                 device.Bootloader.BreakUpload();
@@ -946,8 +949,8 @@ namespace GardeRex_Utility.TCP3500_1024G
                 device.BootloaderBroadcast.BreakUpload();
             }
 
-            // Clearing the flag means later Break clicks use the single-device
-            // bootloader until the flag is set again, so it is cleared only when one exists.
+            // Cleared only when a single-device bootloader exists, so the flag never selects
+            // one that was not created.
             if (device.Bootloader != null)
                 device.bBroadCastEnabled = false;
         }

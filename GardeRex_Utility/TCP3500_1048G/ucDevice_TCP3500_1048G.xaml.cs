@@ -889,6 +889,9 @@ namespace GardeRex_Utility.TCP3500_1048G
 
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again in
+            // case Monitor Read or the Broadcast box turned it off since.
+            device.bBroadCastEnabled = true;
             if (!device.bBroadCastEnabled)
                 device.Bootloader.BreakUpload();
             else

@@ -841,7 +841,7 @@ namespace JalraRen.LBC
 
             // Break reads bBroadCastEnabled to choose between Bootloader and
             // BootloaderBroadcast, so the object created below must match the flag set here.
-            // Upload sets it again.
+            // Upload and Break set it again.
             device.bBroadCastEnabled = true;
             if (result == true)
             {
@@ -946,10 +946,12 @@ namespace JalraRen.LBC
 
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
-            // The same flag that chose the bootloader object in Browse chooses which one to stop.
-            // The broadcast package counter is zeroed so a later upload counts from the start. The
-            // flag is cleared afterwards only when a single-unit bootloader exists, so a later
-            // Break never selects one that was not created.
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again in
+            // case Monitor Read or the Broadcast box turned it off since. The broadcast package
+            // counter is zeroed so a later upload counts from the start. The flag is cleared
+            // afterwards only when a single-unit bootloader exists, so a later Break never selects
+            // one that was not created.
+            device.bBroadCastEnabled = true;
             if (device.bBroadCastEnabled == false)
             {
                 device.Bootloader.BreakUpload();

@@ -502,6 +502,9 @@ namespace JalraRen.LORVOVEL
 
 		private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
 		{
+			// Browse creates only the broadcast bootloader, so broadcast is turned on again in
+			// case Monitor Read or the Broadcast box turned it off since.
+			device.bBroadCastEnabled=true;
 			if(!device.bBroadCastEnabled)
 			{
 				device.Bootloader.BreakUpload();

@@ -507,6 +507,9 @@ namespace JalraRen.LORVOVEL_01
             // The break request goes to whichever bootloader matches the current broadcast flag.
             // The flag is then cleared only when a single-device bootloader exists, so a later
             // Break never selects a missing one.
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again in
+            // case Monitor Read or the Broadcast box turned it off since.
+            device.bBroadCastEnabled = true;
             if (!device.bBroadCastEnabled)
             {
                 device.Bootloader.BreakUpload();

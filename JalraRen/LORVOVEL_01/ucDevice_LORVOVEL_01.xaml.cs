@@ -1050,6 +1050,9 @@ namespace JalraRen.LORVOVEL_01
         /// </summary>
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again in
+            // case Monitor Read or the Broadcast box turned it off since.
+            device.bBroadCastEnabled = true;
             if (device.bBroadCastEnabled == false)
             {
                 device.Bootloader.BreakUpload();

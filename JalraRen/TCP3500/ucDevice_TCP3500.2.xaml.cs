@@ -462,6 +462,9 @@ namespace JalraRen.TCP3500
 
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again in
+            // case Monitor Read or the Broadcast box turned it off since.
+            device.bBroadCastEnabled = true;
             if (device.bBroadCastEnabled == false)
             {
                 // The break goes to whichever bootloader the broadcast flag selects; the flag is

@@ -540,9 +540,10 @@ namespace JalraRen.TCP3500
         /// <param name="e"></param>
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
-            // The bootloader to stop is chosen from the current flag. The flag is then cleared, so
-            // the next Break or Upload takes the single-device path unless something sets it
-            // again.
+            // The bootloader to stop is chosen from the flag. Browse creates only the broadcast
+            // bootloader, so broadcast is turned on again in case Monitor Read or the Broadcast box
+            // turned it off since. The flag is then cleared.
+            device.bBroadCastEnabled = true;
             if (!device.bBroadCastEnabled)
             {
                 device.Bootloader.BreakUpload();
@@ -2017,7 +2018,7 @@ namespace JalraRen.TCP3500
         }
 
         /// <summary>
-        /// This flag decides which bootloader Browse, Upload and Break use.
+        /// Browse, Upload and Break turn this flag on again before they choose a bootloader.
         /// </summary>
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)
         {
@@ -2026,7 +2027,7 @@ namespace JalraRen.TCP3500
         }
         private void cbTabUploadBroadcastEnable_Unchecked(object sender, RoutedEventArgs e)
         {
-            // Unchecking returns Browse, Upload and Break to the single-device path.
+            // Browse, Upload and Break turn it on again, so they stay on the broadcast path.
             device.bBroadCastEnabled = false;
         }
         /// <summary>

@@ -878,6 +878,9 @@ namespace JalraRen.TCP3500_1024G
             // Break goes to the bootloader that matches the current broadcast flag. Broadcast mode
             // is cleared afterwards only when a single-unit bootloader exists, so a later Break
             // never selects one that was not created.
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again in
+            // case Monitor Read or the Broadcast box turned it off since.
+            device.bBroadCastEnabled = true;
             if (device.bBroadCastEnabled != true)
             {
                 device.Bootloader.BreakUpload();

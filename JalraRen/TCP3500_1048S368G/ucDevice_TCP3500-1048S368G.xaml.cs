@@ -928,6 +928,9 @@ namespace JalraRen.TCP3500_1048S368G
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
 
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again before
+            // BreakUpload chooses, in case Monitor Read or the Broadcast box turned it off since.
+            device.bBroadCastEnabled = true;
             device.BreakUpload();
         }
         private void cbTabUploadBroadcastEnable_Checked(object sender, RoutedEventArgs e)

@@ -971,6 +971,9 @@ namespace JalraRen.TCP3500_H048G
 
 		private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
 		{
+			// Browse creates only the broadcast bootloader, so broadcast is turned on again in
+			// case Monitor Read or the Broadcast box turned it off since.
+			device.bBroadCastEnabled = true;
 			if (device.bBroadCastEnabled == false)
 			{
 				device.Bootloader.BreakUpload();

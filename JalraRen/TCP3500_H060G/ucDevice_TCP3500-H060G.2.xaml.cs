@@ -732,9 +732,9 @@ namespace JalraRen.TCP3500_H060G
             bool? userClickedOK = ofd.ShowDialog();
 
             this.tbTabUploadStatusLog.AppendText("Opening file...");
-            // This flag decides which bootloader object the Break handler uses; Upload sets it
-            // again. It has to agree with the object created below, or Break dereferences a
-            // bootloader that was never created.
+            // This flag decides which bootloader object Upload and Break use; both set it again.
+            // It has to agree with the object created below, or they dereference a bootloader
+            // that was never created.
             device.bBroadCastEnabled = true;
             if (userClickedOK == true)
             {
@@ -839,6 +839,9 @@ namespace JalraRen.TCP3500_H060G
 
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again in case
+            // Monitor Read turned it off since.
+            device.bBroadCastEnabled = true;
             if (!device.bBroadCastEnabled)
             {
                 this.device.Bootloader.BreakUpload();

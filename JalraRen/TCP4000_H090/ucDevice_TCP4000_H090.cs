@@ -880,8 +880,8 @@ namespace JalraRen.TCP4000_H090
 
         /// <summary>
         /// The bootloader object is created here, and which kind depends on bBroadCastEnabled at
-        /// this moment. Break Upload reads the same flag later, so it must see the same value to
-        /// find the object created here; Upload sets it again.
+        /// this moment. Break Upload and Upload read the same flag later and set it again first,
+        /// so they find the object created here.
         /// </summary>
         private void btnTabUploadBrowse_Click(object sender, RoutedEventArgs e)
         {
@@ -1001,6 +1001,9 @@ namespace JalraRen.TCP4000_H090
 
         private void btnBreakUpload_Click(object sender, RoutedEventArgs e)
         {
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again in
+            // case Monitor Read or the Broadcast box turned it off since.
+            device.bBroadCastEnabled = true;
             if (!device.bBroadCastEnabled)
             {
                 device.Bootloader.BreakUpload();

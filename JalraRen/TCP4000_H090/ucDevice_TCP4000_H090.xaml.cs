@@ -536,7 +536,7 @@ namespace JalraRen.TCP4000_H090
         #region UOB_LSXX_MONITOR_PAGE_FUNCTIONS
         private void btnTabMonitorRead_Click(object sender, RoutedEventArgs e)
         {
-            // Monitor Read turns broadcast off, which also decides which loader Break will use.
+            // Monitor Read turns broadcast off; Upload and Break turn it on again.
             device.bBroadCastEnabled = false;
             //Enable COM port communication if it was kept disable after search bus function execution
             SerialCom_TCP4000_H090.EnableSerialCom(true);
@@ -917,6 +917,9 @@ namespace JalraRen.TCP4000_H090
         {
             // The loader to stop is chosen by the flag, which is then cleared only when a
             // single-unit loader exists, so a later Break never selects a missing one.
+            // Browse creates only the broadcast bootloader, so broadcast is turned on again in
+            // case Monitor Read or the Broadcast box turned it off since.
+            device.bBroadCastEnabled = true;
             if (device.bBroadCastEnabled == false)
             {
                 device.Bootloader.BreakUpload();
