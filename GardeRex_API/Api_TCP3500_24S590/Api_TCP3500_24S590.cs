@@ -70,6 +70,8 @@ namespace GardeRex_API.Api_TCP3500_24S590
 
         public bool _ConnectToSerialPort(int baudRate, string portName)
         {
+            COM.PortName = portName;
+            COM.BaudRate = baudRate;
             bool rc = COM.connect();
             if(rc)
             {

@@ -559,8 +559,9 @@ namespace GardeRex_API.Api_TLP7000_H048
 
         public bool _ConnectToSerialPort(int baudRate, string portName)
         {
-            // Opens with the name and speed COM already holds, such as those set by
-            // SC_API.Connect. Serial communication is enabled only if the port opened.
+            // Serial communication is enabled only if the port opened.
+            GARDEREX_Library.COM.PortName = portName;
+            GARDEREX_Library.COM.BaudRate = baudRate;
             bool bRes = GARDEREX_Library.COM.connect();
             if (bRes)
             {

@@ -61,6 +61,8 @@ namespace GardeRex_API.Api_TLS_4_90
 
         public bool _ConnectToSerialPort(int baudRate, string portName)
         {
+            COM.PortName = portName;
+            COM.BaudRate = baudRate;
             bool rc = COM.connect();
             if(rc)
             {

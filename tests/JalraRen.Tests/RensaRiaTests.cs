@@ -1,3 +1,5 @@
+using System.Runtime.CompilerServices;
+using GARDEREX_Library;
 using GardeRex_API.Api_TCP3500_24S590;
 using GardeRex_API.Api_TLP7000_H048;
 using GardeRex_API.Api_TLS_4_90;
@@ -37,6 +39,30 @@ namespace JalraRen.Tests
 
             Assert.True(api._GetFlag_PSUStatus(Protocol_TLS_4_90.eSubDeviceTCP.TCP2, Protocol_TLS_4_90.eStatusWordsTCP_PSUStatus.eEnable));
             Assert.False(api._GetFlag_PSUStatus(Protocol_TLS_4_90.eSubDeviceTCP.TCP1, Protocol_TLS_4_90.eStatusWordsTCP_PSUStatus.eEnable));
+        }
+
+        [Fact]
+        public void ConnectToSerialPort_OpensTheGivenPortAndSpeed()
+        {
+            using var pty = new PtyPair();
+            var tcp = new Api_TCP3500_24S590();
+            var tls = new Api_TLS_4_90();
+            // Its constructor needs WPF; connecting uses none of the fields it builds.
+            var tlp = (Api_TLP7000_H048)RuntimeHelpers.GetUninitializedObject(typeof(Api_TLP7000_H048));
+            foreach (Func<int, string, bool> connect in new Func<int, string, bool>[] {
+                tcp._ConnectToSerialPort, tls._ConnectToSerialPort, tlp._ConnectToSerialPort })
+            {
+                COM.PortName = "/nonexistent/ttyRensaRia";
+                COM.BaudRate = 115200;
+                try
+                {
+                    // The call then reaches SerialCom, which cannot start here (see above).
+                    Record.Exception(() => connect(9600, pty.PortA));
+                    Assert.True(COM.comPortIsOpen());
+                    Assert.Equal(9600, COM.BaudRate);
+                }
+                finally { COM.disconnect(); }
+            }
         }
     }
 }
