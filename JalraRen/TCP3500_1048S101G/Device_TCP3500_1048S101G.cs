@@ -1538,7 +1538,7 @@ namespace JalraRen.TCP3500_1048S101G
         }
         /// <summary>
         /// Communication stops before the loader is told to break. The broadcast flag is reset only
-        /// when a single-device Bootloader exists, so the next Upload never selects a missing one.
+        /// when a single-device Bootloader exists, so the flag never selects a missing one.
         /// </summary>
         public void BreakUpload() /* operation during Break Upload  */
         {          
