@@ -124,14 +124,14 @@ namespace JalraRen
                             break;
                         buffer = result.baRxMessageData;
                         sender = 1;
-                        // The message is delivered regardless of its receiver address.
+                        // The message is delivered regardless of its sender address.
                         if ((DevList[i] as Device_RC_Decade).bBroadCastEnabled || (DevList[i] as Device_RC_Decade).bSearchEnabled)//in case Search or broadcast is enabled go for inproper checksum))
                         {
-                            DevList[i].AddRxedEvent(result.bReceiverAddress, sender, buffer);
+                            DevList[i].AddRxedEvent(result.bSenderAddress, sender, buffer);
                         }
-                        else if (result.bReceiverAddress == DevList[i].bDevAddr)//Go for proper checksum assigned to the device
+                        else if (result.bSenderAddress == DevList[i].bDevAddr)//Go for proper checksum assigned to the device
                         {
-                            DevList[i].AddRxedEvent(result.bReceiverAddress, sender, buffer);
+                            DevList[i].AddRxedEvent(result.bSenderAddress, sender, buffer);
                         }
 
                         continue;

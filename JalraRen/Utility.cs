@@ -100,7 +100,7 @@ namespace JalraRen
 
         public void SerialCom_AddToRxed(object sender, RxMessage e)
         {
-            AddMessage(true, e.bReceiverAddress, e.baRxMessageData);
+            AddMessage(true, e.bSenderAddress, e.baRxMessageData);
         }
 
         public void SerialCom_AddToTxed(object sender, GARDEREX_Library.Protocol.TxMessage e)

@@ -67,7 +67,7 @@ namespace GardeRex_Devices.RC_Decade
                         // A value under 7 makes a later write run past the buffer, and the catch
                         // below then returns the parser to waiting for 0xFF.
                         sRxedMessage.bLength = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += (byte)rxbyte;
                         sRxedMessage.bRxMessageDataByteCount = 0;
                         sRxedMessage.baRxMessageData = new byte[sRxedMessage.bLength];
@@ -81,7 +81,7 @@ namespace GardeRex_Devices.RC_Decade
 
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = (byte)rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += (byte)rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                         sRxedMessage.bRxMessageDataByteCount += 1;
@@ -89,7 +89,7 @@ namespace GardeRex_Devices.RC_Decade
 
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = (byte)rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += (byte)rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                         sRxedMessage.bRxMessageDataByteCount += 1;
@@ -449,7 +449,7 @@ namespace GardeRex_Devices.RC_Decade
                 emptyPSR.baRxMessageData[0] = 255; //START
                 emptyPSR.baRxMessageData[1] = 8 + 4;//packet 4 bytes long
                 emptyPSR.baRxMessageData[2] = 0x00;//empty
-                emptyPSR.baRxMessageData[3] = lastSentMessage.baTxMessage[2];//receiver address
+                emptyPSR.baRxMessageData[3] = lastSentMessage.baTxMessage[2];//sender address
                 emptyPSR.baRxMessageData[4] = 0x00;//0x00
                 emptyPSR.baRxMessageData[5] = 0x01;
                 emptyPSR.baRxMessageData[6] = lastSentMessage.baTxMessage[5];
@@ -474,7 +474,7 @@ namespace GardeRex_Devices.RC_Decade
                 emptyPSR.bChannel_id = lastSentMessage.baTxMessage[6];
                 emptyPSR.bLength = (byte)(packetLength);
                 emptyPSR.bRxMessageDataByteCount = (byte)((packetLength));
-                emptyPSR.bReceiverAddress = lastSentMessage.baTxMessage[2];
+                emptyPSR.bSenderAddress = lastSentMessage.baTxMessage[2];
                 // The timestamp is the moment the timeout was handled, not a reception time.
                 emptyPSR.RecievedAt = DateTime.Now;
                 emptyPSR.NoDataRecieved_InTimeout = true;

@@ -10,8 +10,8 @@ namespace GardeRex_Devices.TCP3500_24S590
         public RxMessage sFinalRxMsg = new RxMessage_TCP3500_24S590();
 
         /// <summary>
-        /// States of the receive parser. The parser takes the sender address before the receiver
-        /// address, so the order of states differs from the order in which they are declared.
+        /// States of the receive parser. The parser takes the receiver address before the sender
+        /// address, as in eFrameData.
         /// </summary>
         private enum RxMessageEvt : int
         {
@@ -575,7 +575,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                             sRxedMessage.baRxMessageData = new byte[rxbyte];
                             sRxedMessage.bLength = rxbyte;
 
-                            eEvtMng = ((byte)RxMessageEvt.eEvtSenderAddress);
+                            eEvtMng = ((byte)RxMessageEvt.eEvtReceiverAddress);
                             sRxedMessage.uiCRC += rxbyte;
 
                             sRxedMessage.bRxMessageDataByteCount = 0;
@@ -593,7 +593,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                         {
                             sRxedMessage.bSenderAddress = rxbyte;
 
-                            eEvtMng = ((byte)RxMessageEvt.eEvtReceiverAddress);
+                            eEvtMng = ((byte)RxMessageEvt.eEvtStatus);
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;
@@ -604,7 +604,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                         {
                             sRxedMessage.bReceiverAddress = rxbyte;
 
-                            eEvtMng = ((byte)RxMessageEvt.eEvtStatus);
+                            eEvtMng = ((byte)RxMessageEvt.eEvtSenderAddress);
                             sRxedMessage.uiCRC += rxbyte;
                             sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                             sRxedMessage.bRxMessageDataByteCount++;
@@ -762,7 +762,7 @@ namespace GardeRex_Devices.TCP3500_24S590
             // bLength and the byte count hold dataLength, not the length of the buffer.
             emptyPacket.bLength = (byte)dataLength;
             emptyPacket.bRxMessageDataByteCount = (byte)dataLength;
-            emptyPacket.bReceiverAddress = lastSentMessage.baTxMessage[2];
+            emptyPacket.bSenderAddress = lastSentMessage.baTxMessage[2];
             emptyPacket.RecievedAt = DateTime.Now;
             emptyPacket.NoDataRecieved_InTimeout = true;
 

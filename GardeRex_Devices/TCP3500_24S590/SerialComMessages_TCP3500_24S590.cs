@@ -94,7 +94,7 @@ namespace GardeRex_Devices.TCP3500_24S590
             if ((this.DevReadBackData.SearchConnectedDevices) && (obbetixMessage.baRxMessageData[6] == GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.saChannels[(int)GardeRex_Devices.TCP3500_24S590.Protocol_TCP3500_24S590.CTLCHANNEL.PS_CTRL_STATUS].bChannel_code))
             {
                 // Check if device exists
-                var device = DevReadBackData.DevicesConnectedList.FirstOrDefault(x => x.sAddress.Equals(obbetixMessage.bReceiverAddress.ToString()));
+                var device = DevReadBackData.DevicesConnectedList.FirstOrDefault(x => x.sAddress.Equals(obbetixMessage.bSenderAddress.ToString()));
                 if (device == null)
                 {
                     // Device not existing, add to list
@@ -125,10 +125,10 @@ namespace GardeRex_Devices.TCP3500_24S590
             byte chCode = obbetixMessage.baRxMessageData[6];
             // Frames for the base address are handled. Frames with channel code 234 are also
             // handled when they come from an address already in the connected list.
-            if (obbetixMessage.bReceiverAddress == this.BaseDevAddr ||
+            if (obbetixMessage.bSenderAddress == this.BaseDevAddr ||
                 (
                     chCode == 234 &&
-                    DevReadBackData.DevicesConnectedList.FirstOrDefault(x => x.sAddress.Equals(message.bReceiverAddress.ToString())) != null
+                    DevReadBackData.DevicesConnectedList.FirstOrDefault(x => x.sAddress.Equals(message.bSenderAddress.ToString())) != null
                  ))
             {
                 // Determine channel used
@@ -240,7 +240,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.BOOTLOADER_CTRL:
                                     // The raw reply is forwarded together with the sender address.
                                     // When no delegate is attached, the reply is dropped.
-                                    BldRxDelegate?.Invoke(obbetixMessage.bReceiverAddress, obbetixMessage.baRxMessageData);
+                                    BldRxDelegate?.Invoke(obbetixMessage.bSenderAddress, obbetixMessage.baRxMessageData);
                                     break;
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.FW_VER:
                                     var ver = obbetixMessage.baRxMessageData;
@@ -310,7 +310,7 @@ namespace GardeRex_Devices.TCP3500_24S590
                                     break;
                                 // Bootloader response
                                 case (byte)Protocol_TCP3500_24S590.CTLCHANNEL.BOOTLOADER_CTRL:
-                                    BldRxDelegate?.Invoke(obbetixMessage.bReceiverAddress, obbetixMessage.baRxMessageData);
+                                    BldRxDelegate?.Invoke(obbetixMessage.bSenderAddress, obbetixMessage.baRxMessageData);
                                     break;                                
                             }
                             break;

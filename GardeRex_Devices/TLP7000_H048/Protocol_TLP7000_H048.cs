@@ -836,10 +836,9 @@ namespace GardeRex_Devices.TLP7000_H048
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
 
                         sRxedMessage.bLength = rxbyte;
-                        // This jumps to eEvtSenderAddress and then to eEvtReceiverAddress. The
-                        // third frame byte is stored as the sender and the fourth as the receiver,
-                        // the reverse of the enum order.
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        // The third frame byte is stored as the receiver and the fourth as the
+                        // sender, as in eFrameData.
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += (byte)rxbyte;
 
                         sRxedMessage.bRxMessageDataByteCount = 0;
@@ -851,7 +850,7 @@ namespace GardeRex_Devices.TLP7000_H048
                         break;
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += rxbyte;
 
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = (byte)rxbyte;
@@ -859,7 +858,7 @@ namespace GardeRex_Devices.TLP7000_H048
                         break;
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += rxbyte;
 
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = (byte)rxbyte;
@@ -1005,7 +1004,7 @@ namespace GardeRex_Devices.TLP7000_H048
                 NoDataRxMsg.bChannel_id = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_DATA_CHANNEL];
                 NoDataRxMsg.bLength = (byte)TxDataLength;
                 NoDataRxMsg.bRxMessageDataByteCount = (byte)TxDataLength;
-                NoDataRxMsg.bReceiverAddress = lastSentMessage.baTxMessage[2];
+                NoDataRxMsg.bSenderAddress = lastSentMessage.baTxMessage[2];
                 NoDataRxMsg.RecievedAt = DateTime.Now;
                 NoDataRxMsg.NoDataRecieved_InTimeout = true;
 

@@ -589,14 +589,14 @@ namespace GardeRex_Devices.TLP7000_H048
         }
 
         /// <summary>
-        /// Only frames whose receiver address equals bDevAddr are handled; all others are dropped
+        /// Only frames whose sender address equals bDevAddr are handled; all others are dropped
         /// silently. Byte 6 carries the channel code. Bit 7 of byte 7 separates data replies to
         /// reads (clear) from replies to writes (set). The payload starts at byte 8.
         /// </summary>
         public void ExecuteRxedMessages(GARDEREX_Library.Protocol.RxMessage message)
         {
             GARDEREX_Library.Protocol.RxMessage RxedData = message;
-            if (message.bReceiverAddress == bDevAddr)
+            if (message.bSenderAddress == bDevAddr)
             {
                 Byte CommandCode = 0;
                 Byte CommandId = 0;

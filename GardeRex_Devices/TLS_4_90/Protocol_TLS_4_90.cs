@@ -38,8 +38,7 @@ namespace GardeRex_Devices.TLS_4_90
         #region ENUMs Message data Frame
 
         /// <summary>
-        /// The reply parser walks these states in sequence, but after Length it moves to
-        /// SenderAddress and then ReceiverAddress, not in declaration order.
+        /// The reply parser walks these states in declaration order.
         /// </summary>
         private enum RxMessageEvt
         {
@@ -533,9 +532,9 @@ namespace GardeRex_Devices.TLS_4_90
                         // byte.
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         sRxedMessage.bLength = rxbyte; //Length without start byte and length byte
-                        // Replies carry the sender address before the receiver address, the
-                        // reverse of the order CreateCompleteTxMessage writes.
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        // Replies carry the receiver address before the sender address, the
+                        // order CreateCompleteTxMessage writes.
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.bRxMessageDataByteCount = 0;
                         sRxedMessage.baRxMessageData = new byte[sRxedMessage.bLength];
@@ -545,7 +544,7 @@ namespace GardeRex_Devices.TLS_4_90
 
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte; //SenderAddress
                         break;
@@ -553,7 +552,7 @@ namespace GardeRex_Devices.TLS_4_90
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
 
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte; //ReceiverAddress
                         break;
@@ -668,7 +667,7 @@ namespace GardeRex_Devices.TLS_4_90
                 // Length
                 RxOut.baRxMessageData[1] = 12;
 
-                // Sender Address
+                // Receiver and Sender Address
                 RxOut.baRxMessageData[2] = 0x00;
                 RxOut.baRxMessageData[3] = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_RECPIENT_ADDR];
 
@@ -707,7 +706,7 @@ namespace GardeRex_Devices.TLS_4_90
                 // length, not the frame length.
                 RxOut.bLength = (byte)length;
                 RxOut.bRxMessageDataByteCount = (byte)length;
-                RxOut.bReceiverAddress = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_RECPIENT_ADDR];
+                RxOut.bSenderAddress = lastSentMessage.baTxMessage[(int)eFrameData.PACKET_RECPIENT_ADDR];
 
                 RxOut.RecievedAt = System.DateTime.Now;
                 RxOut.NoDataRecieved_InTimeout = true;

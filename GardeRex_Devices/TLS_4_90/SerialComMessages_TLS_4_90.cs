@@ -120,10 +120,10 @@ namespace GardeRex_Devices.TLS_4_90
         {
             // Frame layout used here: byte 3 is the module address and byte 6 the channel code.
             // Byte 7 bit 7 is clear for a read reply and set for a message asking for a reply, and
-            // the payload starts at byte 8. A reply with an out-of-range receiver address, or one
+            // the payload starts at byte 8. A reply with an out-of-range sender address, or one
             // that matches no module, is dropped without notice.
             RxMessage rxmessage = message;
-            if (CheckAddressRange(message.bReceiverAddress))
+            if (CheckAddressRange(message.bSenderAddress))
             {
                 byte uiChannelId = 0;
                 byte bCode;
@@ -131,9 +131,8 @@ namespace GardeRex_Devices.TLS_4_90
                 byte idx = 8;
 
                 // assign received values
-                byte subDevAddr = rxmessage.baRxMessageData[3]; // receiver address
-                // This lookup uses byte 3, which is separate from the receiver-address range check
-                // above.
+                byte subDevAddr = rxmessage.baRxMessageData[3]; // sender address
+                // This lookup reads byte 3 again, the sender address the range check above used.
                 BindingData_TCP4000_H090 item = this.DevReadBackDataTCPArray.FirstOrDefault(x => x.SubAddrTCP == subDevAddr);
                 if (item == null)
                     return;

@@ -30,7 +30,8 @@ namespace JalraRen.Tests
             foreach (byte b in rx) done = p.RxedMessageFrame(b, out msg);
 
             Assert.True(done);
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
             Assert.Equal(0x81, msg.baRxMessageData[(int)Protocol_TCP3500_24S590.eFrameData.PACKET_DATA_CHANNEL]);
             Assert.Equal(25.0, RxDataConvert.ReadAsUInt16(msg.baRxMessageData[8], msg.baRxMessageData[9], Protocol_TCP3500_24S590.saChannels[(int)Protocol_TCP3500_24S590.eChannelID.CHNID_VOUT].dRes, 2));
             // The screen's Vout field reads the slot SerialComMessages fills for this channel.

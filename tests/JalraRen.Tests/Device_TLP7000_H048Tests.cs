@@ -31,7 +31,8 @@ namespace JalraRen.Tests
             bool done = false;
             foreach (byte b in reply) done = p.RxedMessageFrame(b, out rx);
             Assert.True(done);
-            Assert.Equal(5, rx.bReceiverAddress);
+            Assert.Equal(0, rx.bReceiverAddress);
+            Assert.Equal(5, rx.bSenderAddress);
             Assert.Equal(150, rx.baRxMessageData[(int)Protocol_TLP7000_H048.eFrameData.PACKET_DATA_CHANNEL]);
             Assert.Equal(reply, rx.baRxMessageData);
 

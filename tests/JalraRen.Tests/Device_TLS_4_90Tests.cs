@@ -28,7 +28,8 @@ namespace JalraRen.Tests
             bool done = false;
             foreach (byte b in reply) done = p.RxedMessageFrame(b, out rx);
             Assert.True(done);
-            Assert.Equal(17, rx.bReceiverAddress);
+            Assert.Equal(0, rx.bReceiverAddress);
+            Assert.Equal(17, rx.bSenderAddress);
             Assert.Equal(reply, rx.baRxMessageData);
             byte code = rx.baRxMessageData[(int)Protocol_TLS_4_90.eFrameData.PACKET_DATA_CHANNEL];
             Assert.Equal((int)Protocol_TLS_4_90.eChannelID.CHNID_PSU_CONTROL, Array.FindIndex(Protocol_TLS_4_90.saChannels, c => c.bChannel_code == code));

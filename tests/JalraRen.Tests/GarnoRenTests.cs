@@ -35,7 +35,7 @@ namespace JalraRen.Tests
             Protocol.RxMessage rx = Feed(p, frame);
             Assert.NotNull(rx);
             Assert.Equal(frame, rx.baRxMessageData);
-            Assert.Equal(frame[3], rx.bReceiverAddress); // replies carry the unit's address in byte 3
+            Assert.Equal((frame[2], frame[3]), (rx.bReceiverAddress, rx.bSenderAddress)); // receiver in byte 2, sender in byte 3
             byte[] bad = (byte[])frame.Clone();
             bad[^1] ^= 0x01;
             Assert.Null(Feed(p, bad));
@@ -99,6 +99,7 @@ namespace JalraRen.Tests
                 Assert.True(p.createTimeOutedEmptyMessage(tx, rxBuf));
                 Assert.True(rxBuf.TryDequeue(out Protocol.RxMessage rx));
                 Assert.True(rx.NoDataRecieved_InTimeout);
+                Assert.Equal(frame[2], rx.bSenderAddress); // the addressed device, as a reply's sender
                 Assert.Equal(data, rx.bRxMessageDataByteCount);
                 Assert.Equal(Enumerable.Repeat((byte)0xFF, data), rx.baRxMessageData.Skip(9).Take(data));
             }
