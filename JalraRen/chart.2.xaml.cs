@@ -142,8 +142,7 @@ namespace JalraRen
         public DeviceInformationObject deviceInChart = null;
 
         /// <summary>
-        /// This is static, so the selection is shared by every chart window and stays after a
-        /// window closes. That is why Window_Loaded may find devices already selected.
+        /// Static, and emptied by each new chart window, whose series are built anew.
         /// </summary>
         public static List<DeviceInformationObject> SelectedDevices = new List<DeviceInformationObject>();
         public DispatcherTimer tmrRead = new DispatcherTimer();
@@ -160,6 +159,7 @@ namespace JalraRen
             theChartSeries.iSeriesSourceValIdx = 0;
             theChartSeries.uiChartTimeBase = 0;
             theChartSeries.bSeriesEnabled = false;
+            SelectedDevices.Clear();
 
             // feed the combobox with all available read intervals
 
@@ -192,8 +192,8 @@ namespace JalraRen
             Result.Margin = new Thickness(125 * counter, 5, 0, 5);
             Result.HorizontalAlignment = HorizontalAlignment.Left;
 
-            // The colour is taken by position from the palette of 6 brushes, so a 7th device would
-            // index past the end of it.
+            // The colour is taken by position from the palette of 6 brushes; a 7th device starts
+            // the palette again.
             Result.Foreground = SetSolidBrushColor(SelectedColors, counter);
 
             Grid.SetRow(Result, 1);
@@ -206,7 +206,7 @@ namespace JalraRen
         public SolidColorBrush SetSolidBrushColor(SolidColorBrush[] _SelectedColors, int counter)
         {
             SolidColorBrush Brush;
-            Brush = _SelectedColors[counter];
+            Brush = _SelectedColors[counter % _SelectedColors.Length];
             return Brush;
         }
 
@@ -519,9 +519,9 @@ namespace JalraRen
             if (uiCount > axisTabMonitorChart1AxisX.Maximum)
             {
                 axisTabMonitorChart1AxisX.Maximum = uiCount;
-                // Index 0 of the range combo is "Off" or "N/A". Neither text converts to a number,
-                // so this line relies on a real range being chosen.
-                axisTabMonitorChart1AxisX.Minimum = axisTabMonitorChart1AxisX.Maximum - (60 * Convert.ToUInt16(sAxisXRangeInMinutes[cbTabMonitorChart1AxisXRange.SelectedIndex]));
+                // The width is the range last set by the range combo, so switching it back to
+                // "Off" while reading keeps the width, as it keeps the axis.
+                axisTabMonitorChart1AxisX.Minimum = axisTabMonitorChart1AxisX.Maximum - uiChart1AxisXRange;
             }
             if (uiMaxVal >= axisTabMonitorChart1AxisY.Maximum)
             {

@@ -152,8 +152,8 @@ namespace JalraRen
             // calls this before adding. The first label sits at 0 px, the second at 125 px.
             labelToAdd.Margin = new System.Windows.Thickness(125 * counter, 5, 0, 5);
             labelToAdd.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-            // The colour index is that same count, so it must stay below the six entries of
-            // SelectedColors.
+            // The colour index is that same count; past the six entries of SelectedColors the
+            // colours start again.
             labelToAdd.Foreground = SetSolidBrushColor(SelectedColors, counter);
             Grid.SetRow(labelToAdd, 1);
             Grid.SetColumn(labelToAdd, 0);
@@ -162,7 +162,7 @@ namespace JalraRen
         }
         public SolidColorBrush SetSolidBrushColor(SolidColorBrush[] _SelectedColors, int counter)
         {
-            return _SelectedColors[counter];
+            return _SelectedColors[counter % _SelectedColors.Length];
         }
 
         private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e)
@@ -453,10 +453,10 @@ namespace JalraRen
             {
                
                 this.axisTabMonitorChart1AxisX.Maximum = (double)uiCount;
-                // The X window trails the newest time by the chosen range in seconds. This
-                // converts the combo entry, so it needs a numeric range; Read_Click only starts
-                // the timer when range index 0 ("Off") is not selected.
-                this.axisTabMonitorChart1AxisX.Minimum = this.axisTabMonitorChart1AxisX.Maximum - (UInt16)( 60 * Convert.ToUInt16(sAxisXRangeInMinutes[cbTabMonitorChart1AxisXRange.SelectedIndex]));
+                // The X window trails the newest time by the chosen range in seconds. That is the
+                // range last set by the range combo, so switching it back to "Off" while reading
+                // keeps the width, as it keeps the axis.
+                this.axisTabMonitorChart1AxisX.Minimum = this.axisTabMonitorChart1AxisX.Maximum - this.uiChart1AxisXRange;
             }
             if (((double)uiMaxVal) >= this.axisTabMonitorChart1AxisY.Maximum)
             {
