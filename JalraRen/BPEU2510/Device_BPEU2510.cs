@@ -548,7 +548,7 @@ namespace JalraRen.BPEU2510
             // Blocks the caller for 200 ms. On the dispatcher thread no replies are processed
             // during the wait, because the receive timer ticks on that same thread.
             Thread.Sleep(200);
-            return DevReadBackData.uiVin;
+            return DevReadBackData.uiVout;
         }
         public void LogDataToFile()
         {

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using JalraRen.BPEU2510;
 using Xunit;
 
@@ -5,7 +6,8 @@ namespace JalraRen.Tests
 {
     // BPEU2510: the reply parser of Protocol_BPEU2510 (fed a frame laid out with the protocol's frame
     // constants) and the device's EEPROM/log CSV files. The frame builder (SerialCom_BPEU2510.CreateCompleteTxMessage)
-    // and Device_BPEU2510 hold DispatcherTimers in their static/instance init, so they can't run without the WPF runtime.
+    // and Device_BPEU2510 hold DispatcherTimers in their static/instance init, so they can't run without the WPF runtime;
+    // ReadVout touches none of them and runs on a device made without its constructor.
     public class Device_BPEU2510Tests
     {
         // Reply of device 7 to the host (0x80) on a channel: SYNC, LENGTH, host, device, status, token,
@@ -97,6 +99,15 @@ namespace JalraRen.Tests
             Assert.True(Feed(noData, out _));
             Feed(new byte[] { Protocol_BPEU2510.SYNC, 3, 0x80, 7 }, out _);   // length 3 overruns its buffer
             Assert.True(Feed(noData, out _));
+        }
+
+        [Fact]
+        public void ReadVout_returns_the_output_voltage()
+        {
+            var dev = (Device_BPEU2510)RuntimeHelpers.GetUninitializedObject(typeof(Device_BPEU2510));
+            dev.DevReadBackData = new BindingData { uiVin = "230", uiVout = "48" };
+
+            Assert.Equal("48", dev.ReadVout());
         }
 
         [Fact]
