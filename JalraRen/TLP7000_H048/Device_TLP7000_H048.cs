@@ -479,8 +479,10 @@ namespace JalraRen.TLP7000_H048
         }
         public void CreateControlWord(byte bSaveToEeprom)
         {
-            // The voltage code occupies bits 2 and up of the control word.
+            // Bit 0 is the EU/US network, the voltage code occupies bits 2 and up and bit 15 is the save flag.
+            uiControlWord = (UInt16)(uiEuUsNetwork & 0x1);
             uiControlWord |= (UInt16)(uiOutVoltage << 2);
+            uiControlWord |= (UInt16)((bSaveToEeprom & 0x1) << 15);
         }
 
         public void WriteSettings(UInt16 uiEuUs, bool bSaveToEeprom)

@@ -1,4 +1,6 @@
 using System.Collections.ObjectModel;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using EepromData = GardeRex_Devices.EepromData;
 using GardeRex_Devices;
 using GardeRex_Devices.TLP7000_H048;
@@ -10,7 +12,8 @@ namespace JalraRen.Tests
     // TLP7000_H048: the settings-write frame (DeviceCommandsChannelIdx into Protocol_TLP7000_H048.saChannels)
     // and the unit's reply parsed by the protocol; the EEPROM table export/import (EepromTable/EepromFile, as
     // Device_TLP7000_H048.Export/ImportEepromTable call them) and the log file (LogFile_TLP7000_H048).
-    // Device_TLP7000_H048 and SerialComMessages_TLP7000_H048 hold WPF types, so they can't run here.
+    // Device_TLP7000_H048 and SerialComMessages_TLP7000_H048 hold WPF types, so they can't run here; the control word
+    // is built on a device made without its constructor.
     public class Device_TLP7000_H048Tests
     {
         [Fact]
@@ -41,6 +44,22 @@ namespace JalraRen.Tests
             bad[^1] ^= 0x01;
             foreach (byte b in bad) done = p.RxedMessageFrame(b, out rx);
             Assert.False(done);
+        }
+
+        [Fact]
+        public void Control_word_holds_network_voltage_code_and_save_flag_of_this_write_only()
+        {
+            var dev = (Device_TLP7000_H048)RuntimeHelpers.GetUninitializedObject(typeof(Device_TLP7000_H048));
+            FieldInfo word = typeof(Device_TLP7000_H048).GetField("uiControlWord", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            dev.uiEuUsNetwork = 1;
+            dev.uiOutVoltage = 6;
+            dev.CreateControlWord(1);
+            Assert.Equal((ushort)0x8019, word.GetValue(dev));
+            dev.uiEuUsNetwork = 0;
+            dev.uiOutVoltage = 1;
+            dev.CreateControlWord(0);
+            Assert.Equal((ushort)0x0004, word.GetValue(dev));
         }
 
         static EepromData Row(int addr, string dec) => new EepromData { sAddress = addr.ToString(), sValDec = dec, sValHex = "" };
