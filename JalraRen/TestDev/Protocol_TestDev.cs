@@ -538,10 +538,9 @@ namespace JalraRen.TestDev
                         // catch, which returns false and sets the state back to 0.
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         sRxedMessage.bLength = rxbyte;
-                        // The byte after the length is stored as the sender address and the next
-                        // one as the receiver address, whatever the enum order of RxMessageEvt
-                        // suggests.
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        // The byte after the length is stored as the receiver address and the
+                        // next one as the sender address, as laid out in eFrameData.
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.bRxMessageDataByteCount = 0;
 
@@ -557,7 +556,7 @@ namespace JalraRen.TestDev
                     //sender address
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                         sRxedMessage.bRxMessageDataByteCount++;
@@ -565,7 +564,7 @@ namespace JalraRen.TestDev
                     //receiver address
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                         sRxedMessage.bRxMessageDataByteCount++;

@@ -590,12 +590,12 @@ namespace JalraRen.TestDev
                 for (int i = 1; i < DeviceManager.DevList.Count; i++)
                 {
                     if (((Device_TestDev)DeviceManager.DevList[i]).bBroadCastEnabled == false)
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
-                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, ChannelPointer, TheBytes);
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
+                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, ChannelPointer, TheBytes);
                 }
 
                 // Shows RX convers on tracing list
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, TheBytes);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, TheBytes);
 
                 // The frame is logged and consumed even when no device address matched.
                 bRxMessageBufTail++;
