@@ -1147,9 +1147,9 @@ namespace JalraRen.LORBEBEX_01
         {
             // A serial number has 13 digits. The first 8 and the last 5 are each split into high
             // and low 16-bit halves, stored in DSP words 2-3 and 0-1. For "1234567800042",
-            // 12345678 gives 188 and 24910, and 00042 gives 0 and 42. Non-digit text throws in
-            // Convert.ToUInt32. Any other length writes nothing and returns false.
-            if (sSN.Length == 13)
+            // 12345678 gives 188 and 24910, and 00042 gives 0 and 42. Non-digit text, or any other
+            // length, writes nothing and returns false.
+            if (sSN.Length == 13 && UInt64.TryParse(sSN, out _))
             {
                 string sser1 = sSN.Substring(0, 8);
                 string sser2 = sSN.Substring(8, 5);

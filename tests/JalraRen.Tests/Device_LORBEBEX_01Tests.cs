@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using JalraRen.LORBEBEX_01;
 using Xunit;
 
@@ -75,6 +76,14 @@ namespace JalraRen.Tests
             byte[] ack = { 0x13, 0x2C, 0x01, 43, 0xFF, 0x00, 0xEF, 0x00 };
 
             Assert.True(ProtocolCAN.Check_Msg_TP_CM_EOM_ACK(300, 43, ack, 0x00EF00));
+        }
+
+        [Fact]
+        public void Serial_number_with_a_letter_is_refused_before_any_write()
+        {
+            var dev = (Device_LORBEBEX_01)RuntimeHelpers.GetUninitializedObject(typeof(Device_LORBEBEX_01));
+
+            Assert.False(dev.WriteSerialNumber("1234567800A42"));
         }
 
         [Fact]
