@@ -492,8 +492,8 @@ namespace JalraRen.LBC
                     {
                         // The index advances before the status is checked. A CRC-fail reply
                         // (0x0002), write-fail (0x0010) or erase-fail (0x0008) reply undoes the
-                        // advance so the same packet is resent. Other non-ready statuses are
-                        // logged and the index still moves on.
+                        // advance so the same packet is resent. Other non-ready statuses end
+                        // the upload.
                         uiPacketIdx++;
                         
                         // The retry count is added to the total before it is cleared, on any
@@ -524,6 +524,7 @@ namespace JalraRen.LBC
                         else
                         {
                             UpdateStatusLog(Messages.sStatusFail, 1);
+                            return false;
                         }
 
                         // The product is computed in int before the double division. For example,
