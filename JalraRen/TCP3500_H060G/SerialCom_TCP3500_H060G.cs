@@ -263,7 +263,7 @@ namespace JalraRen.TCP3500_H060G
         public static bool TxMsg_WriteBootloader(byte bReceiverAddress, ushort uiBootControl, ushort uiPacketNumber, byte[] baPacketData, bool bWaitReply)
         {
             // Layout: code, 0x80, low byte of boot control, packet number high byte first, packet
-            // data, CRC8. The CRC lands in the last byte only when channel 26 declares 4 write
+            // data, CRC8. The CRC lands in the last byte only when channel 26 declares 5 write
             // argument bytes.
             byte[] baDataBytes = new byte[Protocol_TCP3500_H060G.saChannels[26].bWriteArgsLengthInBytes + baPacketData.Length + 1];
             byte[] baData2 = new byte[0];

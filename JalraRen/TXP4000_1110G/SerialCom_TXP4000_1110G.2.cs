@@ -152,7 +152,7 @@ namespace JalraRen.TXP4000_1110G
         {
 
             // The packet data starts at index 5, so this layout assumes bWriteArgsLengthInBytes is
-            // 4. The extra byte holds a CRC8 over every payload byte before it.
+            // 5. The extra byte holds a CRC8 over every payload byte before it.
             byte[] baPayload = new byte[Protocol_TXP4000_1110G.saChannels	[(int)Protocol_TXP4000_1110G.enChannelIDs.BOOT_LOADER].bWriteArgsLengthInBytes 
                 + baPacketData.Length + 1];//crc8
             byte[] baTxMsgBuf = new byte[0];
