@@ -240,8 +240,8 @@ namespace JalraRen.TCP3500_1024G
                             // the catch block below then returns to idle.
                             sRxedMessage.baRxMessageData = new byte[rxbyte]; // initialize size of byte array from the value of length
                             sRxedMessage.bLength = rxbyte;
-                            // Change to Sender Address
-                            eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                            // Change to Receiver Address
+                            eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                             sRxedMessage.uiCRC += rxbyte;
 
                             //Initialize variables and assign data to baRxMessageData
@@ -260,8 +260,8 @@ namespace JalraRen.TCP3500_1024G
                         {
                             // store the rxBytes and put into the rxed object
                             sRxedMessage.bSenderAddress = rxbyte;
-                            // Change to Receiver Address
-                            eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                            // Change to status
+                            eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                             sRxedMessage.uiCRC += rxbyte;
 
                             //assign data to baRxMessageData
@@ -274,8 +274,8 @@ namespace JalraRen.TCP3500_1024G
                         {
                             //Store the rxBytes and put into the rxed object
                             sRxedMessage.bReceiverAddress = rxbyte;
-                            // Change to status
-                            eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                            // Change to Sender Address
+                            eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                             sRxedMessage.uiCRC += rxbyte;
 
                             //assign data to baRxMessageData

@@ -570,25 +570,25 @@ namespace JalraRen.TCP3500_1024G
                 baRxMsgData = RxMessageBuf[bRxMessageBufTail].baRxMessageData;
                 bCheckBroadcast = 1;
                 // Entry 0 of DevList is the Utility logger and is skipped. Devices in broadcast or
-                // search mode get every frame, and the others only get frames whose receiver
+                // search mode get every frame, and the others only get frames whose sender
                 // address matches their own.
                 for (int ii = 1; ii < DeviceManager.DevList.Count; ii++)
                 {
                     if (((Device_TCP3500_1024G)(object)DeviceManager.DevList[ii]).bBroadCastEnabled || ((Device_TCP3500_1024G)(object)DeviceManager.DevList[ii]).bSearchEnabled)
                     {
-                        DeviceManager.DevList[ii].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bCheckBroadcast, baRxMsgData);
+                        DeviceManager.DevList[ii].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bCheckBroadcast, baRxMsgData);
                     }
                     //Search for a targeted Redirector  messages, device addresses  is also taking into the account                    
                     else
                     {
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[ii].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[ii].bDevAddr)
                         {
-                            DeviceManager.DevList[ii].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bCheckBroadcast, baRxMsgData);
+                            DeviceManager.DevList[ii].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bCheckBroadcast, baRxMsgData);
                         }
 
                     }
                 }
-                ((Utility)(object)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxMsgData);
+                ((Utility)(object)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baRxMsgData);
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE) bRxMessageBufTail = 0;
             }

@@ -633,11 +633,11 @@ namespace JalraRen.TCP3500_1024G
                 for (int i=1;i<DeviceManager.DevList.Count;i++)
                 {//device at index 0 is always utility
                     if (((Device_TCP3500_1024G)DeviceManager.DevList[i]).bBroadCastEnabled || ((Device_TCP3500_1024G)DeviceManager.DevList[i]).bSearchEnabled)
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bRxType, baData);//add to all devices
-                    else if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bRxType, baData);//add to receiver
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bRxType, baData);//add to all devices
+                    else if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bRxType, baData);//add to receiver
                 }
-                ((JalraRen.TCP3500_1024G.Utility)DeviceManager.DevList[0]).AddMessage(true,RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baData);
+                ((JalraRen.TCP3500_1024G.Utility)DeviceManager.DevList[0]).AddMessage(true,RxMessageBuf[bRxMessageBufTail].bSenderAddress, baData);
 
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE)

@@ -6,7 +6,7 @@ namespace JalraRen.TCP3500_1048G
     public static class Protocol_TCP3500_1048G
     {
         /// <summary>
-        /// Header layout: start byte, length, sender address, receiver address, status and token,
+        /// Header layout: start byte, length, receiver address, sender address, status and token,
         /// followed by the data bytes and a 1-byte checksum.
         /// </summary>
         public const byte HEADER_LENGTH = (byte)6;
@@ -218,7 +218,7 @@ namespace JalraRen.TCP3500_1048G
                         // bytes and 1 checksum byte. PACKET_LENGTH_NODATA (7) is the case with no
                         // data bytes.
                         sRxedMessage.bLength = rxbyte;
-                        eEvtMng = ((byte)RxMessageEvt.eEvtSenderAddress);
+                        eEvtMng = ((byte)RxMessageEvt.eEvtReceiverAddress);
                         sRxedMessage.uiCRC += (UInt16)rxbyte;
                         sRxedMessage.bRxMessageDataByteCount = 0;
                         // The array is sized by the length byte, so it holds at most 255 bytes. If
@@ -233,10 +233,10 @@ namespace JalraRen.TCP3500_1048G
                         sRxedMessage.bRxMessageDataByteCount += 1;
                         break;
                     case ((byte)RxMessageEvt.eEvtSenderAddress):
-                        // The byte right after the length is stored as the sender address, and the
-                        // one after that as the receiver address.
+                        // The byte right after the length is stored as the receiver address, and the
+                        // one after that as the sender address.
                         sRxedMessage.bSenderAddress = (byte)(rxbyte);
-                        eEvtMng = ((byte)RxMessageEvt.eEvtReceiverAddress);
+                        eEvtMng = ((byte)RxMessageEvt.eEvtStatus);
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = (byte)(rxbyte);
                         sRxedMessage.bRxMessageDataByteCount += 1;
@@ -244,7 +244,7 @@ namespace JalraRen.TCP3500_1048G
 
                     case ((byte)RxMessageEvt.eEvtReceiverAddress):
                         sRxedMessage.bReceiverAddress = (byte)(rxbyte);
-                        eEvtMng = ((byte)RxMessageEvt.eEvtStatus);
+                        eEvtMng = ((byte)RxMessageEvt.eEvtSenderAddress);
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = (byte)(rxbyte);
                         sRxedMessage.bRxMessageDataByteCount += 1;

@@ -711,18 +711,18 @@ namespace JalraRen.TCP3500_1048G
                 { 
                     if ((((Device_TCP3500_1048G)DeviceManager.DevList[i]).bBroadCastEnabled)||(((Device_TCP3500_1048G)DeviceManager.DevList[i]).bSearchEnabled))
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bRxCmdId, baRxMsgData);
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bRxCmdId, baRxMsgData);
                     }
                     else
                     {
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                         {
-                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bRxCmdId, baRxMsgData);
+                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bRxCmdId, baRxMsgData);
                         }
                     }
                 }
 
-                (DeviceManager.DevList[0] as Utility).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxMsgData);
+                (DeviceManager.DevList[0] as Utility).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baRxMsgData);
 
                 bRxMessageBufTail++;
 

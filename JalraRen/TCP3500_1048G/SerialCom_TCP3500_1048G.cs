@@ -753,21 +753,21 @@ namespace JalraRen.TCP3500_1048G
 
                 // DevList[0] is the Utility log, and the entries from index 1 on are cast to
                 // Device_TCP3500_1048G. A device with broadcast or search enabled gets every
-                // frame, and any other device only gets frames whose receiver address equals its
+                // frame, and any other device only gets frames whose sender address equals its
                 // bDevAddr.
                 for (int i = 1; i < DeviceManager.DevList.Count; i++)
                 {
                     if (((Device_TCP3500_1048G)DeviceManager.DevList[i]).bBroadCastEnabled || ((Device_TCP3500_1048G)DeviceManager.DevList[i]).bSearchEnabled)
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bEventSubject, baRxMsgData);
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bEventSubject, baRxMsgData);
                     }
-                    else if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                    else if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bEventSubject, baRxMsgData);
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bEventSubject, baRxMsgData);
                     }
                 }
 
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxMsgData);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baRxMsgData);
                 
 
                 bRxMessageBufTail++;

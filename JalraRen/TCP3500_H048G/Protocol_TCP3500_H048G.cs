@@ -353,14 +353,14 @@ namespace JalraRen.TCP3500_H048G
 
                     case (byte)RxMessageEvt.eEvtLength:
                         // The length byte counts the whole frame, from the start byte through the
-                        // CRC byte. For example, with length 8 the frame is FF, 08, sender,
-                        // receiver, status, 01, one data byte and the CRC. The buffer is sized to
+                        // CRC byte. For example, with length 8 the frame is FF, 08, receiver,
+                        // sender, status, 01, one data byte and the CRC. The buffer is sized to
                         // hold exactly that frame.
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         sRxedMessage.bLength = rxbyte;
-                        // On the wire the sender address comes before the receiver address. Here
-                        // the parser reads the sender first.
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        // On the wire the receiver address comes before the sender address. Here
+                        // the parser reads the receiver first.
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.bRxMessageDataByteCount = 0;
                         sRxedMessage.baRxMessageData = new byte[sRxedMessage.bLength];
@@ -376,14 +376,14 @@ namespace JalraRen.TCP3500_H048G
                         break;
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                         sRxedMessage.bRxMessageDataByteCount++;
                         break;
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
                         sRxedMessage.bRxMessageDataByteCount++;

@@ -712,7 +712,7 @@ namespace JalraRen.TCP3500_H048G
 
         /// <summary>
         /// Hands the oldest queued reply to device views, starting at index 1. Views in broadcast
-        /// or search mode get every frame; the others get only frames whose receiver address equals
+        /// or search mode get every frame; the others get only frames whose sender address equals
         /// their bDevAddr. Index 0 is the Utility view and gets a raw-log copy.
         /// </summary>
         public static void SortRxedMessagesByAddress()
@@ -729,19 +729,19 @@ namespace JalraRen.TCP3500_H048G
                 {
                     if (((Device_TCP3500_H048G)DeviceManager.DevList[n]).bBroadCastEnabled || ((Device_TCP3500_H048G)DeviceManager.DevList[n]).bSearchEnabled)
                     {
-                        DeviceManager.DevList[n].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bPidData, baDataBuff);
+                        DeviceManager.DevList[n].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bPidData, baDataBuff);
                     }
                     else
                     {
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[n].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[n].bDevAddr)
                         {
-                            DeviceManager.DevList[n].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bPidData, baDataBuff);
+                            DeviceManager.DevList[n].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bPidData, baDataBuff);
                         }
                     }
                 }
 
                 // Add Msg to Raw Message Window
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baDataBuff);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baDataBuff);
 
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE)

@@ -572,14 +572,14 @@ namespace JalraRen.TCP3500_H048G
 				{
 					if (((Device_TCP3500_H048G)(object)DeviceManager.DevList[i]).bBroadCastEnabled || ((Device_TCP3500_H048G)(object)DeviceManager.DevList[i]).bSearchEnabled)
 					{
-						DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bEventType, baRxMessageData);
+						DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bEventType, baRxMessageData);
 					}
-					else if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+					else if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
 					{
-						DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bEventType, baRxMessageData);
+						DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bEventType, baRxMessageData);
 					}
 				}
-				((Utility)(object)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxMessageData);
+				((Utility)(object)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baRxMessageData);
 				bRxMessageBufTail++;
 				if (bRxMessageBufTail == 40)
 				{

@@ -666,10 +666,10 @@ namespace JalraRen.TXP3500_1048G
                         // is always replaced.
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         sRxedMessage.bLength = rxbyte;
-                        // After the length byte comes the sender address, then the receiver
-                        // address, which is the reverse of the order in eFrameData. Both enums
-                        // must be kept in step with the real byte order.
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        // After the length byte comes the receiver address, then the sender
+                        // address, in the order of eFrameData. Both enums must be kept in step
+                        // with the real byte order.
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.bRxMessageDataByteCount = 0;
                         sRxedMessage.baRxMessageData = new byte[sRxedMessage.bLength];
@@ -687,7 +687,7 @@ namespace JalraRen.TXP3500_1048G
                     //(byte)eFrameData.PACKET_SENDER_ADDR = 0x03
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = (byte)rxbyte;
                         sRxedMessage.bRxMessageDataByteCount += 1;
@@ -697,7 +697,7 @@ namespace JalraRen.TXP3500_1048G
                     //(byte)eFrameData.PACKET_RECEIVER_ADDR = 0x02
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = (byte)rxbyte;
                         sRxedMessage.bRxMessageDataByteCount += 1;

@@ -905,14 +905,14 @@ namespace JalraRen.TXP3500_1048G
                     }
                     else
                     {
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr )
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr )
                         {
-                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bCastMessage, baTemp);
+                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bCastMessage, baTemp);
                         }
                     }
                 }
                 
-                ((Utility)(DeviceManager.DevList[0])).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baTemp);
+                ((Utility)(DeviceManager.DevList[0])).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baTemp);
 
                 // The tail advances even when no device took the frame, so an unmatched frame is
                 // dropped after logging.

@@ -628,13 +628,13 @@ namespace JalraRen.TXP3500_1048G
                 {
                     if (((Device_TXP3500_1048G)DeviceManager.DevList[i]).bBroadCastEnabled != true)
                     {
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                         {
-                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, DeviceIndex, RxdMsgData);
+                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, DeviceIndex, RxdMsgData);
                         }
                     }
                 }
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, RxdMsgData);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, RxdMsgData);
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE)
                 {

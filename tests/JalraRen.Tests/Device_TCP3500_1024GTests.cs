@@ -35,8 +35,8 @@ namespace JalraRen.Tests
             Protocol_TCP3500_1024G.ResetRxedMessageFrame();
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
-            Assert.Equal(0x80, msg.bSenderAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
             Assert.Equal(0x85, msg.baRxMessageData[(int)Protocol_TCP3500_1024G.eFrameData.PACKET_DATA_CHANNEL]);
             Assert.Equal(230, (msg.baRxMessageData[8] << 8) + msg.baRxMessageData[9]);
             Assert.Equal(frame, msg.baRxMessageData);
@@ -51,18 +51,18 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(VinL1Reply(), out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]
         public void Frame_with_too_small_length_is_dropped_and_the_next_frame_parses()
         {
-            // Length 2 leaves no slot for the sender address: the store throws inside the parser.
+            // Length 2 leaves no slot for the receiver address: the store throws inside the parser.
             Protocol_TCP3500_1024G.ResetRxedMessageFrame();
 
             Assert.False(Feed(new byte[] { 0xFF, 2, 0x80 }, out _));
             Assert.True(Feed(VinL1Reply(), out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]

@@ -35,8 +35,8 @@ namespace JalraRen.Tests
             Protocol_TCP3500_1048G.ResetRxedMessageFrame();
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(7, msg.bReceiverAddress);
-            Assert.Equal(0x80, msg.bSenderAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(7, msg.bSenderAddress);
             Assert.Equal(Protocol_TCP3500_1048G.CMD_CODE_GET_VOUT, msg.baRxMessageData[(int)Protocol_TCP3500_1048G.eFrameData.PACKET_DATA_CHANNEL]);
             Assert.Equal(7300, (msg.baRxMessageData[(int)Protocol_TCP3500_1048G.eFrameData.PACKET_DATABYTE1] << 8) + msg.baRxMessageData[9]);
             Assert.Equal(frame, msg.baRxMessageData);
@@ -51,7 +51,7 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(IoutReply(), out var msg));
-            Assert.Equal(7, msg.bReceiverAddress);
+            Assert.Equal(7, msg.bSenderAddress);
         }
 
         [Fact]
@@ -62,7 +62,7 @@ namespace JalraRen.Tests
             Protocol_TCP3500_1048G.ResetRxedMessageFrame();
 
             Assert.True(Feed(f, out var msg));
-            Assert.Equal(7, msg.bReceiverAddress);
+            Assert.Equal(7, msg.bSenderAddress);
         }
 
         [Fact]

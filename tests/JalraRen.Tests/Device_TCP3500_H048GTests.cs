@@ -35,8 +35,8 @@ namespace JalraRen.Tests
             Protocol_TCP3500_H048G.ResetRxedMessageFrame();
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
-            Assert.Equal(0x80, msg.bSenderAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
             Assert.Equal(0x81, msg.baRxMessageData[(int)Protocol_TCP3500_H048G.eFrameData.PACKET_DATA_CHANNEL]);
             Assert.Equal(48000, (msg.baRxMessageData[8] << 8) + msg.baRxMessageData[9]);
             Assert.Equal(frame, msg.baRxMessageData);
@@ -51,7 +51,7 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(VoutReply(), out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]
@@ -73,7 +73,7 @@ namespace JalraRen.Tests
             Protocol_TCP3500_H048G.ResetRxedMessageFrame();
 
             Assert.True(Feed(f, out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]

@@ -50,8 +50,8 @@ namespace JalraRen.Tests
             Protocol_TXP3500_1048G.ResetRxedMessageFrame();
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
-            Assert.Equal(0x80, msg.bSenderAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
             Assert.Equal(frame, msg.baRxMessageData);
             // the device looks the code up in saChannels and switches on the channel id
             byte code = msg.baRxMessageData[(int)Protocol_TXP3500_1048G.eFrameData.PACKET_DATA_CHANNEL];
@@ -79,7 +79,7 @@ namespace JalraRen.Tests
             Protocol_TXP3500_1048G.ResetRxedMessageFrame();
 
             Assert.True(Feed(f, out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]
