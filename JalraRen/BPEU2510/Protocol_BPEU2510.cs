@@ -356,7 +356,7 @@ namespace JalraRen.BPEU2510
 
      public static byte eEvtMng=(byte)RxMessageEvt.eEvtStartByte;
      /// <summary>
-     /// Byte-wise receive state machine: start byte 0xFF, length, sender, receiver, status, token,
+     /// Byte-wise receive state machine: start byte 0xFF, length, receiver, sender, status, token,
      /// data, then one checksum byte. Returns true only on the byte that completes a frame whose
      /// checksum matches.
      /// </summary>
@@ -386,8 +386,8 @@ namespace JalraRen.BPEU2510
                     // later store throw, which the catch turns into a reset.
                     sRxedMessage.baRxMessageData = new byte[rxbyte];            
                     sRxedMessage.bLength = rxbyte;
-                    // Sender comes before receiver on the wire, the reverse of the enum order.
-                    eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                    // Receiver comes before sender on the wire, as laid out in eFrameData.
+                    eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
 
                     sRxedMessage.uiCRC += (UInt16)(rxbyte);
 
@@ -403,7 +403,7 @@ namespace JalraRen.BPEU2510
            
                 case (byte)RxMessageEvt.eEvtSenderAddress:
                     sRxedMessage.bSenderAddress = rxbyte;
-                    eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                    eEvtMng = (byte)RxMessageEvt.eEvtStatus;
 
                     sRxedMessage.uiCRC += (UInt16)(rxbyte);
 
@@ -413,7 +413,7 @@ namespace JalraRen.BPEU2510
 
                 case (byte)RxMessageEvt.eEvtReceiverAddress:
                     sRxedMessage.bReceiverAddress = rxbyte;
-                    eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                    eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
 
                     sRxedMessage.uiCRC += (UInt16)(rxbyte);
 

@@ -792,13 +792,13 @@ namespace JalraRen.BPEU2510
                     }
 
                     // Finds for Response destinatin device in the list of connected Devices
-                    if ((RxMessageBuf[bRxMessageBufTail].bReceiverAddress) == DeviceManager.DevList[i].bDevAddr)
+                    if ((RxMessageBuf[bRxMessageBufTail].bSenderAddress) == DeviceManager.DevList[i].bDevAddr)
                     {
-                        DeviceManager.DevList[i].AddRxedEvent((byte)RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bChannel, baMsgData);
+                        DeviceManager.DevList[i].AddRxedEvent((byte)RxMessageBuf[bRxMessageBufTail].bSenderAddress, bChannel, baMsgData);
                     }
                 }
 
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, (byte)RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baMsgData);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, (byte)RxMessageBuf[bRxMessageBufTail].bSenderAddress, baMsgData);
 
                 // Increment Rx Fifo
                 bRxMessageBufTail++;

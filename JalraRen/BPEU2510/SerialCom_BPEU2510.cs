@@ -733,7 +733,7 @@ namespace JalraRen.BPEU2510
 
 
         /// <summary>
-        /// Passes the oldest unhandled frame to every device whose address matches its receiver
+        /// Passes the oldest unhandled frame to every device whose address matches its sender
         /// address and whose broadcast mode is off, then logs it. Entry 0 is the logging utility,
         /// so devices start at index 1. Every later entry must be a Device_BPEU2510 or the cast
         /// throws.
@@ -752,14 +752,14 @@ namespace JalraRen.BPEU2510
                 {
                     if (((Device_BPEU2510)DeviceManager.DevList[j]).bBroadCastEnabled == false)
                     {
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[j].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[j].bDevAddr)
                         {
-                            DeviceManager.DevList[j].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bMsgIndex, baRxMsgData);
+                            DeviceManager.DevList[j].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bMsgIndex, baRxMsgData);
                         }
                     }
                 }
-                // log message even though the receiver is not at the list
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxMsgData);
+                // log message even though the sender is not at the list
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baRxMsgData);
 
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE)

@@ -159,7 +159,7 @@ namespace JalraRen.LBC
         /// <summary>
         /// Feeds one received byte; returns true when it completes a frame whose checksum matches.
         /// baRxMessageData holds the raw frame from the start marker. In a reply the device's address
-        /// is the from address (byte 3): it is kept in bReceiverAddress, which SerialCom_LBC matches
+        /// is the from address (byte 3): it is kept in bSenderAddress, which SerialCom_LBC matches
         /// against each device's address.
         /// </summary>
         public static bool RxedMessageFrame(byte rxbyte, out RxMessage sFinalRxMsg)
@@ -182,19 +182,19 @@ namespace JalraRen.LBC
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = TX_START_MARKER;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
                         sRxedMessage.uiCRC += rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         break;
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
                         sRxedMessage.uiCRC += rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         break;
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
                         sRxedMessage.uiCRC += rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         break;
                     case (byte)RxMessageEvt.eEvtStatus:
                         sRxedMessage.bStatus = rxbyte;

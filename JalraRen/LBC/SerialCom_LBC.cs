@@ -638,13 +638,13 @@ namespace JalraRen.LBC
                 {
                     if (((Device_LBC)DeviceManager.DevList[bMsgIndex]).bBroadCastEnabled || ((Device_LBC)DeviceManager.DevList[bMsgIndex]).bSearchEnabled)
                         // run search or monitor all power supplies
-                        DeviceManager.DevList[bMsgIndex].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bMsgType, baMsgData);
+                        DeviceManager.DevList[bMsgIndex].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bMsgType, baMsgData);
                     else
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[bMsgIndex].bDevAddr)
-                            DeviceManager.DevList[bMsgIndex].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bMsgType, baMsgData);
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[bMsgIndex].bDevAddr)
+                            DeviceManager.DevList[bMsgIndex].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bMsgType, baMsgData);
                 }
                 ((Utility)DeviceManager.DevList[(int)deviceList.DevUtils]).AddMessage(true, 
-                                                    RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baMsgData);
+                                                    RxMessageBuf[bRxMessageBufTail].bSenderAddress, baMsgData);
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == RX_MSG_BUF_SIZE)
                     bRxMessageBufTail = 0;

@@ -93,8 +93,8 @@ namespace JalraRen.LORBEBEX_01
 
         /// <summary>
         /// Feeds one received byte into the frame parser; true when the byte completes a frame
-        /// whose checksum matches. The third frame byte is kept as bSenderAddress and the fourth
-        /// (the device that answers) as bReceiverAddress, which SerialCom matches to the devices.
+        /// whose checksum matches. The third frame byte is kept as bReceiverAddress and the fourth
+        /// (the device that answers) as bSenderAddress, which SerialCom matches to the devices.
         /// </summary>
         public static bool RxedMessageFrame(byte rxbyte, out RxMessage sFinalRxMsg)
         {
@@ -116,19 +116,19 @@ namespace JalraRen.LORBEBEX_01
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = 0xFF;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         break;
                     case (byte)RxMessageEvt.eEvtSenderAddress:
                         sRxedMessage.bSenderAddress = rxbyte;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         break;
                     case (byte)RxMessageEvt.eEvtReceiverAddress:
                         sRxedMessage.bReceiverAddress = rxbyte;
                         sRxedMessage.uiCRC += rxbyte;
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount++] = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         break;
                     case (byte)RxMessageEvt.eEvtStatus:
                         sRxedMessage.bStatus = rxbyte;

@@ -887,14 +887,14 @@ namespace JalraRen.LORBEBEX_01
                     if (((Device_LORBEBEX_01)DeviceManager.DevList[i]).bBroadCastEnabled == true)
                         continue;
                     
-                    if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                    if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                     {
-                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bAddr, baRxedData);
+                        DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bAddr, baRxedData);
                     }
                 }
 
                 // Place copy of message data in ASCII format in MessageLog/MessageNavigator            
-                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baRxedData);
+                ((Utility)DeviceManager.DevList[0]).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baRxedData);
 
                 // Move buffer pointer to next Rx message
                 bRxMessageBufTail++;

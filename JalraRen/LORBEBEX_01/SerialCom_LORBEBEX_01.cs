@@ -854,19 +854,19 @@ namespace JalraRen.LORBEBEX_01
                 // Pass back to upper API layer
                 bMessageEntryCode = (byte)(1);
                 // Index 0 of DevList is the Utility log. Devices start at index 1 and are matched
-                // on the receiver address carried in the frame. Devices with bBroadCastEnabled set
+                // on the sender address carried in the frame. Devices with bBroadCastEnabled set
                 // get nothing here.
                 for (int i = 1; i < DeviceManager.DevList.Count; i++)
                 {
                     if (((Device_LORBEBEX_01)(DeviceManager.DevList[i])).bBroadCastEnabled == false)
                     {
-                        if (RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr)
+                        if (RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr)
                         {
-                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bMessageEntryCode, baMessageRxFrame);
+                            DeviceManager.DevList[i].AddRxedEvent(RxMessageBuf[bRxMessageBufTail].bSenderAddress, bMessageEntryCode, baMessageRxFrame);
                         }
                     }
                 }
-                ((Utility)(DeviceManager.DevList[0])).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bReceiverAddress, baMessageRxFrame);
+                ((Utility)(DeviceManager.DevList[0])).AddMessage(true, RxMessageBuf[bRxMessageBufTail].bSenderAddress, baMessageRxFrame);
                 bRxMessageBufTail++;
                 if (bRxMessageBufTail == SerialCom_LORBEBEX_01.RX_MSG_BUF_SIZE)
                     bRxMessageBufTail = 0;

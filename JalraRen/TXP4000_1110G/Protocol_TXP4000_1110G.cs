@@ -392,9 +392,9 @@ namespace JalraRen.TXP4000_1110G
                         // makes the next store throw and the catch resets the receiver.
                         sRxedMessage.baRxMessageData = new byte[rxbyte];
                         sRxedMessage.bLength = rxbyte;
-                        // The state jumps to the sender address next, so the byte after the length
-                        // is stored as sender and the one after it as receiver.
-                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
+                        // The byte after the length is stored as receiver and the one after it as
+                        // sender, as laid out in eFrameData.
+                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
                         sRxedMessage.uiCRC += rxbyte;
 
                         sRxedMessage.bRxMessageDataByteCount = 0;
@@ -410,7 +410,7 @@ namespace JalraRen.TXP4000_1110G
 
                     case (byte)RxMessageEvt.eEvtSenderAddress:      // Verify Sender's Address
                         sRxedMessage.bSenderAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtReceiverAddress;
+                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
                         sRxedMessage.uiCRC += rxbyte;
 
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;
@@ -420,7 +420,7 @@ namespace JalraRen.TXP4000_1110G
 
                     case (byte)RxMessageEvt.eEvtReceiverAddress:      // Verify Receiver's Address
                         sRxedMessage.bReceiverAddress = rxbyte;
-                        eEvtMng = (byte)RxMessageEvt.eEvtStatus;
+                        eEvtMng = (byte)RxMessageEvt.eEvtSenderAddress;
                         sRxedMessage.uiCRC += rxbyte;
 
                         sRxedMessage.baRxMessageData[sRxedMessage.bRxMessageDataByteCount] = rxbyte;

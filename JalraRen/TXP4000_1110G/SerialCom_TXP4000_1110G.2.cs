@@ -653,7 +653,7 @@ namespace JalraRen.TXP4000_1110G
                 bChannelID = 1;
 
                 // Index 0 of DevList is the broadcast and log device and gets every frame below.
-                // The loop delivers a frame only to units whose address matches its receiver
+                // The loop delivers a frame only to units whose address matches its sender
                 // address.
                 for ( int i = 1; i < DeviceManager.DevList.Count; i++ ) //send data to devices except first one (broadcast device)
                 {
@@ -664,15 +664,15 @@ namespace JalraRen.TXP4000_1110G
                     }
                     else
                     {
-                        if ( RxMessageBuf[bRxMessageBufTail].bReceiverAddress == DeviceManager.DevList[i].bDevAddr )
+                        if ( RxMessageBuf[bRxMessageBufTail].bSenderAddress == DeviceManager.DevList[i].bDevAddr )
                         {
-                            DeviceManager.DevList[i].AddRxedEvent( RxMessageBuf[bRxMessageBufTail].bReceiverAddress, bChannelID, baData );
+                            DeviceManager.DevList[i].AddRxedEvent( RxMessageBuf[bRxMessageBufTail].bSenderAddress, bChannelID, baData );
                         }
                     }
                 }
 
                 ( ( Utility ) ( DeviceManager.DevList[0] ) ).AddMessage( true
-                                                                            , RxMessageBuf[bRxMessageBufTail].bReceiverAddress
+                                                                            , RxMessageBuf[bRxMessageBufTail].bSenderAddress
                                                                             , baData ); //send to broadcash device
                 bRxMessageBufTail++;
                 if ( bRxMessageBufTail == RX_MSG_BUF_SIZE ) bRxMessageBufTail = 0;

@@ -54,7 +54,8 @@ namespace JalraRen.Tests
             Protocol_BPEU2510.ResetRxedMessageFrame();
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(7, msg.bReceiverAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(7, msg.bSenderAddress);
             Assert.Equal(frame.Length, msg.bLength);
             Assert.Equal(frame, msg.baRxMessageData);
             byte code = msg.baRxMessageData[(int)Protocol_BPEU2510.MessageRxChar.CODE];

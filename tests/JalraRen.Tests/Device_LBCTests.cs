@@ -36,7 +36,8 @@ namespace JalraRen.Tests
 
             Assert.True(Feed(frame, out var msg));
             // the device's address is what SerialCom_LBC matches against each device
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
             Assert.Equal(frame, msg.baRxMessageData);
             // Device_LBC maps the code at byte 6 to the channel id through saChannels
             var ch = Protocol_LBC.saChannels.First(c => c.bChannel_code == msg.baRxMessageData[6]);
@@ -54,7 +55,7 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(VinL1Reply(), out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]
@@ -67,7 +68,7 @@ namespace JalraRen.Tests
 
             Assert.True(Feed(empty, out _));
             Assert.True(Feed(VinL1Reply(), out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]

@@ -37,7 +37,8 @@ namespace JalraRen.Tests
 
             Assert.True(Feed(frame, out var msg));
             // the device's address is what SerialCom_LORBEBEX_01 matches against each device
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
             Assert.Equal(frame, msg.baRxMessageData);
             // Device_LORBEBEX_01 maps the code at byte 6 to the channel id through the first 16 rows
             var ch = Protocol_LORBEBEX_01.saChannels.Take(16).First(c => c.bChannel_code == msg.baRxMessageData[6]);
@@ -55,7 +56,7 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(Module1Reply(), out var msg));
-            Assert.Equal(5, msg.bReceiverAddress);
+            Assert.Equal(5, msg.bSenderAddress);
         }
 
         [Fact]

@@ -36,8 +36,8 @@ namespace JalraRen.Tests
             Protocol_TXP4000_1110G.ResetRxedMessageFrame();
 
             Assert.True(Feed(frame, out var msg));
-            Assert.Equal(7, msg.bReceiverAddress);
-            Assert.Equal(0x80, msg.bSenderAddress);
+            Assert.Equal(0x80, msg.bReceiverAddress);
+            Assert.Equal(7, msg.bSenderAddress);
             Assert.Equal(frame, msg.baRxMessageData);
             Assert.Equal(0x0044, (msg.baRxMessageData[8] << 8) + msg.baRxMessageData[9]);
 
@@ -56,7 +56,7 @@ namespace JalraRen.Tests
 
             Assert.False(Feed(bad, out _));
             Assert.True(Feed(StatusWordReply(), out var msg));
-            Assert.Equal(7, msg.bReceiverAddress);
+            Assert.Equal(7, msg.bSenderAddress);
         }
 
         [Fact]
